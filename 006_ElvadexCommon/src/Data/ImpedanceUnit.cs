@@ -1,0 +1,11 @@
+namespace Elvadex.Common.Data
+{
+    /// <summary>
+    /// Text gives the symbol displayed for the unit.
+    /// </summary>
+    public enum ImpedanceUnit
+    {
+        [Text("Ω")]
+        Ohm = 1
+    }
+}

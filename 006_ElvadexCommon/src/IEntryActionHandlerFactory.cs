@@ -1,0 +1,11 @@
+namespace Elvadex.Common
+{
+    /// <summary>
+    /// Creates a new EntryActionHandler on each call.
+    /// </summary>
+    public interface IEntryActionHandlerFactory
+    {
+        EntryActionHandler CreateHandler();
+
+    }
+}

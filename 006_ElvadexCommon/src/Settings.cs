@@ -1,0 +1,7 @@
+namespace Elvadex.Common
+{
+    public static class Settings
+    {
+        public static bool LockDevices = true;
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Runtime.Serialization;
+using Elvadex.Common.Data;
+using Elvadex.Hardware.Drivers.Parameter;
+using Base = Elvadex.Hardware.Drivers.Parameter.Base;
+
+namespace Elvadex.Hardware.Drivers.FieldProbe.FI7000
+{
+    /// <summary>
+    /// Fixed specification of the FL7040 probe; all limits are constants, and every parameter is
+    /// marked read-only so users cannot edit it.
+    /// </summary>
+    [Serializable, DataContract]
+    public class FL7040 : FieldProbeSpecification
+    {
+        public FL7040()
+        {
+            Manufacturer = "Amplifier Research";
+            Model = "FL7040";
+            Version = "1.0";
+            FieldProbeType = FIELDPROBETYPE.TYPE;
+            FrequencyRange = new FrequencyRange(minLimit: "2MHz", maxLimit: "40GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(minLimit: "2 V/m", maxLimit: "1000 V/m") { IsReadonly = true, IsVisible = true };
+
+            // The range objects are added to DeviceParameters as the same instances held in
+            // FrequencyRange and FieldStrengthRange, so both paths refer to one object.
+            DeviceParameters.Add(FrequencyRange);
+            DeviceParameters.Add(FieldStrengthRange);
+
+            // Axis starts as NONE, and the identity fields start as "-" until values are filled in
+            // from the probe.
+            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.NONE.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Model", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Firmware", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Status", "-") { IsReadonly = true, IsVisible = true });
+        }
+    }
+
+    /// <summary>
+    /// Same layout as FL7040, with the upper frequency limit raised from 40GHz to 60GHz.
+    /// </summary>
+    [Serializable, DataContract]
+    public class FL7060 : FieldProbeSpecification
+    {
+        public FL7060()
+        {
+            Manufacturer = "Amplifier Research";
+            Model = "FL7060";
+            Version = "1.0";
+            FieldProbeType = FIELDPROBETYPE.TYPE;
+            FrequencyRange = new FrequencyRange(minLimit: "2MHz", maxLimit: "60GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(minLimit: "2 V/m", maxLimit: "1000 V/m") { IsReadonly = true, IsVisible = true };
+
+            DeviceParameters.Add(FrequencyRange);
+            DeviceParameters.Add(FieldStrengthRange);
+
+            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.NONE.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Model", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Firmware", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Status", "-") { IsReadonly = true, IsVisible = true });
+        }
+    }
+
+    /// <summary>
+    /// Narrower band than the FL probes, and a higher minimum field strength: 80 to 800 V/m rather
+    /// than 2 to 1000 V/m.
+    /// </summary>
+    [Serializable, DataContract]
+    public class PL7004 : FieldProbeSpecification
+    {
+        public PL7004()
+        {
+            Manufacturer = "Amplifier Research";
+            Model = "PL7004";
+            Version = "1.0";
+            FieldProbeType = FIELDPROBETYPE.TYPE;
+            // The unit strings are written as "800MHz" with no space and "80 V/m" with a space, so
+            // the range parsers must accept both forms.
+            FrequencyRange = new FrequencyRange(minLimit: "800MHz", maxLimit: "3.6GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(minLimit: "80 V/m", maxLimit: "800 V/m") { IsReadonly = true, IsVisible = true };
+
+            DeviceParameters.Add(FrequencyRange);
+            DeviceParameters.Add(FieldStrengthRange);
+
+            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.NONE.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Model", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Firmware", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Status", "-") { IsReadonly = true, IsVisible = true });
+        }
+    }
+}

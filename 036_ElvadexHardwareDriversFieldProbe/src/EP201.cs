@@ -1,0 +1,37 @@
+using System;
+using Elvadex.Hardware.Drivers.Parameter;
+using Elvadex.Hardware.Drivers.Parameter.Base;
+
+namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
+{
+    /// <summary>
+    /// Read-only catalogue entry for the EP201 electric-field probe; every value is fixed in the
+    /// constructor and none can be edited.
+    /// </summary>
+    public class EP201 : FieldProbeSpecification
+    {
+        #region CONSTRUCTORS
+
+        public EP201()
+        {
+            Manufacturer = "NARDA";
+            Model = "EP201";
+            Version = "1.0";
+            SenzorType = FieldProbeSpecification.SENZORTYPE.FIELD_METER;
+            FieldType = Common.Data.FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.MEASURING_PROBE;
+            // FREQUENCY RANGE
+            FrequencyRange = new FrequencyRange(null, null, "60MHz", "12GHz") { IsReadonly = true, IsVisible = true };
+            // Range strings keep their units; 3 V/m to 500 V/m spans a ratio of about 167.
+            FieldStrengthRange = new FieldStrengthRange(null, null, "3 V/m", "500 V/m") { IsReadonly = true, IsVisible = true };
+            // The same objects assigned above are added, so the property and the parameter list
+            // share one instance.
+            DeviceParameters.Add(FrequencyRange);
+            DeviceParameters.Add(FieldStrengthRange);
+            // AXIS TYPE
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+        }
+
+        #endregion
+    }
+}

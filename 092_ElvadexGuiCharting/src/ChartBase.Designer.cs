@@ -1,0 +1,7 @@
+namespace Elvadex.Gui.Charting
+{
+	public partial class ChartBase : System.Windows.Forms.UserControl
+	{
+
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Runtime.Serialization;
+using Elvadex.Hardware.Drivers.Parameter.Base;
+
+namespace Elvadex.Hardware.Drivers.Parameter
+{
+    /// <summary>
+    /// Provides functionality for a input angle range.
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public class AngleRange : AngleParameter
+    {
+        /// <summary>
+        /// Shows "min - max" from each bound's text, or null until both bounds exist.
+        /// </summary>
+        public override string RangeString
+        {
+            get
+            {
+                if (Min != null && Max != null)
+                {
+                    return Min.ValueAsString + " - " + Max.ValueAsString;
+                }
+                return null;
+            }
+            set
+            {
+                base.RangeString = value;
+            }
+        }
+    }
+}

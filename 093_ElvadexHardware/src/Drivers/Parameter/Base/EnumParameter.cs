@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+using Elvadex.Common.Data;
+
+namespace Elvadex.Hardware.Drivers.Parameter.Base
+{
+  /// <summary>
+  /// Choice from a fixed set of T values, stored as EnumValue and read and written as text.
+  /// </summary>
+  [Serializable]
+	[DataContract]
+	public class EnumParameter<T> : DeviceParameter<EnumValue<T>>
+    where T : struct
+	{
+		[SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
+    public EnumParameter(T val, string[] predefinedValues)
+      : base(predefinedValues)
+		{
+      Magnitude = new EnumValue<T>(val);
+		}
+
+    public override string ValueInDefaultUnitsAsString
+    {
+      get { return ValueAsString; }
+    }
+
+    public override string ValueAsString 
+		{
+			get
+			{
+        if (SpecialValue != null)
+          return SpecialValue.ToString();
+        if (Magnitude != null)
+          return Magnitude.ToString();
+        return "";
+			}
+      set
+      {
+        // Parsing goes straight into the existing Magnitude; SpecialValue is not cleared here, so
+        // a set special value still wins in the getter.
+        Magnitude.FromString(value);
+      }
+		}
+	}
+}

@@ -1,0 +1,188 @@
+using Elvadex.Common.Data;
+using System;
+using System.Collections.Generic;
+
+namespace Elvadex.MeasurementLogic.Data
+{
+    public class SiteVSWRComputations
+    {
+        /// <summary>
+        /// Same algorithm as ComputeVSWRResults but reads traces from a position object and returns
+        /// a plain XYDataSeries.
+        /// </summary>
+        public static XYDataSeries ComputeVSWRResults_old(MeasurementPositionData<XYDataSeries> position, double r, double d)
+        {
+            if (position != null && position.TraceCount > 0)
+            {
+                decimal? nullable = null;
+                decimal? nullable2 = null;
+                foreach (MeasurementPositionTraceData<XYDataSeries> traceDatum in position.TraceData)
+                {
+                    // Min and max distances are tracked, but only the maximum feeds the
+                    // correction.
+                    decimal? value = traceDatum.DataSeries.Distance.GetValue(DistanceUnit.mm);
+                    decimal? nullable3 = nullable;
+                    decimal? num = value;
+                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() > num.GetValueOrDefault() && num.HasValue))
+                    {
+                        nullable = value;
+                    }
+                    nullable3 = nullable2;
+                    num = value;
+                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() < num.GetValueOrDefault() && num.HasValue))
+                    {
+                        nullable2 = value;
+                    }
+                }
+                // A position code matching no rule in ComputeD gives NaN, which then spreads into
+                // every corrected value.
+                double num2 = ComputeD(position.Id, r, d, Convert.ToDouble(nullable2));
+                // The first trace defines the frequency grid; other traces are assumed to share
+                // its point count and order.
+                XYDataSeries dataSeries = position.TraceData[0].DataSeries;
+                double?[] array = new double?[dataSeries.Count];
+                double?[] array2 = new double?[dataSeries.Count];
+                foreach (MeasurementPositionTraceData<XYDataSeries> traceDatum2 in position.TraceData)
+                {
+                    decimal? value2 = traceDatum2.DataSeries.Distance.GetValue(DistanceUnit.mm);
+                    double num3 = ComputeCorrA(Convert.ToDouble(nullable2), Convert.ToDouble(value2), num2);
+                    for (int i = 0; i < traceDatum2.DataSeries.Count; i++)
+                    {
+                        double num4 = num3 + Convert.ToDouble(traceDatum2.DataSeries.GetY(i));
+                        double? num5 = array[i];
+                        double num6 = num4;
+                        if (!num5.HasValue || num5.GetValueOrDefault() < num6)
+                        {
+                            array[i] = num4;
+                        }
+                        num5 = array2[i];
+                        num6 = num4;
+                        if (!num5.HasValue || num5.GetValueOrDefault() > num6)
+                        {
+                            array2[i] = num4;
+                        }
+                    }
+                }
+                XYDataSeries xYDataSeries = new XYDataSeries(SiteVSWRPositionUtils.To2CH(position.Id));
+                xYDataSeries.XLabel = dataSeries.XLabel;
+                xYDataSeries.XUnit = dataSeries.XUnit;
+                xYDataSeries.YLabel = "Site VSWR";
+                xYDataSeries.YUnit = "dB";
+                for (int j = 0; j < dataSeries.Count; j++)
+                {
+                    xYDataSeries.Add(dataSeries.GetX(j), Convert.ToDecimal((array[j] != null && array2[j] != null) ? new double?(array[j].GetValueOrDefault() - array2[j].GetValueOrDefault()) : null));
+                }
+                return xYDataSeries;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Returns null for a null or empty sweep list. For each frequency point the result is the
+        /// highest minus the lowest distance-corrected magnitude over all sweeps.
+        /// </summary>
+        public static XYDataSeries ComputeVSWRResults(string positionId, List<XYDataSeries> measuredSweeps, double r, double d)
+        {
+            if (measuredSweeps != null && measuredSweeps.Count > 0)
+            {
+                decimal? nullable = null;
+                decimal? nullable2 = null;
+                foreach (XYDataSeries measuredSweep in measuredSweeps)
+                {
+                    decimal? value = measuredSweep.Distance.GetValue(DistanceUnit.mm);
+                    decimal? nullable3 = nullable;
+                    decimal? num = value;
+                    // A null distance never replaces a value already held, though it can seed the
+                    // first one.
+                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() > num.GetValueOrDefault() && num.HasValue))
+                    {
+                        nullable = value;
+                    }
+                    nullable3 = nullable2;
+                    num = value;
+                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() < num.GetValueOrDefault() && num.HasValue))
+                    {
+                        nullable2 = value;
+                    }
+                }
+                // The farthest sweep distance is passed as L2, which only the left and right
+                // branches of ComputeD use.
+                double num2 = ComputeD(positionId, r, d, Convert.ToDouble(nullable2));
+                XYDataSeries xYDataSeries = measuredSweeps[0];
+                double?[] array = new double?[xYDataSeries.Count];
+                double?[] array2 = new double?[xYDataSeries.Count];
+                foreach (XYDataSeries measuredSweep2 in measuredSweeps)
+                {
+                    decimal? value2 = measuredSweep2.Distance.GetValue(DistanceUnit.mm);
+                    // Each sweep's offset depends on its own distance, so a sweep at distance 0
+                    // gets a correction of 0 dB.
+                    double num3 = ComputeCorrA(Convert.ToDouble(nullable2), Convert.ToDouble(value2), num2);
+                    // Sweeps longer than the first sweep overrun the arrays and throw; shorter
+                    // ones leave their trailing points to the remaining sweeps.
+                    for (int i = 0; i < measuredSweep2.Count; i++)
+                    {
+                        double num4 = num3 + Convert.ToDouble(measuredSweep2.GetY(i));
+                        double? num5 = array[i];
+                        double num6 = num4;
+                        // An empty slot is always filled, so one sweep seeds both the max and the
+                        // min.
+                        if (!num5.HasValue || num5.GetValueOrDefault() < num6)
+                        {
+                            array[i] = num4;
+                        }
+                        num5 = array2[i];
+                        num6 = num4;
+                        if (!num5.HasValue || num5.GetValueOrDefault() > num6)
+                        {
+                            array2[i] = num4;
+                        }
+                    }
+                }
+                FrequencyLogMagnitudeSeries frequencyLogMagnitudeSeries = new FrequencyLogMagnitudeSeries(SiteVSWRPositionUtils.To2CH(positionId));
+                frequencyLogMagnitudeSeries.XLabel = xYDataSeries.XLabel;
+                frequencyLogMagnitudeSeries.XUnit = xYDataSeries.XUnit;
+                frequencyLogMagnitudeSeries.YLabel = "Site VSWR";
+                frequencyLogMagnitudeSeries.YUnit = "dB";
+                for (int j = 0; j < xYDataSeries.Count; j++)
+                {
+                    // A point no sweep reached stays null here. Converting that null to decimal
+                    // gives 0 rather than a gap.
+                    frequencyLogMagnitudeSeries.Add(xYDataSeries.GetX(j), Convert.ToDecimal((array[j] != null && array2[j] != null) ? new double?(array[j].GetValueOrDefault() - array2[j].GetValueOrDefault()) : null));
+                }
+                return frequencyLogMagnitudeSeries;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Front and top positions use d, and center uses d + r. Left and right use the diagonal to
+        /// the corner minus L2; with d = 3, r = 1 that is sqrt(17) - L2.
+        /// </summary>
+        public static double ComputeD(string posID, double r, double d, double L2)
+        {
+            if (SiteVSWRPositionUtils.IsFront(posID) || SiteVSWRPositionUtils.IsTop(posID))
+            {
+                return d;
+            }
+            if (SiteVSWRPositionUtils.IsCenter(posID))
+            {
+                return d + r;
+            }
+            if (SiteVSWRPositionUtils.IsLeft(posID) || SiteVSWRPositionUtils.IsRight(posID))
+            {
+                return Math.Sqrt(Math.Pow(d + r, 2.0) + Math.Pow(r, 2.0)) - L2;
+            }
+            return double.NaN;
+        }
+
+        /// <summary>
+        /// Gives the gain, 20*log10((D + Lpos)/D). For example, D = 1000 and Lpos = 1000 give about
+        /// 6.02 dB. D = 0 makes the ratio infinite or NaN, and a negative ratio gives NaN. L2 is
+        /// not used.
+        /// </summary>
+        public static double ComputeCorrA(double L2, double Lpos, double D)
+        {
+            return 20.0 * Math.Log10((D + Lpos) / D);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Elvadex.MeasurementLogic.Parameters
+{
+	/// <summary>
+	/// Adds no parameters or members of its own; it only gives amplifiers a distinct serializable
+	/// type.
+	/// </summary>
+	[System.Serializable]
+	[DataContract]
+	public class Amplifier : DeviceUnderTest
+	{
+	}
+}

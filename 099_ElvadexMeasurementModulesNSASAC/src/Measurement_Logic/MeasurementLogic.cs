@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using Elvadex.Common;
+using Elvadex.Common.Data;
+using Elvadex.Hardware.Drivers;
+using Elvadex.Hardware.Drivers.Parameter.Base;
+using Elvadex.MeasurementLogic;
+using Elvadex.MeasurementLogic.Data;
+using Elvadex.MeasurementLogic.Devices;
+using Elvadex.MeasurementLogic.Parameters;
+using Elvadex.MeasurementLogic.Settings;
+using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
+using Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup;
+
+namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic
+{
+    [Serializable]
+    [DataContract]
+    public class MeasurementLogic : FrequencyHeightScanLogic<MeasurementSettings>
+    {
+        #region STATE
+
+        /// <summary>
+        /// Not serialized, so the link to the module implementation must be set again after
+        /// deserialization before any method that uses MeasurementImpl runs.
+        /// </summary>
+        [NonSerialized]
+        private NSA_SACImpl _measurementImpl;
+
+        #endregion //STATE
+
+        #region PROPERTIES
+
+        public NSA_SACImpl MeasurementImpl
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _measurementImpl; }
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set { _measurementImpl = value; }
+        }
+
+        #endregion //PROPERTIES
+
+        #region BEHAVIOR
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void ResetMeasurement()
+        {
+            // Replaces any previous data, so every earlier trace is discarded on reset.
+            MeasurementData = new MeasurementData<XYDataSeries>();
+
+            // The direct reference is the only position created with true; the fifteen test-volume
+            // positions below are created with false.
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Direct", true, NSASACPositions.Direct.ToString()));
+
+            // Positions are grouped by location, with all four polarization and height
+            // combinations of a location sharing one trace colour.
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Lower", false, NSASACPositions.CenterHorizontalLower.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Upper", false, NSASACPositions.CenterHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Lower", false, NSASACPositions.CenterVerticalLower.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Upper", false, NSASACPositions.CenterVerticalUpper.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Lower", false, NSASACPositions.FrontHorizontalLower.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Upper", false, NSASACPositions.FrontHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Lower", false, NSASACPositions.FrontVerticalLower.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Upper", false, NSASACPositions.FrontVerticalUpper.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Lower", false, NSASACPositions.RightHorizontalLower.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Upper", false, NSASACPositions.RightHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Lower", false, NSASACPositions.RightVerticalLower.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Upper", false, NSASACPositions.RightVerticalUpper.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Lower", false, NSASACPositions.LeftHorizontalLower.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Upper", false, NSASACPositions.LeftHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Lower", false, NSASACPositions.LeftVerticalLower.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Upper", false, NSASACPositions.LeftVerticalUpper.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Lower", false, NSASACPositions.BackHorizontalLower.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Upper", false, NSASACPositions.BackHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Lower", false, NSASACPositions.BackVerticalLower.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Upper", false, NSASACPositions.BackVerticalUpper.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override DevicesCombination CheckDeviceCombination(List<DeviceDriver> driversToUse, DevicesCombination instruments)
+        {
+            // Check what devices are available and use the first combination found.
+            if (driversToUse == null)
+                driversToUse = new List<DeviceDriver>();
+
+            // Count taken before any additions so the check below can tell whether any branch
+            // added a driver, even when the caller passed a list that already holds drivers.
+            int nDevicesFound = driversToUse.Count;
+            // Branch order is the preference order: a network analyzer wins over every other
+            // setup, then comb generator plus receiver, then receiver alone, then the signal
+            // generator or comb generator paired with a spectrum analyzer, and last a spectrum
+            // analyzer by itself.
+            if (instruments.GetNetworkAnalyzerDriver() != null)
+                driversToUse.Add(instruments.GetNetworkAnalyzerDriver());
+            else if (instruments.GetCombGeneratorDriver() != null && instruments.GetReceiverDriver() != null)
+            {
+                driversToUse.Add(instruments.GetCombGeneratorDriver());
+                driversToUse.Add(instruments.GetReceiverDriver());
+            }
+            else if (instruments.GetReceiverDriver() != null)
+                driversToUse.Add(instruments.GetReceiverDriver());
+            else if (instruments.GetSingleFrequencySignalGeneratorDriver() != null &&
+                     instruments.GetSpectrumAnalyzerSFDriver() != null)
+            {
+                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver());
+                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver());
+            }
+            else if (instruments.GetCombGeneratorDriver() != null && instruments.GetSpectrumAnalyzerSFDriver() != null)
+            {
+                driversToUse.Add(instruments.GetCombGeneratorDriver());
+                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver());
+            }
+            else if (instruments.GetSpectrumAnalyzerSFDriver() != null)
+            {
+                // A spectrum analyzer alone has no separate source, so it is accepted only when it
+                // has a tracking generator to supply the signal.
+                SpectrumAnalyzerSFDriver spectrumAnalyzer = instruments.GetSpectrumAnalyzerSFDriver();
+                if(!spectrumAnalyzer.IsTrackingGeneratorSupported)
+                    throw new ArgumentException("Spectrum analyzer must support tracking generator when used alone please correct the selected devices combination.");
+                driversToUse.Add(spectrumAnalyzer);
+            }
+
+            // Nothing was appended by any branch, so none of the supported instrument combinations
+            // is present in the selection; an empty selection ends here.
+            if (driversToUse.Count == nDevicesFound)
+                throw new ArgumentException("No suitable devices for the frequency sweep measurement found.");
+
+            // The chosen combination must use every selected device. Surplus selections, such as a
+            // receiver next to a network analyzer, are rejected instead of silently ignored.
+            // Drivers already in driversToUse count toward this total.
+            if (driversToUse.Count != instruments.DeviceDrivers.Length)
+                throw new ArgumentException("Please correct the selected devices combination.");
+
+            return new DevicesCombination(driversToUse.ToArray());
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void OnMeasurementFinished()
+        {
+            // A failing backup at the end of a run is only reported, so the finished measurement
+            // data stays in memory rather than being lost to an unhandled exception.
+            try
+            {
+                MeasurementImpl.ApplicationSession.SaveBackup();
+            }
+            catch (Exception ex)
+            {
+                ApplicationMessageHandler.ShowError(ex);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void StoreMeasuredData()
+        {
+            base.StoreMeasuredData();
+            // Applied after the base call has stored the trace, so the label goes onto the trace
+            // just stored for the current position.
+            _measurementData.CurrentPosition.ActiveTrace.DataSeries.YLabel = "Level";
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override void StartMeasurement()
+        {
+            // A backup is saved before the engineer and date are stamped and before the run
+            // starts, so the session as it stood before this measurement can be restored.
+            MeasurementImpl.ApplicationSession.SaveBackup();
+            MeasurementImpl.MeasurementInfo.UpdateEngineerAndDate();
+
+            base.StartMeasurement();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void StartMeasurement0()
+        {
+            // Settings are validated before the scan type is read and before the base class
+            // starts, so invalid settings stop the run before any hardware activity.
+            MeasurementImpl.MeasurementSetups.Selected.CheckMeasurementSettings();
+            // The scan type is read back as text from the height scan settings and parsed into the
+            // enum. Enum.Parse throws if the stored text matches no HeightScanType member.
+            HeightScanType = (HeightScanType)Enum.Parse(typeof(HeightScanType), ((HeightScan)MeasurementSettings.HeightScan).ScanType.ValueAsString);
+            base.StartMeasurement0();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void ComputeResults0()
+        {
+            DataHandler dataHandler = new DataHandler(MeasurementImpl);
+            // Results are computed only for the current position; false is passed as the second
+            // argument.
+            dataHandler.ComputeResults(MeasurementData.CurrentPosition, false);
+        }
+
+        #endregion //BEHAVIOR
+    }
+}

@@ -1,0 +1,10 @@
+namespace Elvadex.ProjectManagement {
+    /// <summary>
+    /// Operating mode of the program.
+    /// </summary>
+    public enum OperationMode {
+        Production,
+        Testing,
+        Development
+    }
+}
