@@ -113,7 +113,7 @@ namespace CopyProtectorLib
             return licenses;
         }
 
-        public static bool CheckDALTATROComputer()
+        public static bool CheckAITComputer()
         {
             X509Store store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
 
