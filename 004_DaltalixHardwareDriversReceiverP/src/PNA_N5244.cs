@@ -273,7 +273,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_N5244
                 this.Write("SENS:SEGM" + i + ":SWE:POIN " + nPoints);
                 this.Write("SENS:SEGM" + i + ":BWID " + DeviceDriver.DoubleToString(ifbwHz));
                 this.Write("SENS:SEGM" + i + ":POW " + powerLevelDBm);
-                this.Write("SENS:SEGM:SWE:DWEL " + DeviceDriver.DoubleToString(dwellMs));
+                this.Write("SENS:SEGM" + i + ":SWE:DWEL " + DeviceDriver.DoubleToString(dwellMs));
                 this.Write("SENS:SEGM" + i + " ON");
             }
             // The sweep type is switched to segment only after every segment exists, and WriteSafe

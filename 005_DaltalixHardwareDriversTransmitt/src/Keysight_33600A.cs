@@ -1,6 +1,5 @@
 using Daltalix.Hardware.Common;
 using Daltalix.Hardware.Communication;
-using Daltalix.Measurement.Common;
 using Daltalix.Measurement.Settings;
 using System;
 
