@@ -1,6 +1,6 @@
 namespace Elvadex.Common
 {
-  public class FileTypeExtensions
+  public static class FileTypeExtensions
   {
     /// <summary>
     /// DALTALIX_DATA_FILE and DALTALIX_ORDER_DETAIL_FILE share one extension, so the extension alone
@@ -41,7 +41,7 @@ namespace Elvadex.Common
       return file.EndsWith(DALTALIX10_MESUREMENT) || file.EndsWith(ELVADEX_MESUREMENT) || file.EndsWith(DALTALIX_MESUREMENT_TEMPLATE) || file.EndsWith(DALTALIX_FACTOR_FILE);
     }
 
-    public static bool IsElvadexMeasurementFile(string file)
+    public static bool IsElvadexMeasurementFile(this string file)
     {
       return file.EndsWith(ELVADEX_MESUREMENT);
     }

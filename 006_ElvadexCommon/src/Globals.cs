@@ -18,7 +18,7 @@ namespace Elvadex.Common
         public static string CompanyEmail = "support@testing-company.example";
         public static string CompanyName = "Example Testing Company";
 
-        public static FileOpenPaths FileOpenPaths;
+        public static FileOpenPaths FileOpenPaths = new FileOpenPaths();
 
         /// <summary>
         /// New value on every process run.

@@ -37,9 +37,19 @@ namespace Elvadex.Common
                 {
                     if (assembly.FullName.StartsWith(_elvadexNamespace))
                     {
-                        foreach (var type in assembly.DefinedTypes)
+                        Type[] types;
+                        try
                         {
-                            if (type.FullName.StartsWith(_elvadexNamespace) && !_elvadexTypes.ContainsKey(type.FullName))
+                            types = assembly.GetTypes();
+                        }
+                        catch (ReflectionTypeLoadException ex)
+                        {
+                            // Types that cannot load (e.g. naming WPF types under Mono) are skipped.
+                            types = ex.Types;
+                        }
+                        foreach (var type in types)
+                        {
+                            if (type != null && type.FullName.StartsWith(_elvadexNamespace) && !_elvadexTypes.ContainsKey(type.FullName))
                             {
                                 _elvadexTypes.Add(type.FullName, type);
                             }

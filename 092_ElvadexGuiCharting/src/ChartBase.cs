@@ -547,8 +547,9 @@ namespace Elvadex.Gui.Charting
 					OnPaint(new PaintEventArgs(CreateGraphics(), new Rectangle(0, 0, 0, 0)));
 				}
 				var sourceRect = new Rectangle(chartBegining.X, chartBegining.Y, chartSize.Width, chartSize.Height);
-				var targetImage = new Bitmap(chartSize.Width, chartSize.Height);
-				DrawToBitmap(targetImage, sourceRect);
+				var controlImage = new Bitmap(Width, Height);
+				DrawToBitmap(controlImage, new Rectangle(0, 0, Width, Height));
+				var targetImage = controlImage.Clone(sourceRect, controlImage.PixelFormat);
 				targetImage.Save(file, imageFormat);
 			}
 		}
@@ -575,8 +576,9 @@ namespace Elvadex.Gui.Charting
 			}
 			else
 			{
-				var img = new Bitmap(chartSize.Width, chartSize.Height);
-				DrawToBitmap(img, sourceRect);
+				var controlImage = new Bitmap(Width, Height);
+				DrawToBitmap(controlImage, new Rectangle(0, 0, Width, Height));
+				var img = controlImage.Clone(sourceRect, controlImage.PixelFormat);
 				var data = new DataObject();
 				data.SetData(DataFormats.Bitmap, img);
 				Clipboard.SetDataObject(data);

@@ -5,6 +5,16 @@ using System;
 /// Represents line chart data.
 /// </summary>
 public class ChartLine : ChartSeriesItem {
+    /// <summary>
+    /// Creates a line from (x1, y1) to (x2, y2).
+    /// </summary>
+    public ChartLine(double x1, double y1, double x2, double y2) {
+        this.X1 = x1;
+        this.Y1 = y1;
+        this.X2 = x2;
+        this.Y2 = y2;
+    }
+
     #region Properties
 
     /// <summary>

@@ -3,6 +3,28 @@ namespace Elvadex.Gui.Charting {
 /// Represents a point in a chart.
 /// </summary>
 public class ChartPoint : ChartSeriesItem {
+    /// <summary>
+    /// Creates a point at (x, y).
+    /// </summary>
+    public ChartPoint(double x, double y) : this(x, y, false) {
+    }
+
+    /// <summary>
+    /// Creates a point at (x, y); complementary marks a point drawn with front and rear lines.
+    /// </summary>
+    public ChartPoint(double x, double y, bool complementary) {
+        this.XValue = x;
+        this.YValue = y;
+        this.Complementary = complementary;
+    }
+
+    /// <summary>
+    /// Creates a copy of other.
+    /// </summary>
+    public ChartPoint(ChartPoint other) : base(other) {
+        this.YValue = other.YValue;
+    }
+
     #region Properties
 
     /// <summary>

@@ -11,6 +11,13 @@ namespace Elvadex.Gui.Charting
     /// </summary>
     public class ChartArc : ChartSeriesItem
     {
+        public ChartArc(double start, double end, double value)
+        {
+            startAngle = start;
+            endAngle = end;
+            currentValue = value;
+        }
+
         private double startAngle;
         
         public double StartAngle

@@ -629,12 +629,12 @@ namespace Elvadex.Gui.Charting
                 if(rawRange == true)
                 {
                   tranformedChartSeries.Add(tempPoint);
-                  ranges.EvaluateRanges(tempPoint);
+                  ranges.ObserveItem(tempPoint);
                 }
                 else
                 {
                   tranformedChartSeries.Add(tempPoint);
-                  ranges.EvaluateRanges(item);
+                  ranges.ObserveItem(item);
                 }
                 
                 // Step mode inserts a copy of the current point carrying the previous Y before it,

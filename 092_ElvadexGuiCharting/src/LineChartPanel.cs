@@ -19,8 +19,6 @@ namespace Elvadex.Gui.Charting
 
         public LineChartPanel()
         {
-            // Must run before InitializeComponent creates the child controls.
-            jUxxtZ27BFAnPjP9TAL(this);
             InitializeComponent();
             // Set after InitializeComponent, which writes false; moving it earlier would be
             // overwritten.

@@ -101,7 +101,7 @@ namespace Elvadex.Gui.Charting
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected ContextMenu CreateContextMenu()
+        protected override ContextMenu CreateContextMenu()
         {
             ContextMenu contextMenu = new ContextMenu();
             contextMenu.MenuItems.Add(miCopyToClipboard);

@@ -111,10 +111,10 @@ namespace Elvadex.Gui.Charting
             plotLocation = plotBeginning;
             chartSize = plotSize;
 
-            double xMin = xAxisRange.MinEffective;
-            double xMax = xAxisRange.MaxEffective;
-            double yMin = yAxisRange.MinEffective;
-            double yMax = yAxisRange.MaxEffective;
+            double xMin = (double)xAxisRange.MinEffective;
+            double xMax = (double)xAxisRange.MaxEffective;
+            double yMin = (double)yAxisRange.MinEffective;
+            double yMax = (double)yAxisRange.MaxEffective;
 
             // Zoom values are only computed while a drag is active, and reuse the axis range and
             // plot geometry passed to this call.
@@ -189,7 +189,7 @@ namespace Elvadex.Gui.Charting
                             LineSegment segment = new LineSegment(previousPoint.XValue, previousPoint.YValue, point.XValue, point.YValue);
 
                             double crossX = xMin;
-                            double crossY = segment.GetY(xMin);
+                            double crossY = segment.CalcY(xMin);
                             // The strict comparisons against both endpoints' x keep only crossings
                             // that lie between the two points, and exclude a crossing exactly at
                             // an endpoint.
@@ -199,7 +199,7 @@ namespace Elvadex.Gui.Charting
                             }
 
                             crossX = xMax;
-                            crossY = segment.GetY(xMax);
+                            crossY = segment.CalcY(xMax);
                             if (crossY <= yMax && crossY >= yMin && crossX > previousPoint.XValue && crossX < point.XValue)
                             {
                                 zoomedSeries.Add(new ChartPoint(crossX, crossY, true));
@@ -207,14 +207,14 @@ namespace Elvadex.Gui.Charting
 
                             // Horizontal edge crossings are kept only where their x also falls
                             // within the x range.
-                            crossX = segment.GetX(yMax);
+                            crossX = segment.CalcX(yMax);
                             crossY = yMax;
                             if (crossX <= xMax && crossX >= xMin && crossX > previousPoint.XValue && crossX < point.XValue)
                             {
                                 zoomedSeries.Add(new ChartPoint(crossX, crossY, true));
                             }
 
-                            crossX = segment.GetX(yMin);
+                            crossX = segment.CalcX(yMin);
                             crossY = yMin;
                             if (crossX <= xMax && crossX >= xMin && crossX > previousPoint.XValue && crossX < point.XValue)
                             {

@@ -586,7 +586,10 @@ namespace Elvadex.Hardware
                 String.Format("Driver for device '{0} {1} {2} v{3} {4}' is not available.", deviceType.Name, manufacturer, model, driverVersion, daltalixVersion) :
                 String.Format("Driver for device '{0} {1} v{2} {3}' is not available.", manufacturer, model, driverVersion, daltalixVersion));
 
-            //demo device
+            //demo device; when the demo device itself is missing there is nothing left to fall back to
+            if (manufacturer == DemoDevicesManufacturer && model == "Demo")
+                return null;
+
             return CreateDriverInstance(deviceType, DemoDevicesManufacturer, "Demo", 1.0f);
         }
 
@@ -633,11 +636,10 @@ namespace Elvadex.Hardware
 
                 // For "Demo" the row model must start with the request, so "Demo" matches
                 // "DEMONA", "DEMO TUNER" and the rest. For other models the request must start
-                // with the row model: "ABC100X" matches a row "ABC100". The second test is
-                // case-sensitive against stored upper-case models.
+                // with the row model: "ABC100X" matches a row "ABC100".
                 bool matches = model == "Demo"
                     ? rowModel.ToUpperInvariant().StartsWith(model.ToUpperInvariant())
-                    : model.StartsWith(rowModel);
+                    : model.ToUpperInvariant().StartsWith(rowModel.ToUpperInvariant());
 
                 if (matches)
                     list.Add((Type)row[DevicesTableColumns.CLASSTYPE.ToString()]);
@@ -789,7 +791,7 @@ namespace Elvadex.Hardware
 
         public DeviceDriver GetDemoSpectrumAnalyzer()
         {
-            return CreateDriverInstance(typeof(SpectrumAnalyzerSFDriver), DemoDevicesManufacturer, "DemoSA", 1.0f);
+            return CreateDriverInstance(typeof(SpectrumAnalyzerSFDriver), DemoDevicesManufacturer, "DemoSA", 1.1f);
         }
 
         public DeviceDriver GetDemoSignalGeneratorSingleFrequency()

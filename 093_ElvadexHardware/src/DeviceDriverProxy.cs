@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows;
 using Elvadex.Common;
@@ -156,10 +157,10 @@ namespace Elvadex.Hardware
                 // abort at the end of this catch block.
                 return null;
             }
-            catch (IOException ex)
+            catch (TargetInvocationException ex) when (ex.InnerException is IOException)
             {
                 // Reconnect on this I/O error before retrying the call
-                if (ex.Message.Contains("-1073807194"))
+                if (ex.InnerException.Message.Contains("-1073807194"))
                 {
                     driver.Connect();
                 }

@@ -1,5 +1,4 @@
 using Elvadex;
-using Elvadex.Hardware.Communication;
 using Elvadex.Hardware.Drivers;
 using System;
 
@@ -20,6 +19,14 @@ namespace Elvadex.Hardware
             // upper-cased, so comparisons against these values should use upper case.
             Manufacturer = string.Empty;
             Model = string.Empty;
+        }
+
+        public DeviceInfo(Comunication.Interfaces deviceInterface, string address, string manufacturer, string model)
+        {
+            Interface = deviceInterface;
+            Address = address;
+            Manufacturer = manufacturer;
+            Model = model;
         }
 
         private string manufacturer;

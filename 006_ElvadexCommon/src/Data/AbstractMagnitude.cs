@@ -1,5 +1,6 @@
 using Elvadex.Common.IO;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
@@ -224,19 +225,38 @@ namespace Elvadex.Common.Data
         }
 
         /// <summary>
-        /// Every unit returns Value unchanged, so "conversion" between log units keeps the number
-        /// as it is.
+        /// Level of 0 in each unit, in dBm; the voltages across 50 Ω (1 V gives 20 mW, 13.0103 dBm).
+        /// </summary>
+        private static readonly Dictionary<LogUnit, decimal> LevelIndBm = new Dictionary<LogUnit, decimal>
+        {
+            { LogUnit.dBm, 0m }, { LogUnit.dBW, 30m }, { LogUnit.dBpW, -90m },
+            { LogUnit.dBV, 13.0102999566398m }, { LogUnit.dBmV, -46.9897000433602m }, { LogUnit.dBuV, -106.9897000433602m }
+        };
+
+        /// <summary>
+        /// Power and voltage levels convert into each other (30 dBm = 0 dBW, 0 dBm = 106.99 dBµV),
+        /// Ω into dBΩ and back. A value in dB, a target in dB or units of other kinds keep the
+        /// number as it is.
         /// </summary>
         public override decimal? GetValue(LogUnit targetUnit)
         {
-            if (Unit.Equals(targetUnit) || Unit.Equals(LogUnit.dB))
+            if (Value == null || Unit.Equals(targetUnit) || Unit.Equals(LogUnit.dB) || targetUnit.Equals(LogUnit.dB))
             {
                 return Value;
             }
-            else
+            if (LevelIndBm.ContainsKey(Unit) && LevelIndBm.ContainsKey(targetUnit))
             {
-                return Value;
+                return Value + LevelIndBm[Unit] - LevelIndBm[targetUnit];
             }
+            if (Unit == LogUnit.Ohm && targetUnit == LogUnit.dBOhm)
+            {
+                return (decimal)(20 * Math.Log10((double)Value));
+            }
+            if (Unit == LogUnit.dBOhm && targetUnit == LogUnit.Ohm)
+            {
+                return (decimal)Math.Pow(10, (double)Value / 20);
+            }
+            return Value;
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace Elvadex.Common.Data {
 
                 // Cloning keeps the first series' metadata (name, units, labels) while the data
                 // points are cleared.
-                outSeries = (XYDataSeries)ObjectUtils.CloneDataContract(firstSeries);
+                outSeries = (XYDataSeries)ObjectUtils.CloneDataContract((object)firstSeries);
                 outSeries.Clear();
 
                 // Sorted by frequency so the merged series comes out in ascending order and
@@ -168,7 +168,7 @@ namespace Elvadex.Common.Data {
             XYDataSeries outSeries = null;
 
             if (seriesList != null && seriesList.Count > 0) {
-                outSeries = (XYDataSeries)ObjectUtils.CloneDataContract(seriesList[0]);
+                outSeries = (XYDataSeries)ObjectUtils.CloneDataContract((object)seriesList[0]);
                 outSeries.Clear();
 
                 string uncertaintyUnit = null;
@@ -229,13 +229,13 @@ namespace Elvadex.Common.Data {
                 if (values.Count == 1) {
                     var onlyAmps = values[0].Value.Amplitudes;
                     // A lone overlap point has no span to weight across, so its two amplitudes are
-                    // summed rather than averaged.
+                    // averaged with equal weights.
                     if (onlyAmps.Count != 2) {
                         throw new ArgumentException("Weighted averaging merging supports only 2 series.");
                     }
                     decimal freq = values[0].Key;
-                    decimal sum = onlyAmps[0] + onlyAmps[1];
-                    output.Add(new KeyValuePair<decimal, decimal>(freq, sum));
+                    decimal average = (onlyAmps[0] + onlyAmps[1]) / 2;
+                    output.Add(new KeyValuePair<decimal, decimal>(freq, average));
                     return output;
                 }
 

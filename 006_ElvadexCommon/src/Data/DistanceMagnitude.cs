@@ -51,12 +51,17 @@ namespace Elvadex.Common.Data
         /// </summary>
         public override decimal? GetValue(DistanceUnit targetUnit)
         {
-            decimal unit = (decimal)Unit;
-            decimal targetU = (decimal)targetUnit;
+            decimal unit = Scale(Unit);
+            decimal targetU = Scale(targetUnit);
 
             decimal? mult = (Value * unit);
             decimal dec = targetU;
             return mult / dec;
+        }
+
+        private static decimal Scale(DistanceUnit unit)
+        {
+            return unit == DistanceUnit.micrometer ? 0.001m : (decimal)unit;
         }
 
         /// <summary>

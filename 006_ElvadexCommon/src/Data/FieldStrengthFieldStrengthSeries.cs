@@ -1,5 +1,3 @@
-using Elvadex.Common.Maths;
-
 using System;
 using System.Runtime.Serialization;
 

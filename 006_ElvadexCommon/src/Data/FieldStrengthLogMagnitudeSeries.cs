@@ -1,5 +1,3 @@
-using Elvadex.Common.Maths;
-
 using System;
 using System.Runtime.Serialization;
 
@@ -115,9 +113,9 @@ namespace Elvadex.Common.Data
         }
 
         /// <summary>
-        /// Takes a field strength pair item, and its Magnitude2 is converted into the log Y unit.
+        /// Takes a field strength and level item, each converted into the series' X and Y units.
         /// </summary>
-        public void Add(FieldStrengthFieldStrengthItem fieldStrengthItem)
+        public void Add(FieldStrengthLogMagnitudeItem fieldStrengthItem)
         {
             Add(fieldStrengthItem.Magnitude1.GetValueInUnit(XUnit).Value, fieldStrengthItem.Magnitude2.GetValueInUnit(YUnit).Value);
         }

@@ -49,7 +49,8 @@ namespace Elvadex.Common.Data
 			Electric,
 			Magnetic,
 			FluxDensity,
-			NA
+			NA,
+			PowerDensity
 		}
 
 		public decimal ValueIm

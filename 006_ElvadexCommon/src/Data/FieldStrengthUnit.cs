@@ -40,6 +40,16 @@ namespace Elvadex.Common.Data
         [Text1("W/m2")]
         Wperm2,
         [Text("dBµV/m")]
-        dBuVperm
+        dBuVperm,
+        [Text("Oe")]
+        OERSTED,
+        [Text("mW/m²")]
+        [Text1("mW/m2")]
+        mWperm2,
+        [Text("dBµA/m")]
+        [Text1("dBuA/m")]
+        dBuAperm,
+        [Text("dBm")]
+        dBm
     }
 }

@@ -65,6 +65,12 @@ namespace Elvadex.Common.Data
 					{ "G", x => {
 						return x*V7*10000;
 					}},
+					{ "Oe", x => {
+						return x*V7*1E+4;
+					}},
+					{ "dBµA/m", x => {
+						return 20*Math.Log10(x/1E-6);
+					}},
 				});
 
 				Dict.Add("V/m", new Dictionary<string, Func<double, double>> {
@@ -88,11 +94,12 @@ namespace Elvadex.Common.Data
 						// = 120.
 						return 20*Math.Log10(x/1E-6);
 					}},
+					{ "Oe", x => {
+						return x/V5*V7*1E+4;
+					}},
 				});
 
-				// This source key is "1E-06", so a lookup from the dBµV/m text will not find this
-				// entry unless ToText returns that exact string.
-				Dict.Add("1E-06", new Dictionary<string, Func<double, double>> {
+				Dict.Add("dBµV/m", new Dictionary<string, Func<double, double>> {
 					{ "V/m", x => {
 						return 1E-06*Math.Pow(10,(x/20));
 					} },
@@ -112,6 +119,9 @@ namespace Elvadex.Common.Data
 						return Math.Pow(x/V7,2)*V5;
 					}},
 					{ "G", x => {
+						return x*10000;
+					}},
+					{ "Oe", x => {
 						return x*10000;
 					}},
 				});
@@ -170,6 +180,31 @@ namespace Elvadex.Common.Data
 					{ "W/m²", x => {
 						return Math.Pow(x/V7/10000,2)*V5;
 					}},
+					{ "Oe", x => {
+						return x;
+					}},
+				});
+
+				// 1 Oe is the field of 1 G in vacuum: 1E-4 T, 1000/(4π) A/m.
+				Dict.Add("Oe", new Dictionary<string, Func<double, double>> {
+					{ "A/m", x => {
+						return x*1E-4/V7;
+					} },
+					{ "V/m", x => {
+						return x*1E-4/V7*V5;
+					} },
+					{ "T", x => {
+						return x*1E-4;
+					} },
+					{ "G", x => {
+						return x;
+					}},
+				});
+
+				Dict.Add("dBµA/m", new Dictionary<string, Func<double, double>> {
+					{ "A/m", x => {
+						return 1E-06*Math.Pow(10,(x/20));
+					} },
 				});
 			}
 		}

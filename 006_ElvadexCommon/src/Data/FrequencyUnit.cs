@@ -7,7 +7,7 @@ namespace Elvadex.Common.Data
     /// serialized names.
     /// </summary>
     [Serializable, System.Runtime.Serialization.DataContract(Name = "FrequencyUnit")]
-    public enum FrequencyUnit
+    public enum FrequencyUnit : long
     {
         [System.Runtime.Serialization.EnumMember]
         Hz = 1,
@@ -17,6 +17,8 @@ namespace Elvadex.Common.Data
         MHz = 1000000,
         [System.Runtime.Serialization.EnumMember]
         GHz = 1000000000,
+        [System.Runtime.Serialization.EnumMember]
+        THz = 1000000000000,
     }
 
 }

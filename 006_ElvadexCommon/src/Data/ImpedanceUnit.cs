@@ -6,6 +6,9 @@ namespace Elvadex.Common.Data
     public enum ImpedanceUnit
     {
         [Text("Ω")]
-        Ohm = 1
+        Ohm = 1,
+        [Text("MΩ")]
+        [Text1("MOhm")]
+        MegaOhm = 1000000
     }
 }

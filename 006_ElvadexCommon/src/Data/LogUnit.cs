@@ -37,6 +37,26 @@ namespace Elvadex.Common.Data
         [Text1("dBS2/m2")]
         dBS2perm2,
         [Text("dBS/m")]
-        dBSperm
+        dBSperm,
+        [Text("dBµV")]
+        [Text1("dBuV")]
+        dBuV,
+        [Text("dBmV")]
+        dBmV,
+        [Text("dBV")]
+        dBV,
+        [Text("dBW")]
+        dBW,
+        [Text("dBpW")]
+        dBpW,
+        [Text("dBµA/m")]
+        [Text1("dBuA/m")]
+        dBuAperm,
+        [Text("VSWR")]
+        VSWR,
+        [Text("Ω")]
+        Ohm,
+        [Text("°")]
+        degree
     }
 }

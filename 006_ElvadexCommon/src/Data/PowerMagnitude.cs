@@ -67,13 +67,18 @@ namespace Elvadex.Common.Data
 
 		public override decimal? GetValue(PowerUnit targetUnit)
 		{
-			decimal mantissa = (decimal)this.Unit;
-			decimal targetMan = (decimal)targetUnit;
+			decimal mantissa = Scale(this.Unit);
+			decimal targetMan = Scale(targetUnit);
 			// A target unit with enum value 0, such as PowerUnit.None, throws
 			// DivideByZeroException.
 			decimal? result = Value * mantissa;
 			decimal divisor = targetMan;
 			return result / divisor;
+		}
+
+		private static decimal Scale(PowerUnit unit)
+		{
+			return unit == PowerUnit.uW ? 0.001m : (decimal)unit;
 		}
 
 		public double TodBm()

@@ -1,7 +1,8 @@
 namespace Elvadex.Common.Data
 {
     /// <summary>
-    /// Values are multipliers relative to milliwatts, so W = 1000 mW. None is 0.
+    /// Values are multipliers relative to milliwatts, so W = 1000 mW. None is 0. uW, smaller than
+    /// the integer step, holds the power of ten instead (10^-3 mW).
     /// </summary>
     public enum PowerUnit{
         None=0,
@@ -9,5 +10,8 @@ namespace Elvadex.Common.Data
         W=1000,
         kW=1000000,
         MW=1000000000,
+        [Text("µW")]
+        [Text1("uW")]
+        uW=-3,
     }
 }

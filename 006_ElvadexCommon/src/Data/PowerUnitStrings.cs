@@ -13,6 +13,9 @@ namespace Elvadex.Common.Data
                 val = val.Trim();
 				switch (val)
                 {
+                    case "uW":
+                    case "µW":
+                        return PowerUnit.uW;
                     case "mW":
                         return PowerUnit.mW;
                     case "W":
@@ -32,6 +35,8 @@ namespace Elvadex.Common.Data
         {
             switch (unit)
             {
+                case PowerUnit.uW:
+                    return "µW";
                 case PowerUnit.mW:
                     return "mW";
                 case PowerUnit.W:

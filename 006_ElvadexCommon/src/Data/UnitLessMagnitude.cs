@@ -43,8 +43,10 @@ namespace Elvadex.Common.Data
 
 		public override int CompareTo(DecimalMagnitude<NoUnit> other)
 		{
-			// This returns only 1 or 0, never -1. A smaller value compares equal, so sorting with
-			// this order is not reliable.
+			if (Value < other.Value)
+			{
+				return -1;
+			}
 			if (Value > other.Value)
 			{
 				return 1;

@@ -250,7 +250,7 @@ namespace Elvadex.Common.Data
             return _interpolation.GetY(x, logX, logY);
         }
 
-        public Gui.Charting.ChartSeries ToChartSeries()
+        public ChartSeries ToChartSeries()
         {
             var chartSerie = new ChartSeries(Name);
             chartSerie.Color = Color;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Exceptions;
 using Elvadex.Common.Data;
 
 namespace Elvadex.Hardware.Drivers
@@ -10,7 +9,7 @@ namespace Elvadex.Hardware.Drivers
         [Serializable]
         public abstract class AntennaMastDriver : DeviceDriver
 	{
-		private readonly object _lockObject;
+		private readonly object _lockObject = new object();
 		private DistanceMagnitude _currentPosition;
 
 		private event HeightDataHandler HeightChanged;
@@ -38,6 +37,15 @@ namespace Elvadex.Hardware.Drivers
 		public virtual bool IsPolarizationSupported { get; protected set; }
 
 		public const string Displayname = "Antenna Mast";
+
+		protected AntennaMastDriver()
+		{
+		}
+
+		protected AntennaMastDriver(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver)
+		{
+		}
+
 		public abstract void Init();
 
 		/// <summary>

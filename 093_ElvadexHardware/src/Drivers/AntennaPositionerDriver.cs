@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Drivers.TrimUnits;
-using Elvadex.Hardware.Drivers.Tools;
 using System.Runtime.CompilerServices;
 
 namespace Elvadex.Hardware.Drivers
@@ -14,7 +12,7 @@ namespace Elvadex.Hardware.Drivers
     {
         public const string Displayname = "Antenna Positioner";
 
-        private readonly object _lockObject;
+        private readonly object _lockObject = new object();
 
         private DistanceMagnitude _currentPosition;
 
@@ -201,13 +199,13 @@ namespace Elvadex.Hardware.Drivers
         protected void FireDistanceChanged(DistanceMagnitude distance)
         {
             // Toleranz von 1mm
-            DistanceMagnitude small = new DistanceMagnitude(0.001M, DistanceUnit.Meter);
-            DistanceMagnitude zero = new DistanceMagnitude(0, DistanceUnit.Meter);
-            decimal? newValue = distance.GetValue(DistanceUnit.Meter);
-            decimal? tolerance = small.GetValue(DistanceUnit.Meter);
-            // Readings below 1 mm are passed as exactly zero, e.g. 0.0004 m becomes 0 m while
-            // 0.001 m stays. Negative readings are also below the tolerance and become zero.
-            if (newValue < tolerance)
+            DistanceMagnitude small = new DistanceMagnitude(0.001M, DistanceUnit.m);
+            DistanceMagnitude zero = new DistanceMagnitude(0, DistanceUnit.m);
+            decimal? newValue = distance.GetValue(DistanceUnit.m);
+            decimal? tolerance = small.GetValue(DistanceUnit.m);
+            // Readings within 1 mm of zero are passed as exactly zero, e.g. 0.0004 m becomes 0 m
+            // while 0.001 m and -0.002 m stay.
+            if (-tolerance < newValue && newValue < tolerance)
                 distance = zero;
             // The stored position is set even when no listener is attached.
             _currentPosition = distance;

@@ -8,7 +8,15 @@ namespace Elvadex.Hardware.Drivers
     public abstract class AntennaPositionerDriverFixPositions : DeviceDriver
     {
         public const string Displayname = "Antenna Positioner";
-        private readonly object _lockObject;
+        private readonly object _lockObject = new object();
+
+        protected AntennaPositionerDriverFixPositions()
+        {
+        }
+
+        protected AntennaPositionerDriverFixPositions(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver)
+        {
+        }
 
         public override string DeviceTypeName
         {
@@ -52,7 +60,7 @@ namespace Elvadex.Hardware.Drivers
         /// <summary>
         /// Serialized with the start of a move by the same lock.
         /// </summary>
-        public virtual void Stop()
+        public override void Stop()
         {
             bool lockWasTaken = false;
             try

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Daltalix.Communication;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -125,7 +124,7 @@ namespace Elvadex.Hardware.Drivers
         public virtual void SetPolarization(Polarization parameter) {}
         public virtual Polarization GetPolarization() { return Polarization.NA; }
 
-        public virtual void Stop()
+        public override void Stop()
         {
             // The device is stopped first, then the movement thread is aborted, which raises
             // MovementFinished with the abort exception.
@@ -262,10 +261,10 @@ namespace Elvadex.Hardware.Drivers
         protected void FirePositionChanged(AngleMagnitude angle)
         {
             bool degreesEqual = false;
-            var deg = angle?.GetValue(AngleUnit.Degrees);
+            var deg = angle?.GetValue(AngleUnit.Degree);
             if (_currentPosition != null)
             {
-                var cPos = _currentPosition.GetValue(AngleUnit.Degrees);
+                var cPos = _currentPosition.GetValue(AngleUnit.Degree);
                 degreesEqual = angle != null && cPos == deg;
             }
             _currentPosition = angle;

@@ -31,7 +31,11 @@ namespace Elvadex.Hardware.Drivers
         public enum FIELDPROBETYPE
         {
             CompositeField,
-            ThreeAxis
+            ThreeAxis,
+            E,
+            H,
+            AC,
+            AC_DC
         };
 
         [DataMember]

@@ -11,7 +11,7 @@ namespace Elvadex.Hardware.Drivers
     public abstract class CombGeneratorDriver : BroadbandSignalGeneratorDriver
     {
         protected CombGeneratorDriver() : base() { }
-        protected CombGeneratorDriver(DeviceDriver driver) : base(driver) { }
+        protected CombGeneratorDriver(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver) { }
         /// <summary>
         /// Does nothing here, so a subclass must override it for the frequency to reach the device.
         /// </summary>

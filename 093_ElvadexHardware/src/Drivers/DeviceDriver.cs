@@ -15,8 +15,10 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
+using System.Xml;
+using System.Globalization;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Comunication;
+using Elvadex.Hardware.Comunication;
 
 namespace Elvadex.Hardware.Drivers
 {
@@ -181,7 +183,56 @@ namespace Elvadex.Hardware.Drivers
             _deviceParameters = new DeviceParameters(DeviceType);
             _specialParameters = new List<IDeviceParameter>();
             _specialData = new List<object>();
-            _serverAddress =  new StringParameter("VISA Server",null);
+            _serverAddress =  new StringParameter("VISA Server", (string) null);
+        }
+
+        /// <summary>
+        /// Wraps a driver of the older generation (Daltalix 10).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected DeviceDriver(Daltalix.Hardware.Common.DeviceDriver driver) : this()
+        {
+            WrappedDaltalix10Driver = driver;
+            InitWrappedDaltalix10Driver();
+        }
+
+        /// <summary>
+        /// Takes maker, models, version, interface, address (IEC) and the editable parameters from
+        /// the wrapped driver's description. Does nothing when no driver is wrapped.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InitWrappedDaltalix10Driver()
+        {
+            if (WrappedDaltalix10Driver == null)
+                return;
+
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(WrappedDaltalix10Driver.GetDescription());
+            WrappedDaltalix10Description = new DeviceDescriptionWrapper((XmlElement) document.FirstChild);
+
+            manufacturer = (string) WrappedDaltalix10Description.GetParameter("Manufacturer")?.Value;
+            models = new StringParameter(Daltalix10ConversionUtils.GetParameterValues(WrappedDaltalix10Description.GetParameter("Model")).ToArray());
+            float.TryParse(WrappedDaltalix10Driver.GetVersion(), NumberStyles.Float, CultureInfo.InvariantCulture, out version);
+
+            string[] interfaces = Daltalix10ConversionUtils.GetParameterValues(WrappedDaltalix10Description.GetParameter("Interface")).ToArray();
+            if (interfaces.Length > 0)
+                _interface = new EnumParameter<Interfaces>((Interfaces) Enum.Parse(typeof(Interfaces), interfaces[0], true), interfaces);
+
+            SettingsParameterWrapper iec = WrappedDaltalix10Description.GetParameter("IEC");
+            if (iec != null)
+                _address = Daltalix10ConversionUtils.ConvertParameter(iec);
+
+            foreach (SettingsParameterWrapper parameter in WrappedDaltalix10Description.EditableParameters)
+            {
+                if (parameter.Name != "IEC")
+                    _deviceParameters.Add(Daltalix10ConversionUtils.ConvertParameter(parameter));
+            }
+
+            SettingsParameterWrapper frequencyRange = WrappedDaltalix10Description.GetParameter(FREQUENCYRANGE);
+            if (frequencyRange != null)
+                _deviceParameters.Add(new FrequencyRange(FREQUENCYRANGE, null, frequencyRange.Min?.ToString(), frequencyRange.Max?.ToString()) { IsReadonly = true });
+
+            _daltalixVersion = DALTALIX_VERSION.C10;
         }
 
     
@@ -263,7 +314,7 @@ namespace Elvadex.Hardware.Drivers
 
         /// <summary>
         /// Rebuilds the per-segment parameter list from the special parameters whose value is the
-        /// SpecialValuesEnum.Name marker. Only those become visible in each segment, and every
+        /// SpecialValuesEnum.Param marker. Only those become visible in each segment, and every
         /// other segment parameter is hidden. Nothing happens until segments have been assigned.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -281,7 +332,7 @@ namespace Elvadex.Hardware.Drivers
 
             foreach (var p in SpecialParameters)
             {
-                if (p.ValueAsString != SpecialValuesEnum.Name.ToString())
+                if (p.ValueAsString != SpecialValuesEnum.Param.ToString())
                     continue;
 
                 // A blank copy keyed by Id acts as the template for segments that do not yet have
@@ -550,10 +601,10 @@ namespace Elvadex.Hardware.Drivers
                 if (s_parameter.PredefinedValues == null)
                     continue;
 
-                if (!s_parameter.PredefinedValues.Contains(SpecialValuesEnum.Name.ToString()))
+                if (!s_parameter.PredefinedValues.Contains(SpecialValuesEnum.Param.ToString()))
                     continue;
 
-                if (s_parameter.ValueAsString != SpecialValuesEnum.Name.ToString())
+                if (s_parameter.ValueAsString != SpecialValuesEnum.Param.ToString())
                     continue;
 
                 SetParameterValue(driver, s_parameter);
@@ -573,7 +624,7 @@ namespace Elvadex.Hardware.Drivers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string ToString()
+        public override string ToString()
         {
             return DeviceTypeName + " v" + Version;
         }
@@ -1016,7 +1067,7 @@ namespace Elvadex.Hardware.Drivers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetSRQTimeout(int sec)
+        protected void SetSRQTimeout(int sec = 5)
         {
             _connection.SetSRQTimeout(sec);
         }

@@ -1,4 +1,4 @@
-using Comunication;
+using Elvadex.Hardware.Comunication;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -213,7 +213,7 @@ namespace Elvadex.Hardware.Drivers
             if (driver != null)
             {
                 Synchronize(this.DeviceParameters, driver.DeviceParameters);
-                this.Synchronize(this.SpecialParameters, driver.SpecialParameters);
+                Synchronize(this.SpecialParameters, driver.SpecialParameters);
                 // After the values are copied, the saved list is replaced by the driver's own
                 // objects, so later edits act on the live driver.
                 this.SpecialParameters = driver.SpecialParameters;

@@ -1,7 +1,5 @@
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Communication.Core;
 using Elvadex.Common.Data;
-using Elvadex.Hardware.Drivers.Handling;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Gui;
@@ -170,7 +168,7 @@ namespace Elvadex.Hardware.Drivers
                 // A whip probe has no separate sensor choice, so each specification yields exactly
                 // one entry with a null sensor; other types yield one entry per predefined model,
                 // so an empty model list gives no entries for that specification.
-                if (ProbeSensorType == ProbeSensorType.WHIP)
+                if (ProbeSensorType == ProbeSensorType.Integrated)
                 {
                     probeListDescriptor.Add(new ProbeDescription(null, probeSpearification.Model, probeSpearification));
                 }

@@ -1,7 +1,6 @@
 using System;
 
 using Daltalix.Hardware.Common;
-using Port = Elvadex.Common.Port;
 
 // ReSharper disable once CheckNamespace
 namespace Elvadex.Hardware.Drivers
@@ -18,7 +17,7 @@ namespace Elvadex.Hardware.Drivers
         {
         }
 
-        protected ImpedanceAnalyzerDriver(DeviceDriver driver)
+        protected ImpedanceAnalyzerDriver(Daltalix.Hardware.Common.DeviceDriver driver)
             : base(driver)
         {
         }

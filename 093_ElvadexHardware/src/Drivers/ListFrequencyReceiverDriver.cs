@@ -16,7 +16,11 @@ namespace Elvadex.Hardware.Drivers
     {
         protected PercentParameter SmoothingParameter;
 
-        protected ListFrequencyReceiverDriver(DeviceDriver driver)
+        protected ListFrequencyReceiverDriver()
+        {
+        }
+
+        protected ListFrequencyReceiverDriver(Daltalix.Hardware.Common.DeviceDriver driver)
             : base(driver)
         {
         }

@@ -12,7 +12,7 @@ namespace Elvadex.Hardware.Drivers
     {
         public const string Displayname= "Network Analyzer";
         protected NetworkAnalyzerDriver() : base() { }
-        protected NetworkAnalyzerDriver(DeviceDriver driver) : base(driver) { }
+        protected NetworkAnalyzerDriver(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver) { }
 
         public override string DeviceTypeName
         {

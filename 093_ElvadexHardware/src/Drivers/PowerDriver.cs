@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Common.Drivers;
-using Daltalix.Measurement.Common.MeasurementSpec;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 
@@ -19,7 +17,7 @@ namespace Elvadex.Hardware.Drivers
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		protected PowerDriver(DeviceDriver driver) : base(driver)
+		protected PowerDriver(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver)
 		{
 		}
 

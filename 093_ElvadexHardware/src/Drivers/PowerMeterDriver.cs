@@ -4,10 +4,7 @@ using System.Linq;
 using Daltalix.Hardware.Common;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Parameter.Connection;
 using Elvadex.Common.Data;
-using Elvadex.Common.Xml;
-using Daltalix.Common.Communication.Exceptions;
 
 namespace Elvadex.Hardware.Drivers
 {
@@ -52,7 +49,7 @@ namespace Elvadex.Hardware.Drivers
             return ReadSensor(1);
         }
 
-        public virtual void Stop()
+        public override void Stop()
         {
         }
 
@@ -82,7 +79,7 @@ namespace Elvadex.Hardware.Drivers
             // range.
             sensor.ParameterValueChanged += SensorParameterChanged;
 
-            PowerRange powerLevel = new PowerRange(powerlevelParameterName, null, null, null);
+            PowerRange powerLevel = new PowerRange(powerlevelParameterName, (string) null, null, null);
             powerLevel.IsReadonly = true;
             // An empty handler is attached so raising the event on this parameter always has a
             // subscriber.
@@ -110,10 +107,10 @@ namespace Elvadex.Hardware.Drivers
 
             // Either sensor parameter may be absent, so a one-sensor meter takes the same path
             // with the second range left null.
-            sensor1parameter = _deviceParameters.Get<StringParameter>(DeviceParameterNames.SENSOR1);
+            sensor1parameter = _deviceParameters.Get<StringParameter>(SENSOR1);
             if (null != sensor1parameter)
             {
-                powerLevel1 = _deviceParameters.Get<PowerRange>(DeviceParameterNames.POWERLEVEL1);
+                powerLevel1 = _deviceParameters.Get<PowerRange>(POWERLEVEL1);
                 // Starts each sensor from 10 MHz to 50 GHz; SetRangesForSensorName may narrow it
                 // for the chosen sensor.
                 fr = new FrequencyRange(null, null, "10MHz", "50GHz");
@@ -125,10 +122,10 @@ namespace Elvadex.Hardware.Drivers
             }
             else
                 fr = null;
-            sensor2parameter = _deviceParameters.Get<StringParameter>(DeviceParameterNames.SENSOR2);
+            sensor2parameter = _deviceParameters.Get<StringParameter>(SENSOR2);
             if (null != sensor2parameter)
             {
-                powerLevel2 = _deviceParameters.Get<PowerRange>(DeviceParameterNames.POWERLEVEL2);
+                powerLevel2 = _deviceParameters.Get<PowerRange>(POWERLEVEL2);
                 senzor2 = new FrequencyRange(null, null, "10MHz", "50GHz");
                 SetRangesForSensorName(sensor2parameter.ValueAsString, senzor2, powerLevel2);
                 if (sensor2parameter.ValueAsString == None)
@@ -145,7 +142,7 @@ namespace Elvadex.Hardware.Drivers
         {
             // Assumes the frequency range parameter exists whenever at least one sensor range is
             // given.
-            FrequencyRange fr = _deviceParameters.Get<FrequencyRange>(DeviceParameterNames.FREQUENCYRANGE);
+            FrequencyRange fr = _deviceParameters.Get<FrequencyRange>(FREQUENCYRANGE);
 
             // With no sensors the frequency range keeps its current values.
             if (null == frSenzor1)
@@ -193,10 +190,10 @@ namespace Elvadex.Hardware.Drivers
         {
             // Single-sensor drivers name the parameter POWERLEVEL; two-sensor drivers fall back to
             // the first sensor's POWERLEVEL1.
-            LogMagnitudeParameter powerLevelParameter = DeviceParameters.Get<LogMagnitudeParameter>(DeviceParameterNames.POWERLEVEL);
+            LogMagnitudeParameter powerLevelParameter = DeviceParameters.Get<LogMagnitudeParameter>(POWERLEVEL);
             if (null == powerLevelParameter)
             {
-                powerLevelParameter = DeviceParameters.Get<LogMagnitudeParameter>(DeviceParameterNames.POWERLEVEL1);
+                powerLevelParameter = DeviceParameters.Get<LogMagnitudeParameter>(POWERLEVEL1);
                 if (null == powerLevelParameter)
                     throw new System.Exception("PowerLevel parameter is missing");
             }
@@ -206,7 +203,7 @@ namespace Elvadex.Hardware.Drivers
             // unit.
             decimal fMax = 100000;
 
-            FrequencyRange freqRange = DeviceParameters.Get<FrequencyRange>(DeviceParameterNames.FREQUENCYRANGE);
+            FrequencyRange freqRange = DeviceParameters.Get<FrequencyRange>(FREQUENCYRANGE);
             if (freqRange != null)
             {
                 fMin = freqRange.Min.ValueInDefaultUnit.Value;
@@ -232,7 +229,7 @@ namespace Elvadex.Hardware.Drivers
         /// </summary>
         public virtual List<FrequencyLogMagnitudeSeries> GetGainSeries()
         {
-            LogMagnitudeParameter gainParameter = DeviceParameters.Get<LogMagnitudeParameter>(DeviceParameterNames.POWERGAIN);
+            LogMagnitudeParameter gainParameter = DeviceParameters.Get<LogMagnitudeParameter>(POWERGAIN);
             if (null == gainParameter)
                 throw new System.Exception("PowerGain parameter is missing");
 
@@ -240,7 +237,7 @@ namespace Elvadex.Hardware.Drivers
             decimal fMin = 0;
             decimal fMax = 100000;
 
-            FrequencyRange freqRange = DeviceParameters.Get<FrequencyRange>(DeviceParameterNames.FREQUENCYRANGE);
+            FrequencyRange freqRange = DeviceParameters.Get<FrequencyRange>(FREQUENCYRANGE);
             if (freqRange != null)
             {
                 fMin = freqRange.Min.ValueInDefaultUnit.Value;
@@ -251,9 +248,9 @@ namespace Elvadex.Hardware.Drivers
             LogMagnitude max = gainParameter.Max;
 
             if (max == null)
-                max = new LogMagnitude(0, LogUnit.dBm);
+                max = new LogMagnitude(0, LogUnit.dB);
             if (min == null)
-                min = new LogMagnitude(-1000, LogUnit.dBm);
+                min = new LogMagnitude(-1000, LogUnit.dB);
 
             return new List<FrequencyLogMagnitudeSeries>() { 
                 new FrequencyLogMagnitudeSeries("Min", fMin, fMax, min), 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
-using Elvadex.Hardware.Communication;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
 using Elvadex.Common;

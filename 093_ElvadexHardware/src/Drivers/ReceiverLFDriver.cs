@@ -3,7 +3,6 @@ using Daltalix.Hardware.Common;
 using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
-using Port = Elvadex.Common.Port;
 
 // ReSharper disable once CheckNamespace
 namespace Elvadex.Hardware.Drivers
@@ -20,7 +19,7 @@ namespace Elvadex.Hardware.Drivers
         {
         }
 
-        protected ReceiverLFDriver(DeviceDriver driver)
+        protected ReceiverLFDriver(Daltalix.Hardware.Common.DeviceDriver driver)
             : base(driver)
         {
         }

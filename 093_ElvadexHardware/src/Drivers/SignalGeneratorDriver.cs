@@ -8,7 +8,7 @@ namespace Elvadex.Hardware.Drivers
     {
         public const string Displayname = "Signal Generator";
         protected SignalGeneratorDriver() : base() { }
-        protected SignalGeneratorDriver(DeviceDriver driver) : base(driver) { }
+        protected SignalGeneratorDriver(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver) { }
         public override string DeviceTypeName
         {
             get { return Displayname; }

@@ -41,7 +41,7 @@ namespace Elvadex.Hardware.Drivers
         /// </summary>
         public virtual void SetDelay(IDeviceParameter power)
         {
-            Thread.Sleep((int)((TimeParameter)power).Magnitude.GetValue(TimeUnit.Millisecond).Value);
+            Thread.Sleep((int)((TimeParameter)power).Magnitude.GetValue(TimeUnit.ms).Value);
         }
         #endregion ISingleFrequencySignalGeneratorDriver Members
     }

@@ -14,13 +14,21 @@ namespace Elvadex.Hardware.Drivers
         public const string Displayname = "Spectrum Analyzer SF";
 
         protected SpectrumAnalyzerSFDriver() : base() { }
-        protected SpectrumAnalyzerSFDriver(DeviceDriver driver) : base(driver) { }
+        protected SpectrumAnalyzerSFDriver(Daltalix.Hardware.Common.DeviceDriver driver) : base(driver) { }
         public override string DeviceTypeName
         {
             get { return Displayname; }
         }
 
         public virtual void SetRbw(IDeviceParameter magnitude)
+        {
+        }
+
+        public virtual void SetSpan(IDeviceParameter param)
+        {
+        }
+
+        public virtual void SetPowerLevel(IDeviceParameter power)
         {
         }
 

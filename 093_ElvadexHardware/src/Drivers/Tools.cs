@@ -5,7 +5,6 @@ using Elvadex.Common.Exceptions;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common;
-using Port = Elvadex.Common.Port;
 // ReSharper disable once CheckNamespace
 
 namespace Elvadex.Hardware.Drivers

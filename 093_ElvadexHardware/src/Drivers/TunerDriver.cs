@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
 using Elvadex.Common.Data;
-using Elvadex.Common.Device.Tuner;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Daltalix.Measurement.Common;
 
 namespace Elvadex.Hardware.Drivers
 {
@@ -17,7 +15,7 @@ namespace Elvadex.Hardware.Drivers
     {
         public const string Displayname = "Tuner";
 
-        private readonly Object _lockObject;
+        private readonly Object _lockObject = new object();
         private Thread _movementThread;
 
         private event RotationDataHandler PositionChanged;
@@ -178,7 +176,7 @@ namespace Elvadex.Hardware.Drivers
         /// Stops the hardware first and then aborts the movement thread, whose handler then reports
         /// a ThreadAbortException.
         /// </summary>
-        public virtual void Stop()
+        public override void Stop()
         {
             Stop0();
             Thread thread = _movementThread; // copy the reference for thread safety

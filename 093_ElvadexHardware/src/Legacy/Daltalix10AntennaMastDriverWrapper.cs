@@ -44,6 +44,19 @@ namespace Elvadex.Hardware.Legacy
             }            
         }
 
+        protected override bool IsMastMoving0()
+        {
+            return ((Daltalix.Hardware.Common.MastDriver) WrappedDaltalix10Driver).IsMastMovingExported();
+        }
+
+        /// <summary>
+        /// The older drivers give the height in cm.
+        /// </summary>
+        protected override DistanceMagnitude ReadMastHeight0()
+        {
+            return new DistanceMagnitude(((Daltalix.Hardware.Common.MastDriver) WrappedDaltalix10Driver).ReadMastHeightExported(), DistanceUnit.cm);
+        }
+
         public override void SetPolarization(Polarization parameter)
         {
             // Any polarization request is rejected, including one that would leave the

@@ -4,10 +4,8 @@ using System.Xml;
 
 using Daltalix.Common;
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Drivers.Common;
 using Daltalix.Measurement.Settings;
 using Elvadex.Common.Data;
-using Daltalix.Common.Security;
 
 using Elvadex.Common.IO;
 using Elvadex.Hardware.Drivers.Parameter;
@@ -261,7 +259,7 @@ namespace Elvadex.Hardware.Legacy
                 // created in.
                 commandToSend.AddParameter(
                     "Start",
-                    Utils.DoubleToString((double)freq.GetValue(FrequencyUnit.MHz).Value),
+                    Elvadex.Common.IO.Utils.DoubleToString((double)freq.GetValue(FrequencyUnit.MHz).Value),
                     typeof(double),
                     UnitConversion.FREQUENCY_UNIT);
             }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Reflection;
 
 using Daltalix.Measurement.Settings;
-using Comunication;
+using Elvadex.Hardware.Comunication;
 
 namespace Elvadex.Hardware.Legacy
 {
@@ -39,7 +39,7 @@ namespace Elvadex.Hardware.Legacy
             switch (val)
             {
                 case "Positioner":
-                    return typeof(AntennaPositionerDriver);
+                    return typeof(AntennaPositionerDriverFixPositions);
                 case "SpectrumAnalyzer":
                     return typeof(SpectrumAnalyzerSFDriver);
                 case "Transmitter":
@@ -126,7 +126,7 @@ namespace Elvadex.Hardware.Legacy
             }
             else if ("ParameterFile" == specialValue)
             {
-                converted = Elvadex.Common.Data.SpecialValuesEnum.ParameterFile;
+                converted = Elvadex.Common.Data.SpecialValuesEnum.Param;
                 specialValue = converted.ToString();
             }
 
@@ -171,7 +171,7 @@ namespace Elvadex.Hardware.Legacy
                 else if ("ParameterFile" == valueAsString)
                 {
                     valueAsString = null;
-                    si = Elvadex.Common.Data.SpecialValuesEnum.ParameterFile;
+                    si = Elvadex.Common.Data.SpecialValuesEnum.Param;
                     convertedSI = si.ToString();
                 }
                 else if ("None" == valueAsString)
@@ -276,7 +276,7 @@ namespace Elvadex.Hardware.Legacy
                 {
                     if (values[i] == "ParameterFile")
                     {
-                        values[i] = Elvadex.Common.Data.SpecialValuesEnum.ParameterFile.ToString();
+                        values[i] = Elvadex.Common.Data.SpecialValuesEnum.Param.ToString();
                     }
                 }
             }

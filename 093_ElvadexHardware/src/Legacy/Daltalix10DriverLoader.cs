@@ -38,7 +38,7 @@ namespace Elvadex.Hardware.Legacy
                     {
                         continue;
                     }
-                    bool hasDriverAttribute = type.IsDefined(typeof(Daltalix10DriverAttribute), true);
+                    bool hasDriverAttribute = type.IsDefined(typeof(Daltalix10DriverAttribute), true) && !type.IsDefined(typeof(Daltalix.Hardware.Common.IgnoreDriverAttribute), true);
                     bool isDriver = typeof(Daltalix10DeviceDriver).IsAssignableFrom(type);
                     // Non-short-circuit & evaluates both checks; a type is used only when it
                     // carries the attribute (inherited allowed) and derives from the older
@@ -235,6 +235,10 @@ namespace Elvadex.Hardware.Legacy
             if (left == typeof(AntennaMastDriver))
             {
                 return new Daltalix10AntennaMastDriverWrapper(driver);
+            }
+            if (left == typeof(AntennaPositionerDriverFixPositions))
+            {
+                return new Daltalix10AntennaPositionerDriverWrapper(driver);
             }
             string message = "Unsupported device type " + ((left != null) ? left.ToString() : null);
             throw new Exception(message);

@@ -15,6 +15,13 @@ namespace Elvadex.Hardware.Legacy
     {
         private readonly Daltalix10DataReceiver receiver;
 
+        public Daltalix10ImpedanceAnalyzerDriverWrapper(Daltalix.Hardware.Common.DeviceDriver driver)
+            : base(driver)
+        {
+            receiver = new Daltalix10DataReceiver(LogUnit.Ohm);
+            driver.MeasurementDataReceived += receiver.ReceiverEventHandler;
+        }
+
         public override void Init(List<FrequencySegment> segments)
         {
             var wrapper = Daltalix10CommandFactory.CreateListFrequencyCommand(segments, WrappedDaltalix10Description, DeviceType);

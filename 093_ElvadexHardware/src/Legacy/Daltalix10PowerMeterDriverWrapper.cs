@@ -17,6 +17,14 @@ namespace Elvadex.Hardware.Legacy
         private FrequencyMagnitude frequency;
         private ParameterDictionary parameterDictionary;
 
+        public Daltalix10PowerMeterDriverWrapper(Daltalix.Hardware.Common.DeviceDriver driver)
+            : base(driver)
+        {
+            receiver = new Daltalix10DataReceiver(LogUnit.dBm);
+            driver.MeasurementDataReceived += receiver.ReceiverEventHandler;
+            parameterDictionary = new ParameterDictionary();
+        }
+
         public override void Init()
         {
             var wrapper = Daltalix10CommandFactory.CreateSingleFrequencyCommand(base.DeviceParameters.Parameters.Values, frequency, WrappedDaltalix10Description);

@@ -1,7 +1,4 @@
 using System;
-using Daltalix.Hardware.Common.Measurement;
-using Daltalix.Hardware.Exceptions;
-using Daltalix.Common.Utils;
 using Daltalix.Measurement.Settings;
 using System.Collections.Generic;
 using Elvadex.Hardware.Drivers;
@@ -19,6 +16,14 @@ namespace Elvadex.Hardware.Legacy
         private readonly Daltalix10DataReceiver _dataReceiver;
         private FrequencyMagnitude _freqeuncyMagnitude;
         private ParameterDictionary _modifiedParameters;
+
+        public Daltalix10ReceiverSFDriverWrapper(Daltalix.Hardware.Common.DeviceDriver driver)
+            : base(driver)
+        {
+            _dataReceiver = new Daltalix10DataReceiver(LogUnit.dBm);
+            driver.MeasurementDataReceived += _dataReceiver.ReceiverEventHandler;
+            _modifiedParameters = new ParameterDictionary();
+        }
 
         /// <inheritdoc />
         public override void Init()

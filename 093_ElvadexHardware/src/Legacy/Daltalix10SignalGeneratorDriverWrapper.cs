@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Daltalix.Hardware.Common;
-using Daltalix.Hardware.Common.Measurement;
-using Daltalix.Hardware.Exceptions;
-using Daltalix.Common.Utils;
 using Daltalix.Measurement.Settings;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -19,6 +16,12 @@ namespace Elvadex.Hardware.Legacy
     {
         private FrequencyMagnitude _freqeuncyMagnitude;
         private ParameterDictionary _modifiedParameters;
+
+        public Daltalix10SignalGeneratorDriverWrapper(Daltalix.Hardware.Common.DeviceDriver driver)
+            : base(driver)
+        {
+            _modifiedParameters = new ParameterDictionary();
+        }
 
         public virtual void SetParameterValues(ICollection<IDeviceParameter> parameters)
         {

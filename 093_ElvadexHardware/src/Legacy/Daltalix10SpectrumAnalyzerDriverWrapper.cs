@@ -15,6 +15,14 @@ namespace Elvadex.Hardware.Legacy
         private FrequencyMagnitude m_Frequency;
         private ParameterDictionary m_storedParameters;
 
+        public Daltalix10SpectrumAnalyzerDriverWrapper(Daltalix.Hardware.Common.DeviceDriver driver)
+            : base(driver)
+        {
+            m_receiver = new Daltalix10DataReceiver(LogUnit.dBm);
+            driver.MeasurementDataReceived += m_receiver.ReceiverEventHandler;
+            m_storedParameters = new ParameterDictionary();
+        }
+
         public override void Init()
         {
             DeviceDescriptionWrapper spectrumAnalyzerCommand = Daltalix10CommandFactory.CreateSingleFrequencyCommand(DeviceParameters.Parameters.Values, m_Frequency, WrappedDaltalix10Description);

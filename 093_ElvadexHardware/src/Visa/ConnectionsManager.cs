@@ -4,8 +4,6 @@ using System.IO;
 using Elvadex.Common.IO;
 using Elvadex.Common;
 using Elvadex.Hardware.Drivers;
-using Elvadex.Hardware.Visa.Exceptions;
-using Elvadex.Hardware.Visa.DeviceHandles;
 
 namespace Elvadex.Hardware.Visa
 {

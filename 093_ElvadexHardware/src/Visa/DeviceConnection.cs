@@ -338,6 +338,27 @@ namespace Elvadex.Hardware.Visa
         #region Constructors, destructor
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public DeviceConnection(Comunication.Interfaces iface, string address, string server)
+        {
+            Iface = iface;
+            Address = address;
+            ServerAddress = server;
+            _useLocks = true;
+            RegisterPowerModeHandler();
+        }
+
+        /// <summary>
+        /// Takes a VISA resource name such as "GPIB0::20::INSTR" or "visa://server/TCPIP0::host::INSTR".
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DeviceConnection(string connectionString)
+            : this(Comunication.Interfaces.None, null, null)
+        {
+            ParseConnectionString(connectionString, out Iface, out Address, out ServerAddress);
+            _connectionString = connectionString;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         ~DeviceConnection()
         {
             // The finalizer closes the session and discards any error, because an exception must
@@ -632,7 +653,7 @@ namespace Elvadex.Hardware.Visa
                     if (!message.StartsWith("*"))
                     {
                         var diff = DateTime.UtcNow - start;
-                        long ms = diff.Milliseconds;
+                        long ms = (long) diff.TotalMilliseconds;
                         Log.Info(Iface + ":" + Address + "> " + message + " : " + ms + "ms");
                     }
         }
@@ -815,7 +836,7 @@ namespace Elvadex.Hardware.Visa
                         while (bytesRead == bufferSize)
                         {
                             HandleStatus(Visa32.viRead(_connectionId, buffer, bufferSize, out bytesRead));
-                            sb.Append(ToAsciiString(buffer));
+                            sb.Append(Encoding.ASCII.GetString(buffer, 0, (int) bytesRead));
                         }
 
                         retVal = sb.ToString();
@@ -934,12 +955,12 @@ namespace Elvadex.Hardware.Visa
                     else
                     {
                         HandleStatus(status);
-                        retList.AddRange(buffer);
+                        retList.AddRange(new ArraySegment<byte>(buffer, 0, (int) bytesRead));
 
                         while (bytesRead == bufferSize)
                         {
                             HandleStatus(Visa32.viRead(_connectionId, buffer, bufferSize, out bytesRead));
-                            retList.AddRange(buffer);
+                            retList.AddRange(new ArraySegment<byte>(buffer, 0, (int) bytesRead));
                         }
 
                         retVal = retList.ToArray();

@@ -1,4 +1,4 @@
-using Comunication;
+using Elvadex.Hardware.Comunication;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -151,7 +151,7 @@ namespace Elvadex.Hardware.Visa
           int status;
           // The interface search only checks that a GPIB board exists; instruments are looked up
           // only when at least one board answers.
-          status = viFindRsrc(SessionHandle, "GPIB?::INTFC", out hFindList, out retCnt, sb);
+          status = Visa32.viFindRsrc(SessionHandle, "GPIB?::INTFC", out hFindList, out retCnt, sb);
 
           if (status != VI_ERROR_RSRC_NFOUND)
           {
@@ -235,7 +235,7 @@ namespace Elvadex.Hardware.Visa
       
       // The first match is written into sb; the following matches are fetched one at a time with
       // viFindNext on hFindList.
-      status = viFindRsrc(SessionHandle, searchString, out hFindList, out retCnt, sb);
+      status = Visa32.viFindRsrc(SessionHandle, searchString, out hFindList, out retCnt, sb);
 
       if (status != VI_ERROR_RSRC_NFOUND)
       {
@@ -303,7 +303,7 @@ namespace Elvadex.Hardware.Visa
           // A fresh buffer keeps a shorter next name from carrying over trailing bytes of the
           // previous one.
           sb = new byte[100];
-          HandleStatus(viFindNext(hFindList, sb));
+          HandleStatus(Visa32.viFindNext(hFindList, sb));
         }
       }
 
@@ -484,7 +484,7 @@ namespace Elvadex.Hardware.Visa
       byte[] alias = new byte[100];
 
       // The three output buffers are 100 bytes each; ToAsciiString turns each into a string.
-      viParseRsrcEx(SessionHandle, connectionString, out intfType, out intfNum, rsrsClass, exUnaliasedName, alias);
+      Visa32.viParseRsrcEx(SessionHandle, connectionString, out intfType, out intfNum, rsrsClass, exUnaliasedName, alias);
 
       return new ParseRsrcExResult(connectionString, intfType, intfNum, ToAsciiString(rsrsClass), ToAsciiString(exUnaliasedName), ToAsciiString(alias));
     }

@@ -176,6 +176,31 @@ namespace Elvadex.Hardware.Visa
 		public const int VI_ATTR_TCPIP_KEEPALIVE = 0x3FFF019B;
 		#endregion
 
+		#region VISA32 calls
+		public static int viOpenDefaultRM(out uint session) { return Dll.viOpenDefaultRM(out session); }
+		public static int viOpen(uint sessionParent, string name, uint accessType, uint openTimeout, out uint session) { return Dll.viOpen(sessionParent, name, accessType, openTimeout, out session); }
+		public static int viClose(uint session) { return Dll.viClose(session); }
+		public static int viFindRsrc(uint session, string findPattern, out uint findList, out int retCount, byte[] instrumentDescription) { return Dll.viFindRsrc(session, findPattern, out findList, out retCount, instrumentDescription); }
+		public static int viFindNext(uint findList, byte[] instrumentDescription) { return Dll.viFindNext(findList, instrumentDescription); }
+		public static int viParseRsrcEx(uint session, string resourceName, out short interfaceType, out short interfaceBoardNumber, byte[] resourceClass, byte[] unaliasedExpandedResourceName, byte[] aliasIfExists) { return Dll.viParseRsrcEx(session, resourceName, out interfaceType, out interfaceBoardNumber, resourceClass, unaliasedExpandedResourceName, aliasIfExists); }
+		public static int viStatusDesc(uint session, int status, byte[] description) { return Dll.viStatusDesc(session, status, description); }
+		public static int viGetAttribute(uint session, uint attribute, out ushort attrState) { return Dll.viGetAttribute(session, attribute, out attrState); }
+		public static int viGetAttribute(uint session, uint attribute, out uint attrState) { return Dll.viGetAttribute(session, attribute, out attrState); }
+		public static int viGetAttributeString(uint session, uint attribute, byte[] attrState) { return Dll.viGetAttribute(session, attribute, attrState); }
+		public static int viSetAttribute(uint session, uint attribute, int attrState) { return Dll.viSetAttribute(session, (int) attribute, attrState); }
+		public static int viEnableEvent(uint session, uint eventType, uint mechanism, uint context) { return Dll.viEnableEvent(session, (int) eventType, (ushort) mechanism, context); }
+		public static int viDisableEvent(uint session, uint eventType, uint mechanism) { return Dll.viDisableEvent(session, (int) eventType, (ushort) mechanism); }
+		public static int viWaitOnEvent(uint session, uint eventType, uint timeout, out uint outEventType, out uint outContext) { return Dll.viWaitOnEvent(session, (int) eventType, timeout, out outEventType, out outContext); }
+		public static int viLock(uint session, uint lockType, uint timeout, string requestedKey, byte[] accessKey) { return Dll.viLock(session, (int) lockType, timeout, requestedKey, accessKey); }
+		public static int viUnlock(uint session) { return Dll.viUnlock(session); }
+		public static int viPrintf(uint session, string message, uint count, out uint retCount) { return Dll.viWrite(session, message, count, out retCount); }
+		public static int viRead(uint session, byte[] buffer, uint count, out uint retCount) { return Dll.viRead(session, buffer, count, out retCount); }
+		public static int viReadSTB(uint session, out uint status) { return Dll.viReadSTB(session, out status); }
+		public static int viClear(uint session) { return Dll.viClear(session); }
+		public static int viSetBuf(uint session, ushort mask, uint size) { return Dll.viSetBuf(session, mask, size); }
+		public static int viFlush(uint session, int mask) { return Dll.viFlush(session, mask); }
+		#endregion
+
 		#region package VISA32 DLL definitions...
 		/// <summary>
 		/// Contains DLL definitions
@@ -335,5 +360,44 @@ namespace Elvadex.Hardware.Visa
 			#endregion
 		}
 		#endregion
+	}
+
+	public enum VisaAttribute
+	{
+		ViAttrAsrlBaud = Visa32.VI_ATTR_ASRL_BAUD,
+		ViAttrAsrlDataBits = Visa32.VI_ATTR_ASRL_DATA_BITS,
+		ViAttrAsrlParity = Visa32.VI_ATTR_ASRL_PARITY,
+		ViAttrAsrlStopBits = Visa32.VI_ATTR_ASRL_STOP_BITS,
+		ViAttrAsrlFlowControl = Visa32.VI_ATTR_ASRL_FLOW_CNTRL,
+		ViAttrAsrlEndIn = Visa32.VI_ATTR_ASRL_END_IN,
+		ViAttrAsrlEndOut = Visa32.VI_ATTR_ASRL_END_OUT,
+		ViAttrSendEndEn = Visa32.VI_ATTR_SEND_END_EN,
+		ViAttrSuppressEndEn = Visa32.VI_ATTR_SUPPRESS_END_EN,
+		ViAttrTcpipKeepalive = Visa32.VI_ATTR_TCPIP_KEEPALIVE,
+		ViAttrTermchar = Visa32.VI_ATTR_TERMCHAR,
+		ViAttrTermcharEnable = Visa32.VI_ATTR_TERMCHAR_EN,
+		ViAttrTmoValue = Visa32.VI_ATTR_TMO_VALUE
+	}
+
+	public enum ReturnEventType
+	{
+		viEventServcReq = Visa32.VI_EVENT_SERVICE_REQ,
+		viAllEnabledEvents = Visa32.VI_ALL_ENABLED_EVENTS
+	}
+
+	public enum EventHandlingMechanism
+	{
+		ViQueue = Visa32.VI_QUEUE
+	}
+
+	public enum AccessMode
+	{
+		ExclusiveLock = Visa32.VI_EXCLUSIVE_LOCK,
+		SharedLock = Visa32.VI_SHARED_LOCK
+	}
+
+	public enum StatusCode
+	{
+		SuccessMaxCnt = Visa32.VI_SUCCESS_MAX_CNT
 	}
 }

@@ -1,8 +1,8 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Text.RegularExpressions;
 
-using Comunication = Daltalix.Hardware.Communication;
 
 namespace Elvadex.Hardware.Visa
 {
@@ -127,7 +127,7 @@ namespace Elvadex.Hardware.Visa
             }
         }
 
-        public static string CreateConnectionString(Daltalix.Hardware.Communication.Interfaces iface, string address, string serverAddress)
+        public static string CreateConnectionString(Comunication.Interfaces iface, string address, string serverAddress)
         {
             string result;
 
@@ -141,9 +141,9 @@ namespace Elvadex.Hardware.Visa
             // For serial, the port number is appended straight to the prefix with no "::", as in
             // "ASRL3::INSTR". For TCPIP, an address containing ":" becomes a socket resource:
             // "host:5025" gives "TCPIP::host::5025::SOCKET".
-            if (iface == Daltalix.Hardware.Communication.Interfaces.ASRL)
+            if (iface == Comunication.Interfaces.ASRL)
                 result = string.Format("{0}{1}{2}::INSTR", serverAddress, iface, address);
-            else if (iface == Daltalix.Hardware.Communication.Interfaces.TCPIP && address.Contains(":"))
+            else if (iface == Comunication.Interfaces.TCPIP && address.Contains(":"))
                 result = string.Format("{0}{1}::{2}::SOCKET", serverAddress, iface, address.Replace(":", "::"));
             else
                 result = string.Format("{0}{1}::{2}::INSTR", serverAddress, iface, address);
@@ -278,13 +278,15 @@ namespace Elvadex.Hardware.Visa
 
             connectionString = CreateConnectionString(iface, address, serverAddress);
 
-            // The match is exact string equality, so the server prefix and letter case must equal
-            // the driver's descriptor.
+            // VISA names carry the board number and, for TCPIP, the device name: "GPIB0::20::INSTR"
+            // and "TCPIP0::host::inst0::INSTR" match the driver's "GPIB::20::INSTR" and
+            // "TCPIP::host::INSTR".
             for (i = 0; i < nrOfMatches; i++)
             {
                 foundConnectionString = ToAsciiString(result);
 
-                if (foundConnectionString == connectionString)
+                if (foundConnectionString == connectionString ||
+                    Regex.IsMatch(foundConnectionString, "^" + iface + @"\d*::" + Regex.Escape(address) + "(::inst0)?::INSTR$", RegexOptions.IgnoreCase))
                     return foundConnectionString;
 
                 if (i + 1 < nrOfMatches)

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.Parameter
@@ -11,6 +12,16 @@ namespace Elvadex.Hardware.Drivers.Parameter
     [DataContract]
     public class AngleRange : AngleParameter
     {
+        public AngleRange(string name = null, string value = null, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min, max, predefinedValues)
+        {
+        }
+
+        public AngleRange(string name, AngleMagnitude magnitude, AngleMagnitude min = null, AngleMagnitude max = null)
+            : base(name, magnitude, min, max)
+        {
+        }
+
         /// <summary>
         /// Shows "min - max" from each bound's text, or null until both bounds exist.
         /// </summary>

@@ -9,7 +9,16 @@ namespace Elvadex.Hardware.Drivers.Parameter
     [System.Runtime.Serialization.DataContract]
     public class DistanceRange : DistanceParameter
     {
-        public DistanceRange(string name, DistanceMagnitude magnitude, DistanceMagnitude min, DistanceMagnitude max) : base(name, magnitude, min, max) { }
+        public DistanceRange(string name = null, string value = null, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min, max, predefinedValues)
+        {
+        }
+
+        public DistanceRange(string name, DistanceMagnitude magnitude, DistanceMagnitude min = null, DistanceMagnitude max = null)
+            : base(name, magnitude, min, max)
+        {
+        }
+
         /// <summary>
         /// True only when both start and stop lie within Min and Max inclusive, compared in the
         /// default unit so mixed units still compare correctly.

@@ -283,8 +283,8 @@ namespace Elvadex.Hardware.Drivers.Parameter
 
             // Both ends are converted to metres so that segments given in different units are
             // ordered correctly.
-            start = Start.Magnitude.GetValue(DistanceUnit.Metre);
-            stop = Stop.Magnitude.GetValue(DistanceUnit.Metre);
+            start = Start.Magnitude.GetValue(DistanceUnit.m);
+            stop = Stop.Magnitude.GetValue(DistanceUnit.m);
 
             // A zero-length segment fails as well as a reversed one.
             if (start >= stop)

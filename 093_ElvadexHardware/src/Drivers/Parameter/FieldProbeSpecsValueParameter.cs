@@ -17,6 +17,14 @@ namespace Elvadex.Hardware.Drivers.Parameter
 
         [DataMember] private readonly SensorsList _senzorsList;
 
+        public FieldProbeSpecsValueParameter(string value, SensorsList sensorsList)
+        {
+            name = ParameterName;
+            _senzorsList = sensorsList;
+            PredefinedValues = sensorsList?.GetNames();
+            ValueAsString = value;
+        }
+
         /// <summary>
         /// Reading gives null when either the magnitude or its specification is missing; writing
         /// resolves the text against this parameter's probe list.

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.Parameter
@@ -11,6 +12,16 @@ namespace Elvadex.Hardware.Drivers.Parameter
     [DataContract]
     public class FieldStrengthRange : FieldStrengthParameter
     {
+        public FieldStrengthRange(string name = null, string value = null, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min, max, predefinedValues)
+        {
+        }
+
+        public FieldStrengthRange(string name, FieldStrengthMagnitude magnitude, FieldStrengthMagnitude min = null, FieldStrengthMagnitude max = null)
+            : base(name, magnitude, min, max)
+        {
+        }
+
         /// <summary>
         /// The range reads as "min - max" built from each bound's own text, and is null until both
         /// bounds are set; the setter only forwards to the base.

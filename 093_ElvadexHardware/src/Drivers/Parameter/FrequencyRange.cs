@@ -10,6 +10,16 @@ namespace Elvadex.Hardware.Drivers.Parameter
     [DataContract]
     public class FrequencyRange : FrequencyParameter
     {
+        public FrequencyRange(string name = null, string value = null, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min, max, predefinedValues)
+        {
+        }
+
+        public FrequencyRange(string name, FrequencyMagnitude magnitude, FrequencyMagnitude min = null, FrequencyMagnitude max = null)
+            : base(name, magnitude, min, max)
+        {
+        }
+
         /// <summary>
         /// Shows "Min - Max", e.g. "1 GHz - 6 GHz"; null when either bound is unset.
         /// </summary>

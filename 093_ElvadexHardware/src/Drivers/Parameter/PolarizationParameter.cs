@@ -14,6 +14,6 @@ namespace Elvadex.Hardware.Drivers.Parameter
         public const string None = "None";
         public const string Horizontal = "Horizontal";
         public const string Vertical = "Vertical";
-        public PolarizationParameter(string name, string val, string[] predefinedValues) : base(name, val, predefinedValues) { this.CanHaveCustomValue = false; }
+        public PolarizationParameter(string name = null, string val = Auto, string[] predefinedValues = null) : base(name, val, predefinedValues) { this.CanHaveCustomValue = false; }
     }
 }

@@ -12,7 +12,13 @@ namespace Elvadex.Hardware.Drivers.Parameter
     [DataContract]
     public class PowerRange : LogMagnitudeParameter
     {
-        public PowerRange(string name, LogMagnitude magnitude, LogMagnitude min, LogMagnitude max) : base(name, magnitude, min, max)
+        public PowerRange(string name = null, string value = null, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min, max, predefinedValues)
+        {
+        }
+
+        public PowerRange(string name, LogMagnitude magnitude, LogMagnitude min = null, LogMagnitude max = null)
+            : base(name, magnitude, min, max)
         {
         }
 

@@ -14,8 +14,8 @@ namespace Elvadex.Hardware.Drivers.Parameter
         /// Choice list is exactly the enum names, so "Internal" and "External" are the only
         /// predefined strings.
         /// </summary>
-        public ReferenceOscilator(string name)
-            : base(name)
+        public ReferenceOscilator(string name = null)
+            : base(name, ReferenceOscilatorValues.Internal.ToString())
         {
             // The names come from the enum, so renaming a member changes the accepted text.
             PredefinedValues = Enum.GetNames(typeof(ReferenceOscilatorValues));

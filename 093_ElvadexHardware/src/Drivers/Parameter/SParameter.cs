@@ -10,6 +10,11 @@ namespace Elvadex.Hardware.Drivers.Parameter
     [DataContract]
     public class SParameter : StringParameter
     {
+        public SParameter(string value, params string[] predefinedValues)
+            : base(value, predefinedValues)
+        {
+        }
+
         /// <summary>
         /// Takes the choices from the device's parameter, then keeps the value whose prefix matches
         /// the current one, else the last S21 entry, else the first entry.

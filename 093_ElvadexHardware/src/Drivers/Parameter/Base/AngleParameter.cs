@@ -15,6 +15,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         public const decimal MIN = 0;
         public const decimal MAX = 360;
 
+        public AngleParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new AngleMagnitude(min) : null, max != null ? new AngleMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         public AngleParameter(string name, AngleMagnitude magnitude, AngleMagnitude min, AngleMagnitude max)
             : base(name, magnitude, min, max)
         {

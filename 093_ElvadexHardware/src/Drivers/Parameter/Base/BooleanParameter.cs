@@ -17,7 +17,7 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         /// <param name="name">The name.</param>
         /// <param name="val">if set to <c>true</c> [val].</param>
         /// <param name="predefined">The predefined.</param>
-        public BooleanParameter(string name, bool val, string[] predefined)
+        public BooleanParameter(string name, bool val, string[] predefined = null)
         {
             this.name = name;
             Magnitude = new BooleanValue(val);

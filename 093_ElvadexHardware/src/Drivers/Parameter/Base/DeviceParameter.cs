@@ -40,6 +40,31 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         [DataMember]
         public bool IgnoreAtInitParameterChangedCheck { get; set; } = false;
 
+        protected DeviceParameter()
+        {
+            IsVisible = true;
+            EventsEnabled = true;
+            CanHaveCustomValue = true;
+        }
+
+        protected DeviceParameter(string[] predefinedValues) : this()
+        {
+            _predefinedValues = predefinedValues;
+        }
+
+        /// <summary>
+        /// Text form used by the drivers: the limits first, then the presets, and the value last
+        /// through ValueAsString, so it is range-checked or taken as a preset.
+        /// </summary>
+        protected DeviceParameter(string name, string value, T min, T max, string[] predefinedValues) : this()
+        {
+            this.name = name;
+            Min = min;
+            Max = max;
+            PredefinedValues = predefinedValues;
+            ValueAsString = value;
+        }
+
         protected DeviceParameter(T min, T max) : this()
         {
             Min = min;
@@ -265,6 +290,18 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             Max = devParam.Max;
             // A null preset list from the source becomes an empty array rather than null.
             PredefinedValues = devParam.PredefinedValues ?? new string[0];
+        }
+
+        /// <summary>
+        /// Narrows the limits to the part both parameters allow.
+        /// </summary>
+        public virtual void IntersectRange(IDeviceParameter param)
+        {
+            DeviceParameter<T> devParam = (DeviceParameter<T>) param;
+            if (devParam.Min != null && (Min == null || Min.CompareTo(devParam.Min) < 0))
+                Min = devParam.Min;
+            if (devParam.Max != null && (Max == null || Max.CompareTo(devParam.Max) > 0))
+                Max = devParam.Max;
         }
 
         public virtual string RangeString

@@ -98,7 +98,7 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             // A setting counts as tied to frequency only when its text equals the Frequency
             // special value; settings with no value are kept.
             foreach (KeyValuePair<string, IDeviceParameter> keyValuePair in _parameters)
-                if(keyValuePair.Value.ValueAsString != SpecialValuesEnum.Frequency.ToString())
+                if(keyValuePair.Value.ValueAsString != SpecialValuesEnum.Param.ToString())
                     result.Add(keyValuePair.Key, keyValuePair.Value);
 
             return result;

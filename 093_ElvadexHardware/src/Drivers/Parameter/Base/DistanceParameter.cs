@@ -16,6 +16,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
 		}
 
 		[SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
+		public DistanceParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+			: base(name, value, min != null ? new DistanceMagnitude(min) : null, max != null ? new DistanceMagnitude(max) : null, predefinedValues)
+		{
+		}
+
 		public DistanceParameter(string name, DistanceMagnitude magnitude, DistanceMagnitude min,
 			DistanceMagnitude max) : base(name, magnitude, min, max)
 		{
@@ -70,7 +75,7 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         // The zero meter value is only a carrier for parsing; FromString replaces it, and units in
         // the text may differ from meters.
         decimal valueDecimal = 0;
-        DistanceMagnitude magnitude = new DistanceMagnitude(valueDecimal, DistanceUnit.meter);
+        DistanceMagnitude magnitude = new DistanceMagnitude(valueDecimal, DistanceUnit.m);
         if (!magnitude.FromString(value))
         {
           // Text that is not a distance may still name a special value; only if that also fails is
@@ -84,9 +89,9 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         // compare correctly; with either bound null no range check happens.
         if (Min != null && Max != null)
         {
-          decimal? minValue = Min.GetValue(DistanceUnit.meter);
-          decimal? maxValue = Max.GetValue(DistanceUnit.meter);
-	        decimal? valueMagnitude = magnitude.GetValue(DistanceUnit.meter);
+          decimal? minValue = Min.GetValue(DistanceUnit.m);
+          decimal? maxValue = Max.GetValue(DistanceUnit.m);
+	        decimal? valueMagnitude = magnitude.GetValue(DistanceUnit.m);
 
 	        if (valueMagnitude < minValue)
 	          throw new ArgumentOutOfRangeException(value + " is out of valid range <" + Min + "; " + Max + ">");

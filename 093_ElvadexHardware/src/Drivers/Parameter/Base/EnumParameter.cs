@@ -14,11 +14,21 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
     where T : struct
 	{
 		[SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
-    public EnumParameter(T val, string[] predefinedValues)
+    public EnumParameter(T value, params string[] predefinedValues)
       : base(predefinedValues)
 		{
-      Magnitude = new EnumValue<T>(val);
+      Magnitude = new EnumValue<T>(value);
 		}
+
+    /// <summary>
+    /// The choices are the names of T, and the value is T's default member.
+    /// </summary>
+    public EnumParameter(string name = null)
+      : base(Enum.GetNames(typeof(T)))
+    {
+      this.name = name;
+      Magnitude = new EnumValue<T>();
+    }
 
     public override string ValueInDefaultUnitsAsString
     {

@@ -26,6 +26,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         /// <param name="magnitude">The magnitude.</param>
         /// <param name="min">The min.</param>
         /// <param name="max">The max.</param>
+        public FieldStrengthParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new FieldStrengthMagnitude(min) : null, max != null ? new FieldStrengthMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         public FieldStrengthParameter(string name, FieldStrengthMagnitude magnitude, FieldStrengthMagnitude min, FieldStrengthMagnitude max)
             : base(name, magnitude, min, max)
         {
@@ -85,7 +90,7 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
                 decimal number_value = 0;
                 // Parsing goes into a scratch magnitude so a failed input leaves the current value
                 // untouched.
-                FieldStrengthMagnitude tmp_mag = new FieldStrengthMagnitude(number_value, FieldStrengthUnit.dBuV);
+                FieldStrengthMagnitude tmp_mag = new FieldStrengthMagnitude(number_value, FieldStrengthUnit.dBuVperm);
                 if (!tmp_mag.FromString(value))
                 {
                     if (TrySetSpecialValue(value))

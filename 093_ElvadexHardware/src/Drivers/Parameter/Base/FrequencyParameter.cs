@@ -10,6 +10,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
     [DataContract]
     public class FrequencyParameter: DeviceParameter<FrequencyMagnitude>
     {
+        public FrequencyParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new FrequencyMagnitude(min) : null, max != null ? new FrequencyMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public FrequencyParameter(string name, FrequencyMagnitude magnitude, FrequencyMagnitude min, FrequencyMagnitude max)
             : base(name, magnitude, min, max)

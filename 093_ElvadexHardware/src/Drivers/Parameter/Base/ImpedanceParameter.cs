@@ -16,6 +16,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         {
         }
 
+        public ImpedanceParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new ImpedanceMagnitude(min) : null, max != null ? new ImpedanceMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         public ImpedanceParameter(string name, ImpedanceMagnitude magnitude, ImpedanceMagnitude min, ImpedanceMagnitude max)
             : base(name, magnitude, min, max)
         {

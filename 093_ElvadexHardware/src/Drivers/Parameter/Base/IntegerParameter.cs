@@ -13,19 +13,19 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
     [DataContract]
     public class IntegerParameter : DeviceParameter<IntegerValue>
     {
-        public IntegerParameter(string name, int val)
-            : this(name, val, (string[])null)
+        public IntegerParameter(string name, int value)
+            : this(name, value, (string[])null)
         { }
 
         /// <summary>
         /// The caller's array is copied before normalising, so FixPredefinedValues never alters the
         /// array passed in.
         /// </summary>
-        public IntegerParameter(string name, int val, string[] predefinedValues)
+        public IntegerParameter(string name, int value, string[] predefinedValues)
         {
             this.name = name;
 
-            Magnitude = new IntegerValue(val);
+            Magnitude = new IntegerValue(value);
 
             if (predefinedValues != null)
             {
@@ -45,11 +45,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         /// Offered values are stored as text, e.g. {1, 10, 100} becomes {"1", "10", "100"}, so the
         /// list can be shown and matched like typed input.
         /// </summary>
-        public IntegerParameter(string name, int val, int[] predefinedValues)
+        public IntegerParameter(string name, int value, params int[] predefinedValues)
         {
             this.name = name;
 
-            Magnitude = new IntegerValue(val);
+            Magnitude = new IntegerValue(value);
 
             if (predefinedValues != null)
             {
@@ -68,11 +68,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         /// <summary>
         /// Min and Max are set here only; ValueAsString does not check parsed numbers against them.
         /// </summary>
-        public IntegerParameter(string name, int val, int min, int max, int[] predefinedValues)
+        public IntegerParameter(string name, int value, int min, int max, int[] predefinedValues)
         {
             this.name = name;
 
-            Magnitude = new IntegerValue(val);
+            Magnitude = new IntegerValue(value);
             this.Min = new IntegerValue(min);
             this.Max = new IntegerValue(max);
 

@@ -17,6 +17,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         {
         }
 
+        public LogMagnitudeParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new LogMagnitude(min) : null, max != null ? new LogMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         public LogMagnitudeParameter(string name, LogMagnitude magnitude, LogMagnitude min, LogMagnitude max)
             : base(name, magnitude, min, max)
         {

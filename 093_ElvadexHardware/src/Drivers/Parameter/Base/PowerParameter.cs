@@ -26,6 +26,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         /// <param name="magnitude">The magnitude.</param>
         /// <param name="min">The min.</param>
         /// <param name="max">The max.</param>
+        public PowerParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new PowerMagnitude(min) : null, max != null ? new PowerMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         public PowerParameter(string name, PowerMagnitude magnitude, PowerMagnitude min, PowerMagnitude max)
             : base(name, magnitude, min, max)
         {

@@ -32,9 +32,9 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             IsNullValueAllowed = true;
         }
 
-        public StringParameter(string val)
+        public StringParameter(string value)
         {
-            Magnitude = new StringValue(val);
+            Magnitude = new StringValue(value);
         }
 
         /// <summary>
@@ -54,23 +54,41 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             }
         }
 
-        public StringParameter(string val, string[] predefinedValues)
-            : this(null, val, predefinedValues)
+        public StringParameter(string value, string[] predefinedValues)
+            : this(null, value, predefinedValues)
         { }
 
-        public StringParameter(string name, string val)
-            : this(name, val, null)
+        public StringParameter(string name, string value)
+            : this(name, value, (string[])null)
         { }
+
+        /// <summary>
+        /// The flag tells whether text other than the predefined values may be entered.
+        /// </summary>
+        public StringParameter(string name, string value, bool canHaveCustomValue)
+            : this(name, value, null, canHaveCustomValue)
+        { }
+
+        public StringParameter(string name, string value, string[] predefinedValues, bool canHaveCustomValue)
+            : this(name, value, predefinedValues)
+        {
+            CanHaveCustomValue = canHaveCustomValue;
+        }
 
         /// <summary>
         /// The predefined list is stored as given, so null stays null here until SynchronizeRange
         /// replaces it with an empty array.
         /// </summary>
-        public StringParameter(string name, string val, string[] predefinedValues)
+        public StringParameter(string name, string value, string[] predefinedValues)
         {
             this.name = name;
-            Magnitude = new StringValue(val);
+            Magnitude = new StringValue(value);
             _predefinedValues = predefinedValues;
+        }
+
+        public void SetPredefinedValues(string[] predefinedValues)
+        {
+            PredefinedValues = predefinedValues;
         }
 
         public sealed override string[] PredefinedValues

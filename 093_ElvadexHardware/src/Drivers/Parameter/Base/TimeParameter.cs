@@ -16,6 +16,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         {
         }
 
+        public TimeParameter(string name, string value, string min = null, string max = null, params string[] predefinedValues)
+            : base(name, value, min != null ? new TimeMagnitude(min) : null, max != null ? new TimeMagnitude(max) : null, predefinedValues)
+        {
+        }
+
         public TimeParameter(string name, TimeMagnitude magnitude, TimeMagnitude min, TimeMagnitude max) : base(name, magnitude, min, max)
         {
         }
@@ -94,7 +99,7 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
         private bool TryConvertTextBoxValue(string value)
         {
             // The starting unit is milliseconds; the value read from the text replaces it.
-            TimeMagnitude mag = new TimeMagnitude(0m, TimeUnit.Milliseconds);
+            TimeMagnitude mag = new TimeMagnitude(0m, TimeUnit.ms);
 
             if (mag.FromString(value))
             {
@@ -102,15 +107,15 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
                 {
                     // Both bounds are compared in milliseconds so limits in different units
                     // compare correctly, e.g. a Max of 2 s allows 1500 ms.
-                    decimal? min = Min.GetValue(TimeUnit.Milliseconds);
-                    decimal? magPrecise = mag.GetValue(TimeUnit.Milliseconds);
+                    decimal? min = Min.GetValue(TimeUnit.ms);
+                    decimal? magPrecise = mag.GetValue(TimeUnit.ms);
                     if (min > magPrecise)
                     {
                         throw new ArgumentException(String.Concat(value, " is out of valid range <", Min?.ToString(), "; ", Max?.ToString(), ">"));
                     }
 
-                    decimal? max = Max.GetValue(TimeUnit.Milliseconds);
-                    magPrecise = mag.GetValue(TimeUnit.Milliseconds);
+                    decimal? max = Max.GetValue(TimeUnit.ms);
+                    magPrecise = mag.GetValue(TimeUnit.ms);
                     if (max < magPrecise)
                     {
                         throw new ArgumentException(String.Concat(value, " is out of valid range <", Min?.ToString(), "; ", Max?.ToString(), ">"));
