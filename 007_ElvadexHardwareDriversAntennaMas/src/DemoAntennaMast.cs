@@ -3,7 +3,6 @@
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Attribute = Elvadex.Hardware.Drivers.Parameter.Base.Attribute;
 
 #endregion
 
@@ -28,14 +27,16 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Demo
             Demo = true;
             CurrentHeight = heightMin;
 
-            manufacturer = "Example Instruments Ltd";
-            models = new StringParameter("DemoMast", "DemoMast1");
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
+            models = new StringParameter(new[] { "DemoMast", "DemoMast1" });
             version = 1.0F;
 
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
             _deviceParameters.Add(new DistanceRange("DistanceRange", null,
                                                     new DistanceMagnitude(distanceMin, DistanceUnit.cm),
                                                     new DistanceMagnitude(distanceMax, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(distanceMin, DistanceUnit.cm), new DistanceMagnitude(distanceMax, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(distanceMin, DistanceUnit.cm), new DistanceMagnitude(distanceMax, DistanceUnit.cm));
             // Speed defaults to 1 and can be 1, 2, 3 or 4; SetSpeed ignores it, so steps stay 1
             // cm.
             _deviceParameters.Add(new IntegerParameter("Speed", 1, 1, 2, 3, 4));

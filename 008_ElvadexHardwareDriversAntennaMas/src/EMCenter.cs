@@ -2,8 +2,6 @@ using System;
 using Elvadex.Hardware.Comunication;
 using Elvadex.Hardware.Visa;
 using Elvadex.Hardware.Drivers;
-using Elvadex.Hardware.Common;
-using Elvadex.Common.Timing;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -51,23 +49,25 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCenter
             int hor_max = 400;
 
             manufacturer = "ETS LINDGREN";
-            models = new StringParameter("EMCENTER");
+            models = new StringParameter(new[] { "EMCENTER" });
             _interface = CreateInterfaceParameter(true, false, true);
-            _address = new StringParameter("7", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.0.1");
+            _address = new StringParameter("7", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.0.1" });
             version = 1.0f;
 
             _deviceParameters = new Drivers.Parameter.Base.DeviceParameters(typeof(AntennaMastDriver));
             // The default height range is 100 to 400 cm; ReadDeviceParameters later replaces it
             // with the limits reported by the device.
             _deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(hor_min, DistanceUnit.cm), new DistanceMagnitude(hor_max, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(hor_min, DistanceUnit.cm), new DistanceMagnitude(hor_max, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(hor_min, DistanceUnit.cm), new DistanceMagnitude(hor_max, DistanceUnit.cm));
             // Speed accepts 1 to 8 with a default of 4, and the value is sent as the text after
             // "S".
             _deviceParameters.Add(new IntegerParameter("Speed", 4, 1, 2, 3, 4, 5, 6, 7, 8));
 
             // This address prefixes every command sent by QueryCommand and defaults to "2".
-            device = new StringParameter("Deviceaddress", "2", "1", "2", "3", "4", "5", "6", "7");
+            device = new StringParameter("Deviceaddress", "2", new[] { "1", "2", "3", "4", "5", "6", "7" });
             this._specialParameters.Add(device);
-            this._specialParameters.Add(new StringParameter("Connection Type", CONNECTIONTYPE_RS232, CONNECTIONTYPE_RS232, CONNECTIONTYPE_USB));
+            this._specialParameters.Add(new StringParameter("Connection Type", CONNECTIONTYPE_RS232, new[] { CONNECTIONTYPE_RS232, CONNECTIONTYPE_USB }));
             this.IsPolarizationSupported = true;
         }
 
@@ -107,9 +107,9 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCenter
                     else
                         conn.SetComPortBaudrate(115200);
                     conn.SetComPortDataBits(8);
-                    conn.SetComPortParity(VI_ASRL_PARITY.VI_ASRL_PAR_NONE);
-                    conn.SetComPortStopBits(VI_ASRL_STOP.VI_ASRL_STOP_ONE);
-                    conn.SetComPortFlowControl(VI_ASRL_FLOW.VI_ASRL_FLOW_NONE);
+                    conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+                    conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+                    conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
                 }
             }
             if (this.Interface.Magnitude.Value == Interfaces.TCPIP)
@@ -251,11 +251,11 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCenter
 
         public override void SetPolarization(Polarization parameter)
         {
-            if (parameter == Polarization.HORIZONTAL)
+            if (parameter == Polarization.Horizontal)
             {
                 QueryCommand(QueryCommands.PolarizationHorizontal, MovingDeviceType.Tower, null);                
             }
-            else if (parameter == Polarization.VERTICAL)
+            else if (parameter == Polarization.Vertical)
             {
                 QueryCommand(QueryCommands.PolarizationVertical, MovingDeviceType.Tower, null);                
             }
@@ -272,13 +272,13 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCenter
         {
             string str = QueryCommand(QueryCommands.Polarization, MovingDeviceType.Tower, null).Trim();
             // The device reports "1" for horizontal and "0" for vertical; any other reply maps to
-            // UNKNOWN.
+            // NA.
             if (str == "1")
-                return Polarization.HORIZONTAL;
+                return Polarization.Horizontal;
             else if (str == "0")
-                return Polarization.VERTICAL;
+                return Polarization.Vertical;
             else
-                return Polarization.UNKNOWN;
+                return Polarization.NA;
         }     
 
         protected override void MoveToHeight0(DistanceMagnitude th)

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
 using Elvadex.Hardware.Drivers.Parameter;
@@ -19,20 +20,22 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCO
             const int maxDistance = 400;
 
             manufacturer = "EMCO";
-            models = new StringParameter("2090-TWR");
+            models = new StringParameter(new[] { "2090-TWR" });
             _interface = CreateInterfaceParameter(false, false, false);
             // The default address is "8"; the choices run from 1 to 10.
-            _address = new StringParameter("8", "1", "2", "3", "4", "5", "6", "7",
-                "8", "9", "10");
+            _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7",
+                "8", "9", "10" });
             version = 1.1f;
 
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
             _deviceParameters.Add(new DistanceRange("DistanceRange",
                 null, new DistanceMagnitude(minDistance, DistanceUnit.cm),
                 new DistanceMagnitude(maxDistance, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(minDistance, DistanceUnit.cm), new DistanceMagnitude(maxDistance, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(minDistance, DistanceUnit.cm), new DistanceMagnitude(maxDistance, DistanceUnit.cm));
             // Speed defaults to 250 and accepts 1 to 255.
             _deviceParameters.Add(new IntegerParameter("Speed", 250, 1, 255,
-                1, 25, 50, 100, 200, 250));
+                new[] { 1, 25, 50, 100, 200, 250 }));
 
             IsPolarizationSupported = true;
         }
@@ -42,7 +45,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCO
             // Reads the version text from its fifth character onward. Below 3, the Speed parameter
             // is removed, so SetSpeed later does nothing.
             if (Utils.StringToDouble(DeviceInfo.Version.Substring(4)) < 3)
-                _deviceParameters.Remove(nameof(Speed));
+                _deviceParameters.Remove(SPEED);
         }
 
         public override void Init()
@@ -77,7 +80,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCO
         public override void SetSpeed(IDeviceParameter parameter)
         {
             if (parameter == null ||
-                !_deviceParameters.Parameters.ContainsKey(nameof(Speed)))
+                !_deviceParameters.Parameters.ContainsKey(SPEED))
                 return;
 
             WriteSafe($"SS1 {parameter.ValueAsString}");
@@ -101,7 +104,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMCO
             string ret = QueryCommand("P?").Trim();
 
             return ret == "1" ? Polarization.Horizontal :
-                ret == "0" ? Polarization.Vertical : Polarization.Unknown;
+                ret == "0" ? Polarization.Vertical : Polarization.NA;
         }
 
         protected override void MoveToHeight0(DistanceMagnitude targetHeight)

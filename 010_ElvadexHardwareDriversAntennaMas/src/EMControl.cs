@@ -26,23 +26,25 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 			// General
 			//
 			manufacturer = "ETS-Lindgren";
-			models = new StringParameter("EMCONTROL 7006-001");
+			models = new StringParameter(new[] { "EMCONTROL 7006-001" });
 			_interface = CreateInterfaceParameter(true, false, false);
-			_address = new StringParameter("7", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.0.1");
+			_address = new StringParameter("7", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.0.1" });
 			version = 0.7f;
 			//
 			// Device-Parameter
 			//
 			_deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
 			// Default limits of 100 to 400 cm, used until the device's own values are read.
-			_deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(minHeight, DistanceUnit.Centimeter), new DistanceMagnitude(maxHeight, DistanceUnit.Centimeter)));
+			_deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(minHeight, DistanceUnit.cm), new DistanceMagnitude(maxHeight, DistanceUnit.cm)));
+			_horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(minHeight, DistanceUnit.cm), new DistanceMagnitude(maxHeight, DistanceUnit.cm));
+			_verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(minHeight, DistanceUnit.cm), new DistanceMagnitude(maxHeight, DistanceUnit.cm));
 			_deviceParameters.Add(new IntegerParameter("Speed", 1, 1, 2, 3, 4, 5, 6, 7, 8));
 			//
 			// Special parameters
 			//
-			slot = new StringParameter("Slot", "3", "1", "2", "3", "4", "5", "6", "7");
+			slot = new StringParameter("Slot", "3", new[] { "1", "2", "3", "4", "5", "6", "7" });
 			_specialParameters.Add(slot);
-			device = new StringParameter("Deviceaddress", "A", "A","B");
+			device = new StringParameter("Deviceaddress", "A", new[] { "A","B" });
 			_specialParameters.Add(device);
 
 			//
@@ -111,13 +113,13 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 				String maxV = QueryCommand("UV?");
 				String minV = QueryCommand("LV?");				
 				HorizontalRange.Min.Value = DeviceDriver.StringToDecimal(minH); // these values are in cm -> see spec
-				HorizontalRange.Min.Unit = DistanceUnit.Centimeter; 
+				HorizontalRange.Min.Unit = DistanceUnit.cm; 
 				HorizontalRange.Max.Value = DeviceDriver.StringToDecimal(maxH);
-				HorizontalRange.Max.Unit = DistanceUnit.Centimeter; 
+				HorizontalRange.Max.Unit = DistanceUnit.cm; 
 				VerticalRange.Min.Value = DeviceDriver.StringToDecimal(minV);
-				VerticalRange.Min.Unit = DistanceUnit.Centimeter;
+				VerticalRange.Min.Unit = DistanceUnit.cm;
 				VerticalRange.Max.Value = DeviceDriver.StringToDecimal(maxV);   
-				VerticalRange.Max.Unit = DistanceUnit.Centimeter;			
+				VerticalRange.Max.Unit = DistanceUnit.cm;			
 			}
 			catch
 			{
@@ -141,7 +143,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 				WriteSafe("PV");
 			}
 			// Returns only once the device reports the requested polarization, polling once per
-			// second. A value the device never reports, such as Undefined, keeps this loop
+			// second. A value the device never reports, such as NA, keeps this loop
 			// running.
 			do
 			{
@@ -153,7 +155,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 		public override Parameter.Polarization GetPolarization()
 		{
 			String pol = QueryCommand("P?").Trim();
-			// "1" means horizontal and "0" means vertical; any other reply maps to Undefined.
+			// "1" means horizontal and "0" means vertical; any other reply maps to NA.
 			if (pol == "1")
 			{
 				return Parameter.Polarization.Horizontal;
@@ -164,7 +166,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 			}
 			else
 			{
-				return Parameter.Polarization.Undefined;
+				return Parameter.Polarization.NA;
 			}			
 		}
 
@@ -172,7 +174,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 		{   
 			// The device takes the target in centimetres, written with a dot decimal separator
 			// whatever the current culture is.
-			decimal? height = targetHeight.GetValue(DistanceUnit.Centimeter);
+			decimal? height = targetHeight.GetValue(DistanceUnit.cm);
 			WriteSafe("SK " + height.ToDotValueString());
 
 			//Waiting until mast moving			

@@ -5,7 +5,7 @@ using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
 
-using Elvadex.Hardware.Comunication.Interfaces;
+using Elvadex.Hardware.Comunication;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Visa;
@@ -32,6 +32,8 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Frankonia
 			this.version = 1.1f;
 			_deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
 			_deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(defaultMinHeight, DistanceUnit.cm), new DistanceMagnitude(defaultMaxHeight, DistanceUnit.cm)));
+			_horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(defaultMinHeight, DistanceUnit.cm), new DistanceMagnitude(defaultMaxHeight, DistanceUnit.cm));
+			_verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(defaultMinHeight, DistanceUnit.cm), new DistanceMagnitude(defaultMaxHeight, DistanceUnit.cm));
 			_deviceParameters.Add(new IntegerParameter("Speed", 10, new int[] { 1, 5, 10, 15, 20, 25, 30 }));
 
 			IsPolarizationSupported = true;
@@ -43,12 +45,12 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Frankonia
 
 			// The fixed serial settings are 9600 baud, 8N1, and they apply only to COM
 			// connections.
-			if (Interface.Magnitude.Value == Interfaces.COM)
+			if (Interface.Magnitude.Value == Interfaces.ASRL)
 			{
 				conn.SetComPortBaudrate(9600);
 				conn.SetComPortDataBits(8);
-				conn.SetComPortParity(Parity.None);
-				conn.SetComPortStopBits(StopBits.One);
+				conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+				conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
 			}
 		}
 
@@ -122,9 +124,9 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Frankonia
 
 		public override void SetPolarization(Polarization parameter)
 		{
-			if (parameter == Polarization.HORIZONTAL)
+			if (parameter == Polarization.Horizontal)
 				this.WriteSafe("INST ANT;POL HOR");
-			else if (parameter == Polarization.VERTICAL)
+			else if (parameter == Polarization.Vertical)
 				this.WriteSafe("INST ANT;POL VERT");
 
 			// This call blocks, polling once per second until BUSY? no longer returns "1". It also
@@ -146,11 +148,11 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Frankonia
 			// The device reports polarization as an angle. A value of 0 means horizontal, 90 means
 			// vertical, and any other value is reported as undefined.
 			if (temp == "0")
-				return Polarization.HORIZONTAL;
+				return Polarization.Horizontal;
 			else if (temp == "90")
-				return Polarization.VERTICAL;
+				return Polarization.Vertical;
 
-			return Polarization.UNDEFINED;
+			return Polarization.NA;
 		}
 
 		protected override void MoveToHeight0(DistanceMagnitude targetHeight)
@@ -214,7 +216,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Frankonia
 				Log.Info("Reading height" );
 
 			string temp = this.QueryCommand("INST ANT;POS?");
-			DistanceMagnitude mag = new DistanceMagnitude(DeviceDriver.StringToDecimal(temp.Trim()), DistanceUnit.mm);
+			DistanceMagnitude mag = new DistanceMagnitude(DeviceDriver.StringToDecimal(temp.Trim()), this.distanceUnit);
 
 			if(debug)
 			  Log.Info("Height = " + mag.ValueAsString );

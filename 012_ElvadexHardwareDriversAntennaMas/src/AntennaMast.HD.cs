@@ -27,16 +27,18 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.HD
             var maxLength = 400;
 
             manufacturer = "HD-GmbH";
-            models = new StringParameter("HD100");
+            models = new StringParameter(new[] { "HD100" });
             _interface = CreateInterfaceParameter(false, false, false);
             // Address 7 is the default, with choices 1 to 10.
             _address = new StringParameter("7",
-                "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+                new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 1.1f;
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
             _deviceParameters.Add(new DistanceRange("DistanceRange", null,
                 new DistanceMagnitude(minLength, _distanceUnit),
                 new DistanceMagnitude(maxLength, _distanceUnit)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(minLength, _distanceUnit), new DistanceMagnitude(maxLength, _distanceUnit));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(minLength, _distanceUnit), new DistanceMagnitude(maxLength, _distanceUnit));
             IsPolarizationSupported = true;
         }
 
@@ -121,7 +123,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.HD
             }
             else
             {
-                return Polarization.Unknown;
+                return Polarization.NA;
             }
         }
 
@@ -131,7 +133,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.HD
             // compares readings in cm, e.g. 2.5 m becomes 250.
             decimal? df = targetHeight.GetValue(_distanceUnit);
 
-            string command = "LD " + targetHeight.ToDotValueString() +
+            string command = "LD " + df.ToDotValueString() +
               " CM NP BU GO";
 
             QueryCommand(command);

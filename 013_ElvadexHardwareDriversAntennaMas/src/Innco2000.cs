@@ -1,4 +1,5 @@
 using System;
+using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using System.Threading;
@@ -37,7 +38,9 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
 
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
             _deviceParameters.Add(new DistanceRange("DistanceRange", null,
-                new DistanceMagnitude(lowRange, DistanceUnit.CentiMeter), new DistanceMagnitude(highRange, DistanceUnit.CentiMeter)));
+                new DistanceMagnitude(lowRange, DistanceUnit.cm), new DistanceMagnitude(highRange, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(lowRange, DistanceUnit.cm), new DistanceMagnitude(highRange, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(lowRange, DistanceUnit.cm), new DistanceMagnitude(highRange, DistanceUnit.cm));
             // Speed step 1 to 8, sent in SetSpeed as "LD n SP".
             _deviceParameters.Add(new IntegerParameter("Speed", 1, new[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
 
@@ -59,14 +62,14 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
                 // Both ranges get the same limits. A failed query or parse leaves them as they
                 // were and only logs to stderr.
                 HorizontalRange.Min.Value = StringToDecimal(lowerLimit);
-                HorizontalRange.Min.Unit = DistanceUnit.CentiMeter;
+                HorizontalRange.Min.Unit = DistanceUnit.cm;
                 HorizontalRange.Max.Value = StringToDecimal(upperLimit);
-                HorizontalRange.Max.Unit = DistanceUnit.CentiMeter;
+                HorizontalRange.Max.Unit = DistanceUnit.cm;
 
                 VerticalRange.Min.Value = StringToDecimal(lowerLimit);
-                VerticalRange.Min.Unit = DistanceUnit.CentiMeter;
+                VerticalRange.Min.Unit = DistanceUnit.cm;
                 VerticalRange.Max.Value = StringToDecimal(upperLimit);
-                VerticalRange.Max.Unit = DistanceUnit.CentiMeter;
+                VerticalRange.Max.Unit = DistanceUnit.cm;
             }
             catch
             {
@@ -114,7 +117,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
             {
                 return Polarization.Vertical;
             }
-            return Polarization.Unknown;
+            return Polarization.NA;
         }
 
         /// <summary>
@@ -125,8 +128,8 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
         protected override void MoveToHeight0(DistanceMagnitude targetHeight)
         {
             const int invalidHeight = int.MinValue;
-            decimal? targetHeightDecimal = targetHeight.GetValue(DistanceUnit.CentiMeter);
-            WriteSafe("LD " + targetHeight.ToDotValueString() + " CM NP BU GO");
+            decimal? targetHeightDecimal = targetHeight.GetValue(DistanceUnit.cm);
+            WriteSafe("LD " + targetHeightDecimal.ToDotValueString() + " CM NP BU GO");
             _isMoving = true;
 
             // int.MinValue starts both history slots so the stall check cannot fire before two
@@ -140,13 +143,13 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
 
                 DistanceMagnitude currPos = ReadMastHeight0();
                 FireHeightChanged(currPos);
-                decimal? currPosDecimal = currPos.GetValue(DistanceUnit.CentiMeter);
+                decimal? currPosDecimal = currPos.GetValue(DistanceUnit.cm);
                 if (lastPos == currPosDecimal)
                 {
                     if (lastLastPos == currPosDecimal)
                     {
                         // The position has not changed for three reads, send the move command again
-                        WriteSafe("LD " + targetHeight.ToDotValueString() + " CM NP BU GO");
+                        WriteSafe("LD " + targetHeightDecimal.ToDotValueString() + " CM NP BU GO");
                         Thread.Sleep(1500);
                         // After the single resend the method returns without polling again, so the
                         // mast may still be moving when _isMoving is cleared.

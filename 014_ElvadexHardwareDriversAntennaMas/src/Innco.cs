@@ -37,13 +37,15 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 			this.manufacturer = "Innco GmbH";
 			this.models = new StringParameter(new[] { "CO3000" });
 
-			this._interface = CreateInterfaceParameter(false, false, false);
+			this._interface = CreateInterfaceParameter(true, false, false);
 			this._address = new StringParameter("7", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.0.100:5025", });
 
 			this.version = 1.0F;
 
 			this._deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
-			this._deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(minValue, DistanceUnit.Centimeter), new DistanceMagnitude(maxValue, DistanceUnit.Centimeter)));
+			this._deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(minValue, DistanceUnit.cm), new DistanceMagnitude(maxValue, DistanceUnit.cm)));
+			this._horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(minValue, DistanceUnit.cm), new DistanceMagnitude(maxValue, DistanceUnit.cm));
+			this._verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(minValue, DistanceUnit.cm), new DistanceMagnitude(maxValue, DistanceUnit.cm));
 			this._deviceParameters.Add(new IntegerParameter("Speed", 1, new[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
 			this._deviceParameters.Add(new StringParameter("Deviceaddress", "TMPM1", new[] { "TMPM1", "TMPE1" }));
 
@@ -116,15 +118,15 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 				var lowerlimit = this.QueryCommand("LL");
 
 				this.HorizontalRange.Min.Value = StringToDecimal(lowerlimit);
-				this.HorizontalRange.Min.Unit = DistanceUnit.Centimeter;
+				this.HorizontalRange.Min.Unit = DistanceUnit.cm;
 				this.HorizontalRange.Max.Value = StringToDecimal(upperlimit);
-				this.HorizontalRange.Max.Unit = DistanceUnit.Centimeter;
+				this.HorizontalRange.Max.Unit = DistanceUnit.cm;
 
 				// Both polarisations get the same limits.
 				this.VerticalRange.Min.Value = StringToDecimal(lowerlimit);
-				this.VerticalRange.Min.Unit = DistanceUnit.Centimeter;
+				this.VerticalRange.Min.Unit = DistanceUnit.cm;
 				this.VerticalRange.Max.Value = StringToDecimal(upperlimit);
-				this.VerticalRange.Max.Unit = DistanceUnit.Centimeter;
+				this.VerticalRange.Max.Unit = DistanceUnit.cm;
 			}
 			catch
 			{
@@ -146,7 +148,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 				this.QueryCommand("PV");
 
 			// Sleeps at least one second, then polls until the device reports the requested
-			// polarisation. A request for Undefined sends nothing and waits until the reply is
+			// polarisation. A request for NA sends nothing and waits until the reply is
 			// neither "0" nor "1".
 			do
 				Thread.Sleep(1000);
@@ -161,7 +163,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 			else if (response == "1")
 				return Polarization.Vertical;
 			else
-				return Polarization.Undefined;
+				return Polarization.NA;
 		}
 		#endregion
 		#region AntennaMast
@@ -169,7 +171,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 		protected override void MoveToHeight0(DistanceMagnitude targetHeight)
 		{
 			int unsetValue = int.MinValue;
-			var desiredCm = targetHeight.GetValue(DistanceUnit.Centimeter);
+			var desiredCm = targetHeight.GetValue(DistanceUnit.cm);
 
 			this.QueryCommand("LD " + desiredCm.ToDotValueString() + " CM NP GO");
 			// The flag is only cleared when the loop ends or Stop0 runs. If a read throws inside
@@ -189,7 +191,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 				curHeight = this.ReadMastHeight0();
 				this.FireHeightChanged(curHeight);
 
-				newVal = curHeight.GetValue(DistanceUnit.Centimeter);
+				newVal = curHeight.GetValue(DistanceUnit.cm);
 
 				// Three equal readings 300 ms apart mean the mast has stopped short of the target.
 				// The target is sent once more, and the loop then ends without checking the final

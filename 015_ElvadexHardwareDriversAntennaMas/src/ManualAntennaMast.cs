@@ -31,7 +31,9 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Manual
             version = 1.0f;
 
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));         
-            _deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(min_height)  ,new DistanceMagnitude(max_height)));
+            _deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(min_height, DistanceUnit.cm)  ,new DistanceMagnitude(max_height, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(min_height, DistanceUnit.cm), new DistanceMagnitude(max_height, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(min_height, DistanceUnit.cm), new DistanceMagnitude(max_height, DistanceUnit.cm));
 
             _deviceParameters.Add(new IntegerParameter("Speed", 1, new[] { 1, 2, 3, 4}));
         }
@@ -43,7 +45,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Manual
             // Starts below the 100 lower bound of DistanceRange, so the height read before the
             // first move lies outside the advertised range.
             Int32 height = 90;
-            _currentPosition = new DistanceMagnitude(height);
+            _currentPosition = new DistanceMagnitude(height, DistanceUnit.cm);
         }
 
         protected override void PreInit1()

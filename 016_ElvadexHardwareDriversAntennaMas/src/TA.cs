@@ -23,12 +23,14 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.TA
             int maxHeight = 400; //cm
             manufacturer = "TA Engineering";
             models = new StringParameter(new string[] { "TA-4A-001" });
-            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.LAN, new string[] { Comunication.Interfaces.LAN.ToString() });
+            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.TCPIP, new string[] { Comunication.Interfaces.TCPIP.ToString() });
             _address = new StringParameter("192.168.48.230:5025", new string[] { "192.168.48.230:5025" });
             version = 1.00F;
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
             _deviceParameters.Add(new DistanceParameter(CURRENTHEIGHT, "100cm", null, null, null));
-            _deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(minHeight, DistanceUnit.CM), new DistanceMagnitude(maxHeight, DistanceUnit.CM)));
+            _deviceParameters.Add(new DistanceRange("DistanceRange", null, new DistanceMagnitude(minHeight, DistanceUnit.cm), new DistanceMagnitude(maxHeight, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(minHeight, DistanceUnit.cm), new DistanceMagnitude(maxHeight, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(minHeight, DistanceUnit.cm), new DistanceMagnitude(maxHeight, DistanceUnit.cm));
             // Speed defaults to 1 and accepts only the listed steps 1 to 8.
             _deviceParameters.Add(new IntegerParameter("Speed", 1, 1, 2, 3, 4, 5, 6, 7, 8));
             IsPolarizationSupported = true;
@@ -72,13 +74,13 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.TA
         public override Polarization GetPolarization()
         {
             // The mast answers "0" for horizontal and "1" for vertical; any other reply maps to
-            // Undefined.
+            // NA.
             string retVal = QueryCommand("P?").Trim();
             if (retVal == "0")
                 return Polarization.Horizontal;
             else if (retVal == "1")
                 return Polarization.Vertical;
-            return Polarization.Undefined;
+            return Polarization.NA;
         }
 
 
@@ -86,7 +88,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.TA
         {
             // offset is never assigned here, so it stays 0 and the commanded target equals the
             // requested height in centimetres.
-            decimal? target = targetHeight.GetValue(DistanceUnit.CM) - offset;
+            decimal? target = targetHeight.GetValue(DistanceUnit.cm) - offset;
             WriteSafe("LD " + target.ToDotValueString() + " CM NP GO");
 
             _isMoving = true;
@@ -99,7 +101,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.TA
                 Thread.Sleep(1000);
                 DistanceMagnitude currentHeightMag = ReadMastHeight0();
                 FireHeightChanged(currentHeightMag);
-                currentHeight = currentHeightMag.GetValue(DistanceUnit.CM);
+                currentHeight = currentHeightMag.GetValue(DistanceUnit.cm);
             } while (currentHeight != target);
             _isMoving = false;
         }

@@ -13,14 +13,14 @@ namespace Elvadex.Hardware.Drivers.AntennaPositioner.Demo
             const int MaxDistance = 100;
 
             Demo = true;
-            manufacturer = "Sample Instruments Inc";
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
             models = new StringParameter(new[] { "DemoAntennaPositioner" });
             version = 1.0f;
             _deviceParameters = new DeviceParameters(typeof(AntennaPositionerDriver));
                         // The travel range is read-only and fixed at 0 to 100 cm.
                         _deviceParameters.Add(new DistanceRange("DistanceRange",
-                null, new DistanceMagnitude(0m, DistanceUnit.Centimeter),
-                new DistanceMagnitude(MaxDistance, DistanceUnit.Centimeter)) { IsReadonly = true });
+                null, new DistanceMagnitude(0m, DistanceUnit.cm),
+                new DistanceMagnitude(MaxDistance, DistanceUnit.cm)) { IsReadonly = true });
             _currentDistance = 0m; 
         }
         
@@ -42,7 +42,7 @@ namespace Elvadex.Hardware.Drivers.AntennaPositioner.Demo
 
             decimal direction = decimal.One;
 
-            decimal? targetValue = target.GetValue(DistanceUnit.Centimeter);
+            decimal? targetValue = target.GetValue(DistanceUnit.cm);
             
             // Direction is fixed once, before the loop starts.
             if (targetValue < _currentDistance)
@@ -65,7 +65,7 @@ namespace Elvadex.Hardware.Drivers.AntennaPositioner.Demo
                     _currentDistance = targetValue;
                 else
                     _currentDistance += direction;
-                FireDistanceChanged(new DistanceMagnitude(_currentDistance, DistanceUnit.Centimeter));
+                FireDistanceChanged(new DistanceMagnitude(_currentDistance, DistanceUnit.cm));
             }
 
             _isMoving = false;
@@ -86,7 +86,7 @@ namespace Elvadex.Hardware.Drivers.AntennaPositioner.Demo
 
         protected override DistanceMagnitude ReadDistance0()
         {
-            return new DistanceMagnitude(_currentDistance, DistanceUnit.Centimeter);
+            return new DistanceMagnitude(_currentDistance, DistanceUnit.cm);
         }
 
         protected override int GetOrientation0()

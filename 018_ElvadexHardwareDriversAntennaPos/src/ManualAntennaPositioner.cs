@@ -4,7 +4,6 @@ using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.AntennaPositioner.Manual
 {
@@ -18,7 +17,7 @@ namespace Elvadex.Hardware.Drivers.AntennaPositioner.Manual
 		{
 			int measuringAntennaMaxHeight = 100;
 			manufacturer = "Example Labs GmbH";
-			models = new StringParameter("Manual Antenna Positioner");
+			models = new StringParameter(new[] { "Manual Antenna Positioner" });
 			version = 1.0f;
 			_deviceParameters = new DeviceParameters(typeof(AntennaPositionerDriver));
 			// Heights allowed for this driver run from 0 m to 100 m.

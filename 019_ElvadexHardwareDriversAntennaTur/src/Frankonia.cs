@@ -24,7 +24,7 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Frankonia
             _interface = CreateInterfaceParameter(false, false, false);
             _address = new StringParameter("10", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 1.0f;
-            _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
+            _deviceParameters = new DeviceParameters(typeof(AntennaTurntableDriver));
             // The range is read-only. Its 400-degree span matches the native span from
             // _nativeRangeStart to _nativeRangeStop, which the shift in MoveToPosition0 relies on.
             _rotationRangeParameter = new AngleRange(@"AngleRange", null, new AngleMagnitude(-20, AngleUnit.Degree), new AngleMagnitude(380, AngleUnit.Degree))

@@ -17,14 +17,12 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.ManualAntennaTurntable
             models = new StringParameter(new string[] { "Manual Turntable" });
             version = 1.0f;
 
-            _deviceParameters = new DeviceParameters(typeof(AntennaTurntableDriver))
-            {
-                new AngleRange("AngleRange", null, new AngleMagnitude(0m, AngleUnit.DEG), new AngleMagnitude(360m, AngleUnit.DEG))
+            _deviceParameters = new DeviceParameters(typeof(AntennaTurntableDriver));
+            _deviceParameters.Add(new AngleRange("AngleRange", null, new AngleMagnitude(0m, AngleUnit.Degree), new AngleMagnitude(360m, AngleUnit.Degree))
                 {
                     // Fixed range of 0 to 360 degrees.
                     IsReadonly = true
-                }
-            };
+                });
         }
 
         private AngleMagnitude _currentPosition;

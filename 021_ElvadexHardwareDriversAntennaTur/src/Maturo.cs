@@ -4,6 +4,7 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Maturo
     using System.Threading;
     using Elvadex.Common;
     using Elvadex.Common.Data;
+    using Elvadex.Hardware.Comunication;
     using Elvadex.Hardware.Drivers.Parameter;
     using Elvadex.Hardware.Drivers.Parameter.Base;
     using Elvadex.Hardware.Visa;
@@ -40,14 +41,14 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Maturo
 
         {
             manufacturer = "Maturo GmbH";
-            models = new StringParameter("MCU", "SCU");
+            models = new StringParameter(new[] { "MCU", "SCU" });
             this._interface = CreateInterfaceParameter(false, false, false);
-            this._address = new StringParameter("7", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+            this._address = new StringParameter("7", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 2.1F;
 
             this._deviceParameters = new DeviceParameters(typeof(AntennaTurntableDriver));
-            this._deviceParameters.Add(new AngleRange("AngleRange", null, new Common.Data.AngleMagnitude(-200, AngleUnit.Deg), new Common.Data.AngleMagnitude(400, AngleUnit.Deg)) { IsReadonly = true });
-            this._deviceParameters.Add(new IntegerParameter("Speed", 1, 1, 8, 1, 2, 3, 4, 5, 6, 7, 8));
+            this._deviceParameters.Add(new AngleRange("AngleRange", null, new Common.Data.AngleMagnitude(-200, AngleUnit.Degree), new Common.Data.AngleMagnitude(400, AngleUnit.Degree)) { IsReadonly = true });
+            this._deviceParameters.Add(new IntegerParameter("Speed", 1, 1, 8, new[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
             this._deviceParameters.Add(new IntegerParameter("Deviceaddress", 1, 0, 1, 2));
         }
 
@@ -143,7 +144,7 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Maturo
             // can never look like a stall.
             decimal? actPosValue = int.MinValue;
 
-            decimal? targetPosValue = targetPosition.GetValue(AngleUnit.Deg);
+            decimal? targetPosValue = targetPosition.GetValue(AngleUnit.Degree);
 
             // The target is loaded in degrees, and the same command line starts the move.
             this.WriteSafe("LD " + targetPosValue.ToDotValueString() + " DG NP GO");
@@ -158,7 +159,7 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Maturo
                 Thread.Sleep(800);
                 var curPosition = this.ReadPosition0();
                 this.FirePositionChanged(curPosition);
-                actPosValue = curPosition.GetValue(AngleUnit.Deg);
+                actPosValue = curPosition.GetValue(AngleUnit.Degree);
 
                 if (actPosValue == lastPosition)
                 {
@@ -206,7 +207,7 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Maturo
                 value = QueryCommand("CP");
             }
             // The reading is timestamped when it is parsed, not when it is sent.
-            return new AngleMagnitude(StringToDecimal(value.Trim()), AngleUnit.Deg) { Timestamp = DateTime.Now };
+            return new AngleMagnitude(StringToDecimal(value.Trim()), AngleUnit.Degree) { Timestamp = DateTime.Now };
         }
         #endregion
     }

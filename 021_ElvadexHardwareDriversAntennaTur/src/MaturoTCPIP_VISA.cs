@@ -20,10 +20,10 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Maturo
             // Both model values here match a check in ConfigureConnection, so the connection
             // always ends commands with a zero termination character and sends the turntable
             // switch command.
-            models = new StringParameter(Maturo.FCU_TT_ID, "NCD");
+            models = new StringParameter(new[] { Maturo.FCU_TT_ID, "NCD" });
             _interface = new EnumParameter<Interfaces>(Interfaces.TCPIP, Interfaces.TCPIP.ToString());
             // The first value is the default address, and it carries a port after the colon.
-            _address = new StringParameter("172.16.0.8:200", "172.16.0.8:200", "172.16.0.8");
+            _address = new StringParameter("172.16.0.8:200", new[] { "172.16.0.8:200", "172.16.0.8" });
             version = 1F;
         }
 

@@ -37,9 +37,9 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
         public Ceyear3656() : base()
         {
             manufacturer = "CETC41";
-            models = new StringParameter("AV3656D");
+            models = new StringParameter(new[] { "AV3656D" });
             _interface = CreateInterfaceParameter(true, true, false);
-            _address = new StringParameter("20",
+            _address = new StringParameter("20", new[] {
                                            "1",
                                            "2",
                                            "3",
@@ -49,7 +49,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                                            "7",
                                            "8",
                                            "9",
-                                           "10");
+                                           "10" });
             version = 0.9F;
             // This is the instrument's fixed frequency span. PreInit1 may narrow it according to
             // the reported model and option.
@@ -67,7 +67,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
             _deviceParameters.Add(sparamValues);
 
             Format = new StringParameter("Format:",
-                                                FormType.LOGMAG,
+                                                FormType.LOGMAG, new[] {
                                                 FormType.LOGMAG,
                                                 FormType.LINMAG,
                                                 FormType.PHASE,
@@ -84,15 +84,15 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                                                 FormType.Rs,
                                                 FormType.D,
                                                 FormType.Q
-                                                 );
+                                                 });
             _specialParameters.Add(Format);
 
             Transform = new StringParameter("Transform:",
-                                                         TransformType.NONE,
+                                                         TransformType.NONE, new[] {
                                                          TransformType.NONE,
                                                          TransformType.REFLECTION,
                                                          TransformType.SERIES_THRU,
-                                                         TransformType.SHUNT_THRU);
+                                                         TransformType.SHUNT_THRU });
             Transform.AddValueChangedListener(USE_Transform_ParameterValueChanged);
             _specialParameters.Add(Transform);
 
@@ -108,7 +108,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                                                                 "-20dBm",
                                                                 "-30dBm",
                                                                 "-40dBm",
-                                                                 SpecialValuesEnum.AUTO.ToString()));
+                                                                 SpecialValuesEnum.Auto.ToString()));
 
             _deviceParameters.Add(new LogMagnitudeParameter("ReferenceLevel",
                                                                 "0dB",
@@ -131,7 +131,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                                                              "1kHz",
                                                              "10kHz",
                                                              "100kHz",
-                                                             SpecialValuesEnum.AUTO.ToString()));
+                                                             SpecialValuesEnum.Auto.ToString()));
             _deviceParameters.Add(new TimeParameter("SweepTime",
                                                         "Auto",
                                                         "5s",
@@ -344,11 +344,12 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
             StringBuilder sb = new StringBuilder();
             sb.Remove(0, sb.Length);
             NumberFormatInfo numberFormatInfo = CultureInfo.InvariantCulture.NumberFormat;
+            frequencies_Whole.Clear();
             foreach (var segment in segments)
             {
                 List<decimal> frequencies = segment.GetFrequencies(FrequencyUnit.MHz);
-                // Frequencies in Hz build up across Init calls, because the list is never cleared
-                // here. Start uses index i into this list to find each point's frequency.
+                // Frequencies in Hz of this Init's segments; the list is cleared above. Start uses
+                // index i into this list to find each point's frequency.
                 frequencies_Whole.AddRange(segment.GetFrequencies(FrequencyUnit.Hz));
                 var start = segment.Start.Magnitude.GetValue(FrequencyUnit.Hz);
                 var stop = segment.Stop.Magnitude.GetValue(FrequencyUnit.Hz);

@@ -74,11 +74,11 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
             // event.
             if (_interface.Magnitude.Value.ToString() == "USB")
             {
-                conn.SrqMode = DeviceConnection.SRQMode.UsingMAV;
+                conn.SrqMode = DeviceConnection.SRQMode.Polling;
             }
             else
             {
-                conn.SrqMode = DeviceConnection.SRQMode.UsingSRQEvent;
+                conn.SrqMode = DeviceConnection.SRQMode.Event;
             }
 
         }
@@ -120,7 +120,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
 
             if (!NA)
             {
-                new Exception("Network Analyzer mode not supported.");
+                throw new Exception("Network Analyzer mode not supported.");
             }
             else
             {
@@ -426,7 +426,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
             series.SetX(len - 1, Convert.ToDecimal(dEnd));
                 
 
-            FrequencyUnit outUnit = FrequencyUnit.Mhz;
+            FrequencyUnit outUnit = FrequencyUnit.MHz;
 
             // The instrument sweeps one span with a fixed point count. Each segment's requested
             // frequencies are then read off this series by interpolation, so they need not fall on

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Elvadex.Common.Data;
-using Elvadex.Common.Data.Status;
 using Elvadex.Common.Algo;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -74,20 +73,20 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.StreamlineUSB_VNA
         {
             
             manufacturer = "Keysight Technologies";
-            models = new StringParameter("P5000A", "P5001A", "P5002A", "P5003A", "P5004A", "P5005A", "P5006A", "P5007A", "P5008A", "P9370A", "P9371A", "P9372A", "P9373A", "P9374A", "P9375A", "P9370B", "P9371B", "P9372B", "P9373B", "P9374B", "P9375B", "P9377B");
-            this._interface = new EnumParameter<Interfaces>(Interfaces.VISA, (Interfaces.VISA).ToString());
-            _address = new StringParameter("localhost", "localhost");
+            models = new StringParameter(new[] { "P5000A", "P5001A", "P5002A", "P5003A", "P5004A", "P5005A", "P5006A", "P5007A", "P5008A", "P9370A", "P9371A", "P9372A", "P9373A", "P9374A", "P9375A", "P9370B", "P9371B", "P9372B", "P9373B", "P9374B", "P9375B", "P9377B" });
+            this._interface = new EnumParameter<Interfaces>(Interfaces.TCPIP, (Interfaces.TCPIP).ToString());
+            _address = new StringParameter("localhost", new[] { "localhost" });
             version = 1.10f;
             //Fix. Min und Max von der FrequencyRange holen, im PreInit initialisiert
             this._deviceParameters.Add(new FrequencyRange(null, null, "5Hz", "18GHz") { IsReadonly = true });
             this._deviceParameters.Add(new CalibrateParameter());
             this._deviceParameters.Add(new SParameter("S21", "S11", "S21", "S12", "S22"));
-            Format = new StringParameter("Format:", "Log Mag", FormType.LOGMAG, FormType.LINMAG, FormType.PHASE, FormType.VSWR);
+            Format = new StringParameter("Format:", "Log Mag", new[] { FormType.LOGMAG, FormType.LINMAG, FormType.PHASE, FormType.VSWR });
             this._deviceParameters.Add(Format);
-            Transform = new StringParameter("Transform:", "None", TransformType.NONE, TransformType.REFLECTION, TransformType.SERIES_THRU, TransformType.SHUNT_THRU);
+            Transform = new StringParameter("Transform:", "None", new[] { TransformType.NONE, TransformType.REFLECTION, TransformType.SERIES_THRU, TransformType.SHUNT_THRU });
             this._deviceParameters.Add(Transform);
-            this._deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-55dBm", "10dBm", "10dBm", "5dBm", "0dBm", "-5dBm", "-10dBm", "-20dBm", "-30dBm", "-40dBm", "-50dBm", SpecialValuesEnum.MAXVALUE.ToString()));
-            this._deviceParameters.Add(new FrequencyParameter("IFBW", "100Hz", null, null, "1Hz", "10Hz", "50Hz", "100Hz", "1kHz", "10kHz", "100kHz", SpecialValuesEnum.MAXVALUE.ToString()));
+            this._deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-55dBm", "10dBm", "10dBm", "5dBm", "0dBm", "-5dBm", "-10dBm", "-20dBm", "-30dBm", "-40dBm", "-50dBm", SpecialValuesEnum.Auto.ToString()));
+            this._deviceParameters.Add(new FrequencyParameter("IFBW", "100Hz", null, null, "1Hz", "10Hz", "50Hz", "100Hz", "1kHz", "10kHz", "100kHz", SpecialValuesEnum.Auto.ToString()));
         }
 
         

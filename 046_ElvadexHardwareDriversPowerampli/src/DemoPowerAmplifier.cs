@@ -10,7 +10,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.DemoPowerAmplifier {
 
         public DemoPowerAmplifier() {
             Demo = true;
-            manufacturer = Globals.CompanyName;
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
 
             models = new StringParameter(new[] { "Demo Power Amplifier" });
 
@@ -20,7 +20,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.DemoPowerAmplifier {
             _frequencyRange = new FrequencyRange(null, null, "1Hz", "1000GHz") { IsReadonly = true };
             _deviceParameters.Add(_frequencyRange);
             // Starts on "Auto", so band selection follows the frequency until a band is chosen.
-            _deviceParameters.Add(new IntegerParameter("Band", 1, "1", "2", "3", "Param", "Auto") {
+            _deviceParameters.Add(new IntegerParameter("Band", 1, new[] { "1", "2", "3", "Param", "Auto" }) {
                 ValueAsString = "Auto"
             });
             _deviceParameters.Add(new FrequencyRange("Band 1", null, "1Hz", "1GHz") { IsReadonly = true });

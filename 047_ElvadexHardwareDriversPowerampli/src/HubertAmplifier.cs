@@ -30,10 +30,10 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.HubertAmplifier
             {
                 IsReadonly = true,
             });
-            // Only max and step are given here; the remaining bounds use the constructor defaults.
+            // The level is fixed: min and max are both 50dBm.
             _deviceParameters.Add(new PowerRange("PowerLevel",
-                                                              max: "50dBm",
-                                                              step: "50dBm")
+                                                              min: "50dBm",
+                                                              max: "50dBm")
             {
                 IsReadonly = true,
             });

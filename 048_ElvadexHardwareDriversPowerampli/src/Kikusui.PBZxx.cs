@@ -12,7 +12,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.Kikusui_PBZxx
             manufacturer = "Kikusui";
             models = new StringParameter(new string[1] {"PBZ80-5"});
             version = 1.0f;
-            _interface = CreateInterfaceParameter(true, _supportsGpib: true);
+            _interface = CreateInterfaceParameter(true);
             _address = new StringParameter("29",new string[11]{ "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10" });
             _deviceParameters.Add(new IntegerParameter("Band", 1,new string[2]{"1","Auto"}));
             // These ranges and levels are read-only, so the band, 30dB gain and power limits stay

@@ -1,8 +1,7 @@
 using Elvadex.Common.Data;
-using Elvadex.Hardware.Comunication.Interfaces;
+using Elvadex.Hardware.Comunication;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Program.Data;
 using Elvadex.Hardware.Visa;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.LE0183
     /// <summary>
     /// Simple power driver for amplifier LE0183
     /// </summary>
-    public class LE0183 : Elvadex.Hardware.Drivers.Poweramplifier.PowerAmplifierDriver
+    public class LE0183 : PowerAmplifierDriver
     {
         #region Private fields
 
@@ -61,7 +60,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.LE0183
             models = new StringParameter(new[] { "11713C" });
             version = 1;
             DriverForInternalUse = true;
-            _interface = CreateInterfaceParameter(parallel: true, serial: false, gpib: false);
+            _interface = CreateInterfaceParameter(true, false, false);
             _address = new StringParameter(
                 "29",
                 new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10" }
@@ -113,7 +112,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.LE0183
         {
             _amp1 =
                 new DeviceConnection(
-                    Interfaces.Ethernet,
+                    Interfaces.TCPIP,
                     band1address,
                     NIserveraddress
                 );
@@ -133,7 +132,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.LE0183
 
             _amp2 =
                 new DeviceConnection(
-                    Interfaces.Ethernet,
+                    Interfaces.TCPIP,
                     band2address,
                     NIserveraddress
                 );

@@ -16,7 +16,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.Prana_MT
             models = new StringParameter(new string[] { "AP32 MT235" });
             version = 1.0f;
 
-            _interface = CreateInterfaceParameter(isDriver: false, isGpib: false, modbus: false);
+            _interface = CreateInterfaceParameter(false, false, false);
 
             _address = new StringParameter("16", ["1", "2", "3", "4", "5", "6", "7", "8", "9", "10"]);
 

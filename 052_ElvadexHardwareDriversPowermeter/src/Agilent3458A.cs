@@ -26,7 +26,7 @@ namespace Elvadex.Hardware.Drivers.Powermeter.Agilent
             {
                 IsReadonly = true
             });
-            _deviceParameters.Add(new StringParameter("ACV", "ANA", new[] { "ANA", "RNDM", "SYNC", SpecialValuesEnum.IGNORE.ToString() }));
+            _deviceParameters.Add(new StringParameter("ACV", "ANA", new[] { "ANA", "RNDM", "SYNC", SpecialValuesEnum.Param.ToString() }));
 
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", senzorNames));
 
@@ -96,7 +96,7 @@ namespace Elvadex.Hardware.Drivers.Powermeter.Agilent
         public virtual void SetACV(IDeviceParameter param)
         {
             var valueStr = param.ValueAsString;
-            // Any other value, including IGNORE, sends nothing and leaves the meter's current
+            // Any other value, including Param, sends nothing and leaves the meter's current
             // setting in place.
             if (valueStr == "ANA")
                 Write("SETACV ANA");

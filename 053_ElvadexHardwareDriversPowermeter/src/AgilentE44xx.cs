@@ -15,15 +15,15 @@ namespace Elvadex.Hardware.Drivers.Powermeter.AgilentE44xx
         public AgilentE44xx()
         {
             manufacturer = "Agilent Technologies";
-            models = new StringParameter("E4418B", "E4419A", "E4419B");
+            models = new StringParameter(new[] { "E4418B", "E4419A", "E4419B" });
             _interface = CreateInterfaceParameter();
-            _address = new StringParameter("20", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+            _address = new StringParameter("20", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = (float) 1.1;
 
             _deviceParameters = new DeviceParameters(typeof (PowerMeterDriver));
             // "Auto" lets the meter pick the averaging count; any other value turns auto off and
             // sends that fixed count.
-            _average = new StringParameter("Average", "Auto", "Auto", "4", "8", "16", "32", "64", "128", "256");
+            _average = new StringParameter("Average", "Auto", new[] { "Auto", "4", "8", "16", "32", "64", "128", "256" });
             _average.AddValueChangedListener(AverageChanged);
             _specialParameters.Add(_average);
 

@@ -14,13 +14,13 @@ namespace Elvadex.Hardware.Drivers.Powermeter.AgilentN19xx
         {
             manufacturer = "Agilent Technologies";
             models = new StringParameter( new string[] { "N1914A", });
-            _interface = CreateInterfaceParameter(GPIB: true, USB: true, Ethernet: false);
+            _interface = CreateInterfaceParameter(false, true, false);
             _address = new StringParameter(@"20", 
                 new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 1.0f;
             _deviceParameters = new DeviceParameters(typeof(PowerMeterDriver));
-            _deviceParameters.Add(new FrequencyRange(minS: "10MHz", maxS: "18GHz") { IsReadonly = true});
-            _deviceParameters.Add(new IntegerParameter("PowermeterAverage", (int)10, 1, (decimal)1024, 1, 1024));
+            _deviceParameters.Add(new FrequencyRange(min: "10MHz", max: "18GHz") { IsReadonly = true});
+            _deviceParameters.Add(new IntegerParameter("PowermeterAverage", (int)10, 1, 1024, new[] { 1, 1024 }));
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", senzorNames));
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", senzorNames));
             _deviceParameters.Get<StringParameter>("Sensor1").ValueAsString = "8481A";
@@ -32,11 +32,11 @@ namespace Elvadex.Hardware.Drivers.Powermeter.AgilentN19xx
             // back to polling the status byte.
             if (_interface.Magnitude.Value.ToString() == "GPIB")
             {
-                conn.SrqMode = DeviceConnection.SRQMode.Interrupt;
+                conn.SrqMode = DeviceConnection.SRQMode.Event;
             }
             else
             {
-                conn.SrqMode = DeviceConnection.SRQMode.ReadSTBCustom;
+                conn.SrqMode = DeviceConnection.SRQMode.Polling;
                 conn.ReadSTBCustom = true;
             }
         }

@@ -16,10 +16,10 @@ namespace Elvadex.Hardware.Drivers.Powermeter.DemoPowerMeter
         public DemoPowerMeter() : base()
         {
             Demo = true;
-            manufacturer = Elvadex.Common.Globals.CompanyName;
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
             models = new StringParameter(new[] { "Demo Power Meter" });
             version = 1.0f;
-            _deviceParameters.Add(new FrequencyRange(null, null, null, null) { IsReadonly = true });
+            _deviceParameters.Add(new FrequencyRange(null, (string)null, null, null) { IsReadonly = true });
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", senzorNames));
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", senzorNames));
             // Sensor1 starts on demo sensor "1" and Sensor2 stays at its default.

@@ -1,9 +1,6 @@
 using System;
 using System.Threading;
 using Elvadex.Common.Data;
-using Elvadex.Common.Data.Reports;
-using Elvadex.Hardware.Drivers.Interface;
-using Elvadex.Hardware.Drivers.Messages;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 
@@ -21,14 +18,14 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRVD
         public RSNRPBx()
         {
             manufacturer = "Rohde&Schwarz";
-            models = new StringParameter("NRP2");
+            models = new StringParameter(new[] { "NRP2" });
             _interface = DeviceDriver.CreateInterfaceParameter(true, false, false);
-            _address = new StringParameter("20", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+            _address = new StringParameter("20", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 1.0f;
 
             _deviceParameters.Add(new FrequencyRange(null, null, "10MHz", "50GHz") {IsReadonly = true});
-            _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", "None"));// It has 2 sensors so add maximum number of sensors
-            _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", "None"));        
+            _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", new[] { "None" }));// It has 2 sensors so add maximum number of sensors
+            _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", new[] { "None" }));        
             
         }
 

@@ -12,13 +12,13 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRPxxS
 		{
 			manufacturer = "Rohde&Schwarz";
 			models = new StringParameter( new string[] { "NRP6A", "NRP6AN", "NRP18A", "NRP18AN" } );
-			_interface = new EnumParameter<Interfaces>( Interfaces.LxiLan, new string[] { Interfaces.LxiLan.ToString(), Interfaces.USBTMC.ToString() } );
+			_interface = new EnumParameter<Interfaces>( Interfaces.TCPIP, new string[] { Interfaces.TCPIP.ToString(), Interfaces.USB.ToString() } );
 			_address = new StringParameter( "0x0AAD::0x0137::101479" );
 			version = 1.0f;
 			_deviceParameters.Add( new FrequencyRange( min: "10MHz" , max: "50GHz"   ) { IsReadonly = true } );
 			_deviceParameters.Add( new PowerRange    ( "PowerLevel", min: "-20dBm", max: "0dBm"  ) { IsReadonly = true } );
 			_deviceParameters.Add( new StringParameter( "PowerMeterRange", "Auto",  new string[] { "Auto", "0", "1", "2" } ) );
-			_deviceParameters.Add( new TimeParameter("IntegrationTime", "0.02s",  min: "8.0E-6s", max: "2s", presets: new string[] { "0.001s", "0.02s", "0.1s", "1s", "Param" } ) );
+			_deviceParameters.Add( new TimeParameter("IntegrationTime", "0.02s",  min: "8.0E-6s", max: "2s", predefinedValues: new string[] { "0.001s", "0.02s", "0.1s", "1s", "Param" } ) );
 			_deviceParameters.Add( new StringParameter( "PowermeterAverage", "Auto",  new string[] { "Auto", "1", "3", "10", "20" } ) );
 		}
 

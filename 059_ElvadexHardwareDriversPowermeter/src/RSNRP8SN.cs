@@ -20,7 +20,7 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRPxxS
         {
             manufacturer = "Rohde&Schwarz";
             models = new StringParameter(new string[] {"NRP8S", "NRP8SN", "NRP18S", "NRP18SN", "NRP33S", "NRP33SN", "NRP33SN-V", "NRP40S", "NRP40SN", "NRP50S", "NRP50SN" });
-            _interface = new EnumParameter<Interfaces>(Interfaces.USBTMC, Interfaces.USBTMC.ToString());
+            _interface = new EnumParameter<Interfaces>(Interfaces.USB, Interfaces.USB.ToString());
             _address = new StringParameter("0x0AAD::0x0137::101479");			
 			version = 0.7f;
 

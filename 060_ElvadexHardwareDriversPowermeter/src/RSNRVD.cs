@@ -4,7 +4,6 @@ using System.Threading;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Visa;
-using Elvadex.Hardware.Visa.Impl;
 using Elvadex.Common.Data;
 
 namespace Elvadex.Hardware.Drivers.Powermeter.RSNRVD
@@ -14,14 +13,14 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRVD
 		public RSNRVD()
 		{
 			manufacturer = "Rohde&Schwarz";
-			models = new StringParameter("NRVD");
+			models = new StringParameter(new[] { "NRVD" });
 			_interface = CreateInterfaceParameter(false, false, false);
-			_address = new StringParameter("20", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+			_address = new StringParameter("20", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
 			version = 1.0f;
 
 			_deviceParameters.Add(new FrequencyRange(null, null, "10MHz", "50GHz") { IsReadonly = true });
-			_deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", "None"));
-			_deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", "None"));
+			_deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", new[] { "None" }));
+			_deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", new[] { "None" }));
 
 			OutputQueueHandler = new OutputQueueHandlerImpl();
 

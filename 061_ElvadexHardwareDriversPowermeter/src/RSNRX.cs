@@ -144,10 +144,10 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRX {
                         string p = GetString(line);
                         // The sensor reports power in watts; the dBm value is truncated to a whole
                         // number, so a reading of about -60.4 dBm is stored as -60 dBm.
-                        powerRangeParameter.Min = new LogMagnitude(Convert.ToDecimal((int)UnitConversions.WattTodBm(StringToDouble(p))), LogUnit.DBM);
+                        powerRangeParameter.Min = new LogMagnitude(Convert.ToDecimal((int)UnitConversions.WattTodBm(StringToDouble(p))), LogUnit.dBm);
                     }else if (line.StartsWith("\"MaxPower:")) {
                         string p = GetString(line);
-                        powerRangeParameter.Max = new LogMagnitude(Convert.ToDecimal((int)UnitConversions.WattTodBm(StringToDouble(p))), LogUnit.DBM);
+                        powerRangeParameter.Max = new LogMagnitude(Convert.ToDecimal((int)UnitConversions.WattTodBm(StringToDouble(p))), LogUnit.dBm);
                     }
                 }
                 return fr;
@@ -191,7 +191,7 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRX {
             WriteSafe("INIT");
             Write("FETCH?");
             double power = StringToDouble(ReadString());
-            return new LogMagnitude(Convert.ToDecimal(power), LogUnit.DBM);
+            return new LogMagnitude(Convert.ToDecimal(power), LogUnit.dBm);
         }
 
         public override void SetFrequency(FrequencyMagnitude frequency) {

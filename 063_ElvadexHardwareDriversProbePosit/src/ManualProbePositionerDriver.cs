@@ -19,11 +19,11 @@ namespace Elvadex.Hardware.Drivers.ProbePositioner.Manual
             manufacturer = "Example Instruments Inc.";
             models = new StringParameter(new string[] { "Manual Probe Positioner" });
             version = 1.0F;
-            _deviceParameters = new DeviceParameters(typeof(AntennaPositionerDriver));
+            _deviceParameters = new DeviceParameters(typeof(ProbePositionerDriver));
             // Both ranges are fixed at 0 to 100 cm and marked read-only, because a hand-operated
             // positioner has no travel limits to configure.
-            _horizontalRange = new DistanceRange("HorizontalRange", null, new DistanceMagnitude(0m, DistanceUnit.Centimeter), new DistanceMagnitude(maxLimit, DistanceUnit.Centimeter)) { IsReadonly = true };
-            _verticalRange = new DistanceRange("VerticalRange", null, new DistanceMagnitude(0m, DistanceUnit.Centimeter), new DistanceMagnitude(maxLimit, DistanceUnit.Centimeter)) { IsReadonly = true };
+            _horizontalRange = new DistanceRange("HorizontalRange", null, new DistanceMagnitude(0m, DistanceUnit.cm), new DistanceMagnitude(maxLimit, DistanceUnit.cm)) { IsReadonly = true };
+            _verticalRange = new DistanceRange("VerticalRange", null, new DistanceMagnitude(0m, DistanceUnit.cm), new DistanceMagnitude(maxLimit, DistanceUnit.cm)) { IsReadonly = true };
             // Registering the ranges in the device parameters is what lets callers read them.
             _deviceParameters.Add(_horizontalRange);
             _deviceParameters.Add(_verticalRange);

@@ -1,7 +1,7 @@
 using System.Threading;
 using Elvadex.Common;
 using Elvadex.Common.Data;
-using Elvadex.Hardware.Comunication.Interfaces;
+using Elvadex.Hardware.Comunication;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Visa;
@@ -44,12 +44,12 @@ namespace Elvadex.Hardware.Drivers.ProbePositioner.Maturo
                 }
             );
 
-            _deviceParameters = new DeviceParameters(typeof(ProbePositionerDriver))
-            {
-                new DistanceRange("DistanceRange", null,
-                    new DistanceMagnitude(distanceRangeMin, DistanceUnit.CM),
-                    new DistanceMagnitude(distanceRangeMax, DistanceUnit.CM))
-            };
+            _deviceParameters = new DeviceParameters(typeof(ProbePositionerDriver));
+            _deviceParameters.Add(new DistanceRange("DistanceRange", null,
+                    new DistanceMagnitude(distanceRangeMin, DistanceUnit.cm),
+                    new DistanceMagnitude(distanceRangeMax, DistanceUnit.cm)));
+            _horizontalRange = new DistanceRange(HORIZONTAL_RANGE, null, new DistanceMagnitude(distanceRangeMin, DistanceUnit.cm), new DistanceMagnitude(distanceRangeMax, DistanceUnit.cm));
+            _verticalRange = new DistanceRange(VERTICAL_RANGE, null, new DistanceMagnitude(distanceRangeMin, DistanceUnit.cm), new DistanceMagnitude(distanceRangeMax, DistanceUnit.cm));
 
             // The default 2 is not among the listed choices 0, 4, 8 and 12.
             _specialParameters.Add(new IntegerParameter("Deviceaddress", 2, new[] {0, 4, 8, 12}));
@@ -115,16 +115,16 @@ namespace Elvadex.Hardware.Drivers.ProbePositioner.Maturo
                 var lowerLimit = QueryCommand("LL").Trim();
 
                 HorizontalRange.Min.Value = StringToDecimal(lowerLimit);
-                HorizontalRange.Min.Unit = DistanceUnit.CM;
+                HorizontalRange.Min.Unit = DistanceUnit.cm;
                 HorizontalRange.Max.Value = StringToDecimal(upperLimit);
-                HorizontalRange.Max.Unit = DistanceUnit.CM;
+                HorizontalRange.Max.Unit = DistanceUnit.cm;
 
                 // The vertical minimum reuses the lower limit reply; only the maximum comes from
                 // its own query.
                 VerticalRange.Min.Value = StringToDecimal(lowerLimit);
-                VerticalRange.Min.Unit = DistanceUnit.CM;
+                VerticalRange.Min.Unit = DistanceUnit.cm;
                 VerticalRange.Max.Value = StringToDecimal(upperVertical);
-                VerticalRange.Max.Unit = DistanceUnit.CM;
+                VerticalRange.Max.Unit = DistanceUnit.cm;
             }
             catch
             {
@@ -145,7 +145,7 @@ namespace Elvadex.Hardware.Drivers.ProbePositioner.Maturo
             var offset = GetSpecialParameter<DistanceParameter>(DISTOFFSET).Magnitude.GetValue(targetDistance.Unit);
             // The offset is read in the target's unit but added to the target in centimetres, so
             // the two agree only when the target is given in centimetres.
-            var currentWithOffset = targetDistance.GetValue(DistanceUnit.CM) + offset;
+            var currentWithOffset = targetDistance.GetValue(DistanceUnit.cm) + offset;
 
             WriteSafe("LD " + (currentWithOffset).ToDotValueString() + " NP GO");
             _isMoving = true;
@@ -158,7 +158,7 @@ namespace Elvadex.Hardware.Drivers.ProbePositioner.Maturo
 
                 var posDistance = ReadHorizontalDistance0();
                 FireHorizontalDistanceChanged(posDistance);
-                var currentMotPosition = posDistance.GetValue(DistanceUnit.CM);
+                var currentMotPosition = posDistance.GetValue(DistanceUnit.cm);
 
                 // Stall check: two earlier samples and the current one all equal means the motor
                 // has not moved for two polls, so the move command is sent once more and the loop

@@ -19,8 +19,8 @@ public class EPOS : TunerDriver
         : base()
     {
         Demo = true;
-        manufacturer = "Contoso Instruments Inc.";
-        models = new StringParameter("EPOS");
+        manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
+        models = new StringParameter(new[] { "EPOS", "Demo Tuner" });
         version = 0.5f;
 
         _deviceParameters = new DeviceParameters(typeof(TunerDriver));

@@ -16,7 +16,7 @@ namespace Elvadex.Gui.Charting
     /// </summary>
     public class PolarChart : ChartBase
     {
-        private int anglestep_;
+        private int anglestep_ = 30;
         private bool annulusmode_ = false;
         private Tuple<double, double> crar_;
         private bool drawsplines_ = false;

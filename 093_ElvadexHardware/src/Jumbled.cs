@@ -49,8 +49,8 @@ namespace Elvadex.Hardware.Drivers.Parameter {
   /// <summary>
   /// NA is used where polarization does not apply.
   /// </summary>
-  public enum Polarization  {    Horizontal,      Vertical,      NA  }
-  public enum TestSiteEnum {    FAR,      OATS,      SAC,      Freespace,      FreespaceE1011,      FAR3LE0128,      FAR5LE0455,      OATSE1010,      SAC3LE0116  }
+  public enum Polarization  {    Horizontal,      Vertical,      NA,      Left,      Right  }
+  public enum TestSiteEnum {    FAR,      OATS,      SAC,      Freespace,      FreespaceE1011,      FAR3LE0128,      FAR5LE0455,      OATSE1010,      SAC3LE0116,      AlteFFHalle,      Nahfeld,      MessstelleD  }
   /// <summary>
   /// Auto sits beside explicit Yes and No for the calibrate setting.
   /// </summary>

@@ -7,6 +7,8 @@ namespace Elvadex.Common.Data
     {
         Auto=0,
         Param=1,
-        None=2
+        None=2,
+        Measured=3,
+        ICNIRP=4
     }
 }

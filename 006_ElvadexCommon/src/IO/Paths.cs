@@ -9,7 +9,7 @@ namespace Elvadex.Common.IO
     /// </summary>
     public static class Paths
     {
-        public static string ProgramDir => AppDomain.CurrentDomain.BaseDirectory;
+        private static string ProgramDir => AppDomain.CurrentDomain.BaseDirectory;
 
         public static string DriversPath => Path.Combine(ProgramDir, "drivers");
 

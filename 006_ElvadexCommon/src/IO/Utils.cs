@@ -14,6 +14,18 @@ namespace Elvadex.Common.IO
             return double.Parse(FixDecimalSeparatorInTheString(value.Trim()), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Gives false, leaving result as it is, when the text is no number.
+        /// </summary>
+        public static bool StringToDouble(string value, ref double result)
+        {
+            double parsed;
+            if (value == null || !double.TryParse(FixDecimalSeparatorInTheString(value.Trim()), NumberStyles.Float, CultureInfo.InvariantCulture, out parsed))
+                return false;
+            result = parsed;
+            return true;
+        }
+
         public static decimal StringToDecimal(this string value)
         {
             return decimal.Parse(FixDecimalSeparatorInTheString(value.Trim()), NumberStyles.Float, CultureInfo.InvariantCulture);
@@ -49,11 +61,13 @@ namespace Elvadex.Common.IO
 
         /// <summary>
         /// Splits "start - stop" at the dash between the two values; a sign or an exponent dash
-        /// does not split, e.g. "-10 dBm - 1e-3 dBm" gives "-10 dBm " and " 1e-3 dBm".
+        /// does not split, e.g. "-10 dBm - 1e-3 dBm" gives "-10 dBm " and " 1e-3 dBm". Text that
+        /// is not such a range gives null.
         /// </summary>
-        public static string[] ParseRange(string range)
+        public static string[] ParseRange(this string range)
         {
-            return System.Text.RegularExpressions.Regex.Split(range, @"(?<=[^\s\-+]\s*)(?<![\d.][eE])-(?=\s*[-+]?[\d.,])");
+            string[] parts = System.Text.RegularExpressions.Regex.Split(range, @"(?<=[^\s\-+]\s*)(?<![\d.][eE])-(?=\s*[-+]?[\d.,])");
+            return parts.Length == 2 ? parts : null;
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
 using Elvadex.Common;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Common.Arguments;
 using Elvadex.Common.IO;
 using Elvadex.Hardware.Visa;
 
@@ -30,7 +29,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.ENA
             // and options.
             _deviceParameters.Add(new FrequencyRange(null, null, "10MHz", "20GHz"));
             _deviceParameters.Add(new SParameter("S21", new string[] { "S21", "S12" }));
-            _deviceParameters.Add(new FrequencyParameter("Rbw", "10Hz", "1Hz", "1MHz", new string[] { "10 Hz", "100 Hz", "1kHz", "10kHz", SpecialValuesEnum.Max.ToString() }));
+            _deviceParameters.Add(new FrequencyParameter("Rbw", "10Hz", "1Hz", "1MHz", new string[] { "10 Hz", "100 Hz", "1kHz", "10kHz", SpecialValuesEnum.Auto.ToString() }));
             _deviceParameters.Add(new TimeParameter("SweepTime", "Auto", "0s", "1000s", new string[] { "Auto", "0s", "10ms", "100ms", "1s" }));
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-25dBm", "13dBm", new string[] { "12dBm", "10dBm", "8dBm", "0dBm", "-5dBm", "-10dBm", "-15dBm", "-20dBm", "-25dBm" }));
             // Reported as the maximum input level and never changed by the user.

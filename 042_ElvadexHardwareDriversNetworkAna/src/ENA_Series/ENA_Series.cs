@@ -1,17 +1,21 @@
 using Elvadex.Common;
-using Elvadex.Common.Measurement;
-using Elvadex.Hardware.Common;
+using Elvadex.Hardware.Drivers.Parameter.Base;
 using System;
 
 namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.ENA_Series
 {
-    public class Keysight_ENA : ENANetworkAnalyzer
+    /// <summary>
+    /// The ENA list-mode driver: 041's Ceyear3656 is the same driver (its PreInit1 already holds
+    /// the E5071C/E5071B ranges), here under the ENA maker and models.
+    /// </summary>
+    public class Keysight_ENA : Ceyear3656.Ceyear3656
     {
         public Keysight_ENA()
         {
             // The base class field is set in the constructor, so every instance reports this
             // manufacturer name.
             manufacturer = "Keysight Technologies";
+            models = new StringParameter(new[] { "E5071C", "E5071B" });
         }
 
         /// <summary>

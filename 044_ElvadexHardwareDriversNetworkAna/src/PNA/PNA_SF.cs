@@ -139,7 +139,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.PNA
             string sweepTime = parameter.ValueAsString;
 
             decimal? measTime;
-            // "Auto" maps to 0, and 0 turns automatic sweep time on, the same as "Default".
+            // "Auto" maps to 0, and 0 turns automatic sweep time on.
             if (sweepTime == "Auto")
             {
                 measTime = 0;
@@ -149,7 +149,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.PNA
                 measTime = new TimeMagnitude(sweepTime).GetValue(TimeUnit.ms);
             }
 
-            if (sweepTime == SpecialValuesEnum.Default.ToString() || measTime == 0)
+            if (sweepTime == SpecialValuesEnum.Auto.ToString() || measTime == 0)
             {
                 WriteSafe("SENSE:SWEEP:TIME:AUTO ON");
                 return;
