@@ -19,10 +19,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
 
         public DemoFieldProbe()
         {
-            this.ProbeSensorType = ProbeSensorType.FIELD_PROBE;
+            this.ProbeSensorType = ProbeSensorType.ExternalSenzor;
             bool demo = true;
             this.Demo = demo;
-            manufacturer = Globals.CompanyName;
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
             models = new StringParameter(new[]
             { "Demo Field Probe" });
             version = 1.0f;
@@ -42,10 +42,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
             powerRange.IsReadonly = isReadonly;
             _deviceParameters.Add(powerRange);
             this._deviceParameters.Add(this._probeParameter);
-            // "Auto" appears both as a literal and as SpecialValuesEnum.AUTO, so the list may hold
+            // "Auto" appears both as a literal and as SpecialValuesEnum.Auto, so the list may hold
             // two entries meaning auto.
-            this._deviceParameters.Add(new StringParameter("Range", "R1", new[] { "R1", "R2", "R3", "R4", "Auto", SpecialValuesEnum.AUTO.ToString() }));
-            string[] possibleValues = new string[] { "5", "6", "7", "30", "35", "40", "45", SpecialValuesEnum.AUTO.ToString() };
+            this._deviceParameters.Add(new StringParameter("Range", "R1", new[] { "R1", "R2", "R3", "R4", "Auto", SpecialValuesEnum.Auto.ToString() }));
+            string[] possibleValues = new string[] { "5", "6", "7", "30", "35", "40", "45", SpecialValuesEnum.Auto.ToString() };
             StringParameter stringParameter = new StringParameter("Nr.Reads", "5", possibleValues);
             // The listener is empty; changing Nr.Reads has no effect here beyond storing the
             // value.
@@ -62,7 +62,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
             this._fieldStrengthParameter.AddValueChangedListener(this.FieldStrengthChanged);
             this._specialParameters.Add(this._fieldStrengthParameter);
             this._specialParameters.Add(new FrequencyParameter
-                ("Nr.Freq", "5kHz", "1kHz", "3GHz", new[] { "5kHz", "13kHz", "7kHz", "30MHz", "35kHz", "40kHz", "77kHz", SpecialValuesEnum.AUTO.ToString() })
+                ("Nr.Freq", "5kHz", "1kHz", "3GHz", new[] { "5kHz", "13kHz", "7kHz", "30MHz", "35kHz", "40kHz", "77kHz", SpecialValuesEnum.Auto.ToString() })
             { 
                 CanHaveCustomValue = false 
             });
@@ -119,12 +119,12 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
         public override FieldProbeOutput ReadData()
         {
             FieldStrengthMagnitude magnitude = this._fieldStrengthParameter.Magnitude;
-            // The input magnitude itself is marked TOTAL and returned as the total reading, so
+            // The input magnitude itself is marked as an electric field and returned as the total reading, so
             // this mutates the shared field strength parameter.
-            magnitude.FieldStrengthFType = FieldStrengthMagnitude.FType.TOTAL;
-            // Each axis gets the square of the set total divided by three; for 0.6 V/m that is
-            // 0.36 / 3 = 0.12 per axis.
-            double num = Math.Pow((double)magnitude.Value.Value, 2.0) / 3.0;
+            magnitude.FieldStrengthFType = FieldStrengthMagnitude.FType.Electric;
+            // Each axis gets the square root of the set total squared divided by three; for 0.6 V/m
+            // that is sqrt(0.36 / 3) = 0.346 per axis.
+            double num = Math.Sqrt(Math.Pow((double)magnitude.Value.Value, 2.0) / 3.0);
             FieldStrengthMagnitude fieldStrength = magnitude.GetCopy();
             FieldStrengthMagnitude fieldStrength2 = magnitude.GetCopy();
             FieldStrengthMagnitude fieldStrength3 = magnitude.GetCopy();

@@ -19,7 +19,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
             Model = "Demo1";
             Version = "1.0";
 
-            this.FieldProbeType = FIELDPROBETYPE.MGA;
+            this.FieldProbeType = FIELDPROBETYPE.E;
 
 			this.FrequencyRange = new FrequencyRange(null, null, "1Hz", "100GHz");
 			this.FrequencyRange.IsReadonly = true;
@@ -32,7 +32,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-			this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.XYZ.ToString()) { IsReadonly = true });
+			this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
             // Editable and looked up by name in the driver's PreInit1, so the name must stay
             // "TestParam".
             this.DeviceParameters.Add(new StringParameter("TestParam", "Default"));

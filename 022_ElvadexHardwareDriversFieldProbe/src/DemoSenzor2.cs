@@ -20,7 +20,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
             Model = "Demo2";
             Version = "2.0";
 
-            this.FieldProbeType = FIELDPROBETYPE.ENG;
+            this.FieldProbeType = FIELDPROBETYPE.E;
 
 			this.FrequencyRange = new FrequencyRange(null, null, "1Hz", "30GHz");
 			this.FrequencyRange.IsReadonly = true;
@@ -30,7 +30,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
-			this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString()) { IsReadonly = true });
+			this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString()) { IsReadonly = true });
             // Must keep the name "TestParam", which the driver's PreInit1 expects on every
             // selectable sensor.
             this.DeviceParameters.Add(new StringParameter("TestParam", "Default"));

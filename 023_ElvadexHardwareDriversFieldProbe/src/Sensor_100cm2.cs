@@ -15,8 +15,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ELT400
             Manufacturer = "NARDA";
             Model = "B-Field Sensor 100cm2";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.LBF;
-            SenzorType = SENZORTYPE.B;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange frequencyRange = new FrequencyRange(null, null, "1Hz", "400kHz") { IsReadonly = true, IsVisible = true };
             FrequencyRange = frequencyRange;
 
@@ -25,7 +25,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ELT400
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Three.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new FieldStrengthRange("320 µT low", null, "60 nT", "32 uT") { IsVisible = false ,IsReadonly = true});//low range 
             DeviceParameters.Add(new FieldStrengthRange("320 µT high", null, "320 nT", "320 uT") { IsVisible = false , IsReadonly = true});// high range 
             DeviceParameters.Add(new FieldStrengthRange("80 mT low", null, "10 uT", "8 mT") { IsVisible = false, IsReadonly = true });//low range 

@@ -19,8 +19,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ELT400
             this.Manufacturer = "NARDA";
             this.Model = "B-Field Sensor 3cm2";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.Analog;
-            this.SenzorType = SENZORTYPE.Magnetic;
+            this.FieldProbeType = FIELDPROBETYPE.H;
+            this.SenzorType = SENZORTYPE.External;
 
             this.FrequencyRange = new FrequencyRange(null, null, "1Hz", "400kHz");
             this.FrequencyRange.IsReadonly = true;
@@ -35,9 +35,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ELT400
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-            // The axis mode is stored as the enum name text, so renaming VECTORSUM changes the
+            // The axis mode is stored as the enum name text, so renaming Combined changes the
             // stored value.
-            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.VECTORSUM.ToString(), null) { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Combined.ToString(), null) { IsReadonly = true, IsVisible = true });
 
             // Hidden sub-ranges are looked up by name, so these exact strings, including the "µT"
             // spelling, must match whatever reads them. Each instrument range has a low and a high

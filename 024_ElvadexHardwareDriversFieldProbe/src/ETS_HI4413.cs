@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using Elvadex.Common.Attributes;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Visa;
 using Elvadex.Hardware.Drivers.Parameter;
@@ -35,11 +34,11 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
 
         public ETS_HI4413() : base()
         {
-            ProbeSensorType = ProbeSensorType.Typical;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
 
             manufacturer = "ETS LINDGREN";
             models = new StringParameter(new[] { "HI-4413P" });
-            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.ComPort, new[] { Comunication.Interfaces.ComPort.ToString() });
+            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.ASRL, new[] { Comunication.Interfaces.ASRL.ToString() });
             // Default address 8; only 1 to 9 can be chosen.
             _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
@@ -56,7 +55,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
                 "R2",
                 "R3",
                 "R4",
-                SpecialValuesEnum.Manual.ToString()
+                "Manual"
             }));
 
             _nrReadOut = new StringParameter("Nr.Reads","5", new[]
@@ -75,7 +74,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
                 "40",
                 "45",
                 "50",
-                SpecialValuesEnum.Manual.ToString()
+                "Manual"
             });
 
             _deviceParameters.Add(_nrReadOut);
@@ -227,7 +226,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
       {
          // The combined path is used only when the selected probe's Axis entry is exactly
          // "Combined".
-         bool combinedaxis = _probeParameter.Magnitude.Value.DeviceParameters.Get("Axis").ValueAsString.Equals(AXISTYPE.Combined.ToString());
+         bool combinedaxis = _probeParameter.Magnitude.Value.DeviceParameters.Get("Axis").ValueAsString.Equals(FieldProbeSpecification.AXISTYPE.Combined.ToString());
          string data = "";
          if (autorange) 
                 {
@@ -310,8 +309,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
          }
 
             FieldStrengthUnit unit;
-            if (Probe.FieldType == FieldStrengthMagnitude.FType.H) unit = FieldStrengthUnit.A_Per_m;
-            else unit = FieldStrengthUnit.V_Per_m;
+            if (Probe.FieldType == FieldStrengthMagnitude.FType.Magnetic) unit = FieldStrengthUnit.Aperm;
+            else unit = FieldStrengthUnit.Vperm;
             // With Range at 3, this picks the probe's third range label.
             string range = Probe.DeviceParameters.Get<StringParameter>("Range").PredefinedValues[Range - 1];
             if (combinedaxis)

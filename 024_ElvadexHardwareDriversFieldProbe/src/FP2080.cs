@@ -1,4 +1,3 @@
-using Elvadex.Common.Attributes;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -16,9 +15,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             Model = "FP2080";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.Antena;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new FrequencyRange(null, null, "80MHz", "40GHz") { IsVisible = true, IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "1 V/m", "300 V/m") { IsVisible = true, IsReadonly = true };
 
@@ -34,7 +33,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
                 "300 V/m"
             }));
             // Not Combined, so each sample makes three axis-select and readout exchanges.
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Y.ToString(), null)
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null)
                 { IsVisible = true, IsReadonly = true });
         }
     }
@@ -50,9 +49,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             Model = "FP4080";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.Antena;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new FrequencyRange(null, null, "80MHz", "40GHz") { IsVisible = true, IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "1 V/m", "300 V/m") {IsVisible = true, IsReadonly = true};
 
@@ -66,7 +65,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
                 "100 V/m",
                 "300 V/m"
             }));
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Y.ToString(), null)
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null)
                 {IsVisible = true, IsReadonly = true});
         }
     }
@@ -82,9 +81,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             Model = "FP5080";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.Antena;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new FrequencyRange(null, null, "80MHz", "40GHz") { IsVisible = true, IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "1 V/m", "300 V/m") { IsVisible = true, IsReadonly = true };
 
@@ -98,7 +97,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
                 "100 V/m",
                 "300 V/m"
             }));
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Y.ToString(), null)
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null)
                 { IsVisible = true, IsReadonly = true });
         }
     }

@@ -1,4 +1,3 @@
-using Elvadex.Common.Attributes;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -16,10 +15,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             Model = "HI-4433-LFH";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.Antena;
+            SenzorType = SENZORTYPE.External;
             // This H type is what sends readings out in A/m.
-            FieldType = FieldStrengthMagnitude.FType.H;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            FieldType = FieldStrengthMagnitude.FType.Magnetic;
+            FieldProbeType = FIELDPROBETYPE.H;
             FrequencyRange = new FrequencyRange(null, null, "0.3MHz", "30MHz") { IsVisible = true, IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.3 A/m", "30 A/m") { IsVisible = true, IsReadonly = true };
 
@@ -37,7 +36,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             }));
             // Any value other than Combined makes the driver read X, Y and Z separately and
             // combine them through the probe specification.
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Y.ToString(), null)
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null)
                 {IsVisible = true, IsReadonly = true});
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Elvadex.Common.Attributes;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -22,8 +21,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             Version = "1.0";
 
             // The E field type makes readings come back in V/m.
-            SenzorType = SENZORTYPE.Antena;
-            FieldType = FieldStrengthMagnitude.FType.E;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
             FrequencyRange = new FrequencyRange(null, null, "80MHz", "40GHz") { IsVisible = true, IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "1 V/m", "300 V/m") { IsVisible = true, IsReadonly = true };
 

@@ -31,17 +31,17 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
 
         public ETS_HI60XX()
         {
-            ProbeSensorType = ProbeSensorType.FieldLowToHigh;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
             manufacturer = "ETS LINDGREN";
             models = new StringParameter(new[] { "HI-4413USB" });
-            _interface = new EnumParameter<Interfaces>(Interfaces.VirtualComPort, new[] { Interfaces.VirtualComPort.ToString() });
+            _interface = new EnumParameter<Interfaces>(Interfaces.ASRL, new[] { Interfaces.ASRL.ToString() });
             // Default address "8", with 1 to 9 offered.
             _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
             version = 1.2f;
 
             // Holds the choices for ReadoutCount. Every entry except the Infinity value parses as
             // a UInt16.
-            _nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.Infinity.ToString() });
+            _nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", "Infinity" });
             _deviceParameters.Add(_nrReadOut);
 
             // Starts at the HI-6005 span and is overwritten in PreInit1 with the range of the
@@ -211,7 +211,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             double Yout = Tools.WeightedAverage(Yarr, 10);
             double Zout = Tools.WeightedAverage(Zarr, 10);
 
-            return Probe.CalculateProbeFieldOutput(Xout, Yout, Zout, OutputUnit, Probe.FieldType);
+            return Probe.CalculateProbeFieldOutput(Xout, Yout, Zout, FieldStrengthUnit.Vperm, Probe.FieldType);
         }
 
         public override void Stop()

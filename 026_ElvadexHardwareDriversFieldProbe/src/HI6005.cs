@@ -18,9 +18,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             Manufacturer = "ETS LINDGREN";
             Model = "HI-6005";
             Version = "1.0";
-            SenzorType = SENZORTYPE.HighFrequency;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.isotropic;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "6GHz")
             {
                 IsReadonly = true,
@@ -37,7 +37,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Iaxis.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             // The "Software Revision", "Serial Number" and "Calibration Date" names must match the
             // keys that PreInit1 looks up. The values shown are defaults until a probe is read.
             DeviceParameters.Add(new StringParameter("Software Revision", "0") { IsReadonly = true, IsVisible = true });

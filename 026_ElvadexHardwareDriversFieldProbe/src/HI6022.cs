@@ -14,9 +14,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             Manufacturer = "ETS LINDGREN";
             Model = "HI-6022";
             Version = "1.0";
-            SenzorType = SENZORTYPE.HighFrequency;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.isotropic;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             // Starts lower in frequency than the other models. PreInit1 copies this range to the
             // driver when this model is detected.
             FrequencyRange = new FrequencyRange(null, null, "10kHz", "1GHz")
@@ -34,7 +34,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Iaxis.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Software Revision", "0") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "01.01.1900") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "0") { IsReadonly = true, IsVisible = true });

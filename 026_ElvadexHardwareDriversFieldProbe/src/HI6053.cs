@@ -14,9 +14,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             Manufacturer = "ETS LINDGREN";
             Model = "HI-6053";
             Version = "1.0";
-            SenzorType = SENZORTYPE.HighFrequency;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.isotropic;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             // Has the widest upper frequency of the three models. PreInit1 copies this range to
             // the driver when this model is detected.
             FrequencyRange = new FrequencyRange(null,null,"10MHz","40GHz")
@@ -34,7 +34,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Iaxis.ToString()) { IsReadonly = true, IsVisible = true});
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true});
             // The driver finds these parameters by exact name to fill in revision, serial and
             // calibration date. The values shown are placeholders until then.
             DeviceParameters.Add(new StringParameter("Software Revision", "0") { IsReadonly = true, IsVisible = true});

@@ -34,13 +34,13 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6113
 
 		public ETS_HI61XX ()
 		{
-			ProbeSensorType = ProbeSensorType.IN_HIS;
+			ProbeSensorType = ProbeSensorType.ExternalSenzor;
 			this.manufacturer = "ETS LINDGREN";
 			this.models = new StringParameter(new[] { "HI-6113" });
-			this._interface = new EnumParameter<Interfaces>(Interfaces.RS232, new string[] { Interfaces.RS232.ToString() });
+			this._interface = new EnumParameter<Interfaces>(Interfaces.ASRL, new string[] { Interfaces.ASRL.ToString() });
 			this._address = new StringParameter("8", new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 			this.version = 1.2f;
-			_nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.MAX.ToString() });
+			_nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", "MAX" });
 			_deviceParameters.Add(_nrReadOut);
 			_nrReadOut.AddValueChangedListener(NrReadOutChanged);
 
@@ -254,7 +254,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6113
 			Double fy= Tools.WeightedAverage(y, 10);
 			Double fz= Tools.WeightedAverage(z, 10);
 
-			return Probe.CalculateProbeFieldOutput(fx, fy, fz, FieldStrengthUnit.V_m, Probe.FieldType, null);
+			return Probe.CalculateProbeFieldOutput(fx, fy, fz, FieldStrengthUnit.Vperm, Probe.FieldType, null);
 
 		}
 

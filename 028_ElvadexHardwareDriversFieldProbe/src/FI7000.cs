@@ -48,7 +48,7 @@ public class FI7000 : FieldProbeDriver
         _probeParameter.AddValueChangedListener(SelectedProbeChanged);
 
         // Only RS422 is offered, and the address is picked from 1 to 9 with 8 as default.
-        _interface = new EnumParameter<Interfaces>(Interfaces.RS422, new[] { Interfaces.RS422.ToString() });
+        _interface = new EnumParameter<Interfaces>(Interfaces.ASRL, new[] { Interfaces.ASRL.ToString() });
         _address = new StringParameter("8", new string[]
         {
             "1",
@@ -89,7 +89,7 @@ public class FI7000 : FieldProbeDriver
             "40",
             "45",
             "50",
-            SpecialValuesEnum.Infinity.ToString()
+            "Infinity"
         });
         // Keeps _readoutCount in step with the chosen entry. The Infinity entry is a choice too,
         // and its text goes through the same conversion.
@@ -106,7 +106,7 @@ public class FI7000 : FieldProbeDriver
             "35",
             "40",
             "45",
-            SpecialValuesEnum.Infinity.ToString()
+            "Infinity"
         }));
         
         // Manual/service mode parameters
@@ -245,7 +245,7 @@ public class FI7000 : FieldProbeDriver
         double[] y = new double[_readoutCount];
         double[] z = new double[_readoutCount];
         double[] t = new double[_readoutCount];
-        var fieldStrengthUnit = FieldStrengthUnit.VoltsPerMeter;
+        var fieldStrengthUnit = FieldStrengthUnit.Vperm;
 
         for (int i = 0; i < _readoutCount; i++)
         {

@@ -20,7 +20,7 @@ public class FL7030 : FieldProbeSpecification
         Model = "FL7030";
         Version = "1.0";
         
-        FieldProbeType = FIELDPROBETYPE.OPTICAL;
+        FieldProbeType = FIELDPROBETYPE.E;
 
         FrequencyRange = new FrequencyRange(min: "5kHz", max: "30MHz")
         {
@@ -37,7 +37,7 @@ public class FL7030 : FieldProbeSpecification
         // FieldStrengthRange show up in the list as well.
         DeviceParameters.Add(FrequencyRange);
         DeviceParameters.Add(FieldStrengthRange);
-        DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SINGLE.ToString(), null)
+        DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null)
         {
             IsReadonly = true,
             IsVisible = true,

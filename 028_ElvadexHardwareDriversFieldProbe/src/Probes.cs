@@ -18,18 +18,18 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.FI7000
             Manufacturer = "Amplifier Research";
             Model = "FL7040";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.TYPE;
-            FrequencyRange = new FrequencyRange(minLimit: "2MHz", maxLimit: "40GHz") { IsReadonly = true, IsVisible = true };
-            FieldStrengthRange = new FieldStrengthRange(minLimit: "2 V/m", maxLimit: "1000 V/m") { IsReadonly = true, IsVisible = true };
+            FieldProbeType = FIELDPROBETYPE.E;
+            FrequencyRange = new FrequencyRange(min: "2MHz", max: "40GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "2 V/m", max: "1000 V/m") { IsReadonly = true, IsVisible = true };
 
             // The range objects are added to DeviceParameters as the same instances held in
             // FrequencyRange and FieldStrengthRange, so both paths refer to one object.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            // Axis starts as NONE, and the identity fields start as "-" until values are filled in
+            // Axis starts as ThreeAxis, and the identity fields start as "-" until values are filled in
             // from the probe.
-            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.NONE.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Model", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Firmware", "-") { IsReadonly = true, IsVisible = true });
@@ -48,14 +48,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.FI7000
             Manufacturer = "Amplifier Research";
             Model = "FL7060";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.TYPE;
-            FrequencyRange = new FrequencyRange(minLimit: "2MHz", maxLimit: "60GHz") { IsReadonly = true, IsVisible = true };
-            FieldStrengthRange = new FieldStrengthRange(minLimit: "2 V/m", maxLimit: "1000 V/m") { IsReadonly = true, IsVisible = true };
+            FieldProbeType = FIELDPROBETYPE.E;
+            FrequencyRange = new FrequencyRange(min: "2MHz", max: "60GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "2 V/m", max: "1000 V/m") { IsReadonly = true, IsVisible = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.NONE.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Model", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Firmware", "-") { IsReadonly = true, IsVisible = true });
@@ -75,16 +75,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.FI7000
             Manufacturer = "Amplifier Research";
             Model = "PL7004";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.TYPE;
+            FieldProbeType = FIELDPROBETYPE.E;
             // The unit strings are written as "800MHz" with no space and "80 V/m" with a space, so
             // the range parsers must accept both forms.
-            FrequencyRange = new FrequencyRange(minLimit: "800MHz", maxLimit: "3.6GHz") { IsReadonly = true, IsVisible = true };
-            FieldStrengthRange = new FieldStrengthRange(minLimit: "80 V/m", maxLimit: "800 V/m") { IsReadonly = true, IsVisible = true };
+            FrequencyRange = new FrequencyRange(min: "800MHz", max: "3.6GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "80 V/m", max: "800 V/m") { IsReadonly = true, IsVisible = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.NONE.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Base.StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Model", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new Base.StringParameter("Firmware", "-") { IsReadonly = true, IsVisible = true });

@@ -2,6 +2,7 @@ using System.Runtime.Serialization;
 
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
+using Elvadex.Hardware.Drivers.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
 {
@@ -19,9 +20,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             Model = "EFS-100";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.E_Sensor;
-            FieldType = FieldStrengthMagnitude.FType.E_Field;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
 
             // The frequency limits here replace the driver's family-wide range when this model is
             // detected.
@@ -31,7 +32,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             FieldStrengthRange = new FieldStrengthRange(min: "0.14 V/m", max: "140 V/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ex.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
         }
     }
 }

@@ -1,5 +1,6 @@
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
+using Elvadex.Hardware.Drivers.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
 {
@@ -16,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             Model = "EFS-300";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.E_Sensor;
-            FieldType = FieldStrengthMagnitude.FType.E_Field;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
 
             // These min and max values become the driver's frequency range after detection. The
             // field strength range is not applied.
@@ -26,7 +27,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             FieldStrengthRange = new FieldStrengthRange(min: "0.17 V/m", max: "170 V/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ex.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
         }
     }
 }

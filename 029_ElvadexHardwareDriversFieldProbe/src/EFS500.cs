@@ -1,5 +1,6 @@
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
+using Elvadex.Hardware.Drivers.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
 {
@@ -16,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             Model = "EFS-500";
             Version = "1.0";
 
-            SenzorType = SENZORTYPE.E_Sensor;
-            FieldType = FieldStrengthMagnitude.FType.E_Field;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
 
             // The driver adopts this frequency range after matching this model. Its 300 kHz
             // minimum raises the driver's 10 kHz default.
@@ -26,7 +27,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             FieldStrengthRange = new FieldStrengthRange(min: "0.4 V/m", max: "800 V/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ex.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
         }
     }
 }

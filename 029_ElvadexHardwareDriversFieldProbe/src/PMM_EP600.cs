@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 
 using Elvadex.Common;
-using Elvadex.Common.Log;
 using Elvadex.Hardware.Visa;
 using Elvadex.Hardware.Comunication;
-using Elvadex.Hardware.CommunicationProviders;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -49,19 +47,19 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
 
         public PMM_EP600() : base()
         {
-            this.ProbeSensorType = ProbeSensorType.FreeSpace;
+            this.ProbeSensorType = ProbeSensorType.Integrated;
             manufacturer = "Frankonia";
-            models = new StringParameter("EFS-xxx");
-            _interface = new EnumParameter<Comunication.Interfaces>(DeviceDrivers.ComInterface, DeviceDrivers.ComInterface.ToString());
-            _address = new StringParameter("8", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            models = new StringParameter(new[] { "EFS-xxx" });
+            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.ASRL, Comunication.Interfaces.ASRL.ToString());
+            _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
             version = 1.1f;
 
             // The default "5" is used only for the displayed parameter. ReadoutCount keeps its own
             // starting value of 10 until a change arrives.
             _nrReadOut = new StringParameter("Nr.Reads", "5",
-                                             "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50",
-                                             SpecialValuesEnum.Custom.ToString());
+                                             new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50",
+                                             "Custom" });
 
             _deviceParameters.Add(_nrReadOut);
             _nrReadOut.AddValueChangedListener(NrReadOutChanged);
@@ -75,18 +73,18 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             _deviceParameters.Add(_frequencyRange);
             _deviceParameters.Add(_fieldStrengthRange);
 
-            _Filter = new StringParameter(name: "Filter", defaultValue: "0", possibleValues: "0", "1", "2", "3", "4", "5", "6", "7");
+            _Filter = new StringParameter(name: "Filter", value: "0", predefinedValues: new[] { "0", "1", "2", "3", "4", "5", "6", "7" });
             _Filter.AddValueChangedListener(FilterChanged);
             _specialParameters.Add(_Filter);
 
-            var _useFreqCorr_temp = new StringParameter(name: "Freq. Correction:", defaultValue: "NO", possibleValues: "YES", "NO");
+            var _useFreqCorr_temp = new StringParameter(name: "Freq. Correction:", value: "NO", predefinedValues: new[] { "YES", "NO" });
             _useFreqCorr_temp.CanHaveCustomValue = false;
             _useFreqCorr = _useFreqCorr_temp;
             _useFreqCorr.AddValueChangedListener(useFreqCorrChanged);
             _specialParameters.Add(_useFreqCorr);
 
 
-            _probeParameter = new FieldProbeSpecsValueParameter(sensorsList: CreateSensorsList()) { IsReadonly = true };
+            _probeParameter = new FieldProbeSpecsValueParameter(null, CreateSensorsList()) { IsReadonly = true };
 
 
             // This handler is empty, so picking a probe spec has no effect on the driver by
@@ -222,9 +220,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             _Release.ValueAsString = answ.Substring(17, 4);  //RELEASE
             _Firmware.ValueAsString = answ.Substring(23, 4);  //DATECODE
 
-            // Sensor names are matched by suffix against "EP-" and three characters. If nothing
+            // Sensor names are matched by suffix against "EFS-" and three characters. If nothing
             // matches, the probe parameter and the family-wide ranges stay as they were.
-            string probe = "EP-" + answ.Substring(13, 3);
+            string probe = "EFS-" + answ.Substring(13, 3);
 
             foreach (string s in CreateSensorsList().GetNames())
             {
@@ -383,7 +381,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             double yF = Tools.WeightedAverage(y, decimal_Digits);
             double zF = Tools.WeightedAverage(z, decimal_Digits);
 
-            return Probe.CalculateProbeFieldOutput(xF, yF, zF, FieldStrengthUnit.Voltpermeter, Probe.FieldType);
+            return Probe.CalculateProbeFieldOutput(xF, yF, zF, FieldStrengthUnit.Vperm, Probe.FieldType);
         }
 
 

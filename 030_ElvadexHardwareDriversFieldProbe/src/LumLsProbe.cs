@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Threading;
 using Elvadex.Common;
-using Elvadex.Common.Collections;
 using Elvadex.Common.Data;
-using Elvadex.Hardware.Drivers.Builder;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Visa;
@@ -28,23 +26,23 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
 
         public LumLsProbe()
         {
-            ProbeSensorType = ProbeSensorType.VALUE;
+            ProbeSensorType = ProbeSensorType.Integrated;
             manufacturer = "LUMILOOP";
-            models = new StringParameter("LSProbe 1.2", "LSProbe 1.2 E", "LSProbe 1.2 F", "LSProbe 1.2 G", "LSProbe 2.0");
-            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.USB, Comunication.Interfaces.USB.ToString());
-            _address = new StringParameter("localhost:10000", "localhost:10000", "localhost");
+            models = new StringParameter(new[] { "LSProbe 1.2", "LSProbe 1.2 E", "LSProbe 1.2 F", "LSProbe 1.2 G", "LSProbe 2.0" });
+            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.TCPIP, Comunication.Interfaces.TCPIP.ToString());
+            _address = new StringParameter("localhost:10000", new[] { "localhost:10000", "localhost" });
             version = 1.3f;
 
 
             // The first argument is the parameter name, followed by the default value, then the
             // modes the user can pick.
-            _mode = new StringParameter("Mode", "0", "0", "2", "3");
+            _mode = new StringParameter("Mode", "0", new[] { "0", "2", "3" });
             _mode.AddValueChangedListener(ModeChanged);
             _specialParameters.Add(_mode);
 
             // The allowed read counts run from 5 to 50, with 5 as the default. The default must
             // match the starting value of RedoutCount.
-            _nrReadOut = new StringParameter("Nr.Reads", "5", "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50");
+            _nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50" });
             _nrReadOut.AddValueChangedListener(NrReadOutChanged);
             _deviceParameters.Add(_nrReadOut);
 
@@ -259,7 +257,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
 
             // Only the three averaged axis values reach the output. The averaged power value is
             // computed but not passed on.
-            return Probe.CalculateProbeFieldOutput(e_x, e_y, e_z, FieldStrengthUnit.V_m,
+            return Probe.CalculateProbeFieldOutput(e_x, e_y, e_z, FieldStrengthUnit.Vperm,
                Probe.FieldType);
         }
 
@@ -278,9 +276,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
             Manufacturer = "LUMILOOP";
             Model = "LSProbe 1.2";
             Version = "1.0";
-            SenzorType = SENZORTYPE.LSPROBE;
-            FieldType = FieldStrengthMagnitude.FType.TlElectricField;
-            FieldProbeType = FIELDPROBETYPE.FIELD_SCALAR;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange =
                 new Parameter.FrequencyRange(null, null, "30MHz","6GHz") {IsReadonly = true, IsVisible = true};
             FieldStrengthRange =
@@ -289,7 +287,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             DeviceParameters.Add(
-                new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.XYZ))
+                new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.ThreeAxis))
                     {IsReadonly = true, IsVisible = true});
         }
     }
@@ -300,14 +298,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
             Manufacturer = "LUMILOOP";
             Model = "LSProbe 1.2 E";
             Version = "1.0";
-            SenzorType = SENZORTYPE.LSPROBE;
-            FieldType = FieldStrengthMagnitude.FType.TlElectricField;
-            FieldProbeType = FIELDPROBETYPE.FIELD_SCALAR;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new Parameter.FrequencyRange(null, null, "10kHz","8.2GHz") { IsReadonly = true, IsVisible = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 V/m","800 V/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.XYZ)) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.ThreeAxis)) { IsReadonly = true, IsVisible = true });
         }
     }
     public class LSProbe_1_2_F : FieldProbeSpecification
@@ -317,14 +315,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
             Manufacturer = "LUMILOOP";
             Model = "LSProbe 1.2 F";
             Version = "1.0";
-            SenzorType = SENZORTYPE.LSPROBE;
-            FieldType = FieldStrengthMagnitude.FType.TlElectricField;
-            FieldProbeType = FIELDPROBETYPE.FIELD_SCALAR;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new Parameter.FrequencyRange(null, null, "10kHz","8.2GHz") { IsReadonly = true, IsVisible = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 V/m", "800 V/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.XYZ)) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.ThreeAxis)) { IsReadonly = true, IsVisible = true });
         }
     }
     public class LSProbe_1_2_G : FieldProbeSpecification
@@ -334,16 +332,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
             Manufacturer = "LUMILOOP";
             Model = "LSProbe 1.2 G";
             Version = "1.0";
-            SenzorType = SENZORTYPE.LSPROBE;
-            FieldType = FieldStrengthMagnitude.FType.TlElectricField;
-            FieldProbeType = FIELDPROBETYPE.FIELD_SCALAR;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new Parameter.FrequencyRange(null, null,"10kHz","8.2GHz") { IsReadonly = true, IsVisible = true };
             // The G model covers a higher field range than the other models, from 15 V/m up to 15
             // kV/m.
             FieldStrengthRange = new FieldStrengthRange(null, null, "15 V/m", "15 kV/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.XYZ)) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.ThreeAxis)) { IsReadonly = true, IsVisible = true });
         }
     }
     public class LSProbe_2 : FieldProbeSpecification
@@ -353,14 +351,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
             Manufacturer = "LUMILOOP";
             Model = "LSProbe 2.0";
             Version = "1.0";
-            SenzorType = SENZORTYPE.LSPROBE;
-            FieldType = FieldStrengthMagnitude.FType.TlElectricField;
-            FieldProbeType = FIELDPROBETYPE.FIELD_SCALAR;
+            SenzorType = SENZORTYPE.Internal;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new Parameter.FrequencyRange(null, null,"30MHz","18GHz") { IsReadonly = true, IsVisible = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 V/m", "800 V/m") { IsReadonly = true, IsVisible = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.XYZ)) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", Enum.GetName(typeof(AXISTYPE), AXISTYPE.ThreeAxis)) { IsReadonly = true, IsVisible = true });
         }
     }
 }

@@ -63,9 +63,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 		public override FieldProbeOutput ReadData()
 		{
 			FieldStrengthMagnitude fsmX, fsmY, fsmZ;
-			if (this.FieldAxisToMeasure == Parameter.FieldAxis.Vector)
+			if (this.FieldAxisToMeasure == Parameter.FieldAxis.XYZ)
 			{
-				if (readUserInput(Parameter.FieldAxis.Vector))
+				if (readUserInput(Parameter.FieldAxis.XYZ))
 				{
 					throw new Exception("Value input canceled.");
 				}
@@ -73,15 +73,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 
 				// Values not in dBmW are converted to V/m before the probe calculation; dBmW
 				// values are passed through unchanged.
-				if (fsmVector.Unit != FieldStrengthUnit.DecibelmW)
+				if (fsmVector.Unit != FieldStrengthUnit.dBm)
 				{
-					return Probe.CalculateProbeFieldOutput(Convert.ToDouble(fsmVector.GetValue(FieldStrengthUnit.VoltPerMeter)), FieldStrengthUnit.VoltPerMeter, Probe.FieldType);
+					return Probe.CalculateProbeFieldOutput(Convert.ToDouble(fsmVector.GetValue(FieldStrengthUnit.Vperm)), FieldStrengthUnit.Vperm, Probe.FieldType);
 				}
 				else
 				{
 					// The zero dBmW placeholder fills the axis slots, since only a total was
 					// entered.
-					FieldStrengthMagnitude fsm0 = new FieldStrengthMagnitude(Convert.ToDecimal(0), FieldStrengthUnit.DecibelmW);
+					FieldStrengthMagnitude fsm0 = new FieldStrengthMagnitude(Convert.ToDecimal(0), FieldStrengthUnit.dBm);
 					FieldProbeOutput output = new FieldProbeOutput(fsm0, fsm0, fsm0, fsmVector);
 					return output;
 				}
@@ -109,17 +109,17 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 			fsmZ = _fieldStrength;
 
 			// Only the X unit picks the branch, so Y and Z are assumed to share X's unit type.
-			if (fsmX.Unit != FieldStrengthUnit.DecibelmW)
+			if (fsmX.Unit != FieldStrengthUnit.dBm)
 			{
-				return Probe.CalculateProbeFieldOutput(Convert.ToDouble(fsmX.GetValue(FieldStrengthUnit.VoltPerMeter)),
-													   Convert.ToDouble(fsmY.GetValue(FieldStrengthUnit.VoltPerMeter)),
-													   Convert.ToDouble(fsmZ.GetValue(FieldStrengthUnit.VoltPerMeter)),
-														FieldStrengthUnit.VoltPerMeter, Probe.FieldType);
+				return Probe.CalculateProbeFieldOutput(Convert.ToDouble(fsmX.GetValue(FieldStrengthUnit.Vperm)),
+													   Convert.ToDouble(fsmY.GetValue(FieldStrengthUnit.Vperm)),
+													   Convert.ToDouble(fsmZ.GetValue(FieldStrengthUnit.Vperm)),
+														FieldStrengthUnit.Vperm, Probe.FieldType);
 			}
 			else
 			{
 				// In per-axis dBmW mode the total slot gets the zero placeholder instead.
-				FieldStrengthMagnitude fsm0 = new FieldStrengthMagnitude(Convert.ToDecimal(0), FieldStrengthUnit.DecibelmW);
+				FieldStrengthMagnitude fsm0 = new FieldStrengthMagnitude(Convert.ToDecimal(0), FieldStrengthUnit.dBm);
 				FieldProbeOutput output = new FieldProbeOutput(fsmX, fsmY, fsmZ, fsm0);
 				return output;
 			}
@@ -136,7 +136,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 			Thread thread1 = new Thread(() =>
 			{
 				InputDialog dialog = new InputDialog();
-				if (fieldAxis == FieldAxis.Vector)
+				if (fieldAxis == FieldAxis.XYZ)
 				{
 					dialog.lValue.Content = "Enter field strength value/unit.";
 				}
@@ -179,7 +179,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 		private bool readUserInput(FieldAxis fieldAxis)
 		{
 			InputDialog dialog = new InputDialog();
-			if (fieldAxis == FieldAxis.Vector)
+			if (fieldAxis == FieldAxis.XYZ)
 			{
 				dialog.lValue.Content = "Enter field strength value/unit.";
 			}
@@ -211,7 +211,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 
 		public override AngleMagnitude GetAxisAngle(FieldAxis axis)
 		{
-			// Fixed angles 120 degrees apart: X 0, Y 120, Z 240; any other axis, including Vector,
+			// Fixed angles 120 degrees apart: X 0, Y 120, Z 240; any other axis, including XYZ,
 			// gets 0.
 			AngleMagnitude angle = default(AngleMagnitude);
 

@@ -16,9 +16,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 			Manufacturer = Globals.CompanyName;
 			Model = "Manual";
 			Version = "1.0";
-			SenzorType = SENZORTYPE.ExternalProbe;
-			FieldType = FieldStrengthMagnitude.FType.ERMS;
-			FieldProbeType = FIELDPROBETYPE.Wideband;
+			SenzorType = SENZORTYPE.External;
+			FieldType = FieldStrengthMagnitude.FType.Electric;
+			FieldProbeType = FIELDPROBETYPE.E;
 
 			// Upper frequency limit is 1000GHz; the driver constructor copies it onto its own
 			// range.
@@ -32,7 +32,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ManualFieldProbe
 
 			// Axis is the only parameter left editable, with choices taken from AXISTYPE and X as
 			// the default.
-			DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), Enum.GetNames(typeof(AXISTYPE))) { IsReadonly = false, IsVisible = true });
+			DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), Enum.GetNames(typeof(AXISTYPE))) { IsReadonly = false, IsVisible = true });
 		}
 	}
 }

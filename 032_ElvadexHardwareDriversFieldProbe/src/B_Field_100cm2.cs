@@ -20,8 +20,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             Manufacturer = "NARDA";
             Model = "B-Field Sensor 100cm2";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.B_FIELD;
-            SenzorType = SENZORTYPE.SPATIAL;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             // Range is 100 kHz to 3 GHz, with a field strength of 0.2 to 320 V/m.
             var frr697 = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible=true };
@@ -35,8 +35,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            // Axis is OMNI. Serial number, field type and calibration date default to "-".
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.OMNI.ToString(), null) { IsReadonly = true, IsVisible = true });
+            // Axis is Combined. Serial number, field type and calibration date default to "-".
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Combined.ToString(), null) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });

@@ -22,7 +22,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             Model = "B-Field Sensor Internal";
             Version = "1.0";
             // Unlike the two spatial sensors, this one leaves SenzorType unset.
-            FieldProbeType = FIELDPROBETYPE.B_FIELD;
+            FieldProbeType = FIELDPROBETYPE.H;
 
             // Range is 100 kHz to 3 GHz, same as the other B-field specifications here.
             var frr697 = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible=true };
@@ -34,8 +34,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            // The axis is always reported as OMNI, and the placeholder fields hold "-" until set.
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.OMNI.ToString(), null) { IsReadonly = true, IsVisible = true });
+            // The axis is always reported as Combined, and the placeholder fields hold "-" until set.
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Combined.ToString(), null) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.Serialization;
-
-using static Elvadex.Hardware.Drivers.FieldProbeSpecification;
-using static Elvadex.Hardware.Drivers.Parameter.Base.DeviceParameter;
-using static Elvadex.Hardware.Drivers.Parameter.ParameterClasses;
+using Elvadex.Hardware.Drivers.Parameter;
+using Elvadex.Hardware.Drivers.Parameter.Base;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
 {
@@ -23,22 +21,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             Manufacturer = "NARDA";
             Model = "E-Field Sensor";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.ELECTRIC;
+            FieldProbeType = FIELDPROBETYPE.E;
             // The ranges are read-only and visible, so they can be shown but not edited. The limit
             // strings carry their units.
-            FrequencyRange = new FrequencyRange { IsReadonly = true, IsVisible = true, MinValue = "100kHz", MaxValue = "3GHz" };
-            FieldStrengthRange = new FieldStrengthRange { IsReadonly = true, IsVisible = true, MinValue = "0.2 V/m", MaxValue = "320 V/m"};
+            FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.2 V/m", "320 V/m") { IsReadonly = true, IsVisible = true };
             // The same range objects are stored as properties and as device parameters, so a
             // change to one shows in the other.
-            DeviceParameters.Add(PARAMETER.FREQUENCYRANGE, FrequencyRange);
-            DeviceParameters.Add(PARAMETER.FIELDSTRENGTHRANGE, FieldStrengthRange);
-            // The axis is fixed to Y as a read-only string and is not chosen at run time.
-            DeviceParameters.Add(PARAMETER.AXIS, new StringParameter(PARAMETERDESC.AXIS, AXISTYPE.Y.ToString()) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(FrequencyRange);
+            DeviceParameters.Add(FieldStrengthRange);
+            // The axis is fixed as a read-only string and is not chosen at run time.
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.Combined.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" is the placeholder shown until a serial number, field type or calibration date
             // is assigned.
-            DeviceParameters.Add(PARAMETER.SERIALNUMBER, new StringParameter(PARAMETERDESC.SERIALNUMBER, "-") { IsReadonly = true, IsVisible = true });
-            DeviceParameters.Add(PARAMETER.FIELDTYPE, new StringParameter(PARAMETERDESC.FIELDTYPE, "-") { IsReadonly = true, IsVisible = true });
-            DeviceParameters.Add(PARAMETER.CALIBRATIONDATE, new StringParameter(PARAMETERDESC.CALIBRATIONDATE, "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
         }
 
         #endregion

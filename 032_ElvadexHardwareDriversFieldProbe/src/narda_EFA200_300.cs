@@ -41,7 +41,7 @@ using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
             //=============================//
 
             _readoutCount = 5;
-            ProbeSensorType = ProbeSensorType.FieldProbe;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
             manufacturer = "NARDA";
             models = new StringParameter(new[] { "EFA-200", "EFA-300" });
             version = 0.2F;
@@ -55,7 +55,7 @@ using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
             // its own list from CreateSensorsList.
             selectableProbes.AddValueChangedListener(SelectedProbeChanged);
 
-            _interface = new EnumParameter<Interfaces>(Interfaces.Serial, new[] { Interfaces.Serial.ToString() });
+            _interface = new EnumParameter<Interfaces>(Interfaces.ASRL, new[] { Interfaces.ASRL.ToString() });
             // Default address is "8", chosen from the fixed set "1" to "9".
             _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
@@ -195,9 +195,9 @@ using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
         {
             conn.SetComPortBaudrate(9600);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(SerialPortParity.None);
-            conn.SetComPortStopBits(SerialPortStopBits.One);
-            conn.SetComPortFlowControl(SerialPortFlowControl.None);
+            conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+            conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+            conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
             conn.TerminationCharacterEnabled = true;
             conn.TerminationCharacter = 10;
             conn.SetComPortTimeout(2000);
@@ -231,25 +231,25 @@ using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
             // unit only.
             var unitString = QueryCommand("C177");
 
-            var unit = FieldStrengthUnit.V_pro_m;
-            // Maps the device's unit text onto the enum as the code pairs them. "G" maps to
-            // milli_Ampere__pro_m, and any unrecognised text falls back to V_pro_m.
+            var unit = FieldStrengthUnit.Vperm;
+            // Maps the device's unit text onto the enum: "T" is tesla, "G" gauss, and any
+            // unrecognised text falls back to V/m.
             switch (unitString)
             {
                 case "T":
-                    unit = FieldStrengthUnit.milli_Tesla;
+                    unit = FieldStrengthUnit.T;
                     break;
                 case "G":
-                    unit = FieldStrengthUnit.milli_Ampere__pro_m;
+                    unit = FieldStrengthUnit.G;
                     break;
                 case "V/m":
-                    unit = FieldStrengthUnit.V_pro_m;
+                    unit = FieldStrengthUnit.Vperm;
                     break;
                 case "%":
-                    unit = FieldStrengthUnit.eing_faktor;
+                    unit = FieldStrengthUnit.perc;
                     break;
                 default:
-                    unit = FieldStrengthUnit.V_pro_m;
+                    unit = FieldStrengthUnit.Vperm;
                     break;
             }
 

@@ -18,8 +18,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A {
 
             // Type and sensor class are fixed for this model and set read-only through the
             // constructor, not by the user.
-            FieldProbeType = FIELDPROBETYPE.NEAR_FIELD;
-            SenzorType = SENZORTYPE.WideBand;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.Internal;
 
             // Overall band spans the widest per-mode band, 9 kHz to 30 MHz, so every mode below
             // fits inside it.
@@ -43,7 +43,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A {
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new Elvadex.Hardware.Drivers.Parameter.Base.StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new Elvadex.Hardware.Drivers.Parameter.Base.StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // Placeholder until a value is read back from the probe.
             DeviceParameters.Add(new Elvadex.Hardware.Drivers.Parameter.Base.StringParameter("Calibration Date", "-") { IsReadonly = true });
         }

@@ -30,17 +30,17 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A
 
         public narda_EHP200A()
         {
-            ProbeSensorType = ProbeSensorType.Probe;
+            ProbeSensorType = ProbeSensorType.Integrated;
             this.manufacturer = "NARDA";
-            this.models = new StringParameter("EHP200A");
+            this.models = new StringParameter(new[] { "EHP200A" });
             this.version = Convert.ToSingle(0.4);
 
 
             _probeParameter = new FieldProbeSpecsValueParameter(null, CreateSensorsList()) { IsReadonly = true };
             _probeParameter.AddValueChangedListener(SelectedProbeChanged);
 
-            this._interface = new EnumParameter<Interfaces>(Interfaces.Serial, Interfaces.Serial.ToString());
-            this._address = new StringParameter("8", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            this._interface = new EnumParameter<Interfaces>(Interfaces.ASRL, Interfaces.ASRL.ToString());
+            this._address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
             _probeParameter = new FieldProbeSpecsValueParameter(null, CreateSensorsList()) { IsReadonly = true };
             _probeParameter.ParameterValueChanged += parameter =>
@@ -54,22 +54,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A
             _deviceParameters.Add(_frequencyRange);
 
 
-            _mode = new StringParameter("Mode", "Electric Field", "Electric Field", "Magnetic Field Mode A", "Magnetic Field Mode B");
+            _mode = new StringParameter("Mode", "Electric Field", new[] { "Electric Field", "Magnetic Field Mode A", "Magnetic Field Mode B" });
             _mode.AddValueChangedListener(ModeOrPreampChanged);
             _deviceParameters.Add(_mode);
 
 
-            _preamp = new StringParameter("Preamp", "OFF", "OFF", "ON");
+            _preamp = new StringParameter("Preamp", "OFF", new[] { "OFF", "ON" });
             _preamp.AddValueChangedListener(ModeOrPreampChanged);
             _deviceParameters.Add(_preamp);
 
             //set up nr of readouts
-            _nrReadOut = new StringParameter("Nr.Reads", _readoutCount.ToString(), "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.MaxValue.ToString());
+            _nrReadOut = new StringParameter("Nr.Reads", _readoutCount.ToString(), new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", "MaxValue" });
             _nrReadOut.AddValueChangedListener(NrReadOutChanged);
             _deviceParameters.Add(_nrReadOut);
 
             //set up Filter BW
-            _filterBW = new StringParameter("Filter", "300 kHz", "1 kHz", "3 kHz", "10 kHz", "30 kHz", "100 kHz", "300 kHz");
+            _filterBW = new StringParameter("Filter", "300 kHz", new[] { "1 kHz", "3 kHz", "10 kHz", "30 kHz", "100 kHz", "300 kHz" });
             _specialParameters.Add(_filterBW);
 
 
@@ -293,14 +293,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A
             // s.
             conn.SetComPortBaudrate(38400);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(SerialPortParity.None);
-            conn.SetComPortStopBits(SerialPortStopBits.One);
-            conn.SetComPortFlowControl(SerialPortFlowControl.None);
+            conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+            conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+            conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
 
             conn.TerminationCharacterEnabled = true;
             conn.TerminationCharacter = 0x2A;
-            conn.SetComPortEndOut(ResourceTermination.Always);
-            conn.SetComPortEndIn(ResourceTermination.TerminationCharacter);
+            conn.SetComPortEndOut(Visa32.VI_ASRL_END_TERMCHAR);
+            conn.SetComPortEndIn(Visa32.VI_ASRL_END_TERMCHAR);
             conn.SetComPortTimeout(2000);
 
             connection = conn;
@@ -325,7 +325,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A
             double[] samples = new double[_readoutCount];
             double[] samples2 = new double[_readoutCount];
             double[] samples3 = new double[_readoutCount];
-            FieldStrengthUnit unit = FieldStrengthUnit.V_m;
+            FieldStrengthUnit unit = FieldStrengthUnit.Vperm;
             string _mode = this._mode.ValueAsString;
 
             byte savedTerminationCharacter = connection.TerminationCharacter;
@@ -398,17 +398,17 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A
                 // The unit follows the mode: electric gives V/m and both magnetic modes give A/m.
                 // An unmatched mode string leaves the default V/m and sends no axis command.
                 case "Electric Field":
-                    unit = FieldStrengthUnit.V_m;
+                    unit = FieldStrengthUnit.Vperm;
                     Write($"#00~C{(char)3}\0*");
                     string modeResponse = connection.ReadString(true);
                     break;
                 case "Magnetic Field Mode A":
-                    unit = FieldStrengthUnit.A_m;
+                    unit = FieldStrengthUnit.Aperm;
                     Write($"#00~C{(char)6}P*");
                     string modeResponse1 = connection.ReadString(true);
                     break;
                 case "Magnetic Field Mode B":
-                    unit = FieldStrengthUnit.A_m;
+                    unit = FieldStrengthUnit.Aperm;
                     Write($"#00~C{(char)6}\0*");
                     string modeResponse2 = connection.ReadString(true);
                     break;

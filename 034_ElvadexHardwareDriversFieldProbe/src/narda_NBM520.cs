@@ -20,6 +20,39 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM520
         // device parameters
         private readonly StringParameter _batteryCapacity, _deviceName, _deviceSerialNumber, _deviceType, _probeName, _sampleRate, _deviceFirmware;
 
+        public narda_NBM520()
+        {
+            _readoutCount = 5;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
+            manufacturer = "NARDA";
+            models = new StringParameter(new[] { "NBM-520" });
+            version = NOT_TESTED_VERSION;
+            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.ASRL, Comunication.Interfaces.ASRL.ToString());
+            _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
+
+            _probeParameter = new FieldProbeSpecsValueParameter(null, CreateSensorsList()) { IsReadonly = true };
+            _probeParameter.AddValueChangedListener(SelectedProbeChanged);
+            _deviceParameters.Add(_probeParameter);
+
+            _frequencyRange = new FrequencyRange(null, null, "100kHz", "90GHz") { IsReadonly = true };
+            _deviceParameters.Add(_frequencyRange);
+
+            _nrReadOut = new StringParameter("Nr.Reads", _readoutCount.ToString(), new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50" });
+            _nrReadOut.AddValueChangedListener(NrReadOutChanged);
+            _deviceParameters.Add(_nrReadOut);
+
+            _sampleRate = new StringParameter("Sample rate", Commands_NMB5xx.Samplerate5Hz, new[] { Commands_NMB5xx.Samplerate5Hz, Commands_NMB5xx.Samplerate50Hz, Commands_NMB5xx.Samplerate60Hz });
+            _sampleRate.AddValueChangedListener(SampleRateChanged);
+            _specialParameters.Add(_sampleRate);
+
+            _deviceParameters.Add(_deviceName = new StringParameter("Device Name", "") { IsReadonly = true });
+            _deviceParameters.Add(_deviceSerialNumber = new StringParameter("Device Serial Number", "") { IsReadonly = true });
+            _deviceParameters.Add(_deviceType = new StringParameter("Device Type", "") { IsReadonly = true });
+            _deviceParameters.Add(_deviceFirmware = new StringParameter("Device Firmware", "") { IsReadonly = true });
+            _deviceParameters.Add(_probeName = new StringParameter("Probe Name", "") { IsReadonly = true });
+            _deviceParameters.Add(_batteryCapacity = new StringParameter("Battery Capacity", "") { IsReadonly = true });
+        }
+
         #region Driver Specific Parameters
         /// <summary>
         /// Only logs the value; nothing is sent to the device.
@@ -133,9 +166,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM520
         {
             conn.SetComPortBaudrate(115200);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(COMPortConfiguration.COMPortParity.None);
-            conn.SetComPortStopBits(COMPortConfiguration.COMPortStopBits.One);
-            conn.SetComPortFlowControl(COMPortConfiguration.COMPortFlowControl.None);
+            conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+            conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+            conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
             conn.TerminationCharacterEnabled = true;
             // 0x0D (carriage return) ends each reply. Callers strip the leftover "\r" and ";" from
             // responses.
@@ -170,20 +203,20 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM520
             switch (unit)
             {
                 case "V/m":
-                    fieldStrength = FieldStrengthUnit.V_m;
+                    fieldStrength = FieldStrengthUnit.Vperm;
                     break;
                 case "A/m":
-                    fieldStrength = FieldStrengthUnit.A_m;
+                    fieldStrength = FieldStrengthUnit.Aperm;
                     break;
                 case "mW/cm^2":
-                    fieldStrength = FieldStrengthUnit.mW_cm2;
+                    fieldStrength = FieldStrengthUnit.mWpercm2;
                     break;
                 case "W/m^2":
-                    fieldStrength = FieldStrengthUnit.W_m2;
+                    fieldStrength = FieldStrengthUnit.Wperm2;
                     break;
                 // An unrecognised unit string falls back to V/m.
                 default:
-                    fieldStrength = FieldStrengthUnit.V_m;
+                    fieldStrength = FieldStrengthUnit.Vperm;
                     break;
             }
 

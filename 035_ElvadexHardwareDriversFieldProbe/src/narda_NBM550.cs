@@ -72,30 +72,52 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM550
     {
         private ushort _readoutCount;
 
-        private readonly FrequencyRange _frequencyRange = new FrequencyRange();
-        private readonly StringParameter _nrReadOut = new StringParameter("Number of Readouts");
-        private readonly FieldProbeSpecsValueParameter _probeParameter = new FieldProbeSpecsValueParameter(
-            "Field Probe Type",
-            new ConstantParameter<FrequencyRange>(null, "Frequency Range"),
-            new ConstantParameter<StringValue>(null, "Serial Number"),
-            new ConstantParameter<StringValue>(null, "Field Type"),
-            new ConstantParameter<StringValue>(null, "Calibration Date")
-        );
+        private readonly FrequencyRange _frequencyRange = new FrequencyRange(null, null, "100kHz", "90GHz") { IsReadonly = true };
+        private readonly StringParameter _nrReadOut = new StringParameter("Number of Readouts", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50" });
+        private readonly FieldProbeSpecsValueParameter _probeParameter;
 
-        private readonly StringParameter _batteryCapacity = new StringParameter("Battery Capacity");
-        private readonly StringParameter _deviceName = new StringParameter("Device Name");
-        private readonly StringParameter _deviceSerialNumber = new StringParameter("Device Serial Number");
-        private readonly StringParameter _deviceType = new StringParameter("Device Type");
-        private readonly StringParameter _probeName = new StringParameter("Probe Name");
-        private readonly StringParameter _usedSensor = new StringParameter("Used Sensor", false, "UsedSensor",
-            new StringValue("E & H"));
+        private readonly StringParameter _batteryCapacity = new StringParameter("Battery Capacity", "") { IsReadonly = true };
+        private readonly StringParameter _deviceName = new StringParameter("Device Name", "") { IsReadonly = true };
+        private readonly StringParameter _deviceSerialNumber = new StringParameter("Device Serial Number", "") { IsReadonly = true };
+        private readonly StringParameter _deviceType = new StringParameter("Device Type", "") { IsReadonly = true };
+        private readonly StringParameter _probeName = new StringParameter("Probe Name", "") { IsReadonly = true };
+        private readonly StringParameter _usedSensor = new StringParameter("Used Sensor", "E & H", new[] { "E & H", "E", "H" }, false);
 
-        private readonly StringParameter _controllerFunction = new StringParameter("Controller Fucntion");
-        private readonly StringParameter _sampleRate = new StringParameter("Sample rate in Hz");
-        private readonly StringParameter _deviceFirmware = new StringParameter("Device TX-RX Firmware");
-        private readonly StringParameter _connectionType = new StringParameter("Connection Type");
-        private readonly PowerRange _powerRange = new PowerRange(new StringValue("S1 - S2"));
+        private readonly StringParameter _controllerFunction = new StringParameter("Controller Fucntion", Commands.ControllerFunctionOff, new[] { Commands.ControllerFunctionOn, Commands.ControllerFunctionOff }, false);
+        private readonly StringParameter _sampleRate = new StringParameter("Sample rate in Hz", Commands_NMB5xx.Samplerate5Hz, new[] { Commands_NMB5xx.Samplerate5Hz, Commands_NMB5xx.Samplerate50Hz, Commands_NMB5xx.Samplerate60Hz });
+        private readonly StringParameter _deviceFirmware = new StringParameter("Device TX-RX Firmware", "") { IsReadonly = true };
+        private readonly StringParameter _connectionType = new StringParameter("Connection Type", Commands.SerialInterfaceUsb, new[] { Commands.SerialInterfaceUsb, Commands.SerialInterfaceOptical }, false);
+        private readonly PowerRange _powerRange = new PowerRange();
         private bool isShapedProbe;
+
+        public narda_NBM550()
+        {
+            _readoutCount = 5;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
+            manufacturer = "NARDA";
+            models = new StringParameter(new[] { "NBM-550" });
+            version = NOT_TESTED_VERSION;
+            _interface = new EnumParameter<Comunication.Interfaces>(Comunication.Interfaces.ASRL, Comunication.Interfaces.ASRL.ToString());
+            _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
+
+            _probeParameter = new FieldProbeSpecsValueParameter(null, CreateSensorsList()) { IsReadonly = true };
+            _probeParameter.AddValueChangedListener(SelectedProbeChanged);
+            _deviceParameters.Add(_probeParameter);
+            _deviceParameters.Add(_frequencyRange);
+            _nrReadOut.AddValueChangedListener(NrReadOutChanged);
+            _deviceParameters.Add(_nrReadOut);
+            _deviceParameters.Add(_usedSensor);
+            _deviceParameters.Add(_connectionType);
+            _deviceParameters.Add(_controllerFunction);
+            _sampleRate.AddValueChangedListener(SampleRateChanged);
+            _specialParameters.Add(_sampleRate);
+            _deviceParameters.Add(_deviceName);
+            _deviceParameters.Add(_deviceSerialNumber);
+            _deviceParameters.Add(_deviceType);
+            _deviceParameters.Add(_deviceFirmware);
+            _deviceParameters.Add(_probeName);
+            _deviceParameters.Add(_batteryCapacity);
+        }
 
         public void FieldStrengthChanged(IDeviceParameter fieldstrengthParam)
         {
@@ -230,7 +252,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM550
             }
 
             // Field 10 being "YES" marks a shaped probe, and field 11 is its standard. This needs
-            // a reply of at least twelve fields and also forces mV_m as the unit in ReadData.
+            // a reply of at least twelve fields and also forces mV/m as the unit in ReadData.
             if (preplyp[10] == "YES")
             {
                 isShapedProbe = true;
@@ -294,9 +316,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM550
             else
                 _connection.SetComPortBaudrate(115200);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(parity: 0); // none
+            conn.SetComPortParity(0); // none
             conn.SetComPortStopBits(10); // 1 stop bit
-            conn.SetComPortFlowControl(flowControl: 0); // none
+            conn.SetComPortFlowControl(0); // none
             conn.TerminationCharacterEnabled = true;
             // 13 is the carriage return, so each read ends at "\r", matching the ";\r" checks in
             // PreInit1.
@@ -344,29 +366,29 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM550
             switch (t)
             {
                 case "V/m":
-                    unit = FieldStrengthUnit.V_m;
+                    unit = FieldStrengthUnit.Vperm;
                     break;
                 case "A/m":
-                    unit = FieldStrengthUnit.A_m;
+                    unit = FieldStrengthUnit.Aperm;
                     break;
                 case "mW/cm^2":
-                    unit = FieldStrengthUnit.mW_m2;
+                    unit = FieldStrengthUnit.mWpercm2;
                     break;
                 case "W/m^2":
-                    unit = FieldStrengthUnit.W_m2;
+                    unit = FieldStrengthUnit.Wperm2;
                     break;
                 case "uT":
-                    unit = FieldStrengthUnit.UTesla;
+                    unit = FieldStrengthUnit.uT;
                     break;
                 // An unrecognised unit string is treated as V/m.
                 default: 
-                    unit = FieldStrengthUnit.V_m;
+                    unit = FieldStrengthUnit.Vperm;
                     break;
             }
 
             // For a shaped probe this overrides whatever unit the meter reported.
             if (isShapedProbe)
-                unit = FieldStrengthUnit.mV_m;
+                unit = FieldStrengthUnit.mVperm;
 
             #endregion
 
@@ -379,9 +401,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_NBM550
                 Convert.ToDecimal(Tools.WeightedAverage(pHx, 10)), unit);
             var magE = new FieldStrengthMagnitude(
                 Convert.ToDecimal(Tools.WeightedAverage(pEx, 10)), unit);
-            // The constructor takes Y, Z, X and then E; changing the argument order mislabels the
-            // axes.
-            var output = new FieldProbeOutput(magY, magZ, magX, magE, null);
+            // The constructor takes X, Y, Z and then the total (E); changing the argument order
+            // mislabels the axes.
+            var output = new FieldProbeOutput(magX, magY, magZ, magE, null);
 
             return output;
         }

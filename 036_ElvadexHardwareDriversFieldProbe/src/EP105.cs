@@ -1,7 +1,6 @@
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
-using Elvadex.Common.Helpers;
 using System;
 using System.Runtime.Serialization;
 
@@ -22,9 +21,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP105";
             Version = "1.0";
-            SenzorType = SENZORTYPE.Electrical;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             // The lower bound is left open and the span is fixed at 100kHz to 1GHz, a ratio of
             // 10,000 to 1.
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "1GHz")
@@ -43,7 +42,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             // strength, then axis.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true,
                 IsVisible = true

@@ -1,7 +1,6 @@
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
-using Elvadex.Common.Helpers;
 using System;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
@@ -20,9 +19,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP183";
             Version = "1.0";
-            SenzorType = SENZORTYPE.Electrical;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             // The span from 1MHz to 18GHz gives a ratio of 18,000 to 1, and the floor sits ten
             // times above the 100kHz heads.
             FrequencyRange = new FrequencyRange(null, null, "1MHz", "18GHz")
@@ -37,10 +36,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
                 IsVisible = true
             };
             // The parameters are published after initialisation, so they stay read-only and
-            // visible. Axis is always ALL.
+            // visible. Axis is always ThreeAxis.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true,
                 IsVisible = true

@@ -1,7 +1,6 @@
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
-using Elvadex.Common.Helpers;
 using System;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
@@ -20,9 +19,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP300";
             Version = "1.0";
-            SenzorType = SENZORTYPE.Electrical;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
 
             // This uses the same 100kHz to 3GHz span as EP330 and EP301, and the two null
             // arguments are left unset as in every sensor here.
@@ -39,10 +38,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
                 IsVisible = true
             };
             // Added after initialisation, so the list gets the read-only, visible ranges. Axis is
-            // reported as ALL.
+            // reported as ThreeAxis.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true,
                 IsVisible = true

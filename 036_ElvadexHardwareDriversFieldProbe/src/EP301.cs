@@ -1,7 +1,6 @@
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
-using Elvadex.Common.Helpers;
 using System;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
@@ -20,9 +19,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP301";
             Version = "1.0";
-            SenzorType = SENZORTYPE.Electrical;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             // This uses the same 100kHz to 3GHz span as EP300, and the two null arguments are
             // unset.
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz")
@@ -37,10 +36,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
                 IsVisible = true
             };
             // The ranges are published after their flags are set, so callers see them as
-            // read-only. Axis is always ALL for an isotropic electric head.
+            // read-only. Axis is always ThreeAxis for an isotropic electric head.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true,
                 IsVisible = true

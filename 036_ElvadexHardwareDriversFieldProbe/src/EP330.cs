@@ -1,7 +1,6 @@
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
-using Elvadex.Common.Helpers;
 using System;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
@@ -20,9 +19,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP330";
             Version = "1.0";
-            SenzorType = SENZORTYPE.Electrical;
-            FieldType = FieldStrengthMagnitude.FType.E;
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
+            SenzorType = SENZORTYPE.External;
+            FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             // The frequency span is 100kHz to 3GHz, a ratio of 30,000 to 1, matching EP300 and
             // EP301.
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz")
@@ -37,10 +36,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
                 IsVisible = true
             };
             // The ranges are added after initialisation so the published parameters stay read-only
-            // and visible. Axis is always ALL for this isotropic head.
+            // and visible. Axis is always ThreeAxis for this isotropic head.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true,
                 IsVisible = true

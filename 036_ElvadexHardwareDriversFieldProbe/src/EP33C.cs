@@ -17,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP33C";
             Version = "1.0";
-            SenzorType = FieldProbeSpecification.SENZORTYPE.FIELD_METER;
+            SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             FieldType = Common.Data.FieldStrengthMagnitude.FType.Electric;
-            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.MEASURING_PROBE;
+            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
             // FREQUENCY RANGE
             FrequencyRange = new FrequencyRange(null, null, "2110MHz ", "2170MHz") { IsReadonly = true, IsVisible = true };
             // Range strings keep their units, so the upper end is 1000 times the lower: 0.03 V/m
@@ -30,7 +30,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             // AXIS TYPE
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
         }
 
         #endregion

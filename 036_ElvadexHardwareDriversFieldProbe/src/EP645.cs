@@ -17,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP645";
             Version = "1.0";
-            SenzorType = FieldProbeSpecification.SENZORTYPE.FIELD_METER;
+            SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             FieldType = Common.Data.FieldStrengthMagnitude.FType.Electric;
-            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.MEASURING_PROBE;
+            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
             // FREQUENCY RANGE
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "6.5GHz") { IsReadonly = true, IsVisible = true };
             // Range strings keep their units; 0.35 V/m to 450 V/m spans a ratio of about 1286.
@@ -29,7 +29,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             // AXIS TYPE
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
         }
 
         #endregion

@@ -17,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "EP745";
             Version = "1.0";
-            SenzorType = FieldProbeSpecification.SENZORTYPE.FIELD_METER;
+            SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             FieldType = Common.Data.FieldStrengthMagnitude.FType.Electric;
-            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.MEASURING_PROBE;
+            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
             // FREQUENCY RANGE
             FrequencyRange = new FrequencyRange(null, null, "0.1MHz", "7000MHz") { IsReadonly = true, IsVisible = true };
             // Same field-strength span as EP645, 0.35 V/m to 450 V/m, so the two differ here only
@@ -30,7 +30,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             // AXIS TYPE
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
         }
 
         #endregion

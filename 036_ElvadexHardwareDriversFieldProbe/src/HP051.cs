@@ -17,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "HP051";
             Version = "1.0";
-            SenzorType = FieldProbeSpecification.SENZORTYPE.FIELD_METER;
+            SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             FieldType = Common.Data.FieldStrengthMagnitude.FType.Magnetic;
-            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.MEASURING_PROBE;
+            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.H;
             // FREQUENCY RANGE
             FrequencyRange = new FrequencyRange(null, null, "10Hz", "5kHz") { IsReadonly = true, IsVisible = true };
             // 50 nT to 200 uT spans a ratio of 4000, five times HP050's limits at each end.
@@ -29,7 +29,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             // AXIS TYPE
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
         }
 
         #endregion

@@ -17,9 +17,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             Manufacturer = "NARDA";
             Model = "HP102";
             Version = "1.0";
-            SenzorType = FieldProbeSpecification.SENZORTYPE.FIELD_METER;
+            SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             FieldType = Common.Data.FieldStrengthMagnitude.FType.Magnetic;
-            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.MEASURING_PROBE;
+            FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.H;
             // FREQUENCY RANGE
             FrequencyRange = new FrequencyRange(null, null, "30MHz", "1GHz") { IsReadonly = true, IsVisible = true };
             // Same A/m span as HP032, 0.01 to 20, so the two differ here only in their frequency
@@ -30,7 +30,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             // AXIS TYPE
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
         }
 
         #endregion

@@ -12,7 +12,6 @@ using Elvadex.Hardware.Comunication;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Extensions;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
 {
@@ -39,7 +38,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
         //----------------------[ CONSTRUCTION ]---------------------- 
         public PMM_OR03()
         {
-            this.ProbeSensorType = ProbeSensorType.Emperical;
+            this.ProbeSensorType = ProbeSensorType.ExternalSenzor;
 
             manufacturer = "PMM";
             models = new StringParameter(new string[] { "OR-03" });
@@ -59,11 +58,11 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
 
             // Only the listed values are accepted, because the command is built from the first
             // digit of the value.
-            _postFilter = new StringParameter("Post Filter:", "80Hz", "10Hz", "20Hz", "40Hz", "80Hz") { CanHaveCustomValue = false };
+            _postFilter = new StringParameter("Post Filter:", "80Hz", new[] { "10Hz", "20Hz", "40Hz", "80Hz" }) { CanHaveCustomValue = false };
             _postFilter.AddValueChangedListener(postFilterChanged);
             _specialParameters.Add(_postFilter);
 
-            _useFreqCorr = new StringParameter("Freq. Correction:", "NO", "YES", "NO") { CanHaveCustomValue = false };
+            _useFreqCorr = new StringParameter("Freq. Correction:", "NO", new[] { "YES", "NO" }) { CanHaveCustomValue = false };
             _useFreqCorr.AddValueChangedListener(useFreqCorrChanged);
             _specialParameters.Add(_useFreqCorr);
 
@@ -76,7 +75,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
 
             _deviceParameters.Add(_probeParameter);
 
-            _nrReadOut = new StringParameter("Nr.Reads", "3", "1", "3", "5", "10", "15", "20", "30", "50", "100", "200", "500", SpecialValuesEnum.Auto.ToString());
+            _nrReadOut = new StringParameter("Nr.Reads", "3", new[] { "1", "3", "5", "10", "15", "20", "30", "50", "100", "200", "500", SpecialValuesEnum.Auto.ToString() });
 
             _deviceParameters.Add(_nrReadOut);
             _nrReadOut.AddValueChangedListener(NrReadOutChanged);
@@ -335,7 +334,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
                 y = Tools.WeightedAverage(yTemp, 10);
                 z = Tools.WeightedAverage(zTemp, 10);
 
-                return Probe.CalculateProbeFieldOutput(x, y, z, FieldStrengthUnit.Volt_Per_Meter, Probe.FieldType);
+                return Probe.CalculateProbeFieldOutput(x, y, z, FieldStrengthUnit.Vperm, Probe.FieldType);
             }
             catch (Exception ex)
             {
@@ -367,9 +366,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
         {
             conn.SetComPortBaudrate(9600);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(VisaPortParity.None);
-            conn.SetComPortStopBits(VisaPortStopBits.One);
-            conn.SetComPortFlowControl(VisaPortFlowControl.None);
+            conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+            conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+            conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
 
             // '*' ends every frame in both directions. Reads stop on it because end-in is set to
             // the terminal character.
@@ -377,8 +376,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
             conn.TerminationCharacterEnabledAndAdded = true;
             conn.TerminationCharacter = (byte)'*';
 
-            conn.SetComPortEndOut(VisaSerialEndOut.None);
-            conn.SetComPortEndIn(VisaSerialEndIn.TerminalChar);
+            conn.SetComPortEndOut(Visa32.VI_ASRL_END_NONE);
+            conn.SetComPortEndIn(Visa32.VI_ASRL_END_TERMCHAR);
 
             conn.ClearBuffer();
 

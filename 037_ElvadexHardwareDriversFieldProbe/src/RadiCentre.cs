@@ -31,16 +31,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
 
         public RadiCentre()
         {
-            ProbeSensorType = ProbeSensorType.NoMechanicaWorkRequired;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
             manufacturer = "DARE";
-            models = new StringParameter("CTR1004B", "CTR1009B");
+            models = new StringParameter(new[] { "CTR1004B", "CTR1009B" });
             version = 0.2f;
             _interface = CreateInterfaceParameter(false, true, true);
-            _address = new StringParameter("8", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+            _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
             // Every command sent to the probe is prefixed with this parameter's text, so the
             // chosen device address travels in front of each query.
-            device = new StringParameter("Deviceaddress", "2", "1", "2", "3", "4", "5", "6", "7");
+            device = new StringParameter("Deviceaddress", "2", new[] { "1", "2", "3", "4", "5", "6", "7" });
             _specialParameters.Add(device);
 
             _deviceParameters.Add(new FrequencyRange(null, null, "9kHz", "40GHz") {IsReadonly = true});
@@ -49,7 +49,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
 
             // The first value after the name is the current one, taken from _readoutCount so the
             // list and the field start out equal.
-            _nrReadOut = new StringParameter("Nr.Reads", _readoutCount.ToString(), "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.UnsetValue.ToString());
+            _nrReadOut = new StringParameter("Nr.Reads", _readoutCount.ToString(), new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", "UnsetValue" });
             // Keeps _readoutCount in step with the user's choice; ReadData sizes its arrays and
             // loop from that field, not from this parameter.
             _nrReadOut.AddValueChangedListener(this.NrReadOutChanged);
@@ -116,9 +116,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
         {
             conn.SetComPortBaudrate(19200);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(ComPortParity.None);
-            conn.SetComPortStopBits(ComPortStopBits.One);
-            conn.SetComPortFlowControl(ComPortFlowControl.None);
+            conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+            conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+            conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
             conn.TerminationCharacterEnabled = true;
             conn.TerminationCharacter = 0x0A;
             conn.SetComPortTimeout(2000);
@@ -146,7 +146,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             double[] Hts = new double[_readoutCount];
             double[] Etl = new double[_readoutCount];
             double[] Htl = new double[_readoutCount];
-            FieldStrengthUnit unit = FieldStrengthUnit.VoltsPerMetre;
+            FieldStrengthUnit unit = FieldStrengthUnit.Vperm;
 
 
             for (int i = 0; i < _readoutCount; i++)
@@ -178,7 +178,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
 
         public override AngleMagnitude GetAxisAngle(FieldAxis axis)
         {
-            return null;
+            return new AngleMagnitude(0);
 
         }
         }

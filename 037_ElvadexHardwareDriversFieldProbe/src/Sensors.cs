@@ -20,8 +20,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2010H"; 
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "20MHz", "10GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.1 V/m", "750 V/m") { IsReadonly = true };
 
@@ -30,7 +30,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
             // Every sensor reports a single read-only axis, x.
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 
@@ -44,8 +44,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2010I"; 
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // The only listed sensor whose frequency range starts at 9 kHz; the others start at 10
             // or 20 MHz.
             FrequencyRange = new FrequencyRange(null, null, "9kHz", "10GHz") { IsReadonly = true };
@@ -53,7 +53,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 
@@ -67,14 +67,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2010S"; 
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "20MHz", "10GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.1 V/m", "750 V/m") { IsReadonly = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 
@@ -88,8 +88,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2026H";
             Version = "1.0";            
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // The 2026 and 2040 models share a field range of 0.5 to 1000 V/m; the 2010 models
             // cover 0.1 to 750 V/m.
             FrequencyRange = new FrequencyRange(null, null, "10MHz", "26GHz") { IsReadonly = true };
@@ -97,7 +97,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 
@@ -111,14 +111,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2026S"; 
             Version = "1.0";        
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "10MHz", "26GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 V/m", "1000 V/m") { IsReadonly = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 
@@ -133,14 +133,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2040S";
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "10MHz", "40GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 V/m", "1000 V/m") { IsReadonly = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 
@@ -154,14 +154,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
             Model = "RSS2040H"; 
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.RF;
-            SenzorType = SENZORTYPE.SF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "10MHz", "40GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 V/m", "1000 V/m") { IsReadonly = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.x.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.SingleAxis.ToString(), null) { IsReadonly = true });
         }
     }
 }

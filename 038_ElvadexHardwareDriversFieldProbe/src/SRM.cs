@@ -33,15 +33,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             BUF_STR = "";
             strBufMinMaxMR = "";
             lst_MR = new List<Double>();
-            SRM_3000_Freq = new FrequencyRange(frequencyMin: "100kHz", frequencyMax: "3GHz") { IsReadonly = true };
+            SRM_3000_Freq = new FrequencyRange(min: "100kHz", max: "3GHz") { IsReadonly = true };
             //set Demo to false for real measurement
             Demo = false;
             manufacturer = "NARDA";
-            models = new StringParameter("SRM-3000", "SRM-3006");
+            models = new StringParameter(new[] { "SRM-3000", "SRM-3006" });
             version = (float)1.1;
-            _interface = new EnumParameter<Interfaces>(Interfaces.SerialPort, Interfaces.SerialPort.ToString());
-            _address = new StringParameter("8", "1", "2", "3", "4", "5", "6", "7", "8", "9");
-            _frequencyRange = new FrequencyRange(frequencyMin: "2Hz", frequencyMax: "40GHz") { IsReadonly = true };
+            _interface = new EnumParameter<Interfaces>(Interfaces.ASRL, Interfaces.ASRL.ToString());
+            _address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
+            _frequencyRange = new FrequencyRange(min: "2Hz", max: "40GHz") { IsReadonly = true };
             _fieldStrengthRange = new FieldStrengthRange(null, null, "1.8 V/m", "800 V/m") { IsReadonly = true };
 
             _deviceParameters.Add(_frequencyRange);
@@ -54,13 +54,13 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
                     "200kHz", "300kHz", "500kHz", "1MHz", "2MHz",
                     "3MHz", "5MHz", "10MHz", "20MHz",
                     "30MHz", "50MHz", "100MHz", "300MHz", "500MHz", "1GHz",
-                    "2GHz", "3GHz", SpecialValuesEnum.Full.ToString()));
+                    "2GHz", "3GHz", "Full"));
 
             // RBW accepts only the listed steps from 1 kHz to 100 kHz, or Full, even though its
             // upper limit is declared as 3 GHz.
             _specialParameters.Add(new FrequencyParameter("RBW", "100kHz", "1kHz", "3GHz",
                    "1kHz", "2kHz", "3kHz", "5kHz", "10kHz", "20kHz",
-                   "30kHz", "50kHz", "100kHz", SpecialValuesEnum.Full.ToString()));
+                   "30kHz", "50kHz", "100kHz", "Full"));
 
             _probeParameter = new FieldProbeSpecsValueParameter(null, CreateSensorsList()) { IsReadonly = true};
             // The handler is empty, so a change of the probe selection by itself sends nothing to
@@ -102,9 +102,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             // control) must match the meter's port, or no command is understood.
             conn.SetComPortBaudrate(115200);
             conn.SetComPortDataBits(8);
-            conn.SetComPortParity(VisaConstants.ASRL_PAR_NONE);
-            conn.SetComPortStopBits(VisaConstants.ASRL_STOP_ONE);
-            conn.SetComPortFlowControl(VisaConstants.FLOWCNTRL_NONE);
+            conn.SetComPortParity(Visa32.VI_ASRL_PAR_NONE);
+            conn.SetComPortStopBits(Visa32.VI_ASRL_STOP_ONE);
+            conn.SetComPortFlowControl(Visa32.VI_ASRL_FLOW_NONE);
             // The meter ends each message with a semicolon (ASCII 59), so reads stop at that
             // character and not at a line feed.
             conn.SetComPortTermChar(59);
@@ -114,10 +114,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             // class never include it.
             conn.TerminationCharacter = (byte)59;
 
-            conn.SetComPortEndOut(VisaConstants.ASRL_END_NONE);
-            conn.SetComPortEndIn(VisaConstants.ASRL_END_TERMCHAR);
+            conn.SetComPortEndOut(Visa32.VI_ASRL_END_NONE);
+            conn.SetComPortEndIn(Visa32.VI_ASRL_END_TERMCHAR);
 
-            conn.SetComPortEndIn(VisaConstants.ASRL_END_TERMCHAR);
+            conn.SetComPortEndIn(Visa32.VI_ASRL_END_TERMCHAR);
 
             conn.ClearBuffer();
 
@@ -318,16 +318,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
 
         public override void SetFrequency(FrequencyMagnitude magnitude)
         {
-            var curFreqCent = magnitude.Value;
+            var curFreqCent = magnitude.GetValue(FrequencyUnit.Hz);
             //BUGFIX:0002
             //correct the decision to set the fcent from command. Since we cannot see the actualy set span from SRM-command as user,
             //we cannot be sure that the fcent is moved out of the available frequency range.
             //With this fix we calc left_border = fcent - span/2 and right_border = fcent + span/2.
             //if we are just inside the fieldprobes borders we set the command, if not nothing is sent.
-            Decimal? fcent_max = (curFreqCent + (curFspan.Magnitude.Value / 2));
-            Decimal? fcent_max_max = _frequencyRange.Max.Value;
-            Decimal? fcent_min = (curFreqCent - (curFspan.Magnitude.Value / 2));
-            Decimal? fcent_max_min = _frequencyRange.Min.Value;
+            Decimal? fcent_max = (curFreqCent + (curFspan.Magnitude.GetValue(FrequencyUnit.Hz) / 2));
+            Decimal? fcent_max_max = _frequencyRange.Max.GetValue(FrequencyUnit.Hz);
+            Decimal? fcent_min = (curFreqCent - (curFspan.Magnitude.GetValue(FrequencyUnit.Hz) / 2));
+            Decimal? fcent_max_min = _frequencyRange.Min.GetValue(FrequencyUnit.Hz);
             if (fcent_max < fcent_max_max && fcent_min > fcent_max_min)
             {
                 this.Write("F_CENT " + magnitude.ValueAsString);
@@ -344,6 +344,11 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             this.Write("F_SPAN " + ParamFspan.Magnitude.GetValue(FrequencyUnit.Hz).ToDotValueString());
             ERR_REQ = this.QueryCommand("ERROR?");
         }
+
+        // The parameter setters are found by reflection with an IDeviceParameter argument.
+        public void SetFspan(IDeviceParameter ParamFspan) => SetFspan((FrequencyParameter)ParamFspan);
+
+        public void SetRBW(IDeviceParameter ParamRBW) => SetRBW((FrequencyParameter)ParamRBW);
 
         public override void SetRBW(FrequencyParameter ParamRBW)
         {
@@ -367,11 +372,12 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             else
             { reachTop = false; reachBottom = false; }
 
-            FieldStrengthMagnitude fs_MR = _fieldStrengthParameter.Magnitude;
-            fs_MR.FieldStrengthFType = FieldStrengthMagnitude.FType.V;
-            // The total is the square of the configured field strength, split evenly across three
-            // axes. For example, 3 V/m gives 9 / 3 = 3 for each axis.
-            double MV_total = Math.Pow((double)fs_MR.Value.Value, 2) / 3;
+            // The marker value is the total, in V/m (the unit set at connection).
+            FieldStrengthMagnitude fs_MR = new FieldStrengthMagnitude(max_val, FieldStrengthUnit.Vperm);
+            fs_MR.FieldStrengthFType = FieldStrengthMagnitude.FType.Electric;
+            // The total is split evenly across three axes: each axis is sqrt(total^2 / 3). For
+            // example, 3 V/m gives sqrt(9 / 3) = 1.73 for each axis.
+            double MV_total = Math.Sqrt(Math.Pow((double)fs_MR.Value.Value, 2) / 3);
             FieldStrengthMagnitude resultXX = fs_MR.GetCopy();
             FieldStrengthMagnitude resultYY = fs_MR.GetCopy();
             FieldStrengthMagnitude resultZZ = fs_MR.GetCopy();

@@ -22,7 +22,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             Model = "SRM_3006";
             Version = "2.0";
 
-            this.FieldProbeType = FIELDPROBETYPE.Electric;
+            this.FieldProbeType = FIELDPROBETYPE.E;
 
             FrequencyRange fr = new FrequencyRange(null,null,"1Hz", "100GHz");
             fr.IsReadonly = true;
@@ -42,7 +42,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             DeviceParameters dps = DeviceParameters;
 
             // Single axis is recorded only as this string parameter built from the enum name.
-            StringParameter dp = new StringParameter("Axis", AXISTYPE.Single.ToString());
+            StringParameter dp = new StringParameter("Axis", AXISTYPE.SingleAxis.ToString());
             dp.IsReadonly = true;
             dp.IsVisible = true;
             dps.Add(dp);

@@ -22,8 +22,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             Model = "3AXH 250M";
             Version = "3581";
 
-            this.FieldProbeType = FIELDPROBETYPE.Magnetic;
-            this.SenzorType = SENZORTYPE.TRIPLE_AXIS;
+            this.FieldProbeType = FIELDPROBETYPE.H;
+            this.SenzorType = SENZORTYPE.External;
             this.FieldType = Common.Data.FieldStrengthMagnitude.FType.Magnetic;
 
             FrequencyRange fr = new FrequencyRange(null,null,"9kHz", "250MHz");
@@ -45,7 +45,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
 
             // Axis layout is stored as the enum name string, so it must stay in step with
             // SenzorType set above.
-            StringParameter dp = new StringParameter("Axis", AXISTYPE.Triple.ToString());
+            StringParameter dp = new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString());
             dp.IsReadonly = true;
             dp.IsVisible = true;
             dps.Add(dp);

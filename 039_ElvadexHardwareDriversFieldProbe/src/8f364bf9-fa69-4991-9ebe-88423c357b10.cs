@@ -1,10 +1,6 @@
 using Elvadex.Common.Data;
-using Elvadex.Hardware.Data.Publish;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Plugin;
-using Elvadex.Hardware.Payloads;
-using Elvadex.Hardware.Payloads.Contract;
 using System;
 using System.Runtime.Serialization;
 
@@ -32,15 +28,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             this.Manufacturer = "NARDA";
             this.Model = "EF1891";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.ISOTROPIC;
-            this.SenzorType = SENZORTYPE.INOVALUE_S;
+            this.FieldProbeType = FIELDPROBETYPE.E;
+            this.SenzorType = SENZORTYPE.External;
 
             // Both bounds are read-only, so this range is the fixed catalogue limit for the probe
             // model. It is not meant as a per-unit setting. The magnitudes are parsed from
             // unit-suffixed strings, so any new value needs a unit the magnitude type accepts,
             // e.g. "3MHz" or "0.6 V/m".
-            this.FrequencyRange = new FrequencyRange() { IsReadonly = true, IsVisible = true, Minimum = new FrequencyMagnitude("3MHz"), Maximum = new FrequencyMagnitude("18GHz") };
-            this.FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, IsVisible = true, Minimum = new FieldStrengthMagnitude("0.6 V/m"), Maximum = new FieldStrengthMagnitude("1000 V/m") };
+            this.FrequencyRange = new FrequencyRange(null, null, "3MHz", "18GHz") { IsReadonly = true, IsVisible = true };
+            this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.6 V/m", "1000 V/m") { IsReadonly = true, IsVisible = true };
 
 
             // The same range instances held in FrequencyRange and FieldStrengthRange are added
@@ -52,15 +48,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             // The axis is stored as the enum's name string rather than the enum itself. A reader
             // of this parameter has to parse the text, so renaming the AXISTYPE member changes the
             // stored value.
-            this.DeviceParameters.Add(new StringParameter() { Name = "Axis", Value = AXISTYPE.XYZ.ToString(), Description = "", IsReadonly=true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
             // "-" marks the serial number as not yet known for a particular unit. It is read-only
             // here like every other parameter, so it is not edited through this entry.
-            this.DeviceParameters.Add(new StringParameter() { Name = "Serial Number", Value = "-", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Field Type", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
 
             // "Calibration Date" is held as free text with "-" as its unset value, not as a date
             // type. Consumers must treat "-" as absent rather than parse it.
-            this.DeviceParameters.Add(new StringParameter() { Name = "Calibration Date", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
 
 
         }
@@ -75,21 +71,21 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             this.Manufacturer = "NARDA";
             this.Model = "EF4091";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.ISOTROPIC;
-            this.SenzorType = SENZORTYPE.INOVALUE_S;
+            this.FieldProbeType = FIELDPROBETYPE.E;
+            this.SenzorType = SENZORTYPE.External;
 
-            this.FrequencyRange = new FrequencyRange() { IsReadonly = true, IsVisible = true ,Minimum = new FrequencyMagnitude("40MHz"), Maximum = new FrequencyMagnitude("40GHz") };
-            this.FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, IsVisible = true, Minimum = new FieldStrengthMagnitude("0.7 V/m"), Maximum = new FieldStrengthMagnitude("400 V/m") };
+            this.FrequencyRange = new FrequencyRange(null, null, "40MHz", "40GHz") { IsReadonly = true, IsVisible = true };
+            this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "400 V/m") { IsReadonly = true, IsVisible = true };
 
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Axis", Value = AXISTYPE.XYZ.ToString(), Description = "", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Serial Number", Value = "-", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Field Type", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Calibration Date", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
 
 
         }
@@ -104,21 +100,21 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             this.Manufacturer = "NARDA";
             this.Model = "EF5091";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.ISOTROPIC;
-            this.SenzorType = SENZORTYPE.INOVALUE_S;
+            this.FieldProbeType = FIELDPROBETYPE.E;
+            this.SenzorType = SENZORTYPE.External;
 
-            this.FrequencyRange = new FrequencyRange() { IsReadonly = true, IsVisible = true, Minimum = new FrequencyMagnitude("300MHz"), Maximum = new FrequencyMagnitude("50GHz") };
-            this.FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, IsVisible = true, Minimum = new FieldStrengthMagnitude("8 V/m"), Maximum = new FieldStrengthMagnitude("614 V/m") };
+            this.FrequencyRange = new FrequencyRange(null, null, "300MHz", "50GHz") { IsReadonly = true, IsVisible = true };
+            this.FieldStrengthRange = new FieldStrengthRange(null, null, "8 V/m", "614 V/m") { IsReadonly = true, IsVisible = true };
 
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Axis", Value = AXISTYPE.XYZ.ToString(), Description = "", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Serial Number", Value = "-", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Field Type", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Calibration Date", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
 
 
         }
@@ -133,24 +129,24 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             this.Manufacturer = "NARDA";
             this.Model = "EF6092";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.ISOTROPIC;
-            this.SenzorType = SENZORTYPE.INOVALUE_S;
+            this.FieldProbeType = FIELDPROBETYPE.E;
+            this.SenzorType = SENZORTYPE.External;
 
             // EF6092 and EF9091 share the same lower frequency and the same field strength limits,
             // 100MHz and 0.7 to 400 V/m. They differ only in their upper frequency, 60GHz and
             // 90GHz.
-            this.FrequencyRange = new FrequencyRange() { IsReadonly = true, IsVisible = true, Minimum = new FrequencyMagnitude("100MHz"), Maximum = new FrequencyMagnitude("60GHz") };
-            this.FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, IsVisible = true, Minimum = new FieldStrengthMagnitude("0.7 V/m"), Maximum = new FieldStrengthMagnitude("400 V/m") };
+            this.FrequencyRange = new FrequencyRange(null, null, "100MHz", "60GHz") { IsReadonly = true, IsVisible = true };
+            this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "400 V/m") { IsReadonly = true, IsVisible = true };
 
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Axis", Value = AXISTYPE.XYZ.ToString(), Description = "", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Serial Number", Value = "-", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Field Type", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Calibration Date", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
 
 
         }
@@ -165,21 +161,21 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             this.Manufacturer = "NARDA";
             this.Model = "EF9091";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.ISOTROPIC;
-            this.SenzorType = SENZORTYPE.INOVALUE_S;
+            this.FieldProbeType = FIELDPROBETYPE.E;
+            this.SenzorType = SENZORTYPE.External;
 
-            this.FrequencyRange = new FrequencyRange() { IsReadonly = true, IsVisible = true, Minimum = new FrequencyMagnitude("100MHz"), Maximum = new FrequencyMagnitude("90GHz") };
-            this.FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, IsVisible = true, Minimum = new FieldStrengthMagnitude("0.7 V/m"), Maximum = new FieldStrengthMagnitude("400 V/m") };
+            this.FrequencyRange = new FrequencyRange(null, null, "100MHz", "90GHz") { IsReadonly = true, IsVisible = true };
+            this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "400 V/m") { IsReadonly = true, IsVisible = true };
 
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Axis", Value = AXISTYPE.XYZ.ToString(), Description = "", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Serial Number", Value = "-", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Field Type", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Calibration Date", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
 
 
         }
@@ -194,23 +190,23 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             this.Manufacturer = "NARDA";
             this.Model = "EF5092";
             this.Version = "1.0";
-            this.FieldProbeType = FIELDPROBETYPE.ISOTROPIC;
-            this.SenzorType = SENZORTYPE.INOVALUE_S;
+            this.FieldProbeType = FIELDPROBETYPE.E;
+            this.SenzorType = SENZORTYPE.External;
 
-            this.FrequencyRange = new FrequencyRange() { IsReadonly = true, IsVisible = true, Minimum = new FrequencyMagnitude("300MHz"), Maximum = new FrequencyMagnitude("50GHz") };
+            this.FrequencyRange = new FrequencyRange(null, null, "300MHz", "50GHz") { IsReadonly = true, IsVisible = true };
             // This model's field strength range, 18 to 1090 V/m, starts higher than that of
             // EF5091, 8 to 614 V/m, although both cover the same 300MHz to 50GHz frequency span.
-            this.FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, IsVisible = true, Minimum = new FieldStrengthMagnitude("18 V/m"), Maximum = new FieldStrengthMagnitude("1090 V/m") };
+            this.FieldStrengthRange = new FieldStrengthRange(null, null, "18 V/m", "1090 V/m") { IsReadonly = true, IsVisible = true };
 
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Axis", Value = AXISTYPE.XYZ.ToString(), Description = "", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Serial Number", Value = "-", IsReadonly = true, IsVisible = true });
-            this.DeviceParameters.Add(new StringParameter() { Name = "Field Type", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
 
-            this.DeviceParameters.Add(new StringParameter() { Name = "Calibration Date", Value = "-", IsReadonly = true, IsVisible = true });
+            this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
 
 
         }

@@ -20,8 +20,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Manufacturer = "NARDA";
             Model = "EF0391";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.EF;
-            SenzorType = SENZORTYPE.COM;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // Range limits are unit-bearing strings, e.g. "100kHz" to "3GHz", and cannot be
             // edited.
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible = true };
@@ -30,7 +30,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             // both views show the same objects.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.XYZ.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" marks a blank entry until real probe data replaces it.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });

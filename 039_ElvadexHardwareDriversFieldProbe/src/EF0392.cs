@@ -19,8 +19,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Manufacturer = "NARDA";
             Model = "EF0392";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.EF;
-            SenzorType = SENZORTYPE.COM;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // Same band as EF0391, "100kHz" to "3GHz". Only the field-strength limits differ.
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible = true };
             // The higher span, "0.8 V/m" to "1300 V/m", is what separates this model from EF0391.
@@ -28,7 +28,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             // The same range objects are added to DeviceParameters.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.XYZ.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" marks a blank serial number, field type and calibration date.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });

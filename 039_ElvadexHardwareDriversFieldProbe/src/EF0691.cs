@@ -20,8 +20,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Manufacturer = "NARDA";
             Model = "EF0691";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.EF;
-            SenzorType = SENZORTYPE.COM;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // Covers "100kHz" to "6GHz", twice the upper limit of EF0391.
             FrequencyRange = new FrequencyRange(null, null, "100kHz", "6GHz") { IsReadonly = true, IsVisible = true };
             // Field-strength limits run from "0.2 V/m" to "650 V/m", the same as EF0692.
@@ -29,7 +29,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             // The same range objects are added to DeviceParameters.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.XYZ.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" marks a blank entry until real probe data replaces it.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });

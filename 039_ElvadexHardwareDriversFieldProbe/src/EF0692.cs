@@ -19,8 +19,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Manufacturer = "NARDA";
             Model = "EF0692";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.EF;
-            SenzorType = SENZORTYPE.COM;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // Starts at "600MHz" rather than "100kHz". This lower limit is the only value that
             // differs from EF0691.
             FrequencyRange = new FrequencyRange(null, null, "600MHz", "6GHz") { IsReadonly = true, IsVisible = true };
@@ -28,7 +28,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             // The same range objects are added to DeviceParameters.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.XYZ.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" marks a blank serial number, field type and calibration date.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });

@@ -19,8 +19,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Manufacturer = "NARDA";
             Model = "HF0191";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.EF;
-            SenzorType = SENZORTYPE.COM;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "27MHz", "1GHz") { IsReadonly = true, IsVisible = true };
             // The limits are given in A/m, from "0.018 A/m" to "16 A/m", unlike the V/m limits of
             // the EF models.
@@ -29,7 +29,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             // one updates the other.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.XYZ.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" marks a blank serial number, field type and calibration date.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });

@@ -19,8 +19,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Model = "EA5091";
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.E_FIELD;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             // Limits are given as text with units and no lower/upper bound values; IsReadonly
             // keeps them fixed in the parameter view.
@@ -34,7 +34,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X_Y_Z.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             // "-" is a placeholder shown until real probe details replace it; these entries are
             // read-only in the view.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
@@ -53,8 +53,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Model = "EB5091";
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.E_FIELD;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             // This model's lower frequency limit is 3MHz; the other three models here start at
             // 300kHz.
@@ -64,7 +64,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X_Y_Z.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
@@ -83,8 +83,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Model = "EC5091 ";
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.E_FIELD;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             FrequencyRange = new FrequencyRange(null, null, "300kHz", "50GHz") { IsReadonly = true, IsVisible = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 %", "600 %") { IsReadonly = true, IsVisible = true };
@@ -92,7 +92,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X_Y_Z.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });
@@ -109,8 +109,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Model = "ED5091";
             Version = "1.0";
 
-            FieldProbeType = FIELDPROBETYPE.E_FIELD;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             FrequencyRange = new FrequencyRange(null, null, "300kHz", "50GHz") { IsReadonly = true, IsVisible = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.5 %", "600 %") { IsReadonly = true, IsVisible = true };
@@ -118,7 +118,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.X_Y_Z.ToString(), null) { IsReadonly = true, IsVisible = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true, IsVisible = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true, IsVisible = true });

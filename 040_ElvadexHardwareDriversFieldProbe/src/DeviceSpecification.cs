@@ -4,6 +4,7 @@ using Elvadex.Hardware.Drivers.Parameter.Base;
 
 using System;
 using System.Runtime.Serialization;
+using static Elvadex.Hardware.Drivers.Parameter.Base.FieldProbeParameterName;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
 {
@@ -24,20 +25,20 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 26";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.ELECTRIC_INTENSITY;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             // The range strings are passed with their unit text; a percent range here means values
             // are not comparable with the V/m ranges of Type 33.
-            FrequencyRange = new FrequencyRange("300kHz", "40GHz") { IsReadonly = true };
-            FieldStrengthRange = new FieldStrengthRange("0.3 %", "600 %") { IsReadonly = true };
+            FrequencyRange = new FrequencyRange(min: "300kHz", max: "40GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "0.3 %", max: "600 %") { IsReadonly = true };
             // The same instances assigned to FrequencyRange and FieldStrengthRange are added to
             // DeviceParameters, so both refer to one object.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            // Axis is fixed to ALL because the probe is three-axis; it is stored as the enum name
+            // Axis is fixed to ThreeAxis because the probe is three-axis; it is stored as the enum name
             // string.
-            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true
             });
@@ -70,14 +71,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 26.1";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.ELECTRIC_INTENSITY;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
-            FrequencyRange = new FrequencyRange("300kHz", "40GHz") { IsReadonly = true };
-            FieldStrengthRange = new FieldStrengthRange("0.3 %", "600 %") { IsReadonly = true };
+            FrequencyRange = new FrequencyRange(min: "300kHz", max: "40GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "0.3 %", max: "600 %") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true
             });
@@ -108,14 +109,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 26C";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.ELECTRIC_INTENSITY;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
-            FrequencyRange = new FrequencyRange("300kHz", "40GHz") { IsReadonly = true };
-            FieldStrengthRange = new FieldStrengthRange("0.3 %", "600 %") { IsReadonly = true };
+            FrequencyRange = new FrequencyRange(min: "300kHz", max: "40GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "0.3 %", max: "600 %") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true
             });
@@ -147,15 +148,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 33";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.ELECTRIC_INTENSITY;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             // Read-only, so the 300kHz to 50GHz limits cannot be widened by the user.
-            FrequencyRange = new FrequencyRange("300kHz", "50GHz") { IsReadonly = true };
-            FieldStrengthRange = new FieldStrengthRange("8 V/m", "614 V/m") { IsReadonly = true };
+            FrequencyRange = new FrequencyRange(min: "300kHz", max: "50GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "8 V/m", max: "614 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true
             });
@@ -187,14 +188,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 33C";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.ELECTRIC_INTENSITY;
-            SenzorType = SENZORTYPE.THREE_AXIS;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
-            FrequencyRange = new FrequencyRange("300kHz", "50GHz") { IsReadonly = true };
-            FieldStrengthRange = new FieldStrengthRange("8 V/m", "614 V/m") { IsReadonly = true };
+            FrequencyRange = new FrequencyRange(min: "300kHz", max: "50GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(min: "8 V/m", max: "614 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ALL.ToString())
+            DeviceParameters.Add(new StringParameter(Parameter.Base.FieldProbeParameterName.Axis, AXISTYPE.ThreeAxis.ToString())
             {
                 IsReadonly = true
             });

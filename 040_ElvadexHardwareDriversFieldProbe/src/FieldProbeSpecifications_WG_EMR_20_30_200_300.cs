@@ -37,8 +37,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             // Version is "1.0" for every model. It versions this specification entry, not the
             // probe hardware.
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             // The object assigned to FrequencyRange is the same instance that is added to
             // DeviceParameters just below. The property and the list entry therefore always refer
@@ -56,9 +56,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
 
             // Per the header, this is the probe axis that the datasheet calibration is matched to.
             // It is not the axis of the field and not the physical axis of the probe. Every model
-            // in this file declares YZ. The value is stored as the enum name string, so renaming
-            // the YZ member changes the stored text.
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            // in this file declares ThreeAxis. The value is stored as the enum name string, so renaming
+            // the ThreeAxis member changes the stored text.
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             // Serial Number, Field Type and Calibration Date are "-" for every model and are
             // read-only. The per-unit values are not part of the datasheet specification.
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
@@ -80,8 +80,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 13";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             // Type 13 and Type 13C declare identical frequency and field-strength ranges. Only the
             // Model string tells them apart.
@@ -90,7 +90,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -106,15 +106,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 13C";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             FrequencyRange = new FrequencyRange(null, null, "3kHz", "3MHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.25 A/m", "250 A/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -130,8 +130,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 14";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             // Types 14, 14.1 and 14C share the same 100 MHz to 1 GHz range and the same 0.008 A/m
             // to 5 A/m limits. A datasheet change for one is likely to apply to all three.
@@ -140,7 +140,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -156,15 +156,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 14.1";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             FrequencyRange = new FrequencyRange(null, null, "100MHz", "1GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.008 A/m", "5 A/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -180,15 +180,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 14C";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
 
             FrequencyRange = new FrequencyRange(null, null, "100MHz", "1GHz") { IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "0.008 A/m", "5 A/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -204,8 +204,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 25";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             FrequencyRange = new FrequencyRange(null, null, "300kHz", "18GHz") { IsReadonly = true };
             // Unlike every other model here, the field-strength limits of Type 25 and 25C are
@@ -215,7 +215,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -231,8 +231,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 25C";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Optical;
-            SenzorType = SENZORTYPE.EMR;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
 
             // Type 25C differs from Type 25 only in its upper frequency limit, 40 GHz instead of
             // 18 GHz.
@@ -241,7 +241,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
 
-            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.YZ.ToString(), null) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });

@@ -3,8 +3,6 @@ using System.Runtime.Serialization;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Common.Data;
-using Elvadex.Hardware.Drivers.Definition;
-using Elvadex.Utility;
 
 namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
 {
@@ -28,29 +26,29 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Version = "1.0";
             // Every probe in this file is isotropic HF with Version "1.0". Only Model,
             // FrequencyRange and FieldStrengthRange differ between classes.
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
             // Each range object is created once, stored in its property and then added to
             // DeviceParameters, so the property and the list entry are the same instance.
             // Replacing one later without the other leaves them out of step.
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "27MHz", EndFrequency = "1GHz" };
+            FrequencyRange= new FrequencyRange(null, null, "27MHz", "1GHz") { IsReadonly = true };
             // This model gives its field strength in A/m, a magnetic-field unit. Types 11, 11.1,
             // 11.2, 11.3 and 11C use V/m, so code reading these ranges cannot assume a single unit
             // across the family.
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.025 A/m", EndValue = "16 A/m" };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.025 A/m", "16 A/m") { IsReadonly = true };
             // The two ranges are added first, ahead of the string entries, so they come before
             // Axis, Serial Number, Field Type and Calibration Date in DeviceParameters. Every
             // probe class here keeps this same order.
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            // Axis is stored as the enum name text from AXISTYPE.Iso.ToString(), not as the enum
+            // Axis is stored as the enum name text from AXISTYPE.ThreeAxis.ToString(), not as the enum
             // value. Renaming that enum member changes the stored text.
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
             // Serial Number, Field Type and Calibration Date start as "-" and are marked
             // read-only. Nothing in this constructor fills in a real value for any of them.
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -73,16 +71,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 11";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "10MHz", EndFrequency = "60GHz" };
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.7 V/m", EndValue = "300 V/m" };
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
+            FrequencyRange= new FrequencyRange(null, null, "10MHz", "60GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "300 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -104,16 +102,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 11.1";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "10MHz", EndFrequency = "60GHz" };
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.7 V/m", EndValue = "300 V/m" };
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
+            FrequencyRange= new FrequencyRange(null, null, "10MHz", "60GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "300 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -135,16 +133,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 11.2";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "10MHz", EndFrequency = "60GHz" };
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.7 V/m", EndValue = "300 V/m" };
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
+            FrequencyRange= new FrequencyRange(null, null, "10MHz", "60GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "300 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -166,16 +164,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 11.3";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "10MHz", EndFrequency = "60GHz" };
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.7 V/m", EndValue = "300 V/m" };
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
+            FrequencyRange= new FrequencyRange(null, null, "10MHz", "60GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "300 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -197,18 +195,18 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 11C";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
+            FieldProbeType = FIELDPROBETYPE.E;
+            SenzorType = SENZORTYPE.External;
             // Type 11C starts at 27MHz instead of the 10MHz used by the other Type 11 variants.
             // The upper limit of 60GHz and the V/m range are the same.
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "27MHz", EndFrequency = "60GHz" };
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.7 V/m", EndValue = "300 V/m" };
+            FrequencyRange= new FrequencyRange(null, null, "27MHz", "60GHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.7 V/m", "300 V/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -230,19 +228,19 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 12";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
             // The 300kHz to 30MHz band sits below the start frequency of every other model in this
             // file.
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "300kHz", EndFrequency = "30MHz" };
+            FrequencyRange= new FrequencyRange(null, null, "300kHz", "30MHz") { IsReadonly = true };
             // Like Type 10C, this range is given in A/m: 0.017 to 17 A/m.
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.017 A/m", EndValue = "17 A/m" };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.017 A/m", "17 A/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }
@@ -264,16 +262,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             Manufacturer = "W&G";
             Model = "Type 12.1";
             Version = "1.0";
-            FieldProbeType = FIELDPROBETYPE.Isotropic;
-            SenzorType = SENZORTYPE.HF;
-            FrequencyRange= new FrequencyRange() { IsReadonly=true, StartFrequency = "300kHz", EndFrequency = "30MHz" };
-            FieldStrengthRange = new FieldStrengthRange() { IsReadonly = true, StartValue = "0.017 A/m", EndValue = "17 A/m" };
+            FieldProbeType = FIELDPROBETYPE.H;
+            SenzorType = SENZORTYPE.External;
+            FrequencyRange= new FrequencyRange(null, null, "300kHz", "30MHz") { IsReadonly = true };
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.017 A/m", "17 A/m") { IsReadonly = true };
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Axis", Value = AXISTYPE.Iso.ToString() });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Serial Number", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Field Type", Value = "-" });
-            DeviceParameters.Add(new StringParameter() { IsReadonly = true, Name = "Calibration Date", Value = "-" });
+            DeviceParameters.Add(new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString()) { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
+            DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
         }
         #endregion
     }

@@ -7,7 +7,6 @@ using Elvadex.Common.Data;
 
 using Elvadex.Hardware.Visa;
 using Elvadex.Hardware.Drivers;
-using Elvadex.Hardware.Messages;
 using Elvadex.Hardware.Comunication;
 
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -36,14 +35,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             // Must match the "Nr.Reads" default below, since ReadData sizes its buffers from this
             // field.
             _readoutCount = 5;
-            ProbeSensorType = ProbeSensorType.Thermal;
+            ProbeSensorType = ProbeSensorType.ExternalSenzor;
             manufacturer = "Wandel & Goltermann";
             models = new StringParameter(new string[] { "EMR 20", "EMR 30", "EMR 200", "EMR 300" });
             version = 0.9f;
 
             // VISA is the only interface offered, and the address list allows "1" to "9" with "8"
             // as the default.
-            _interface = new EnumParameter<Interfaces>(Comunication.Interfaces.VISA, new string[] { Comunication.Interfaces.VISA.ToString() });
+            _interface = new EnumParameter<Interfaces>(Comunication.Interfaces.ASRL, new string[] { Comunication.Interfaces.ASRL.ToString() });
             _address = new StringParameter("8", new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
             // -----------------------------------
@@ -73,7 +72,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
 
             // Readout count
             _nrReadOut = new StringParameter("Nr.Reads", _readoutCount.ToString(),
-                                             new string[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.AUTO.ToString() });
+                                             new string[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.Auto.ToString() });
             _nrReadOut.AddValueChangedListener(NrReadOutChanged);
             _deviceParameters.Add(_nrReadOut);
 
@@ -282,23 +281,23 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             switch (strFieldStrength)
             {
                 case "E_Field":
-                    fieldUnit = FieldStrengthUnit.E_Field;
+                    fieldUnit = FieldStrengthUnit.Vperm;
                     break;
                 case "H_Field":
-                    fieldUnit = FieldStrengthUnit.H_Field;
+                    fieldUnit = FieldStrengthUnit.Aperm;
                     break;
                 case "Power_Dens":
-                    fieldUnit = FieldStrengthUnit.Power_Dens;
+                    fieldUnit = FieldStrengthUnit.mWpercm2;
                     break;
                 case "Power_Dens_SI":
-                    fieldUnit = FieldStrengthUnit.Power_Dens_SI;
+                    fieldUnit = FieldStrengthUnit.Wperm2;
                     break;
                 case "Percent":
-                    fieldUnit = FieldStrengthUnit.Percent;
+                    fieldUnit = FieldStrengthUnit.perc;
                     break;
                 // An unrecognised unit string falls back to E_Field instead of failing.
                 default:
-                    fieldUnit = FieldStrengthUnit.E_Field;
+                    fieldUnit = FieldStrengthUnit.Vperm;
                     break;
             }
 
@@ -307,7 +306,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             FieldStrengthMagnitude magnitudeX = new FieldStrengthMagnitude(Convert.ToDecimal(xVal), fieldUnit),
                                    magnitudeY = new FieldStrengthMagnitude(Convert.ToDecimal(yVal), fieldUnit),
                                    magnitudeZ = new FieldStrengthMagnitude(Convert.ToDecimal(zVal), fieldUnit),
-                                   magnitude = new FieldStrengthMagnitude(Convert.ToDecimal(0), fieldUnit);
+                                   magnitude = new FieldStrengthMagnitude(Convert.ToDecimal(Math.Sqrt(xVal * xVal + yVal * yVal + zVal * zVal)), fieldUnit);
 
             FieldProbeOutput returnValue = new FieldProbeOutput(magnitudeX, magnitudeY, magnitudeZ, magnitude, null);
             return returnValue;

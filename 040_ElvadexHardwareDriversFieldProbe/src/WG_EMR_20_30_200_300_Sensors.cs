@@ -23,8 +23,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Model = "Type 8";
             this.Version = "1.0";
 
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FIELDPROBEWITHTRANSMITTER;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ISOTROPIC;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             this.FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true };
             this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.6 V/m", "800 V/m") { IsReadonly = true };
 
@@ -35,7 +35,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
 
             // A null allowed-values list, unlike the text-only parameters below that take no such
             // argument.
-            this.DeviceParameters.Add(new StringParameter("Axis", FieldProbeSpecification.AXISTYPE.THREE.ToString(), null) { IsReadonly = true});
+            this.DeviceParameters.Add(new StringParameter("Axis", FieldProbeSpecification.AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true});
             this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -56,15 +56,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Model = "Type 8.2";
             this.Version = "1.0";
 
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FIELDPROBEWITHTRANSMITTER;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ISOTROPIC;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             this.FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true };
             this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.6 V/m", "800 V/m") { IsReadonly = true };
 
             base.DeviceParameters.Add(this.FrequencyRange);
             base.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter("Axis", FieldProbeSpecification.AXISTYPE.THREE.ToString(), null) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", FieldProbeSpecification.AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });
@@ -85,15 +85,15 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Model = "Type 8.3";
             this.Version = "1.0";
 
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FIELDPROBEWITHTRANSMITTER;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ISOTROPIC;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             this.FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true };
             this.FieldStrengthRange = new FieldStrengthRange(null, null, "0.6 V/m", "800 V/m") { IsReadonly = true };
 
             base.DeviceParameters.Add(this.FrequencyRange);
             base.DeviceParameters.Add(this.FieldStrengthRange);
 
-            this.DeviceParameters.Add(new StringParameter("Axis", FieldProbeSpecification.AXISTYPE.THREE.ToString(), null) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter("Axis", FieldProbeSpecification.AXISTYPE.ThreeAxis.ToString(), null) { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Serial Number", "-") { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Field Type", "-") { IsReadonly = true });
             this.DeviceParameters.Add(new StringParameter("Calibration Date", "-") { IsReadonly = true });

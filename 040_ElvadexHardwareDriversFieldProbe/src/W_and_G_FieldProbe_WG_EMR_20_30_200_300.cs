@@ -28,14 +28,14 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             // here.
             this.Model = "Type 8C";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // Ranges are given as unit-suffixed strings, and the FrequencyRange type interprets
             // them. Here the range runs from 100kHz up to 3GHz. IsReadonly marks the limits as
             // fixed for this model.
-            this.FrequencyRange = new FrequencyRange(minF: "100kHz", maxF: "3GHz") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "100kHz", max: "3GHz") { IsReadonly = true };
             // The limits are in V/m, 0.6 up to 800. IsReadonly marks them as fixed for this model.
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.6 V/m", maxFieldStrength: "800 V/m") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.6 V/m", max: "800 V/m") { IsReadonly = true };
             #endregion
 
             // The same FrequencyRange instance is both assigned to the property and added to
@@ -48,16 +48,16 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            // The axis type is kept as the enum's name string, for example "XYZ". Code reading
+            // The axis type is kept as the enum's name string, for example "ThreeAxis". Code reading
             // this entry must parse that name back rather than expect an enum value.
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
             // "-" is stored as a read-only placeholder until a real serial number is known.
             // Consumers must treat "-" as unset, not as a serial number.
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
             // Like the serial number, the calibration date is only a "-" placeholder. Code must
             // not try to parse it as a date without first checking for "-".
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -80,22 +80,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 9";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // This range is shared with Type 9.1 and Type 9.2. If one of these models changes,
             // check whether the others should change too.
-            this.FrequencyRange = new FrequencyRange(minF: "10MHz", maxF: "18GHz") { IsReadonly = true };
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.2 V/m", maxFieldStrength: "320 V/m") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "10MHz", max: "18GHz") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.2 V/m", max: "320 V/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -118,22 +118,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 9.1";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // This range is identical to Type 9 and Type 9.2. Only Model distinguishes these
             // classes.
-            this.FrequencyRange = new FrequencyRange(minF: "10MHz", maxF: "18GHz") { IsReadonly = true };
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.2 V/m", maxFieldStrength: "320 V/m") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "10MHz", max: "18GHz") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.2 V/m", max: "320 V/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -156,21 +156,21 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 9.2";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // This range is identical to Type 9 and Type 9.1.
-            this.FrequencyRange = new FrequencyRange(minF: "10MHz", maxF: "18GHz") { IsReadonly = true };
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.2 V/m", maxFieldStrength: "320 V/m") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "10MHz", max: "18GHz") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.2 V/m", max: "320 V/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -193,22 +193,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 9C";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.E;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // This model starts lower than the other Type 9 variants, at 3MHz instead of 10MHz,
             // with the same upper limit and field-strength range.
-            this.FrequencyRange = new FrequencyRange(minF: "3MHz", maxF: "18GHz") { IsReadonly = true };
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.2 V/m", maxFieldStrength: "320 V/m") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "3MHz", max: "18GHz") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.2 V/m", max: "320 V/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -231,22 +231,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 10";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
-            this.FrequencyRange = new FrequencyRange(minF: "27MHz", maxF: "1GHz") { IsReadonly = true };
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.H;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
+            this.FrequencyRange = new FrequencyRange(min: "27MHz", max: "1GHz") { IsReadonly = true };
             // Unlike the V/m probes above, this range is in A/m, so this model measures magnetic
             // field strength. Code that compares ranges across probes must not mix the two units.
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.025 A/m", maxFieldStrength: "16 A/m") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.025 A/m", max: "16 A/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -269,23 +269,23 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 10.1";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.H;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // This range is identical to Type 10 and Type 10.2. Only Model distinguishes these
             // classes.
-            this.FrequencyRange = new FrequencyRange(minF: "27MHz", maxF: "1GHz") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "27MHz", max: "1GHz") { IsReadonly = true };
             // The field-strength range is in A/m, as in Type 10.
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.025 A/m", maxFieldStrength: "16 A/m") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.025 A/m", max: "16 A/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion
@@ -308,22 +308,22 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
             this.Manufacturer = "W&G";
             this.Model = "Type 10.2";
             this.Version = "1.0";
-            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.FP_FIELD_PROBE;
-            this.SenzorType = FieldProbeSpecification.SENZORTYPE.ELECTOR_FREE_SINE_WAVE_SAMPLING;
+            this.FieldProbeType = FieldProbeSpecification.FIELDPROBETYPE.H;
+            this.SenzorType = FieldProbeSpecification.SENZORTYPE.External;
             // This range is identical to Type 10 and Type 10.1.
-            this.FrequencyRange = new FrequencyRange(minF: "27MHz", maxF: "1GHz") { IsReadonly = true };
+            this.FrequencyRange = new FrequencyRange(min: "27MHz", max: "1GHz") { IsReadonly = true };
             // The field-strength range is in A/m, as in Type 10.
-            this.FieldStrengthRange = new FieldStrengthRange(minFieldStrength: "0.025 A/m", maxFieldStrength: "16 A/m") { IsReadonly = true };
+            this.FieldStrengthRange = new FieldStrengthRange(min: "0.025 A/m", max: "16 A/m") { IsReadonly = true };
             #endregion
 
             this.DeviceParameters.Add(this.FrequencyRange);
             this.DeviceParameters.Add(this.FieldStrengthRange);
 
             #region Identity
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Axis", value: AxisType.XYZ.ToString()) { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Serial Number", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Field Type", value: "-") { IsReadonly = true });
-            this.DeviceParameters.Add(new StringParameter(parameterName: "Calibration Date", value: "-") { IsReadonly = true });   
+            this.DeviceParameters.Add(new StringParameter(name: "Axis", value: AxisType.ThreeAxis.ToString()) { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Serial Number", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Field Type", value: "-") { IsReadonly = true });
+            this.DeviceParameters.Add(new StringParameter(name: "Calibration Date", value: "-") { IsReadonly = true });   
             #endregion
         }
         #endregion

@@ -100,7 +100,7 @@ public abstract class FieldstrengthRotationScanLogic<T> : MeasurementLogicAdapte
         // scan uses them. If they are already locked, they are left as they are.
         if (!this.MeasurementSettings.IsLocked)
         {
-            ((MeasurementSettings)this.MeasurementSettings).SetLock(lock_: true, false);
+            ((MeasurementSettings)this.MeasurementSettings).SetLock(enabled: true, false);
         }
 
         base.StartMeasurement();
@@ -115,7 +115,7 @@ public abstract class FieldstrengthRotationScanLogic<T> : MeasurementLogicAdapte
         // Settings are unlocked again only when no data has been stored. Once traces exist, the
         // settings stay locked so they keep matching the data that was measured with them.
         if (!MeasurementData.IsEmpty()) return;
-        ((MeasurementSettings)this.MeasurementSettings).SetLock(lock_: false, true);
+        ((MeasurementSettings)this.MeasurementSettings).SetLock(enabled: false, true);
     }
 
     // ------------------------------------------------
@@ -358,22 +358,22 @@ public abstract class FieldstrengthRotationScanLogic<T> : MeasurementLogicAdapte
                 // A single-frequency generator is tried with a spectrum analyzer first, then a
                 // broadband receiver, a single-frequency receiver and a field probe. A broadband
                 // generator is only considered after all of these.
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
                 driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false)!);
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) is not null && instruments.GetBroadbandSignalReceiverDriver(false) is not null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
                 driversToUse.Add(instruments.GetBroadbandSignalReceiverDriver(false)!);
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) is not null && instruments.GetSingleFrequencyReceiverDriver(false) is not null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
                 driversToUse.Add(instruments.GetSingleFrequencyReceiverDriver(false)!);
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) is not null && instruments.GetFieldProbeDriver(false) is not null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false)!);
                 driversToUse.Add(instruments.GetFieldProbeDriver(false)!);
             }
             else if (instruments.GetBroadbandSignalGeneratorDriver(false) is not null && instruments.GetSpectrumAnalyzerSFDriver(false) is not null)

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 using Elvadex.Hardware.Drivers;
 using Elvadex.Common.Data;
-using Elvadex.Common.Utils;
 using Elvadex.Common;
 using Elvadex.MeasurementLogic.Modules;
 using Elvadex.MeasurementLogic.Data;
@@ -174,7 +173,7 @@ namespace Elvadex.MeasurementLogic {
             foreach (XYDataSeries o in _sweepsList) {
                 // Each series is named by the position id and its formatted distance, for example
                 // an id and "1.50 m".
-                o.Name = CurrentPosition.Id.To2CH() + " " + FormatDistance(o.Distance);
+                o.Name = SiteVSWRPositionUtils.To2CH(CurrentPosition.Id) + " " + FormatDistance(o.Distance);
             }
             // A copy of the list is stored, so the trace's list is separate from the field's list.
             traceData.IntermediateDataSeries = new List<XYDataSeries>(_sweepsList);

@@ -1,12 +1,7 @@
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Data;
 using Elvadex.Hardware.Drivers;
-using Elvadex.Hardware.Drivers.CommandLine;
-using Elvadex.Hardware.Drivers.CommandLine.Devices;
-using Elvadex.Hardware.Drivers.CommandLine.Parameters;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Factory;
-using Elvadex.Hardware.Interfaces;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Modules;
@@ -40,7 +35,7 @@ namespace Elvadex.MeasurementLogic
         {
             // Without a height scan module there is no mast to polarize, so the stored value is
             // ignored.
-            get { return HeightScanModule != null ? _polarization : Polarization.None; }
+            get { return HeightScanModule != null ? _polarization : Polarization.NA; }
         }
 
         public Parameters.HeightScanType HeightScanType { get; set; }
@@ -233,7 +228,7 @@ namespace Elvadex.MeasurementLogic
         /// </summary>
         Polarization DeterminePolarization()
         {
-            Polarization polarization = Polarization.None;
+            Polarization polarization = Polarization.NA;
 
             string polarizationValue = MeasurementSettings.HeightScan.PolarizationValue;
             if (polarizationValue == Polarization.Horizontal.ToString())
@@ -267,7 +262,7 @@ namespace Elvadex.MeasurementLogic
             if (polarizationValue == Polarization.Vertical.ToString())
                 return Polarization.Vertical;
 
-            return Polarization.None;
+            return Polarization.NA;
         }
 
         protected override bool SuspendMeasurement()

@@ -58,7 +58,7 @@ namespace Elvadex.MeasurementLogic
             {
                 // The X axis is FILETIME ticks, so sweep timestamps below must be turned into
                 // ticks the same way before they are looked up.
-                angelSeries.Add(a.Timestamp.ToFileTimeUtc(), a.GetValue(AngleUnit.Deg).Value);
+                angelSeries.Add(a.Timestamp.ToFileTimeUtc(), a.GetValue(AngleUnit.Degree).Value);
             }
 
             var sweeps = new List<FrequencyLogMagnitudeSeries>();
@@ -150,7 +150,7 @@ namespace Elvadex.MeasurementLogic
                     var sweepPointTime = sweepFromTime + (long)(interval * i);
 
                     // No angles given, just scanned with defined angle or no rotation at all of 0 deg.
-                    var angelAtSweepFTime = angelSeries.Count == 0 ? sweep.Angle.GetValue(AngleUnit.Deg): angelSeries.GetYInterpolated(sweepPointTime);
+                    var angelAtSweepFTime = angelSeries.Count == 0 ? sweep.Angle.GetValue(AngleUnit.Degree): angelSeries.GetYInterpolated(sweepPointTime);
 
                     if (angelAtSweepFTime == null)
                     {

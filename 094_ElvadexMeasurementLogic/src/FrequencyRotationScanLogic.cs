@@ -2,20 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Drivers;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
-using Elvadex.MeasurementLogic.Location;
 using Elvadex.MeasurementLogic.Modules;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementLogic.Parameters;
 using System.Runtime.Serialization;
 
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Drivers.Parameter.EnumParameter;
-
 namespace Elvadex.MeasurementLogic
 {
     [Serializable]
@@ -41,7 +39,7 @@ namespace Elvadex.MeasurementLogic
                 if (_rotationScanModule != null)
                     return _polarization;
                 else
-                    return Polarization.Unknown;
+                    return Polarization.NA;
             }
         }
         /// <summary>
@@ -243,7 +241,7 @@ namespace Elvadex.MeasurementLogic
             else if (polarizationString == Polarization.Right.ToString())
                 polarization = Polarization.Right;
             else
-                polarization = Polarization.Unknown;
+                polarization = Polarization.NA;
 
             return polarization;
         }

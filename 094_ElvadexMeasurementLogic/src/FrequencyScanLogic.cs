@@ -84,7 +84,7 @@ namespace Elvadex.MeasurementLogic
             // The lock is set only if not already held, so a repeated start does not lock twice.
             if (!MeasurementSettings.IsLocked)
             {
-                MeasurementSettings.SetLock(true);
+                MeasurementSettings.SetLock(true, false);
             }
             base.StartMeasurement();
         }
@@ -157,27 +157,27 @@ namespace Elvadex.MeasurementLogic
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetSpectrumAnalyzerSFDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
                 driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false));
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetReceiverSFDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
                 driversToUse.Add(instruments.GetReceiverSFDriver(false));
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetBroadbandSignalReceiverDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
                 driversToUse.Add(instruments.GetBroadbandSignalReceiverDriver(false));
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetSingleFrequencyReceiverDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
                 driversToUse.Add(instruments.GetSingleFrequencyReceiverDriver(false));
             }
             else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetFieldProbeDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
                 driversToUse.Add(instruments.GetFieldProbeDriver(false));
             }
             else if (instruments.GetBroadbandSignalGeneratorDriver(false) != null && instruments.GetSpectrumAnalyzerSFDriver(false) != null)
@@ -203,10 +203,6 @@ namespace Elvadex.MeasurementLogic
             else if (instruments.GetImpedanceAnalyzerDriver(false) != null)
             {
                 driversToUse.Add(instruments.GetImpedanceAnalyzerDriver(false));
-            }
-            else if (instruments.GetSpectrumAnalyzerSFDriver(false) != null)
-            {
-                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false));
             }
             else if (instruments.GetReceiverSFDriver(false) != null)
             {
@@ -262,7 +258,9 @@ namespace Elvadex.MeasurementLogic
             {
                 _frequencySweep = new ListFrequencySweep(MeasurementSettings.FrequencyRange, MeasurementSettings.GetFrequencyTable(instruments));
             }
-            else if (receiverSF != null)
+            else if (receiverSF != null ||
+                     instruments.GetBroadbandSignalReceiverDriver(false) != null ||
+                     instruments.GetFieldProbeDriver(false) != null)
             {
                 _frequencySweep = new SingleFrequencySweep(MeasurementSettings.FrequencyRange, MeasurementSettings.GetFrequencyTable(instruments));
             }
@@ -451,11 +449,11 @@ namespace Elvadex.MeasurementLogic
                 _sweepData.XUnit = PrefferedFrequencyUnit ?? frequencyData[0].Frequency.Unit.ToText();
                 _sweepData.YUnit = frequencyData[0].Amplitude.Unit.ToText();
                 // For amplitude units other than these four, YLabel is left as the series had it.
-                if (frequencyData[0].Amplitude.Unit == LogUnit.dBμV)
+                if (frequencyData[0].Amplitude.Unit == LogUnit.dBuV)
                 {
                     _sweepData.YLabel = "Level";
                 }
-                else if (frequencyData[0].Amplitude.Unit == LogUnit.dBμV_m)
+                else if (frequencyData[0].Amplitude.Unit == LogUnit.dBuVperm)
                 {
                     _sweepData.YLabel = "Field Strength";
                 }
@@ -463,7 +461,7 @@ namespace Elvadex.MeasurementLogic
                 {
                     _sweepData.YLabel = "Attenuation";
                 }
-                else if (frequencyData[0].Amplitude.Unit == LogUnit.Vswr)
+                else if (frequencyData[0].Amplitude.Unit == LogUnit.VSWR)
                 {
                     _sweepData.YLabel = "VSWR";
                 }

@@ -3,9 +3,9 @@ using System; using System.Threading; namespace Elvadex.MeasurementLogic.Modules
 { protected Elvadex.Hardware.Drivers.AntennaMastDriver _mastDriver; private Elvadex.MeasurementLogic.Settings.HeightScanMeasurementMeasurementSettings _settings;
 public Elvadex.MeasurementLogic.Settings.HeightScanMeasurementMeasurementSettings Settings { get { return _settings; } set { _settings = value; } } protected Elvadex.Common.Data.DistanceMagnitude heightRequest;
  protected bool waitforstopRequest; public event TaskStatusHandler TaskFinished; public event TaskProgressHandler TaskProgress;
-public event HeightDataHandler HeightChanged; public event PolarizationChangeHandler PolarizationChanged; protected int _mastDriverIndex; public int MastDriverIndex
+public event Hardware.Drivers.HeightDataHandler HeightChanged; public event PolarizationChangeHandler PolarizationChanged; protected int _mastDriverIndex; public int MastDriverIndex
 { get { return _mastDriverIndex; } set { _mastDriverIndex = value; } } public void FireHeightChanged(Elvadex.Common.Data.DistanceMagnitude heightReached)
-{ HeightDataHandler handler = HeightChanged; if (handler == null) { return; } handler(heightReached); }
+{ Hardware.Drivers.HeightDataHandler handler = HeightChanged; if (handler == null) { return; } handler(heightReached); }
 public void FireTaskFinished() { if (TaskFinished != null) { TaskFinished(); } } public void FireTaskProgress(int percentDone) { if (TaskProgress != null) { TaskProgress(percentDone); } }
 protected void OnHeightChanged(Elvadex.Common.Data.DistanceMagnitude heightReached) { if (HeightChanged != null) { HeightChanged(heightReached); } } public override void Init(Elvadex.MeasurementLogic.Settings.MeasurementSettings settings)
 { CheckInstruments(); _mastDriver.SetParameters(settings.GetDeviceParametersNotSetToParam(_mastDriver.DeviceTypeName, _mastDriverIndex)); _mastDriver.Init(); _mastDriver.ReadDeviceParameters();
@@ -28,7 +28,7 @@ public override void Suspend() { Elvadex.Hardware.Drivers.AntennaMastDriver mast
  try { while (IsSuspended) { Thread.Sleep(50); } MoveToHeight(heightRequest, waitforstopRequest, false); } catch { IsSuspended = false; } } public virtual void MoveToHeight(Elvadex.Common.Data.DistanceMagnitude height, bool waitforstop, bool closeConnection = false)
 { heightRequest = height; waitforstopRequest = waitforstop; if (IsSuspended) { return; } Elvadex.Hardware.Drivers.AntennaMastDriver mast = _mastDriver; if (mast == null) { return; }
  mast.MoveToHeight(height, waitforstop, closeConnection); } public virtual void SetPolarization(Elvadex.Hardware.Drivers.Parameter.Polarization polarization)
-{ if (polarization != Hardware.Drivers.Parameter.Polarization.VP) { _mastDriver.SetPolarization(polarization); } if (PolarizationChanged != null) { PolarizationChanged(polarization); } }
+{ if (polarization != Hardware.Drivers.Parameter.Polarization.NA) { _mastDriver.SetPolarization(polarization); } if (PolarizationChanged != null) { PolarizationChanged(polarization); } }
 /// <summary>
 /// The last predefined value of the driver's "Speed" parameter is used as the maximum. If none is
 /// found, the speed is left as it is.

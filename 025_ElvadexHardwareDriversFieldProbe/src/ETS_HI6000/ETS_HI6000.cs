@@ -7,6 +7,7 @@ using System.Threading;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx;
+using Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6113;
 
 using Elvadex.Hardware.Visa;
 
@@ -70,21 +71,21 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
         public ETS_HI6000() 
 		{
 			manufacturer = "ETS LINDGREN";
-			models = new StringParameter("HI-6100");
+			models = new StringParameter(new[] { "HI-6100" });
 
-			ProbeSensorType = ProbeSensorType.E;
+			ProbeSensorType = ProbeSensorType.ExternalSenzor;
 
-			_interface = CreateInterfaceParameter(isHidden: false, isReadonly: false, autoDeduceTransferMethod: false);
+			_interface = CreateInterfaceParameter(false, false, false);
 			
-			_address = new StringParameter("8", "1", "2", "3", "4", "5", "6", "7", "8", "9");
+			_address = new StringParameter("8", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 			version = 1.2f;
 
 			// The first "5" is the initial value; the remaining strings are the offered read
 			// counts.
-			_nrReadOut = new StringParameter("Nr.Reads", "5", "5","6","7","8","9","10","15","20", "25", "30", "35", "40", "45", "50", SpecialValuesEnum.No.ToString());
+			_nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5","6","7","8","9","10","15","20", "25", "30", "35", "40", "45", "50", "No" });
 			_deviceParameters.Add(_nrReadOut);
 
-			_frequencyRange = new FrequencyRange("100kHz", "6GHz") { IsReadonly = true };
+			_frequencyRange = new FrequencyRange(min: "100kHz", max: "6GHz") { IsReadonly = true };
 			_deviceParameters.Add(_frequencyRange);
 
 			_probeParameter = new FieldProbeSpecsValueParameter( null, CreateSensorsList()) { IsReadonly = true };
@@ -93,7 +94,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
 			_probeParameter.ParameterValueChanged += p => { };
 			_deviceParameters.Add(_probeParameter);
 
-			_channel = new StringParameter("Channel", "1", "1", "2", "3", "4") { CanHaveCustomValue = false };
+			_channel = new StringParameter("Channel", "1", new[] { "1", "2", "3", "4" }) { CanHaveCustomValue = false };
 			_specialParameters.Add(_channel);
 
 			_BatteryCapacity = new StringParameter("Battery Capacity", "")
@@ -226,7 +227,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
 			double XPeak = Tools.WeightedAverage(Ex, 10);
 			double YPeak = Tools.WeightedAverage(Ey, 10);
 			double ZPeak = Tools.WeightedAverage(Ez, 10);
-			return Probe.CalculateProbeFieldOutput(XPeak, YPeak, ZPeak, FieldStrengthUnit.dBμV_m, Probe.FieldType);
+			return Probe.CalculateProbeFieldOutput(XPeak, YPeak, ZPeak, FieldStrengthUnit.dBuVperm, Probe.FieldType);
 		}
 
 		public override void Stop()

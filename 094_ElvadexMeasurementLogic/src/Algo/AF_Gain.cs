@@ -10,22 +10,22 @@ namespace Elvadex.MeasurementLogic.Algo
         /// </summary>
         public static FrequencyLogMagnitudeSeries AFToGain(FrequencyLogMagnitudeSeries AFSeries)
         {
-            // Output is linear gain, so each point is stored in LogUnit.Lin whatever unit the
+            // Output is linear gain, so each point is stored in LogUnit.None whatever unit the
             // input uses.
-            FrequencyLogMagnitudeSeries gainSeries = new FrequencyLogMagnitudeSeries("Gain", AFSeries.FrequencyUnit, LogUnit.Lin);
+            FrequencyLogMagnitudeSeries gainSeries = new FrequencyLogMagnitudeSeries("Gain", AFSeries.FrequencyUnit, LogUnit.None);
 
             double AF, gain;
 
             for (int i = 0; i < AFSeries.Count; i++)
             {
                 AF = System.Convert.ToDouble(AFSeries.GetY(i));
-                if (AFSeries.AmplitudeUnit == LogUnit.dBPerMeter)
+                if (AFSeries.AmplitudeUnit == LogUnit.dBperm)
                 {
                     // dB/m is turned into linear 1/m first, e.g. 20 dB/m gives 10, because the
                     // formula below needs linear AF.
                     AF = Math.Pow(10, AF / 20.0);
                 }
-                gain = AFToGain(AF, System.Convert.ToDouble(AFSeries.GetFrequency(i, FrequencyUnit.Hertz)));
+                gain = AFToGain(AF, System.Convert.ToDouble(AFSeries.GetFrequency(i, FrequencyUnit.Hz)));
                 gainSeries.Add(AFSeries.GetX(i), System.Convert.ToDecimal(gain));
             }
 

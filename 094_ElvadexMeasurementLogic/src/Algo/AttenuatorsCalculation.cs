@@ -27,7 +27,7 @@ namespace Elvadex.MeasurementLogic.Algo
                         // The limit is in watts even though the variable name says dBm, and the
                         // comparison below is in watts.
                         maxPwrdBm = Convert.ToDecimal(p.Max.toW());
-                        decimal? userValue = power.GetValue(PowerUnit.Watt);
+                        decimal? userValue = power.GetValue(PowerUnit.W);
                         decimal maxValue = maxPwrdBm;
                         // If userValue is null, the lifted comparison is false and power stays
                         // unchanged.
@@ -36,7 +36,7 @@ namespace Elvadex.MeasurementLogic.Algo
                             // The value and unit are both set, because the limit is in watts
                             // whatever unit the caller gave.
                             power.Value = maxPwrdBm; // assign max value
-                            power.Unit = PowerUnit.Watt;
+                            power.Unit = PowerUnit.W;
                         }
                     }
                 }
@@ -104,7 +104,7 @@ namespace Elvadex.MeasurementLogic.Algo
 
             // The running value is treated as dBW here, while the per-element maximum came from
             // TodBm.
-            return new PowerMagnitude((decimal)new LogMagnitude((decimal)PowerLimit, LogUnit.dBW).toW(), PowerUnit.Watt);
+            return new PowerMagnitude((decimal)new LogMagnitude((decimal)PowerLimit, LogUnit.dBW).toW(), PowerUnit.W);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace Elvadex.MeasurementLogic.Data
         /// <summary>
         /// Derived classes override this to set the magnitude unit of the default APR series.
         /// </summary>
-        protected virtual LogUnit Unit => LogUnit.dBΩ;
+        protected virtual LogUnit Unit => LogUnit.dBOhm;
 
         [DataMember]
         public override List<FrequencyLogMagnitudeSeries> DataSeriesCollection

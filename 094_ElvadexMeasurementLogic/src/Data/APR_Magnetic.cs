@@ -11,6 +11,6 @@ namespace Elvadex.MeasurementLogic.Data
         /// <summary>
         /// Makes the default series use dBΩ, as in APR_FreeSpace.
         /// </summary>
-        protected override LogUnit Unit => LogUnit.dBΩ;
+        protected override LogUnit Unit => LogUnit.dBOhm;
     }
 }

@@ -6,6 +6,8 @@ using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.MeasurementLogic.Parameters;
+using FrequencyRange = Elvadex.MeasurementLogic.Parameters.FrequencyRange;
+using FieldStrengthRange = Elvadex.MeasurementLogic.Parameters.FieldStrengthRange;
 
 namespace Elvadex.MeasurementLogic.Data
 {

@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Elvadex.Common;
 using Elvadex.Common.Algo;
 using Elvadex.Common.Data;
-using Elvadex.Common.Log;
 using Elvadex.MeasurementLogic.Parameters;
 
 namespace Elvadex.MeasurementLogic.Data
@@ -53,6 +52,14 @@ namespace Elvadex.MeasurementLogic.Data
 			_howToImportTextKey = "How_import_factor_file";
 			_dataSeriesCollection = dataSeriesCollection;
 			_dataInfo = dataInfo;
+		}
+
+		public FactorData( FrequencyLogMagnitudeSeries dataSeries ) : this( dataSeries, new KeyValuePairList<string, string>() )
+		{
+		}
+
+		public FactorData( List<FrequencyLogMagnitudeSeries> dataSeriesCollection ) : this( dataSeriesCollection, new KeyValuePairList<string, string>() )
+		{
 		}
 
 		public FactorData( FrequencyLogMagnitudeSeries dataSeries, KeyValuePairList<string, string> dataInfo )
@@ -239,7 +246,7 @@ namespace Elvadex.MeasurementLogic.Data
 					Device = new Antenna( "Factor" );
 					dataInfo.Add( "Max Power", ( (Antenna)Device ).MaxPower.ValueAsString );
 					DataSeriesCollection.Clear();
-					DataSeriesCollection.Add( new FrequencyLogMagnitudeSeries( FactorData.AF, 0, 1000000, new LogMagnitude( 1, LogUnit.dBuV_per_m ) ) );
+					DataSeriesCollection.Add( new FrequencyLogMagnitudeSeries( FactorData.AF, 0, 1000000, new LogMagnitude( 1, LogUnit.dBuVperm ) ) );
 					break;
 
 				case FactorDataType.ProtectiveAttenuator:

@@ -310,6 +310,17 @@ namespace Elvadex.MeasurementLogic.Data
 		/// <returns>Parsed data series collection.</returns>
 		protected abstract List<T> ParseDataFromText0(string text);
 
+        public FactorDataGeneric()
+        {
+            _dataSeriesCollection = new List<T>();
+            _dataInfo = new KeyValuePairList<string, string>();
+        }
+
+        public FactorDataGeneric(string name) : this()
+        {
+            Name = name;
+        }
+
         public FactorDataGeneric(List<T> dataSeriesCollection, KeyValuePairList<string, string> dataInfo)
         {
             _dataSeriesCollection = dataSeriesCollection;

@@ -24,6 +24,11 @@ namespace Elvadex.MeasurementLogic.Data
         private T _resultsData;
         private object _customData;
 
+        public MeasurementData()
+        {
+            _positionsData = new List<MeasurementPositionData<T>>();
+        }
+
         public List<MeasurementPositionData<T>> PositionsData => _positionsData;
 
         public int CurrentPositionIndex

@@ -35,12 +35,24 @@ namespace Elvadex.MeasurementLogic.Data
         private byte[] pictureBytes;
 
         /// <summary>
-        /// Chains to a three-argument constructor that is declared in another part of this partial
-        /// class.
+        /// Chains to the three-argument constructor with no id.
         /// </summary>
         public MeasurementPositionData(string name, bool isReference) : this(name, isReference, null)
         {
             
+        }
+
+        /// <summary>
+        /// A new position is active, has no traces and follows its last trace.
+        /// </summary>
+        public MeasurementPositionData(string name, bool isReference, string id)
+        {
+            _name = name;
+            this.isReference = isReference;
+            _id = id;
+            _traceData = new List<MeasurementPositionTraceData<T>>();
+            activeTraceIndex = -1;
+            active = true;
         }
 
         [DataMember]

@@ -28,6 +28,13 @@ namespace Elvadex.MeasurementLogic.Data
         private DateTime _timestamp;
         private object _customData;
 
+        public MeasurementPositionTraceData(int number, string comment)
+        {
+            _number = number;
+            _comment = comment;
+            _timestamp = DateTime.Now;
+        }
+
         public int Number
         {
             [MethodImpl(MethodImplOptions.NoInlining)] get => _number;
@@ -35,8 +42,8 @@ namespace Elvadex.MeasurementLogic.Data
         }
 
         /// <summary>
-        /// There is no setter and nothing here assigns _timestamp, so it holds default(DateTime)
-        /// unless filled by deserialization.
+        /// There is no setter: the constructor stamps the creation time, and deserialization
+        /// restores the stored one.
         /// </summary>
         public DateTime Timestamp
         {

@@ -26,9 +26,9 @@ namespace Elvadex.MeasurementLogic.Data
             List<FrequencyLogMagnitudeSeries> dataSeriesCollection = new List<FrequencyLogMagnitudeSeries>();
             KeyValuePairList<string, string> dataInfo = new KeyValuePairList<string, string>();
             dataInfo.Add("Title", "Normalized Fieldstrength Factor Data");
-            dataSeriesCollection.Add(new FrequencyLogMagnitudeSeries(NORMX_NAME, 0, 1000000, new LogMagnitude(0m, LogUnit.dBµA_m)));
-            dataSeriesCollection.Add(new FrequencyLogMagnitudeSeries(NORMY_NAME, 0, 1000000, new LogMagnitude(0m, LogUnit.dBµA_m)));
-            dataSeriesCollection.Add(new FrequencyLogMagnitudeSeries(NORMZ_NAME, 0, 1000000, new LogMagnitude(0m, LogUnit.dBµA_m)));
+            dataSeriesCollection.Add(new FrequencyLogMagnitudeSeries(NORMX_NAME, 0, 1000000, new LogMagnitude(0m, LogUnit.dBuAperm)));
+            dataSeriesCollection.Add(new FrequencyLogMagnitudeSeries(NORMY_NAME, 0, 1000000, new LogMagnitude(0m, LogUnit.dBuAperm)));
+            dataSeriesCollection.Add(new FrequencyLogMagnitudeSeries(NORMZ_NAME, 0, 1000000, new LogMagnitude(0m, LogUnit.dBuAperm)));
             DataInfo = dataInfo;
             base.DataSeriesCollection = dataSeriesCollection;
         }
@@ -74,7 +74,7 @@ namespace Elvadex.MeasurementLogic.Data
             {
                 FrequencyLogMagnitudeSeries series = GetSeries(dataSeriesCollection, seriesName);
                 if (series != null)
-                    if (series.AmplitudeUnit == LogUnit.dBµA_m)
+                    if (series.AmplitudeUnit == LogUnit.dBuAperm)
                         cntDataOK += 1;
             }
             // Extra series beyond the required names do not affect the result.

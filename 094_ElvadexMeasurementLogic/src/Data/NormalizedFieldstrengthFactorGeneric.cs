@@ -42,9 +42,9 @@ namespace Elvadex.MeasurementLogic.Data
             dataInfo = new KeyValuePairList<string, string>();
             dataInfo.Add("Title", "Normalized Fieldstrength Factor Data");
             dataSeriesCollection = new List<XYDataSeries>();
-            dataSeriesCollection.Add(new FrequencyFieldStrengthDataSeries(NORMX_NAME, 0, 1000000, new FieldStrengthMagnitude(0m, FieldStrengthUnit.dBµA_m)));
-            dataSeriesCollection.Add(new FrequencyFieldStrengthDataSeries(NORMY_NAME, 0, 1000000, new FieldStrengthMagnitude(0m, FieldStrengthUnit.dBµA_m)));
-            dataSeriesCollection.Add(new FrequencyFieldStrengthDataSeries(NORMZ_NAME, 0, 1000000, new FieldStrengthMagnitude(0m, FieldStrengthUnit.dBµA_m)));
+            dataSeriesCollection.Add(new FrequencyFieldStrengthDataSeries(NORMX_NAME, 0, 1000000, new FieldStrengthMagnitude(0m, FieldStrengthUnit.dBuAperm)));
+            dataSeriesCollection.Add(new FrequencyFieldStrengthDataSeries(NORMY_NAME, 0, 1000000, new FieldStrengthMagnitude(0m, FieldStrengthUnit.dBuAperm)));
+            dataSeriesCollection.Add(new FrequencyFieldStrengthDataSeries(NORMZ_NAME, 0, 1000000, new FieldStrengthMagnitude(0m, FieldStrengthUnit.dBuAperm)));
             DataInfo = dataInfo;
             base.DataSeriesCollection = dataSeriesCollection;
         }
@@ -92,7 +92,7 @@ namespace Elvadex.MeasurementLogic.Data
                 if (!(o1 is FrequencyFieldStrengthDataSeries o2))
                     throw new ArgumentException("Series " + o1.Name + " must be of type FrequencyFieldStrengthDataSeries.");
 
-                if (o2.AmplitudeUnit == FieldStrengthUnit.dBµA_m)
+                if (o2.AmplitudeUnit == FieldStrengthUnit.dBuAperm)
                     cntDataOK += 1;
             }
             return cntDataOK == seriesNames.Length;
@@ -112,7 +112,7 @@ namespace Elvadex.MeasurementLogic.Data
             foreach (XYDataSeries xySeries in dss)
             {
                 // The unit strings must match enum member names. For example, a header unit of
-                // dBµA_m becomes FieldStrengthUnit.dBµA_m.
+                // dBµA/m becomes FieldStrengthUnit.dBuAperm.
                 FrequencyUnit fu = xySeries.XUnit.ToEnumValue<FrequencyUnit>();
                 FieldStrengthUnit fsu = xySeries.YUnit.ToEnumValue<FieldStrengthUnit>();
                 FrequencyFieldStrengthDataSeries ser = new FrequencyFieldStrengthDataSeries(xySeries.Name, fu, fsu);

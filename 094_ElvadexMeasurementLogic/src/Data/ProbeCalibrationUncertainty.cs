@@ -28,16 +28,16 @@ namespace Elvadex.MeasurementLogic.Data
             khz = Convert.ToDouble(frequency.GetValue(FrequencyUnit.kHz));
             mhz = Convert.ToDouble(frequency.GetValue(FrequencyUnit.MHz));
 
-            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.AmpereTurnPerMeter)
+            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.Magnetic)
             {
                 // With the mV_m unit the value is scaled rather than range-checked. A value of 200
                 // gives 0.15 * 200 / 100 = 0.3.
-                if (fieldStrength.Unit == FieldStrengthUnit.mV_m)
+                if (fieldStrength.Unit == FieldStrengthUnit.mVperm)
                 {
                     cmFactor = Convert.ToDouble(fieldStrength.Value);
                     return 0.15 * cmFactor / 100;
                 }
-                double ma = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.mA_m));
+                double ma = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.mAperm));
                 // The level window is 0.1 to 250 mA/m. Both bounds are inclusive, so exactly 0.1
                 // or 250 still passes.
                 if (ma < 0.1)
@@ -60,9 +60,9 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 return double.NaN;
             }
-            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.Volts)
+            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.Electric)
             {
-                double v = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.V_m));
+                double v = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.Vperm));
                 if (v < 0.5)
                 {
                     return double.NaN;
@@ -81,16 +81,16 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 return double.NaN;
             }
-            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.WattPerMeterSquared)
+            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.PowerDensity)
             {
-                if (fieldStrength.Unit == FieldStrengthUnit.mV_m)
+                if (fieldStrength.Unit == FieldStrengthUnit.mVperm)
                 {
                     cmFactor = Convert.ToDouble(fieldStrength.Value);
                     return 0.15 * cmFactor / 100;
                 }
                 // The power-density window is 0.6 to 800000 in the µW_2m2 unit, inclusive at both
                 // ends.
-                double w1 = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.µW_2m2));
+                double w1 = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.mWperm2));
                 if (w1 < 0.6)
                 {
                     return double.NaN;

@@ -1,11 +1,7 @@
 using Elvadex.Common;
-using Elvadex.Common.Constants;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
-using Elvadex.Common.Utilities;
-using Elvadex.Hardware.Drivers.Base;
 using Elvadex.MeasurementLogic.Parameters;
-using Elvadex.MeasurementLogic.SweepConfig;
 using System;
 using System.Collections.Generic;
 using System.IO;

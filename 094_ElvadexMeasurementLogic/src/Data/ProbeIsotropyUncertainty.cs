@@ -25,9 +25,9 @@ namespace Elvadex.MeasurementLogic.Data
             khz = Convert.ToDouble(frequency.GetValue(FrequencyUnit.kHz));
             mhz = Convert.ToDouble(frequency.GetValue(FrequencyUnit.MHz));
 
-            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.AmpereTurnPerMeter)
+            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.Magnetic)
             {
-                double mAm = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.mA_m));
+                double mAm = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.mAperm));
                 // The window is 0.1 to 250 mA/m, inclusive at both ends.
                 if (mAm < 0.1)
                 {
@@ -51,9 +51,9 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 return double.NaN;
             }
-            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.Volts)
+            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.Electric)
             {
-                double v = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.V_m));
+                double v = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.Vperm));
                 // The window is 0.5 to 660 V/m, and the frequency window is 5 kHz to 150 MHz, all
                 // inclusive.
                 if (v < 0.5)
@@ -74,9 +74,9 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 return double.NaN;
             }
-            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.WattPerMeterSquared)
+            if (fieldStrength.FieldStrengthFType == FieldStrengthMagnitude.FType.PowerDensity)
             {
-                double w1 = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.µW_2m2));
+                double w1 = Convert.ToDouble(fieldStrength.GetValue(FieldStrengthUnit.mWperm2));
                 if (w1 < 0.6)
                 {
                     return double.NaN;

@@ -183,8 +183,8 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 if (referenceSeries.YUnit == series.YUnit &&
                     (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBμV).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBμVm).ToText()))
+                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText() ||
+                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuVperm).ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -236,8 +236,8 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 if (referenceSeries.YUnit == series.YUnit &&
                     (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBμV).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBμVm).ToText()))
+                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText() ||
+                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuVperm).ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -280,7 +280,7 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 if (referenceSeries.YUnit == series.YUnit &&
                     (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBμV).ToText()))
+                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -328,7 +328,7 @@ namespace Elvadex.MeasurementLogic.Data
                 }
                 if (shuntSeries.YUnit == antennaSeries.YUnit &&
                     (shuntSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     shuntSeries.YUnit == ((LogUnit)LogUnit.dBμV).ToText()))
+                     shuntSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
                 {
                     antennaFactorSeries = (XYDataSeries)antennaSeries.Clone();
                     antennaFactorSeries.Clear();
@@ -392,7 +392,7 @@ namespace Elvadex.MeasurementLogic.Data
 
                 if (shuntSeries.YUnit == antennaSeries.YUnit &&
                     (shuntSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     shuntSeries.YUnit == ((LogUnit)LogUnit.dBμV).ToText()))
+                     shuntSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
                 {
                     XYDataSeries antennaFactorSeries = (XYDataSeries)antennaSeries.Clone();
                     antennaFactorSeries.Clear();
@@ -440,7 +440,7 @@ namespace Elvadex.MeasurementLogic.Data
         {
             if (afhSeries != null)
             {
-                if (afhSeries.YUnit == ((LogUnit)LogUnit.dBμAm).ToText())
+                if (afhSeries.YUnit == ((LogUnit)LogUnit.dBuAperm).ToText())
                 {
                     XYDataSeries antennaFactorSeries = (XYDataSeries)afhSeries.Clone();
                     antennaFactorSeries.Clear();
@@ -484,12 +484,12 @@ namespace Elvadex.MeasurementLogic.Data
 
                 // The impedance is read in Ω and b in metres, so the formula below gets consistent
                 // SI units whatever units the config holds.
-                double num = Convert.ToDouble(((DecimalMagnitude<ImpedanceUnit>)temCellConfig.Impedance.Magnitude).GetValue(ImpedanceUnit.Ω));
+                double num = Convert.ToDouble(((DecimalMagnitude<ImpedanceUnit>)temCellConfig.Impedance.Magnitude).GetValue(ImpedanceUnit.Ohm));
                 double d = Convert.ToDouble(((DecimalMagnitude<DistanceUnit>)temCellConfig.b.Magnitude).GetValue(DistanceUnit.m));
 
                 if (referenceSeries.YUnit == series.YUnit &&
                     (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBμV).ToText()))
+                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -529,7 +529,7 @@ namespace Elvadex.MeasurementLogic.Data
         {
             if (series != null)
             {
-                if (series.YUnit == ((LogUnit)LogUnit.dBμAm).ToText())
+                if (series.YUnit == ((LogUnit)LogUnit.dBuAperm).ToText())
                 {
                     XYDataSeries antennaFactorSeries = (XYDataSeries)series.Clone();
                     antennaFactorSeries.Clear();
@@ -603,7 +603,7 @@ namespace Elvadex.MeasurementLogic.Data
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static FrequencyLogMagnitudeSeries ComputeFieldStrength(FrequencyLogMagnitudeSeries siteData, FactorData antenaFactorData, List<FactorData> cableLossFactorData)
         {
-            if (siteData.AmplitudeUnit == LogUnit.dBμVm)
+            if (siteData.AmplitudeUnit == LogUnit.dBuVperm)
             {
                 return null;
             }
@@ -623,7 +623,7 @@ namespace Elvadex.MeasurementLogic.Data
             if (siteData.AmplitudeUnit == LogUnit.dBm)
             {
                 FrequencyLogMagnitudeSeries result;
-                result = new FrequencyLogMagnitudeSeries(siteData.Name, siteData.FrequencyUnit, LogUnit.dBμVm);
+                result = new FrequencyLogMagnitudeSeries(siteData.Name, siteData.FrequencyUnit, LogUnit.dBuVperm);
                 result.YLabel = "Field Strength";
 
                 for (int i = 0; i < siteData.Count; i++)
@@ -673,7 +673,7 @@ namespace Elvadex.MeasurementLogic.Data
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static FrequencyLogMagnitudeSeries ComputeLevel(FrequencyLogMagnitudeSeries siteData, List<FactorData> cableLossFactorData)
         {
-            if (siteData.AmplitudeUnit == LogUnit.dBμVm)
+            if (siteData.AmplitudeUnit == LogUnit.dBuVperm)
             {
                 return null;
             }
@@ -724,7 +724,7 @@ namespace Elvadex.MeasurementLogic.Data
             if (series != null && series.Count != 0 && factorData != null)
             {
                 resultUnit = series.AmplitudeUnit;
-                if (resultUnit == LogUnit.dBμV)
+                if (resultUnit == LogUnit.dBuV)
                 {
                     addFactorSeries = (FrequencyLogMagnitudeSeries)factorData.GetDefaultSeries();
                 }

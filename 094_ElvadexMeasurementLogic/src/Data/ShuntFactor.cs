@@ -1,8 +1,6 @@
 using Elvadex.Common;
-using Elvadex.Common.Constants;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
-using Elvadex.Hardware.Drivers.Base;
 using Elvadex.MeasurementLogic.Parameters;
 using System;
 using System.Collections.Generic;
@@ -31,10 +29,10 @@ namespace Elvadex.MeasurementLogic.Data
             List<FrequencyLogMagnitudeSeries> dataSeriesCollection = new List<FrequencyLogMagnitudeSeries>();
 
             // The default series uses MHz for frequency and ohms for amplitude.
-            series = new(RSERIES_NAME, 0, 1000000, 20)
+            series = new(RSERIES_NAME, 0, 1000000, new LogMagnitude(20, LogUnit.Ohm))
             {
-                FrequencyUnit = FrequencyUnit.MHZ,
-                AmplitudeUnit = LogUnit.OHM,
+                FrequencyUnit = FrequencyUnit.MHz,
+                AmplitudeUnit = LogUnit.Ohm,
             };
             dataSeriesCollection.Add(series);
 

@@ -9,6 +9,10 @@ namespace Elvadex.MeasurementLogic.Data {
 
         protected readonly double _uncertainty;
 
+        public SingleValueUncertaintyCalculator(string frequencyRange, string uncertainty) : base(frequencyRange) {
+            _uncertainty = ParseLogAmplitudeRange(uncertainty)[0];
+        }
+
         /// <summary>
         /// The same uncertainty is returned for every point inside the window.
         /// </summary>

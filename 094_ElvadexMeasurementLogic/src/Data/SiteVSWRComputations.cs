@@ -20,7 +20,7 @@ namespace Elvadex.MeasurementLogic.Data
                 {
                     // Min and max distances are tracked, but only the maximum feeds the
                     // correction.
-                    decimal? value = traceDatum.DataSeries.Distance.GetValue(DistanceUnit.mm);
+                    decimal? value = traceDatum.DataSeries.Distance.GetValue(DistanceUnit.m);
                     decimal? nullable3 = nullable;
                     decimal? num = value;
                     if (!nullable3.HasValue || (nullable3.GetValueOrDefault() > num.GetValueOrDefault() && num.HasValue))
@@ -44,7 +44,7 @@ namespace Elvadex.MeasurementLogic.Data
                 double?[] array2 = new double?[dataSeries.Count];
                 foreach (MeasurementPositionTraceData<XYDataSeries> traceDatum2 in position.TraceData)
                 {
-                    decimal? value2 = traceDatum2.DataSeries.Distance.GetValue(DistanceUnit.mm);
+                    decimal? value2 = traceDatum2.DataSeries.Distance.GetValue(DistanceUnit.m);
                     double num3 = ComputeCorrA(Convert.ToDouble(nullable2), Convert.ToDouble(value2), num2);
                     for (int i = 0; i < traceDatum2.DataSeries.Count; i++)
                     {
@@ -89,7 +89,7 @@ namespace Elvadex.MeasurementLogic.Data
                 decimal? nullable2 = null;
                 foreach (XYDataSeries measuredSweep in measuredSweeps)
                 {
-                    decimal? value = measuredSweep.Distance.GetValue(DistanceUnit.mm);
+                    decimal? value = measuredSweep.Distance.GetValue(DistanceUnit.m);
                     decimal? nullable3 = nullable;
                     decimal? num = value;
                     // A null distance never replaces a value already held, though it can seed the
@@ -113,7 +113,7 @@ namespace Elvadex.MeasurementLogic.Data
                 double?[] array2 = new double?[xYDataSeries.Count];
                 foreach (XYDataSeries measuredSweep2 in measuredSweeps)
                 {
-                    decimal? value2 = measuredSweep2.Distance.GetValue(DistanceUnit.mm);
+                    decimal? value2 = measuredSweep2.Distance.GetValue(DistanceUnit.m);
                     // Each sweep's offset depends on its own distance, so a sweep at distance 0
                     // gets a correction of 0 dB.
                     double num3 = ComputeCorrA(Convert.ToDouble(nullable2), Convert.ToDouble(value2), num2);

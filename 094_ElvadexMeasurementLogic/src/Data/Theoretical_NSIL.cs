@@ -22,7 +22,7 @@ namespace Elvadex.MeasurementLogic.Data
         /// Amplitude unit that both the default series and the setter check use; a subclass
         /// overriding it changes both together.
         /// </summary>
-        protected virtual LogUnit Unit { get { return LogUnit.dBuVm; } }
+        protected virtual LogUnit Unit { get { return LogUnit.dBuVperm; } }
 
         #endregion
 

@@ -7,6 +7,13 @@ namespace Elvadex.MeasurementLogic.Data {
 
         protected readonly double fj;
 
+        /// <summary>
+        /// fj is the measuring system's reflection coefficient uncertainty, e.g. "0.02".
+        /// </summary>
+        public UncertaintyCalculatorVSWR(string frequencyRange, string fj) : base(frequencyRange) {
+            this.fj = Elvadex.Common.IO.Utils.StringToDouble(fj);
+        }
+
         protected override double GetUncertainty0(double frequency, double VSWR) {
 
             // Reflection coefficient from VSWR: for VSWR 2, gamma = 1/3.

@@ -266,7 +266,7 @@ namespace Elvadex.MeasurementLogic.Data
                     // Cells that are missing or not numeric are silently dropped, so a series can
                     // have fewer points than frequencies. Frequency j pairs with row startIndex +
                     // j. For example, with startIndex 3, frequency index 2 reads row 5.
-                    if (i < rows.Count && Utils.StringToDouble(rows[i], ref value)) {
+                    if (i < rows.Count && Elvadex.Common.IO.Utils.StringToDouble(rows[i], ref value)) {
                         uncertainty.Add(frequency, Convert.ToDecimal(value));
                     }
                 }
@@ -355,7 +355,7 @@ namespace Elvadex.MeasurementLogic.Data
             List<decimal> frequencies = new List<decimal>();
             for (int i = 1; i < rows.Count; i++)
             {
-                decimal freq = Utils.StringToDecimal(rows[i]);
+                decimal freq = Elvadex.Common.IO.Utils.StringToDecimal(rows[i]);
                 // Frequencies are converted once to the target unit. For example, with header
                 // 'f[kHz]' and the MHz target, a value of 1500 becomes 1.5.
                 if (frequencyTargetUnit != frequencyUnit) { freq = new FrequencyMagnitude(freq, frequencyUnit).GetValue(frequencyTargetUnit).Value; }
@@ -374,7 +374,7 @@ namespace Elvadex.MeasurementLogic.Data
                 series.XUnit = frequencyTargetUnit.ToString();
                 series.YUnit = "Ohm";
                 for (int i = 1; i < rows.Count; i++)
-                    series.Add(frequencies[i - 1], Utils.StringToDecimal(rows[i]));
+                    series.Add(frequencies[i - 1], Elvadex.Common.IO.Utils.StringToDecimal(rows[i]));
 
                 // The column header becomes the dictionary key. Two columns with the same header
                 // make Dictionary.Add throw.

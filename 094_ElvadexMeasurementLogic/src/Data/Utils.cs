@@ -1,11 +1,6 @@
 using Elvadex.Common.Algo;
 using Elvadex.Common.Data;
-using Elvadex.Common.Utils;
-using Elvadex.Hardware.Drivers.Interface;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Drivers.Specifications;
-using Elvadex.MeasurementLogic.Adjustment;
-using Elvadex.MeasurementLogic.Control.Settings;
 using Elvadex.MeasurementLogic.Settings;
 using System;
 using System.Collections.Generic;

@@ -10,15 +10,11 @@ using System.Windows.Markup;
 
 namespace Elvadex.MeasurementLogic.Gui
 {
-	public class CommentDialog : Window, IComponentConnector
+	public partial class CommentDialog : Window, IComponentConnector
 	{
 		private bool isCanceled = true;
 
 		private string text;
-
-		internal TextBox TextBox;
-
-		private bool _contentLoaded;
 
 		public bool IsCanceled
 		{
@@ -77,42 +73,6 @@ namespace Elvadex.MeasurementLogic.Gui
 		public new void ShowDialog()
 		{
 			base.Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(ShowDialogInternal), new object[0]);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Elvadex.MeasurementLogic;component/gui/commentdialog.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				TextBox = (TextBox)target;
-				TextBox.KeyUp += OnTextBoxKeyUp;
-				return;
-			case 2:
-				((Button)target).Click += OnOkClick;
-				return;
-			case 3:
-				((Button)target).Click += OnCancelClick;
-				return;
-			}
-			_contentLoaded = true;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -10,15 +10,11 @@ using Xceed.Wpf.Toolkit;
 
 namespace Elvadex.MeasurementLogic.Gui
 {
-	public class SmoothingDialog : Window, IComponentConnector
+	public partial class SmoothingDialog : Window, IComponentConnector
 	{
 		private bool isCanceled = true;
 
 		private int smoothingFactor;
-
-		internal IntegerUpDown SmoothingFactorControl;
-
-		private bool _contentLoaded;
 
 		public int SmoothingFactor
 		{
@@ -56,41 +52,6 @@ namespace Elvadex.MeasurementLogic.Gui
 			isCanceled = false;
 			smoothingFactor = SmoothingFactorControl.Value.Value;
 			Close();
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Elvadex.MeasurementLogic;component/gui/smoothingdialog.xaml", UriKind.Relative);
-			System.Windows.Application.LoadComponent(this, resourceLocator);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				SmoothingFactorControl = (IntegerUpDown)target;
-				return;
-			case 2:
-				((Button)target).Click += OnOkClick;
-				return;
-			case 3:
-				((Button)target).Click += OnCancelClick;
-				return;
-			}
-			_contentLoaded = true;
 		}
 	}
 }

@@ -9,13 +9,9 @@ using System.Windows.Markup;
 
 namespace Elvadex.MeasurementLogic.Gui
 {
-	public class SuspendedMeasurementWindow : Window, IComponentConnector
+	public partial class SuspendedMeasurementWindow : Window, IComponentConnector
 	{
 		private SUSPEND_MEASUREMENT_RESULT result;
-
-		internal Button bAccept;
-
-		private bool _contentLoaded;
 
 		public SUSPEND_MEASUREMENT_RESULT Result
 		{
@@ -57,42 +53,6 @@ namespace Elvadex.MeasurementLogic.Gui
 		{
 			result = SUSPEND_MEASUREMENT_RESULT.ACCEPT;
 			Close();
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Elvadex.MeasurementLogic;component/gui/suspendedmeasurementwindow.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				bAccept = (Button)target;
-				bAccept.Click += OnAcceptClick;
-				return;
-			case 2:
-				((Button)target).Click += OnStopClick;
-				return;
-			case 3:
-				((Button)target).Click += OnResumeClick;
-				return;
-			}
-			_contentLoaded = true;
 		}
 	}
 }

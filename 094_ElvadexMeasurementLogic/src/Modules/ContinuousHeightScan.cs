@@ -5,6 +5,7 @@ using Elvadex.Hardware;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.MeasurementLogic.Parameters;
+using DistanceRange = Elvadex.Hardware.Drivers.Parameter.DistanceRange;
 
 namespace Elvadex.MeasurementLogic.Modules
 {

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Elvadex.Common.Data;
-using Elvadex.Common.Measurement;
-using Elvadex.Common.Settings;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.MeasurementLogic.Managers;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 

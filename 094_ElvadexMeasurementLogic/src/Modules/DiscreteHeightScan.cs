@@ -49,7 +49,7 @@ namespace Elvadex.MeasurementLogic.Modules
             while (height <= heightScan.StopValue)
             {
                 // Move antenna head to the current height:
-                MoveToHeight(new DistanceMagnitude(height, DistanceUnit.Meter), true, false);
+                MoveToHeight(new DistanceMagnitude(height, DistanceUnit.cm), true, false);
 
                 // Block execution if process is suspended:
                 BlockTillSuspended();

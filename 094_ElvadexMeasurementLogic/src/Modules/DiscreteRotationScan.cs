@@ -2,7 +2,6 @@ using System;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.MeasurementLogic.Managers;
 using Elvadex.MeasurementLogic.Settings;
 
 namespace Elvadex.MeasurementLogic.Modules

@@ -1,10 +1,7 @@
 using System;
 using Elvadex.MeasurementLogic.Parameters;
-using Elvadex.Hardware.Drivers.Enums;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Helper;
-using Elvadex.Logging;
-
+using FieldStrengthRange = Elvadex.MeasurementLogic.Parameters.FieldStrengthRange;
 namespace Elvadex.MeasurementLogic.Modules
 {
     /// <summary>

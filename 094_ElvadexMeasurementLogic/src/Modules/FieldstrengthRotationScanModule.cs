@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Elvadex.Hardware.Probe;
 using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.MeasurementLogic.Parameters;

@@ -1,11 +1,8 @@
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Interface;
 using Elvadex.MeasurementLogic.Parameters;
-using Elvadex.MeasurementLogic.Providers;
-using NLog;
 using System;
-using System.Windows;
+using FrequencyRange = Elvadex.MeasurementLogic.Parameters.FrequencyRange;
 
 namespace Elvadex.MeasurementLogic.Modules
 {
@@ -15,27 +12,10 @@ namespace Elvadex.MeasurementLogic.Modules
     /// </summary>
     public abstract class FrequencySweep : MeasurementLogicModule
     {
-        protected FrequencySweep() : base()
+        protected FrequencySweep(FrequencyRange frequencyRange, FrequencySegments frequencySegments)
         {
-            settings = SettingsProvider.SettingsList;
-
-            // Setup failures are shown to the user and logged rather than thrown, so the object is
-            // still built, but FrequencyRange may then be null.
-            try
-            {
-                FrequencyRange = new FrequencyRange();
-
-                settings.Add(DaltalixSetting.MIN_FREQ, FrequencyRange.Min);
-                Limits.Add(SettingLimits.MIN_FREQ_MIN);
-                // The lower-bound limit takes no lower value and uses the current maximum
-                // frequency setting as its upper value, so the minimum cannot exceed the maximum.
-                Limits.Add(new ValueLimit(null, settings[DaltalixSetting.MAX_FREQ]));
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(e.Message, (string)Application.Current.FindResource("errorTitle"), MessageBoxButton.OK, MessageBoxImage.Error);
-                logger.Debug(e);
-            }
+            FrequencyRange = frequencyRange;
+            FrequencySegments = frequencySegments;
         }
 
         public FrequencyRange FrequencyRange { get; set; }

@@ -3,6 +3,7 @@ using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
+using FrequencyRange = Elvadex.MeasurementLogic.Parameters.FrequencyRange;
 using Elvadex.MeasurementLogic.Settings;
 using System;
 using System.Linq;
@@ -170,8 +171,8 @@ namespace Elvadex.MeasurementLogic.Modules
                             fieldStrength = -999;
                         else
                             fieldStrength = ((DecimalMagnitude<FieldStrengthUnit>)fieldStrengthMagnitude).GetValue(
-                                                                             FieldStrengthUnit.dBuVm);
-                        finalResult = new LogMagnitude(fieldStrength, LogUnit.dBuVm);
+                                                                             FieldStrengthUnit.dBuVperm);
+                        finalResult = new LogMagnitude(fieldStrength, LogUnit.dBuVperm);
                     }
 
                     // Reader priority follows the order of assignment: a broadband receiver's

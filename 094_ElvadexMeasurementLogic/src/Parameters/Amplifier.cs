@@ -10,5 +10,11 @@ namespace Elvadex.MeasurementLogic.Parameters
 	[DataContract]
 	public class Amplifier : DeviceUnderTest
 	{
+		public Amplifier(string resultName)
+		{
+			Name = "Amplifier";
+			ResultName = resultName;
+			_factorDataType = Data.FactorDataType.NA;
+		}
 	}
 }

@@ -10,6 +10,14 @@ namespace Elvadex.MeasurementLogic.Parameters
     [DataContract]
     public class Cable : DeviceUnderTest, IMaxPowerLimited
     {
+        public Cable(string resultName)
+        {
+            Name = "Cable";
+            ResultName = resultName;
+            _factorDataType = Data.FactorDataType.CableLossFactor;
+            CreateParameters();
+        }
+
         /// <summary>
         /// The fixed 1000 W cap is the only parameter and sits at index 0, which MaxPower relies
         /// on. It is marked so it cannot be locked.

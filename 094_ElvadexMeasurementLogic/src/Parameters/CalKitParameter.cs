@@ -7,9 +7,8 @@ namespace Elvadex.MeasurementLogic.Parameters
 {
     public class CalKitParameter : StringParameter
     {
-		public CalKitParameter()
+		public CalKitParameter() : base("Cal-Kit", "-")
         {
-			this.SetAdditionalParameter("Cal-Kit", "-");
 			UncertaintyDefinitionHandler handler = new UncertaintyDefinitionHandler();                        
 			List<DeviceUnderTest> CalibrationKits = handler.GetVSWRCalKits();
 			string[] calKits = new string[CalibrationKits.Count];

@@ -10,6 +10,14 @@ namespace Elvadex.MeasurementLogic.Parameters
 	[DataContract]
 	public class Coupler : DeviceUnderTest, IMaxPowerLimited
 	{
+		public Coupler(string resultName)
+		{
+			Name = "Coupler";
+			ResultName = resultName;
+			_factorDataType = Data.FactorDataType.DCFactor;
+			CreateParameters();
+		}
+
 		/// <summary>
 		/// Sets the default maximum power of 1000 W, which the user cannot lock.
 		/// </summary>

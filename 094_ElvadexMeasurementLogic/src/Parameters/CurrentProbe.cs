@@ -9,6 +9,14 @@ namespace Elvadex.MeasurementLogic.Parameters
     [DataContract]
     public class CurrentProbe : DeviceUnderTest
     {
+        public CurrentProbe(string resultName)
+        {
+            Name = "Current Probe";
+            ResultName = resultName;
+            _factorDataType = Data.FactorDataType.NA;
+            _parameters = new IDeviceParameter[] { new JigParameter() };
+        }
+
         /// <summary>
         /// Assumes index 0 is already a StringParameter; this getter never creates one.
         /// </summary>
@@ -19,6 +27,13 @@ namespace Elvadex.MeasurementLogic.Parameters
     [DataContract]
     public class BCIProbe : DeviceUnderTest
     {
+        public BCIProbe(string resultName)
+        {
+            Name = "BCI Probe";
+            ResultName = resultName;
+            _factorDataType = Data.FactorDataType.NA;
+        }
+
         public StringValue Jig
         {
             get

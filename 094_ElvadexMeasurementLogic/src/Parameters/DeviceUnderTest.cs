@@ -1,6 +1,5 @@
 using Elvadex.Common.Exceptions;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Parameter;
 using Elvadex.MeasurementLogic.Data;
 using System;
 using System.Collections.Generic;

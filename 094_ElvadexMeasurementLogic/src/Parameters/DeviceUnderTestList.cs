@@ -7,7 +7,6 @@ using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using System.Runtime.Serialization;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Parameter.Definitions;
 using Elvadex.Common.Data;
 
 namespace Elvadex.MeasurementLogic.Parameters

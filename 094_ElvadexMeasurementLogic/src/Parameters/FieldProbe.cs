@@ -24,6 +24,18 @@ namespace Elvadex.MeasurementLogic.Parameters
 		[DataMember]
 		private string _address;
 
+		/// <summary>
+		/// Takes manufacturer and bus address from the driver info, if one is given.
+		/// </summary>
+		public FieldProbe(DeviceDriverInfo deviceDriverInfo)
+		{
+			if (deviceDriverInfo != null)
+			{
+				_manufacturer = deviceDriverInfo.Manufacturer;
+				_address = deviceDriverInfo.Address?.ValueAsString;
+			}
+		}
+
 		public string Manufacturer
 		{
 			get { return _manufacturer; }
@@ -54,7 +66,7 @@ namespace Elvadex.MeasurementLogic.Parameters
 		/// </summary>
 		public FieldProbeDriver CreateDriverInstance()
 		{
-			return (FieldProbeDriver)DeviceDriverPool.Instance.CreateDriverInstance(typeof(FieldProbeDriver), _manufacturer, _readoutDeviceModel, null, DeviceDriver.DALTALIX_VERSION.DALTALIX_11);
+			return (FieldProbeDriver)DeviceDriverPool.Instance.CreateDriverInstance(typeof(FieldProbeDriver), _manufacturer, _readoutDeviceModel, null, DeviceDriver.DALTALIX_VERSION.C11);
 		}
 
 		/// <summary>

@@ -1,5 +1,4 @@
 using Elvadex.Common.Data;
-using Elvadex.Common.Data.Utility;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using System;
@@ -61,7 +60,7 @@ namespace Elvadex.MeasurementLogic.Parameters
         /// </summary>
         public FieldStrengthSegments GetSegments()
         {
-            double center = Convert.ToDouble(Center.Magnitude.GetValue(FieldStrengthUnit.V_m));
+            double center = Convert.ToDouble(Center.Magnitude.GetValue(FieldStrengthUnit.Vperm));
             double variation = Convert.ToDouble(Variation.Magnitude.GetValue(LogUnit.dB));
             double step = Convert.ToDouble(Step.Magnitude.GetValue(LogUnit.dB));
 
@@ -82,8 +81,8 @@ namespace Elvadex.MeasurementLogic.Parameters
 
                 // Start and stop are both mag, so each segment is a single level. Sequence numbers
                 // start at 1 and increase by one.
-                ret.Add(new FieldStrengthSegment(sequence++, new FieldStrengthMagnitude(mag, FieldStrengthUnit.V_m),
-                    new FieldStrengthMagnitude(mag, FieldStrengthUnit.V_m), new FieldStrengthMagnitude(0, FieldStrengthUnit.V_m)));
+                ret.Add(new FieldStrengthSegment(sequence++, new FieldStrengthMagnitude(mag, FieldStrengthUnit.Vperm),
+                    new FieldStrengthMagnitude(mag, FieldStrengthUnit.Vperm), new FieldStrengthMagnitude(0, FieldStrengthUnit.Vperm)));
                
             }
 
@@ -98,7 +97,7 @@ namespace Elvadex.MeasurementLogic.Parameters
         /// </summary>
         public FieldStrengthRange GetRange()
         {
-            var center = Convert.ToDouble(Center.Magnitude.GetValue(FieldStrengthUnit.V_m));
+            var center = Convert.ToDouble(Center.Magnitude.GetValue(FieldStrengthUnit.Vperm));
             var variation = Convert.ToDouble(Variation.Magnitude.GetValue(LogUnit.dB));
 
             var lowRatio = Math.Pow(10, -variation / 20);

@@ -55,9 +55,9 @@ namespace Elvadex.MeasurementLogic.Parameters
                 throw new InvalidParameterException("Stop must be set");
             }
             // Coverity[fun_call_w_exception]
-            decimal? value = this.Start.Magnitude.GetValue(FieldStrengthUnit.Tesla);
+            decimal? value = this.Start.Magnitude.GetValue(FieldStrengthUnit.uT);
             // Coverity[fun_call_w_exception]
-            decimal? value2 = this.Stop.Magnitude.GetValue(FieldStrengthUnit.Tesla);
+            decimal? value2 = this.Stop.Magnitude.GetValue(FieldStrengthUnit.uT);
             // Coverity[fun_call_w_exception]
             if (value.GetValueOrDefault() >= value2.GetValueOrDefault() && value.HasValue && value2.HasValue)
             {

@@ -111,9 +111,9 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             return new FieldStrengthSegments
                        {
-                           new FieldStrengthSegment(1, new FieldStrengthMagnitude(0.1m, FieldStrengthUnit.MICROTESLA), new FieldStrengthMagnitude(1, FieldStrengthUnit.MICROTESLA), new FieldStrengthMagnitude(0.1m, FieldStrengthUnit.MICROTESLA)),
-                           new FieldStrengthSegment(2, new FieldStrengthMagnitude(1, FieldStrengthUnit.MICROTESLA), new FieldStrengthMagnitude(10, FieldStrengthUnit.MICROTESLA), new FieldStrengthMagnitude(1, FieldStrengthUnit.MICROTESLA)),
-                           new FieldStrengthSegment(3, new FieldStrengthMagnitude(10, FieldStrengthUnit.MICROTESLA), new FieldStrengthMagnitude(100, FieldStrengthUnit.MICROTESLA), new FieldStrengthMagnitude(10, FieldStrengthUnit.MICROTESLA))
+                           new FieldStrengthSegment(1, new FieldStrengthMagnitude(0.1m, FieldStrengthUnit.uT), new FieldStrengthMagnitude(1, FieldStrengthUnit.uT), new FieldStrengthMagnitude(0.1m, FieldStrengthUnit.uT)),
+                           new FieldStrengthSegment(2, new FieldStrengthMagnitude(1, FieldStrengthUnit.uT), new FieldStrengthMagnitude(10, FieldStrengthUnit.uT), new FieldStrengthMagnitude(1, FieldStrengthUnit.uT)),
+                           new FieldStrengthSegment(3, new FieldStrengthMagnitude(10, FieldStrengthUnit.uT), new FieldStrengthMagnitude(100, FieldStrengthUnit.uT), new FieldStrengthMagnitude(10, FieldStrengthUnit.uT))
                        };
         }
 

@@ -11,6 +11,13 @@ namespace Elvadex.MeasurementLogic.Parameters
     public class FrequencyRange : DeviceParameterRange<Hardware.Drivers.Parameter.FrequencyRange>
     {
         /// <summary>
+        /// A range with neither end set yet.
+        /// </summary>
+        public FrequencyRange()
+        {
+        }
+
+        /// <summary>
         /// Decimal commas become points, so "1,5GHz - 3GHz" parses like "1.5GHz - 3GHz". The parsed
         /// result must hold at least two elements.
         /// </summary>
@@ -37,7 +44,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             // Named arguments let stop be written before start while still binding each value to
             // its own parameter.
             return new Hardware.Drivers.Parameter.FrequencyRange("FrequencyRange",
-                stop: Stop.ValueAsString, start: Start.ValueAsString);
+                max: Stop.ValueAsString, min: Start.ValueAsString);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using Elvadex.Common.Data;
 using Elvadex.Common.Exceptions;
-using Elvadex.Common.Methods;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using System;
@@ -10,7 +9,7 @@ namespace Elvadex.MeasurementLogic.Parameters
 {
     [DataContract]
     [Serializable]
-    public class HeightScan : DeviceParameterRange<DistanceRange>
+    public class HeightScan : DeviceParameterRange<Hardware.Drivers.Parameter.DistanceRange>
     {
         [DataMember]
         private PolarizationParameter _polarization;
@@ -19,15 +18,15 @@ namespace Elvadex.MeasurementLogic.Parameters
         private EnumParameter<HeightScanType> _scanType;
 
         [DataMember]
-        private DistanceRange _step;
+        private Hardware.Drivers.Parameter.DistanceRange _step;
 
         public HeightScan(DistanceMagnitude start, DistanceMagnitude stop, DistanceMagnitude step,
             HeightScanType scanType, PolarizationParameter polarization = null)
         {
             // Start and Stop both carry the same limits built from the start and stop inputs, so
             // each value is bounded by the requested range.
-            Start = new DistanceRange("Start", start, new DistanceMagnitude(start), new DistanceMagnitude(stop));
-            Stop = new DistanceRange("Stop", stop, new DistanceMagnitude(start), new DistanceMagnitude(stop));
+            Start = new Hardware.Drivers.Parameter.DistanceRange("Start", start, new DistanceMagnitude(start), new DistanceMagnitude(stop));
+            Stop = new Hardware.Drivers.Parameter.DistanceRange("Stop", stop, new DistanceMagnitude(start), new DistanceMagnitude(stop));
             // The scan type is stored by name, so the enum names passed as choices must match
             // HeightScanType.ToString().
             ScanType = new EnumParameter<HeightScanType>(HeightScanType.Discrete, Enum.GetNames(typeof(HeightScanType)))
@@ -36,7 +35,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             };
             // The step gets no limits, only suggested choices; Check tests that it is set but not
             // its size or sign.
-            Step = new DistanceRange("Step", step, null, null) { PredefinedValues = new[] { "5cm", "10cm", "20cm", "50cm" } };
+            Step = new Hardware.Drivers.Parameter.DistanceRange("Step", step, null, null) { PredefinedValues = new[] { "5cm", "10cm", "20cm", "50cm" } };
 
             // A default polarization is created when none is passed, so PolarizationValue always
             // has an object to read from.
@@ -47,17 +46,17 @@ namespace Elvadex.MeasurementLogic.Parameters
         /// Returns the start distance in centimetres and is null when no value can be given in that
         /// unit.
         /// </summary>
-        public decimal? StartValue => Start.Magnitude.GetValue(DistanceUnit.Centimeter);
+        public decimal? StartValue => Start.Magnitude.GetValue(DistanceUnit.cm);
 
-        public decimal? StopValue => Stop.Magnitude.GetValue(DistanceUnit.Centimeter);
+        public decimal? StopValue => Stop.Magnitude.GetValue(DistanceUnit.cm);
 
-        public decimal? StepValue => Step.Magnitude.GetValue(DistanceUnit.Centimeter);
+        public decimal? StepValue => Step.Magnitude.GetValue(DistanceUnit.cm);
 
         public string PolarizationValue => _polarization.Magnitude.Value;
 
         public PolarizationParameter Polarization => _polarization;
 
-        public DistanceRange Step { get => _step; set => _step = value; }
+        public Hardware.Drivers.Parameter.DistanceRange Step { get => _step; set => _step = value; }
 
         public EnumParameter<HeightScanType> ScanType { get => _scanType; set => _scanType = value; }
 
@@ -74,8 +73,8 @@ namespace Elvadex.MeasurementLogic.Parameters
 
             // Both bounds are compared in centimetres, so inputs given in other units are checked
             // on the same scale.
-            var start = Start.Magnitude.GetValue(DistanceUnit.Centimeter);
-            var stop = Stop.Magnitude.GetValue(DistanceUnit.Centimeter);
+            var start = Start.Magnitude.GetValue(DistanceUnit.cm);
+            var stop = Stop.Magnitude.GetValue(DistanceUnit.cm);
 
             // Equal bounds are rejected as well, so a scan always covers a non-zero height range.
             if (start >= stop)

@@ -91,7 +91,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E ICNIRP 1998 Occ.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
             // Points are frequency and limit pairs in the units set above, added in rising
             // frequency order. Runs of equal limits mark flat stretches between the changing
@@ -116,7 +116,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B ICNIRP 1998 Occ.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.Tesla;
+            series.AmplitudeUnit = FieldStrengthUnit.uT;
 
             series.Add(1, 200000);
             series.Add(8, 3125);
@@ -136,7 +136,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E ICNIRP 1998 Gen.Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
             series.Add(1, 10000);
             series.Add(25, 10000);
@@ -156,7 +156,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B ICNIRP 1998 Gen.Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.Tesla;
+            series.AmplitudeUnit = FieldStrengthUnit.uT;
 
             series.Add(1, 40000);
             series.Add(8, 625);
@@ -239,7 +239,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             series.FrequencyUnit = FrequencyUnit.MHz;
             // The 2010 E and B curves use peak-to-peak units, unlike the 1998 curves that use V/m
             // and Tesla. Any comparison with a measurement has to respect the unit set here.
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.kVperm;
 
             series.Add(1, 20);
             series.Add(25, 20);
@@ -255,7 +255,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B ICNIRP 2010 Occ.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.mT_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.T;
 
             series.Add(1, 0.2m);
             series.Add(8, 0.003125m);
@@ -273,7 +273,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E ICNIRP 2010 Gen. Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.kVperm;
 
             series.Add(1, 5);
             series.Add(50, 5);
@@ -289,7 +289,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B ICNIRP 2010 Gen. Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.mT_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.T;
 
             series.Add(1, 0.04m);
             series.Add(8, 0.000625m);
@@ -307,7 +307,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E ICNIRP 2020 Gen. Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
             // The first point is computed from the formula 300 / 30^0.7, which gives about 27.7
             // V/m. This matches the flat value that starts at the next point, so the curve is
@@ -328,7 +328,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("H ICNIRP 2020 Gen. Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.A_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Aperm;
 
             series.Add(100000, 22);
             series.Add(30000000, 0.073m);
@@ -345,7 +345,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("S ICNIRP 2020 Gen. Pub.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.W_per_m2;
+            series.AmplitudeUnit = FieldStrengthUnit.Wperm2;
 
             series.Add(30000000, 2);
             series.Add(400000000, 2);
@@ -361,7 +361,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("S ICNIRP 2020 Occ.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.W_per_m2;
+            series.AmplitudeUnit = FieldStrengthUnit.Wperm2;
 
             series.Add(30000000, 10);
             series.Add(400000000, 10);
@@ -377,7 +377,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E ICNIRP 2020 Occ.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
             // 660 / 30^0.7 is about 61 V/m, which joins the flat 61 V/m stretch that follows.
             series.Add(100000, System.Convert.ToDecimal(660 / System.Math.Pow(30, 0.7)));
@@ -395,7 +395,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("H ICNIRP 2020 Occ.");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.A_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Aperm;
 
             series.Add(100000, 49);
             series.Add(30000000, 0.16m);
@@ -411,17 +411,17 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E BGV B11 Exp 1");
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
             // This limit is given as a peak-to-peak magnitude and converted to V/m, so the whole
             // series can share one amplitude unit. The conversion rule belongs to
             // FieldStrengthMagnitude.GetValue.
-            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(30, FieldStrengthUnit.V_per_m_p_p).GetValue(FieldStrengthUnit.V_per_m));
+            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(30, FieldStrengthUnit.kVperm).GetValue(FieldStrengthUnit.Vperm));
 
             series.Add(1, value);
             series.Add(35.53m, value);
 
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(1.066m, FieldStrengthUnit.V_per_m_p_p).GetValue(FieldStrengthUnit.V_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(1.066m, FieldStrengthUnit.kVperm).GetValue(FieldStrengthUnit.Vperm));
 
             series.Add(1000, value);
             series.Add(29000, value);
@@ -442,19 +442,19 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("H BGV B11 Exp 1");
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.A_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Aperm;
 
             // These values are converted from mA/m peak-to-peak so that the series can stay in
             // A/m.
-            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(67.9m, FieldStrengthUnit.mA_per_m_p_p).GetValue(FieldStrengthUnit.A_per_m));
+            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(67.9m, FieldStrengthUnit.kAperm).GetValue(FieldStrengthUnit.Aperm));
             series.Add(1, value);
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.0679m, FieldStrengthUnit.mA_per_m_p_p).GetValue(FieldStrengthUnit.A_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.0679m, FieldStrengthUnit.kAperm).GetValue(FieldStrengthUnit.Aperm));
             series.Add(1000, value);
             series.Add(29000, value);
             // This point is converted from a Tesla magnitude to A/m rather than from mA/m
             // peak-to-peak, so its value depends on how GetValue relates flux density to field
             // strength.
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(67.9m, FieldStrengthUnit.Tesla).GetValue(FieldStrengthUnit.A_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(67.9m, FieldStrengthUnit.uT).GetValue(FieldStrengthUnit.Aperm));
             series.Add(91000, value);
 
             series.Add(30000000, 0.163m);
@@ -470,12 +470,12 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E BGV B11 Exp 2");
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
-            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(20, FieldStrengthUnit.V_per_m_p_p).GetValue(FieldStrengthUnit.V_per_m));
+            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(20, FieldStrengthUnit.kVperm).GetValue(FieldStrengthUnit.Vperm));
             series.Add(1, value);
             series.Add(16.67m, value);
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.3333m, FieldStrengthUnit.V_per_m_p_p).GetValue(FieldStrengthUnit.V_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.3333m, FieldStrengthUnit.kVperm).GetValue(FieldStrengthUnit.Vperm));
 
             series.Add(1000, value);
             series.Add(29000, value);
@@ -496,16 +496,16 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("H BGV B11 Exp 2");
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.A_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Aperm;
 
-            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(21.22m, FieldStrengthUnit.mA_per_m_p_p).GetValue(FieldStrengthUnit.A_per_m));
+            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(21.22m, FieldStrengthUnit.kAperm).GetValue(FieldStrengthUnit.Aperm));
             series.Add(1, value);
 
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.02122m, FieldStrengthUnit.mA_per_m_p_p).GetValue(FieldStrengthUnit.A_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.02122m, FieldStrengthUnit.kAperm).GetValue(FieldStrengthUnit.Aperm));
             series.Add(1000, value);
             series.Add(29000, value);
 
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(21.22m, FieldStrengthUnit.Tesla).GetValue(FieldStrengthUnit.A_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(21.22m, FieldStrengthUnit.uT).GetValue(FieldStrengthUnit.Aperm));
             series.Add(91000, value);
             // This extra point sits between the Tesla-derived value and the flat high-frequency
             // stretch, which this series has and the other BGV H series lack.
@@ -524,14 +524,14 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("E BGV B11 2h/d");
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.V_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
-            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(30, FieldStrengthUnit.V_per_m_p_p).GetValue(FieldStrengthUnit.V_per_m));
+            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(30, FieldStrengthUnit.kVperm).GetValue(FieldStrengthUnit.Vperm));
 
             series.Add(1, value);
             series.Add(66.67m, value);
 
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(2, FieldStrengthUnit.V_per_m_p_p).GetValue(FieldStrengthUnit.V_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(2, FieldStrengthUnit.kVperm).GetValue(FieldStrengthUnit.Vperm));
 
             series.Add(1000, value);
             series.Add(29000, value);
@@ -555,14 +555,14 @@ namespace Elvadex.MeasurementLogic.Parameters
         {
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("H BGV B11 2h/d");
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.A_per_m;
+            series.AmplitudeUnit = FieldStrengthUnit.Aperm;
 
-            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(127.3m, FieldStrengthUnit.mA_per_m_p_p).GetValue(FieldStrengthUnit.A_per_m));
+            decimal value = System.Convert.ToDecimal(new FieldStrengthMagnitude(127.3m, FieldStrengthUnit.kAperm).GetValue(FieldStrengthUnit.Aperm));
             series.Add(1, value);
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.1273m, FieldStrengthUnit.mA_per_m_p_p).GetValue(FieldStrengthUnit.A_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(0.1273m, FieldStrengthUnit.kAperm).GetValue(FieldStrengthUnit.Aperm));
             series.Add(1000, value);
             series.Add(29000, value);
-            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(127.3m, FieldStrengthUnit.Tesla).GetValue(FieldStrengthUnit.A_per_m));
+            value = System.Convert.ToDecimal(new FieldStrengthMagnitude(127.3m, FieldStrengthUnit.uT).GetValue(FieldStrengthUnit.Aperm));
             // This point is again converted from Tesla, and it is placed at a different frequency
             // than in the Exp 1 and Exp 2 H curves.
             series.Add(485000, value);
@@ -581,7 +581,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B 2013/35/EU Low ALs");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.Tesla;
+            series.AmplitudeUnit = FieldStrengthUnit.uT;
 
             // These B curves use Tesla as their unit, while the EMFV 2016 series below use mT
             // peak-to-peak. Their numbers are therefore not directly comparable without
@@ -602,7 +602,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B 2013/35/EU High ALs");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.Tesla;
+            series.AmplitudeUnit = FieldStrengthUnit.uT;
 
             // Only three points are given, so the part between the first two points is a single
             // segment with no intermediate corner.
@@ -619,7 +619,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B 2013/35/EU Limbs ALs");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.Tesla;
+            series.AmplitudeUnit = FieldStrengthUnit.uT;
 
             series.Add(1, 900000);
             series.Add(3000, 300);
@@ -636,7 +636,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             series.FrequencyUnit = FrequencyUnit.MHz;
             // The unit here is mT peak-to-peak, matching the 2010 ICNIRP B curves rather than the
             // 2013/35/EU series above.
-            series.AmplitudeUnit = FieldStrengthUnit.mT_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.T;
 
             series.Add(1, 0.035m);
             series.Add(25, 0.0014m);
@@ -653,7 +653,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B EMFV 2016 High ALs");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.mT_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.T;
 
             series.Add(1, 0.42m);
             series.Add(3000, 0.00014m);
@@ -668,7 +668,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             FrequencyFieldStrengthDataSeries series = new FrequencyFieldStrengthDataSeries("B EMFV 2016 Limbs ALs");
 
             series.FrequencyUnit = FrequencyUnit.MHz;
-            series.AmplitudeUnit = FieldStrengthUnit.mT_p_p;
+            series.AmplitudeUnit = FieldStrengthUnit.T;
 
             series.Add(1, 1.26m);
             series.Add(3000, 0.00042m);

@@ -9,6 +9,14 @@ namespace Elvadex.MeasurementLogic.Parameters
     [DataContract]
     public class LISN_Impedance : DeviceUnderTest
     {
+        public LISN_Impedance(string resultName)
+        {
+            Name = "LISN Impedance";
+            ResultName = resultName;
+            _factorDataType = Data.FactorDataType.NA;
+            _parameters = new IDeviceParameter[] { new CalKitParameter(), new LISNJigParameter() };
+        }
+
         /// <summary>
         /// Parameter order is fixed: CalKit at index 0, Jig at index 1, and neither getter creates
         /// them.
@@ -21,6 +29,14 @@ namespace Elvadex.MeasurementLogic.Parameters
     [DataContract]
     public class LISN_Isolation : DeviceUnderTest
     {
+        public LISN_Isolation(string resultName)
+        {
+            Name = "LISN Isolation";
+            ResultName = resultName;
+            _factorDataType = Data.FactorDataType.NA;
+            _parameters = new IDeviceParameter[] { new LISNJigParameter() };
+        }
+
         public StringValue Jig => ((StringParameter)_parameters[0]).Magnitude;
     }
 
@@ -28,6 +44,14 @@ namespace Elvadex.MeasurementLogic.Parameters
     [DataContract]
     public class LISN_VDF : DeviceUnderTest
     {
+        public LISN_VDF(string resultName)
+        {
+            Name = "LISN VDF";
+            ResultName = resultName;
+            _factorDataType = Data.FactorDataType.NA;
+            _parameters = new IDeviceParameter[] { new LISNJigParameter() };
+        }
+
         public StringValue Jig => ((StringParameter)_parameters[0]).Magnitude;
     }
 

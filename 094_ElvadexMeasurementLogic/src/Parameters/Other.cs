@@ -9,5 +9,11 @@ namespace Elvadex.MeasurementLogic.Parameters
 	[DataContract]
 	public class Other : DeviceUnderTest
 	{
+		public Other(string resultName)
+		{
+			Name = "Other";
+			ResultName = resultName;
+			_factorDataType = Data.FactorDataType.NA;
+		}
 	}
 }

@@ -10,6 +10,14 @@ namespace Elvadex.MeasurementLogic.Parameters
 	[DataContract]
 	public class Antenna : DeviceUnderTest, IMaxPowerLimited
 	{
+		public Antenna(string resultName)
+		{
+			Name = "Antenna";
+			ResultName = resultName;
+			_factorDataType = Data.FactorDataType.AntennaFactor;
+			CreateParameters();
+		}
+
 		/// <summary>
 		/// Default maximum power of 100 W, which the user cannot lock.
 		/// </summary>
@@ -43,11 +51,23 @@ namespace Elvadex.MeasurementLogic.Parameters
 	[DataContract]
 	public class CombGenerator : DeviceUnderTest
 	{
+		public CombGenerator(string resultName)
+		{
+			Name = "Comb Generator";
+			ResultName = resultName;
+			_factorDataType = Data.FactorDataType.NA;
+		}
 	}
 	
 	[System.Serializable]
 	[DataContract]
 	public class CoaxialDevice : DeviceUnderTest
 	{
+		public CoaxialDevice(string resultName)
+		{
+			Name = "Coaxial Device";
+			ResultName = resultName;
+			_factorDataType = Data.FactorDataType.NA;
+		}
 	}
 }

@@ -29,8 +29,8 @@ namespace Elvadex.MeasurementLogic.Parameters
             if (Stop == null || Stop.Magnitude == null)
                 throw new InvalidParameterException("Stop must be set");
 
-            var start = Start.Magnitude.GetValue(AngleUnit.DEGREE);
-            var stop = Stop.Magnitude.GetValue(AngleUnit.DEGREE);
+            var start = Start.Magnitude.GetValue(AngleUnit.Degree);
+            var stop = Stop.Magnitude.GetValue(AngleUnit.Degree);
 
             // Equal values are rejected too, so a range of zero width fails.
             if (start >= stop)

@@ -61,7 +61,7 @@ namespace Elvadex.MeasurementLogic.Parameters
             // Starts at 1°, which is one of the presets; Disabled is offered as a text choice
             // beside the angle values.
             Interpolation = new AngleRange("Deg. Interpolation", new AngleMagnitude(1), start, stop);
-            Interpolation.PredefinedValues = new[] {SpecialValuesEnum.Disabled.ToString(), "1°", "2°", "5°", "10°"};
+            Interpolation.PredefinedValues = new[] {SpecialValuesEnum.None.ToString(), "1°", "2°", "5°", "10°"};
 
             // Discrete is only the initial value; the next line replaces it with the requested
             // scan type, matched by name.
@@ -74,11 +74,11 @@ namespace Elvadex.MeasurementLogic.Parameters
         /// These read Start, Stop and Step without null checks; call Check first, or a missing
         /// value throws instead of giving null.
         /// </summary>
-        public decimal? StartValue => Start.Magnitude.GetValue(AngleUnit.DEGREE);
+        public decimal? StartValue => Start.Magnitude.GetValue(AngleUnit.Degree);
 
-        public decimal? StopValue => Stop.Magnitude.GetValue(AngleUnit.DEGREE);
+        public decimal? StopValue => Stop.Magnitude.GetValue(AngleUnit.Degree);
 
-        public decimal? StepValue => Step.Magnitude.GetValue(AngleUnit.DEGREE);
+        public decimal? StepValue => Step.Magnitude.GetValue(AngleUnit.Degree);
         
         public AngleRange Step
         {
@@ -189,8 +189,8 @@ namespace Elvadex.MeasurementLogic.Parameters
             if (_step == null || _step.Magnitude == null)
                 throw new InvalidParameterException("Step must be set");
 
-            var start = Start.Magnitude.GetValue(AngleUnit.DEGREE);
-            var stop = Stop.Magnitude.GetValue(AngleUnit.DEGREE);
+            var start = Start.Magnitude.GetValue(AngleUnit.Degree);
+            var stop = Stop.Magnitude.GetValue(AngleUnit.Degree);
 
             if (start >= stop)
             {

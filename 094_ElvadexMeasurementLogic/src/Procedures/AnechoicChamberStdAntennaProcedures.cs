@@ -5,10 +5,10 @@ using Elvadex.MeasurementLogic.Algo;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
+using PowerRange = Elvadex.Hardware.Drivers.Parameter.PowerRange;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Parameter.RuleParameters;
 using System;
 using System.Collections.Generic;
 
@@ -245,7 +245,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // intersection. The arithmetic itself is commutative in dB.
             var pMaxPowerResult = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)pMaxPowerMeasurement.GetIntersectionSum(pMaxPowerMeasurementFwd).GetIntersectionSum(MeasurementSettings.Loss2FactorData.GetIntersectingFactorData().GetDefaultSeries()).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-            pMaxPowerResult.AmplitudeUnit = LogUnit.DB; //this is done to prevent error messages about Vm/m while drawing the chart
+            pMaxPowerResult.AmplitudeUnit = LogUnit.dB; //this is done to prevent error messages about Vm/m while drawing the chart
             pMaxPowerResult.Name = "Power Meter"; //for chart 
 
             return pMaxPowerResult;
@@ -272,7 +272,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                
                 var loss4LimitResult = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)loss4LimitSeries.GetIntersectionSum(pMaxPowerMeasurementFwd).GetIntersectionSum(MeasurementSettings.Loss2FactorData.GetIntersectingFactorData().GetDefaultSeries()).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-                loss4LimitResult.AmplitudeUnit = LogUnit.DB; //this is done to prevent error messages about Vm/m while drawing the chart
+                loss4LimitResult.AmplitudeUnit = LogUnit.dB; //this is done to prevent error messages about Vm/m while drawing the chart
                 loss4LimitResult.Name = "Loss 4 out";
 
                 return loss4LimitResult;
@@ -299,7 +299,7 @@ namespace Elvadex.MeasurementLogic.Procedures
           
             var antennaMaxPowerResult = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)antennaMaxPowerMeasurement.GetIntersectionSum(pMaxPowerMeasurementThru).GetIntersectionSum(MeasurementSettings.Loss2FactorData.GetIntersectingFactorData().GetDefaultSeries()).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-            antennaMaxPowerResult.AmplitudeUnit = LogUnit.DB; //this is done to prevent error messages about Vm/m while drawing the chart
+            antennaMaxPowerResult.AmplitudeUnit = LogUnit.dB; //this is done to prevent error messages about Vm/m while drawing the chart
             antennaMaxPowerResult.Name = "Antenna"; //for chart
 
             return antennaMaxPowerResult;
@@ -325,7 +325,7 @@ namespace Elvadex.MeasurementLogic.Procedures
         
                 var loss3LimitResult = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)loss3LimitSeries.GetIntersectionSum(pMaxPowerMeasurementThru).GetIntersectionSum(MeasurementSettings.Loss2FactorData.GetIntersectingFactorData().GetDefaultSeries()).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-                loss3LimitResult.AmplitudeUnit = LogUnit.DB; 
+                loss3LimitResult.AmplitudeUnit = LogUnit.dB; 
                 loss3LimitResult.Name = "Loss 3 out";
                 
                 return loss3LimitResult;
@@ -348,7 +348,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // and loss 1 lie between it and the generator.
             var pDCMaxPower = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)Utils.CreateFrSegmentsSeries(MeasurementSettings.DCFactorData.GetMaxPowerLimit(double.MaxValue, true), notOverlappingSegments).GetIntersectionSum(MeasurementSettings.Loss2FactorData.GetIntersectingFactorData().GetDefaultSeries()).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-            pDCMaxPower.AmplitudeUnit = LogUnit.DB; 
+            pDCMaxPower.AmplitudeUnit = LogUnit.dB; 
             pDCMaxPower.Name = "DC out";
 
             return pDCMaxPower;
@@ -369,7 +369,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // loss 1 is added.
                 var pLoss2Result = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)Utils.CreateFrSegmentsSeries(loss2Series, notOverlappingSegments).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-                pLoss2Result.AmplitudeUnit = LogUnit.DB;
+                pLoss2Result.AmplitudeUnit = LogUnit.dB;
                 pLoss2Result.Name = "Loss 2 out";
                 return pLoss2Result;
             }
@@ -390,7 +390,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // reaches that maximum. Loss 1 is then added to refer it back to the generator.
             var amplifierOutputSeries = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)Utils.CreateFrSegmentsSeries(GetPowerAmplifierPowerSeries(), notOverlappingSegments).GetIntersectionDifference(GetPowerAmplifierGainSeries()).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-            amplifierOutputSeries.AmplitudeUnit = LogUnit.DB; //this is done to prevent error messages about Vm/m while drawing the chart
+            amplifierOutputSeries.AmplitudeUnit = LogUnit.dB; //this is done to prevent error messages about Vm/m while drawing the chart
             amplifierOutputSeries.Name = "Amplifier output";
 
             return amplifierOutputSeries;
@@ -412,7 +412,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // over the frequency segments. Only loss 1 lies before it.
             var amplifierInputSeries = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)Utils.CreateFrSegmentsSeries(((PowerRange)deviceParameters.Parameters["Max Input"]).Max, notOverlappingSegments).GetIntersectionSum(MeasurementSettings.Loss1FactorData.GetIntersectingFactorData().GetDefaultSeries());
 
-            amplifierInputSeries.AmplitudeUnit = LogUnit.DB; //this is done to prevent error messages about Vm/m while drawing the chart
+            amplifierInputSeries.AmplitudeUnit = LogUnit.dB; //this is done to prevent error messages about Vm/m while drawing the chart
             amplifierInputSeries.Name = "Amplifier input";
 
             return amplifierInputSeries;
@@ -433,7 +433,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // Loss 1 is the first element after the generator, so its limit needs no further
                 // correction.
                 loss1LimitSeries = Utils.CreateFrSegmentsSeries(loss1Series, notOverlappingSegments);
-                loss1LimitSeries.AmplitudeUnit = LogUnit.DB; //this is done to prevent error messages about Vm/m while drawing the chart
+                loss1LimitSeries.AmplitudeUnit = LogUnit.dB; //this is done to prevent error messages about Vm/m while drawing the chart
                 loss1LimitSeries.Name = "Loss 1 out";
 
                 return loss1LimitSeries;
@@ -542,10 +542,10 @@ namespace Elvadex.MeasurementLogic.Procedures
             var p5Power = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)p4Power.GetIntersectionDifference(thruFactor);
             var p6Power = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)p5Power.GetIntersectionDifference(loss3Factor);
 
-            var distance = Convert.ToDouble(MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.M)); //distance between the antenna and the DUT
+            var distance = Convert.ToDouble(MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.m)); //distance between the antenna and the DUT
             var antennaGain = this.GetTxAntennaGainSeries();
 
-            var fieldSeries = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p6Power.FrequencyUnit, FieldStrengthUnit.VmM);
+            var fieldSeries = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p6Power.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (var index = 0; index < p6Power.Count; index++)
             {
                 var frequency = new FrequencyMagnitude(p6Power.GetX(index), fieldSeries.FrequencyUnit);
@@ -618,10 +618,10 @@ namespace Elvadex.MeasurementLogic.Procedures
             // one of them cannot be produced or measured.
             var e1Min = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)Elvadex.Common.Data.FrequencyLogMagnitudeSeries.GetIntersectionMax(new Elvadex.Common.Data.FrequencyLogMagnitudeSeries[] { sgPower, noisePower, p2Power });
 
-            var distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.M)); //distance between the antenna and the DUT
+            var distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.m)); //distance between the antenna and the DUT
             var antennaGain = this.GetTxAntennaGainSeries();
 
-            var fieldSeries = new FrequencyFieldStrengthDataSeries("Min fieldstrength", e1Min.FrequencyUnit, FieldStrengthUnit.VmM);
+            var fieldSeries = new FrequencyFieldStrengthDataSeries("Min fieldstrength", e1Min.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (var index = 0; index < e1Min.Count; index++)
             {
                 var frequency = new FrequencyMagnitude(e1Min.GetX(index), fieldSeries.FrequencyUnit);
@@ -653,7 +653,7 @@ namespace Elvadex.MeasurementLogic.Procedures
         public double PTarget(double EtargetValue, FrequencyMagnitude frequency)
         {
 
-            double distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.M));
+            double distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.m));
             var antennaGainSeries = this.GetTxAntennaGainSeries(); //the gain of the transmitting antenna
             double antennaGainValue = Convert.ToDouble(antennaGainSeries.GetYInterpolated(Convert.ToDecimal(frequency.GetValue(antennaGainSeries.FrequencyUnit))));
             // Inverse of the field formula: P = E²·4πd/(G·Z0), converted to dBm. For example, 5.48
@@ -676,7 +676,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
         public double ECalc(double P8,FrequencyMagnitude frequency)
         {
-            double distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.M));
+            double distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.m));
             var antennaGainSeries = this.GetTxAntennaGainSeries(); //the gain of the transmitting antenna
             double antennaGain = Convert.ToDouble(antennaGainSeries.GetYInterpolated(Convert.ToDecimal(frequency.GetValue(antennaGainSeries.FrequencyUnit))));
 
@@ -742,8 +742,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             fieldProbeDriver.FieldAxisToMeasure = fieldAxis;
 
-            var delay1 = (int)this.MeasurementSettings.Delay1.Magnitude.GetValue(TimeUnit.MS).Value;
-            var delay2 = (int)this.MeasurementSettings.Delay2.Magnitude.GetValue(TimeUnit.MS).Value;
+            var delay1 = (int)this.MeasurementSettings.Delay1.Magnitude.GetValue(TimeUnit.ms).Value;
+            var delay2 = (int)this.MeasurementSettings.Delay2.Magnitude.GetValue(TimeUnit.ms).Value;
 
             var pMaxPowerLimmit = this.GetMaxPowerLimit();
             // Only the first point of the system limit is used: its frequency is set on all
@@ -776,7 +776,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // default button, so pressing Enter aborts.
             decimal maxInitialLevel = -20;
 
-            if (initialPower.GetValue(LogUnit.DB) > maxInitialLevel)
+            if (initialPower.GetValue(LogUnit.dB) > maxInitialLevel)
             {
                 if (MessageBox.Show("Initial signal generator level is > " + maxInitialLevel.ToString() + "dBm, use this value anyway?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) == MessageBoxResult.No)
                     throw new Exception("Safety check failed.");
@@ -882,25 +882,25 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             fieldProbeDriver.FieldAxisToMeasure = fieldAxis;
 
-            var delay2 = (int)this.MeasurementSettings.Delay2.Magnitude.GetValue(TimeUnit.MS).Value;
+            var delay2 = (int)this.MeasurementSettings.Delay2.Magnitude.GetValue(TimeUnit.ms).Value;
 
             //Functionality check has a probe sensitivity component
             var multiplier = this.MeasurementSettings.NonlinearityFactor.Magnitude.Value / 100.0;
 
             var loss3Interpolation = new FrequencyAmplitudeInterpolation((Elvadex.Common.Data.FrequencyLogMagnitudeSeries)MeasurementSettings.Loss3FactorData.GetIntersectingFactorData().GetDefaultSeries(true));
-            var distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.M));
+            var distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.m));
 
             FrequencyFieldStrengthDataSeries icnirpLimits = null;
             // ICNIRP limits are loaded only when the settings select them. A percent target
             // without them has no series to interpolate from.
             if (this.MeasurementSettings.IsICNIRP())
             {
-                icnirpLimits = (FrequencyFieldStrengthDataSeries)this.MeasurementSettings.ICNIRPStandards.Selected.GetConverted(FrequencyUnit.MHz, FieldStrengthUnit.VmM);
+                icnirpLimits = (FrequencyFieldStrengthDataSeries)this.MeasurementSettings.ICNIRPStandards.Selected.GetConverted(FrequencyUnit.MHz, FieldStrengthUnit.Vperm);
             }
 
             var maxPowerResult = this.GetMaxPowerLimit();
-            var p1Pre = new Elvadex.Common.Data.FrequencyLogMagnitudeSeries("P1pre", FrequencyUnit.MHz, LogUnit.DBM);
-            var p6Pre = new Elvadex.Common.Data.FrequencyLogMagnitudeSeries("P6pre", FrequencyUnit.MHz, LogUnit.DBM);
+            var p1Pre = new Elvadex.Common.Data.FrequencyLogMagnitudeSeries("P1pre", FrequencyUnit.MHz, LogUnit.dBm);
+            var p6Pre = new Elvadex.Common.Data.FrequencyLogMagnitudeSeries("P6pre", FrequencyUnit.MHz, LogUnit.dBm);
 
             var initialPower = (LogMagnitude)this.MeasurementSettings.InitialPower.Magnitude.GetCopy();
             double maxP1Level = -20d;
@@ -929,7 +929,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                     double targetField;
                     // An undefined global target means each segment must carry its own
                     // field-strength parameter. A segment without one stops the check.
-                    if (this.MeasurementSettings.TargetFieldStrength.ValueAsString == SpecialValuesEnum.undefined.ToString())
+                    if (this.MeasurementSettings.TargetFieldStrength.ValueAsString == SpecialValuesEnum.None.ToString())
                     {
                         var parameterId = this.MeasurementSettings.TargetFieldStrength.Id;
                         var paramsDic = segment.GetParameterIdsDictionary();
@@ -937,7 +937,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                             throw new Exception("No fieldstrength parameter is defined for the segment.");
 
                         var field = (FieldStrengthParameter)paramsDic[parameterId];
-                        if (field.Magnitude.Unit == FieldStrengthUnit.Percent)
+                        if (field.Magnitude.Unit == FieldStrengthUnit.perc)
                         {
                             icnirpLimit = Convert.ToDouble(icnirpLimits.GetYInterpolated(freq, true, true));
                             // A percent target scales the ICNIRP limit at this frequency. For
@@ -946,20 +946,20 @@ namespace Elvadex.MeasurementLogic.Procedures
                         }
                         else
                         {
-                            targetField = (double)field.Magnitude.GetValue(FieldStrengthUnit.VmM).Value;
+                            targetField = (double)field.Magnitude.GetValue(FieldStrengthUnit.Vperm).Value;
                         }
                     }
                     else
                     {
                         var target = this.MeasurementSettings.TargetFieldStrength.Magnitude;
-                        if (target.Unit == FieldStrengthUnit.Percent)
+                        if (target.Unit == FieldStrengthUnit.perc)
                         {
                             icnirpLimit = Convert.ToDouble(icnirpLimits.GetYInterpolated(freq, true, true));
                             targetField = icnirpLimit.Value * (double)target.Value.Value / 100d;
                         }
                         else
                         {
-                            targetField = (double)target.GetValue(FieldStrengthUnit.VmM).Value;
+                            targetField = (double)target.GetValue(FieldStrengthUnit.Vperm).Value;
                         }
                     }
 
@@ -994,7 +994,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                                 throw new Exception("Safety check failed.");
                         }
 
-                        var powerLevelParameter = new LogMagnitudeParameter("PowerLevel", new LogMagnitude(Convert.ToDecimal(newLevel), LogUnit.DBM), null, null);
+                        var powerLevelParameter = new LogMagnitudeParameter("PowerLevel", new LogMagnitude(Convert.ToDecimal(newLevel), LogUnit.dBm), null, null);
 
                         if (singleFrequencySignalGeneratorDriver != null)
                         {
@@ -1024,7 +1024,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                             var probeOutput = fieldProbeDriver.ReadData();
                             // The probe is read in percent whenever the target came from an ICNIRP
                             // percentage, and in V/m otherwise.
-                            var probeUnit = icnirpLimit.HasValue ? FieldStrengthUnit.Percent : FieldStrengthUnit.VmM;
+                            var probeUnit = icnirpLimit.HasValue ? FieldStrengthUnit.perc : FieldStrengthUnit.Vperm;
                             double probeValue;
                             switch (fieldAxis)
                             {

@@ -1,5 +1,6 @@
 using Elvadex.Common;
 using Elvadex.Common.Data;
+using Elvadex.Hardware;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -7,6 +8,7 @@ using Elvadex.MeasurementLogic.Algo;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
+using PowerRange = Elvadex.Hardware.Drivers.Parameter.PowerRange;
 using Elvadex.MeasurementLogic.Settings;
 using System;
 using System.Collections.Generic;
@@ -356,7 +358,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             FrequencyLogMagnitudeSeries p5 = (FrequencyLogMagnitudeSeries)p4.GetIntersectionDifference(attenuation);
             FrequencyLogMagnitudeSeries p6 = (FrequencyLogMagnitudeSeries)p5.GetIntersectionDifference(loss3);
 
-            var fsMaxSeries = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p6.FrequencyUnit, FieldStrengthUnit.VPerM);
+            var fsMaxSeries = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p6.FrequencyUnit, FieldStrengthUnit.Vperm);
 
             for (int i = 0; i < p6.Count; i++)
             {
@@ -425,7 +427,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // LimitingBranchName.
             FrequencyLogMagnitudeSeries minPowerLimit = (FrequencyLogMagnitudeSeries)FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { signalGenerator, amplifierNoise, powerMeter });
 
-            var fsMinSeries = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPowerLimit.FrequencyUnit, FieldStrengthUnit.VPerM);
+            var fsMinSeries = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPowerLimit.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (int i = 0; i < minPowerLimit.Count; i++)
             {
                 FrequencyMagnitude freq = new FrequencyMagnitude(minPowerLimit.GetX(i), fsMinSeries.FrequencyUnit);
@@ -454,7 +456,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // it by sqrt(P in W).
             int power = 1;
             // Distance is converted to metres so that E comes out in V/m.
-            double distance = (double)((DeviceParameter<DistanceMagnitude>)MeasurementSettings.Distance).Magnitude.GetValue(DistanceUnit.Meter).Value;
+            double distance = (double)((DeviceParameter<DistanceMagnitude>)MeasurementSettings.Distance).Magnitude.GetValue(DistanceUnit.m).Value;
             FrequencyLogMagnitudeSeries nfFactor = CalculateNFFactor();
             FrequencyFieldStrengthDataSeries result = new FrequencyFieldStrengthDataSeries("FSEstimate");
             for (int i = 0; i < nfFactor.Count; i++)
@@ -506,8 +508,8 @@ namespace Elvadex.MeasurementLogic.Procedures
             }
             probe.FieldAxisToMeasure = fieldAxis;
 
-            int delay1ms = (int)((DeviceParameter<TimeMagnitude>)MeasurementSettings.Delay1).Magnitude.GetValue(TimeUnit.Millisecond).Value;
-            int delay2ms = (int)((DeviceParameter<TimeMagnitude>)MeasurementSettings.Delay2).Magnitude.GetValue(TimeUnit.Millisecond).Value;
+            int delay1ms = (int)((DeviceParameter<TimeMagnitude>)MeasurementSettings.Delay1).Magnitude.GetValue(TimeUnit.ms).Value;
+            int delay2ms = (int)((DeviceParameter<TimeMagnitude>)MeasurementSettings.Delay2).Magnitude.GetValue(TimeUnit.ms).Value;
 
             // Only the first frequency point of the limit is used, both for the test frequency and
             // for the power ceiling.

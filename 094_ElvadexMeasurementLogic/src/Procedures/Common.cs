@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Elvadex.MeasurementLogic.Data.CommonData;
 
 
 namespace Elvadex.MeasurementLogic.Procedures
@@ -125,8 +124,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             }
 
-            // The turntable is added whenever it is found, whatever checkRotator says.
-            var rotator = (AntennaTurntableDriver)instruments.GetAntennaTurntableDriver(true);
+            // The turntable is required only when checkRotator is set; it is added whenever it is found.
+            var rotator = (AntennaTurntableDriver)instruments.GetAntennaTurntableDriver(checkRotator);
             if (rotator != null)
             {
                 driversToCheck.Add(rotator);      
@@ -144,7 +143,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             {
                 // The version check runs only after the counts match, so a wrong combination is
                 // reported before any version problem.
-                DevicesCombination.CheckDaltalixVersion(driversToCheck, DeviceDriver.DALTALIX_VERSION.Elvadex);
+                DevicesCombination.CheckDaltalixVersion(driversToCheck, DeviceDriver.DALTALIX_VERSION.C11);
                 return new DevicesCombination(driversToCheck.ToArray());
             }
             else

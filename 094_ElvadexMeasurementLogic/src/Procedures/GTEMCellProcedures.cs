@@ -6,6 +6,7 @@ using System.Threading;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementLogic.Parameters;
+using PowerRange = Elvadex.Hardware.Drivers.Parameter.PowerRange;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.Common;
 using Elvadex.Common.Data;
@@ -374,7 +375,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 			FrequencyLogMagnitudeSeries p5 = (FrequencyLogMagnitudeSeries)p4.GetIntersectionDifference(thruSeries);
 			FrequencyLogMagnitudeSeries p6 = (FrequencyLogMagnitudeSeries)p5.GetIntersectionDifference(loss3maxS);
 
-			FrequencyFieldStrengthDataSeries maxE1S = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p6.FrequencyUnit, FieldStrengthUnit.Vm);
+			FrequencyFieldStrengthDataSeries maxE1S = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p6.FrequencyUnit, FieldStrengthUnit.Vperm);
 			for (int k = 0; k < p6.Count; k++)
 			{
 				FrequencyMagnitude frequency = new FrequencyMagnitude(p6.GetX(k), maxE1S.FrequencyUnit);
@@ -442,7 +443,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 			// the three floors.
 			FrequencyLogMagnitudeSeries minPowerLimitS = (FrequencyLogMagnitudeSeries)FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { signalGenerator, amplifierNoise, powerMeter });
 
-			FrequencyFieldStrengthDataSeries minE1S2 = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPowerLimitS.FrequencyUnit, FieldStrengthUnit.Vm);
+			FrequencyFieldStrengthDataSeries minE1S2 = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPowerLimitS.FrequencyUnit, FieldStrengthUnit.Vperm);
 			for (int i = 0; i < minPowerLimitS.Count; i++)
 			{
 				FrequencyMagnitude frequency = new FrequencyMagnitude(minPowerLimitS.GetX(i), minE1S2.FrequencyUnit);
@@ -586,8 +587,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 
 			fieldProbe.FieldAxisToMeasure = fieldAxis;
 
-			int delay1Ms = (int)MeasurementSettings.Delay1.Magnitude.GetValue(TimeUnit.msec).Value;
-			int delay2Ms = (int)MeasurementSettings.Delay2.Magnitude.GetValue(TimeUnit.msec).Value;
+			int delay1Ms = (int)MeasurementSettings.Delay1.Magnitude.GetValue(TimeUnit.ms).Value;
+			int delay2Ms = (int)MeasurementSettings.Delay2.Magnitude.GetValue(TimeUnit.ms).Value;
 
 			// Only the first point of the limit is used, and it is the level checked against in
 			// the loop.

@@ -1,5 +1,4 @@
 using Elvadex.Common.Data;
-using Elvadex.Common.ExtensionClasses;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 

@@ -7,6 +7,7 @@ using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
+using PowerRange = Elvadex.Hardware.Drivers.Parameter.PowerRange;
 using Elvadex.MeasurementLogic.Settings;
 using System;
 using System.Collections.Generic;
@@ -325,7 +326,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             FrequencyLogMagnitudeSeries p3 = (FrequencyLogMagnitudeSeries)p2.GetIntersectionSum(GetPowerAmplifierGainSeries());
             FrequencyLogMagnitudeSeries p4 = (FrequencyLogMagnitudeSeries)p3.GetIntersectionDifference(loss2);
 
-            FrequencyFieldStrengthDataSeries e1FieldStrengthData = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p4.FrequencyUnit, FieldStrengthUnit.Volt_m_rms);
+            FrequencyFieldStrengthDataSeries e1FieldStrengthData = new FrequencyFieldStrengthDataSeries("Max fieldstrength", p4.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (int i = 0; i < p4.Count; i++)
             {
                 decimal freq = p4.GetX(i);
@@ -380,7 +381,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             FrequencyLogMagnitudeSeries minPower = (FrequencyLogMagnitudeSeries)FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { freqsAndMinGen, amplifierNoise, freqsAndMinPowerMeter });
 
-            FrequencyFieldStrengthDataSeries e1FieldStrengthData = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPower.FrequencyUnit, FieldStrengthUnit.Volt_m_rms);
+            FrequencyFieldStrengthDataSeries e1FieldStrengthData = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPower.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (int i = 0; i < minPower.Count; i++)
             {
                 decimal freq = minPower.GetX(i);

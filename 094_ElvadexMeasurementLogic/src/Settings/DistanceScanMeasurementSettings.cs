@@ -7,6 +7,7 @@ namespace Elvadex.MeasurementLogic.Settings
     using Elvadex.Hardware.Drivers.Parameter;
     using Elvadex.Hardware.Drivers.Parameter.Base;
     using Elvadex.MeasurementLogic.Parameters;
+    using DistanceRange = Elvadex.MeasurementLogic.Parameters.DistanceRange;
 
     [DataContract]
     [Serializable()]

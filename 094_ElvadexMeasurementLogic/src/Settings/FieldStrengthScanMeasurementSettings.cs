@@ -9,6 +9,7 @@ using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
+using FieldStrengthRange = Elvadex.MeasurementLogic.Parameters.FieldStrengthRange;
 
 namespace Elvadex.MeasurementLogic.Settings
 {

@@ -21,7 +21,7 @@ namespace Elvadex.MeasurementLogic.Settings
         /// </summary>
         public GTEMCellConfig()
         {
-            MaximumPower = Procedures.Common.CreateLossFactorData("Maximum Power", FrequencyLogMagnitudeSeries.CreateMaxSeries(10000));
+            MaximumPower = Procedures.Common.CreateLossFactorData("Maximum Power", FrequencyLogMagnitudeSeries.CreateMaxSeries(10000), null);
             NormalizedFieldstrength = new NormalizedFieldstrengthFactorGeneric();
         }
 

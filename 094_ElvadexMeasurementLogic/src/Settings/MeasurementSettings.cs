@@ -1,22 +1,16 @@
 using Elvadex.Common;
 using Elvadex.Hardware.Data;
-using Elvadex.Hardware.Devices;
 using Elvadex.Hardware.Drivers;
-using Elvadex.Hardware.Drivers.Device;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Exceptions;
-using Elvadex.MeasurementLogic.Base;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
-using Elvadex.Resources.StringResources;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Elvadex.Common.Data;
-using Elvadex.MeasurementLogic.Measurements;
 
 namespace Elvadex.MeasurementLogic.Settings
 {
@@ -152,7 +146,7 @@ namespace Elvadex.MeasurementLogic.Settings
 
                 foreach (IDeviceParameter param in paramsByDeviceName)
                 {
-                    if (param.ValueAsString != SpecialValuesEnum.param.ToString())
+                    if (param.ValueAsString != SpecialValuesEnum.Param.ToString())
                     {
                         parameters.Add(param);
                     }
@@ -174,7 +168,7 @@ namespace Elvadex.MeasurementLogic.Settings
                 {
                     if (param.IsVisible && !param.IsReadonly)
                     {
-                        if (param.ValueAsString != SpecialValuesEnum.param.ToString())
+                        if (param.ValueAsString != SpecialValuesEnum.Param.ToString())
                         {
                             parameters.Add(param);
                         }
@@ -476,7 +470,7 @@ namespace Elvadex.MeasurementLogic.Settings
                     }
 
                     if (!param.IsVisible ||
-                        param.ValueAsString != SpecialValuesEnum.param.ToString())
+                        param.ValueAsString != SpecialValuesEnum.Param.ToString())
                     {
                         continue;
                     }

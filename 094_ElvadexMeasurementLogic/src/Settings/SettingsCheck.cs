@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using Elvadex.Common;
 using Elvadex.Hardware;
 using FrequencyRange = Elvadex.MeasurementLogic.Parameters.FrequencyRange;
+using FieldStrengthRange = Elvadex.Hardware.Drivers.Parameter.FieldStrengthRange;
 
 namespace Elvadex.MeasurementLogic.Settings
 {
@@ -77,7 +78,7 @@ namespace Elvadex.MeasurementLogic.Settings
 
             // A percent target is taken relative to each series amplitude. Every point must stay
             // within the limits, or the first failing point throws.
-            if (fieldStrength.Unit == FieldStrengthUnit.percent)
+            if (fieldStrength.Unit == FieldStrengthUnit.perc)
             {
                 for (int i = 0; i < series.Count; i++)
                 {
@@ -216,7 +217,7 @@ namespace Elvadex.MeasurementLogic.Settings
 
             // An absolute target in a real unit is compared once against the limits. Only percent
             // or ICNIRP targets need the reference curve.
-            if (!isIcnirp && targetFieldStrength.Magnitude.Unit != FieldStrengthUnit.percent)
+            if (!isIcnirp && targetFieldStrength.Magnitude.Unit != FieldStrengthUnit.perc)
             {
                 decimal? value4 = targetFieldStrength.Magnitude.GetValue(unit);
                 if (value4 < Emin.Value || value4 > Emax.Value)
@@ -241,7 +242,7 @@ namespace Elvadex.MeasurementLogic.Settings
                 // In ICNIRP mode the curve is converted to percent, so a segment's percent target
                 // scales percent values. For example, a curve value of 80 at a frequency and a
                 // segment target of 50 gives 80 * 50 / 100 = 40.
-                iCNIRPseries = iCNIRPseries.GetConverted(frequencyUnit, FieldStrengthUnit.percent);
+                iCNIRPseries = iCNIRPseries.GetConverted(frequencyUnit, FieldStrengthUnit.perc);
                 foreach (FrequencySegment segment in segments)
                 {
                     Dictionary<string, IDeviceParameter> parameters = segment.GetParameterIdsDictionary();
@@ -256,7 +257,7 @@ namespace Elvadex.MeasurementLogic.Settings
                     foreach (decimal frequency in segment.GetFrequencies(frequencyUnit))
                     {
                         decimal value;
-                        if (targetFieldStrengthSegment.Magnitude.Unit == FieldStrengthUnit.percent)
+                        if (targetFieldStrengthSegment.Magnitude.Unit == FieldStrengthUnit.perc)
                         {
                             decimal? limit = iCNIRPseries.GetYInterpolated(frequency);
                             // The interpolated limit and the segment percentage are multiplied in
@@ -327,7 +328,7 @@ namespace Elvadex.MeasurementLogic.Settings
             FieldStrengthMagnitude Emin = probe.FieldStrengthRange.Min;
             FieldStrengthMagnitude Emax = probe.FieldStrengthRange.Max;
 
-            if (targetFieldStrength.Unit == FieldStrengthUnit.percent)
+            if (targetFieldStrength.Unit == FieldStrengthUnit.perc)
             {
                 // A percent target has nothing to be relative to without the curve.
                 if (iCNIRPseries == null)
@@ -364,7 +365,7 @@ namespace Elvadex.MeasurementLogic.Settings
             if (min.Unit != max.Unit)
                 throw new ArgumentException("Target field strength min/max units don't match");
 
-            if (targetFieldStrength.Unit == FieldStrengthUnit.percent)
+            if (targetFieldStrength.Unit == FieldStrengthUnit.perc)
             {
                 if (iCNIRPseries == null)
                     throw new ArgumentNullException("ICNIRP standard is not selected");

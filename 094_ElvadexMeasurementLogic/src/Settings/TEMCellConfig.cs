@@ -41,9 +41,9 @@ namespace Elvadex.MeasurementLogic.Settings
             Name = name;
             // Distances are taken in millimetres. The double is converted to decimal, and the
             // parameter name is the property name ("w").
-            this.w = new DistanceParameter(nameof(w), new DistanceMagnitude(Convert.ToDecimal(w), DistanceUnit.mm));
-            this.t = new DistanceParameter(nameof(t), new DistanceMagnitude(Convert.ToDecimal(t), DistanceUnit.mm));
-            this.b = new DistanceParameter(nameof(b), new DistanceMagnitude(Convert.ToDecimal(b), DistanceUnit.mm));
+            this.w = new DistanceParameter(nameof(w), new DistanceMagnitude(Convert.ToDecimal(w), DistanceUnit.mm), null, null);
+            this.t = new DistanceParameter(nameof(t), new DistanceMagnitude(Convert.ToDecimal(t), DistanceUnit.mm), null, null);
+            this.b = new DistanceParameter(nameof(b), new DistanceMagnitude(Convert.ToDecimal(b), DistanceUnit.mm), null, null);
             // CfpF is a plain number with no unit. The impedance formula divides it by 0.0885.
             CfpF = new DoubleParameter(nameof(CfpF), cfpF);
             FrequencyRange = frequencyRange;
@@ -137,7 +137,7 @@ namespace Elvadex.MeasurementLogic.Settings
         /// Gets the impedance property
         /// </summary>
         public ImpedanceParameter Impedance
-            => new ImpedanceParameter(nameof(Impedance), CalculateImpedance(this));
+            => new ImpedanceParameter(nameof(Impedance), CalculateImpedance(this), null, null);
 
         /// <summary>
         /// Calculates the impedance (z) with Formulas:
@@ -163,7 +163,7 @@ namespace Elvadex.MeasurementLogic.Settings
             // 1.198, plus 0.053/0.0885 ≈ 0.599, gives 94.15/1.797 ≈ 52.4 ohm. If b is zero, the
             // double result can be NaN or infinite, and Convert.ToDecimal then throws
             // OverflowException.
-            return new ImpedanceMagnitude(Convert.ToDecimal(94.15d / ((w / (b * (1 - (t / b)))) + (CfpF / 0.0885d))), ImpedanceUnit.ohm);
+            return new ImpedanceMagnitude(Convert.ToDecimal(94.15d / ((w / (b * (1 - (t / b)))) + (CfpF / 0.0885d))), ImpedanceUnit.Ohm);
 
         }
     }

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 
 using Elvadex.Common;
 using Elvadex.Common.IO;
-using Elvadex.Hardware.Control;
 using Elvadex.Hardware.Drivers;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;

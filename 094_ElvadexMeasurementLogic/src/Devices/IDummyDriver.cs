@@ -1,0 +1,9 @@
+namespace Elvadex.MeasurementLogic.Devices
+{
+    /// <summary>
+    /// Marks a driver that stands in for an instrument without measuring (see DevicesCombination.IsDummy).
+    /// </summary>
+    public interface IDummyDriver
+    {
+    }
+}

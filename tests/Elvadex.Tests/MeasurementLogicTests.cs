@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Elvadex.Common.Data;
+using Elvadex.MeasurementLogic.Data;
+using Elvadex.MeasurementLogic.Parameters;
+using Xunit;
+
+namespace Elvadex.Tests
+{
+    public class MeasurementLogicTests
+    {
+        static XYDataSeries Series(params decimal[] xy)
+        {
+            var series = new FrequencyLogMagnitudeSeries("s", FrequencyUnit.MHz, LogUnit.dBm);
+            for (int i = 0; i < xy.Length; i += 2)
+                series.Add(xy[i], xy[i + 1]);
+            return series;
+        }
+
+        [Fact]
+        public void TheoreticalSiteAttenuationOfFarAndSac()
+        {
+            Assert.Equal(1.646195216, ResultsCalculationNSA_FAR.ComputeNSATheo(100, 3), 6);
+            Assert.Equal(-18.461272158, ResultsCalculationNSA_FAR.ComputeNSATheo(1000, 3), 6);
+            Assert.Equal(32 - 20 * Math.Log10(100 / 3.0), ResultsCalculationNSA_SAC.ComputeNSATheo(100, 3, 0, 0, 0, 0, 1), 6);
+        }
+
+        [Fact]
+        public void SiteVswrFromSweepsAtTwoDistances()
+        {
+            XYDataSeries near = Series(1000, -20), far = Series(1000, -21);
+            near.Distance = new DistanceMagnitude(0, DistanceUnit.m);
+            far.Distance = new DistanceMagnitude(0.4m, DistanceUnit.m);
+
+            XYDataSeries vswr = SiteVSWRComputations.ComputeVSWRResults("HLF", new List<XYDataSeries> { near, far }, 1, 3);
+            Assert.Equal(20 * Math.Log10(3.4 / 3) - 1, (double)vswr.GetY(0), 5);
+        }
+
+        [Fact]
+        public void DeviationFromReference()
+        {
+            XYDataSeries deviation = ResultCalculation.CalculateDeviation(Series(100, -10, 200, -12), Series(100, -13, 200, -12.5m));
+            Assert.Equal(new[] { 3m, 0.5m }, new[] { deviation.GetY(0), deviation.GetY(1) });
+        }
+
+        [Fact]
+        public void FrequencySegmentsAreParsedFromText()
+        {
+            FrequencySegments segments = FrequencySegments.Parse("Start\tStop\tStep\r\n30 MHz\t200 MHz\t10 MHz\r\n200 MHz\t1 GHz\t50 MHz");
+            Assert.Equal(2, segments.Count);
+            Assert.Equal("1 GHz", segments[1].Stop.ValueAsString);
+        }
+
+        [Fact]
+        public void FactorDataIsSavedLoadedAndParsed()
+        {
+            var factor = new FactorData(FactorDataType.CableLossFactor);
+            factor.DataSeriesCollection[0].Add(30, 1.5m);
+            factor.DataSeriesCollection[0].Add(1000, 4.25m);
+            string file = Path.Combine(Path.GetTempPath(), "elvadex-" + Guid.NewGuid().ToString("N"), "Cable A.cff");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            factor.SaveToFile(file);
+
+            FactorData loaded = new FactorData().LoadFromFile(file);
+            Assert.Equal("Cable A", loaded.Name);
+            Assert.Equal(FactorDataType.CableLossFactor, loaded.FactorType);
+            Assert.Equal(4.25m, loaded.DataSeriesCollection[0].GetY(1));
+
+            var shunt = new ShuntFactorGeneric();
+            shunt.ParseDataFromText("f [MHz]\tR [Ohm]\n1\t10\n10\t10.5");
+            Assert.Equal(10.5m, shunt.DataSeriesCollection[0].GetY(1));
+        }
+
+        [Fact]
+        public void UncertaintyIsLookedUpInTheShippedWorkbook()
+        {
+            var handler = new UncertaintyDefinitionHandler();
+            Assert.Equal(0.3, handler.GetCableLossUncertaintyCalculation("-").GetUncertainty(100m, -40m), 6);
+            Assert.Null(handler.GetCableLossUncertaintyCalculation("ZNB8"));
+        }
+    }
+}
