@@ -23,7 +23,7 @@ namespace Elvadex.Hardware.Drivers.Receiver.Demo
 		{
 			Demo = true;
 
-			manufacturer = "Northwind Instruments Ltd";
+			manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
 			models = new StringParameter(new []{"Demo Receiver"});
 			version = (float) 1.0;
 
@@ -42,7 +42,7 @@ namespace Elvadex.Hardware.Drivers.Receiver.Demo
 			                                              		"100 kHz",
 			                                              		"500 kHz",
 			                                              		"1000 kHz",
-			                                              		SpecialValuesEnum.Maximum.ToString()
+			                                              		SpecialValuesEnum.None.ToString()
 			                                              	}));
 			_deviceParameters.Add(new FrequencyParameter("Vbw",
 			                                              "100kHz",
@@ -53,7 +53,7 @@ namespace Elvadex.Hardware.Drivers.Receiver.Demo
 			                                              		"100 kHz",
 			                                              		"500 kHz",
 			                                              		"1000 kHz",
-			                                              		SpecialValuesEnum.Maximum.ToString()
+			                                              		SpecialValuesEnum.None.ToString()
 			                                              	}));
 			_deviceParameters.Add(new FrequencyParameter("Span",
 			                                              "100kHz",
@@ -64,7 +64,7 @@ namespace Elvadex.Hardware.Drivers.Receiver.Demo
 			                                              		"100 kHz",
 			                                              		"500 kHz",
 			                                              		"1000 kHz",
-			                                              		SpecialValuesEnum.Maximum.ToString()
+			                                              		SpecialValuesEnum.None.ToString()
 			                                              	}));
 			_deviceParameters.Add(new TimeParameter("DwellTime",
 			                                         "10ms", (string) null, (string) null,

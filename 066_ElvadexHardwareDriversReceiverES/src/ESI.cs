@@ -43,7 +43,7 @@ namespace Elvadex.Hardware.Drivers.Receiver.ESI
 
         protected override void PreInit1()
         {
-            string[] options = DeviceDetector.ParseOPTString(this.QueryCommand("*OPT?"));
+            List<string> options = DeviceDetector.ParseOPTString(this.QueryCommand("*OPT?"));
             foreach (string str in options)
             {
                 // Option B10 marks the tracking generator; without it both tracking generator

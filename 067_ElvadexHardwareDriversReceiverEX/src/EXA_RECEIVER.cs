@@ -246,7 +246,7 @@ namespace Elvadex.Hardware.Drivers.Receiver.EXA_RECEIVER
             int pos = 0;
             List<FrequencyLogMagnitudeItem> items = new List<FrequencyLogMagnitudeItem>();
             FrequencyUnit defaultFrequency = FrequencyUnit.MHz;
-            LogUnit defaultreversary = LogUnit.dBmV;
+            LogUnit defaultreversary = LogUnit.dBm;
             int folpos = 0;
             for (int i = 0; i < segments.Count; i++)
             {

@@ -22,9 +22,9 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Agilent_33xx
         public Agilent33xx()
         {
             manufacturer = "Agilent Technologies";
-            models = new StringParameter("33120A", "33220A", "33250A");
+            models = new StringParameter(new[] { "33120A", "33220A", "33250A" });
             _interface = DeviceDriver.CreateInterfaceParameter(true, true, false);
-            _address = new StringParameter("29", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10");
+            _address = new StringParameter("29", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10" });
             version = 1.3f;
 
             // ==========================================
@@ -33,8 +33,8 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Agilent_33xx
 
             _deviceParameters.Add(new FrequencyRange(null, null, "1Hz", "20MHz") { IsReadonly = true });
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-36dBm", "23dBm",
-                "23dBm", "20dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.NOT_CONNECTED.ToString()));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.NOT_CONNECTED.ToString()));        
+                "23dBm", "20dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.Param.ToString()));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Param.ToString()));        
         }
 
         protected override void ConfigureConnection(DeviceConnection conn)
@@ -86,7 +86,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Agilent_33xx
         {
             if (magnitude is not null)
             {
-                WriteSafe("SOURCE:FREQUENCY " + DeviceDriver.DoubleToString(magnitude.GetValue(FrequencyUnit.MEGAHERTZ)) + "MHz");
+                WriteSafe("SOURCE:FREQUENCY " + DeviceDriver.DoubleToString(magnitude.GetValue(FrequencyUnit.MHz)) + "MHz");
                 actual_frequency = magnitude.ValueAsString;
                 // The display always shows both cached values, so a frequency change keeps the
                 // last power text; before any SetPowerLevel call the power part is the initial
@@ -101,10 +101,10 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Agilent_33xx
             if (power is not null)
             {
                 LogMagnitudeParameter mag_power = (LogMagnitudeParameter)power;
-                WriteSafe("VOLTAGE " + DeviceDriver.DoubleToString(mag_power.Magnitude.GetValue(LogUnit.DBM)) + "dBm");
+                WriteSafe("VOLTAGE " + DeviceDriver.DoubleToString(mag_power.Magnitude.GetValue(LogUnit.dBm)) + "dBm");
                
                 #region Refresh LCD 
-                decimal dbm_value = mag_power.Magnitude.GetValue(LogUnit.DBM).Value;
+                decimal dbm_value = mag_power.Magnitude.GetValue(LogUnit.dBm).Value;
                 // Invariant culture keeps the decimal point, e.g. -12.5 dBm becomes "-12.50 dBm"
                 // on any host locale.
                 actual_power = dbm_value.ToString("F2", CultureInfo.InvariantCulture) + " dBm";

@@ -17,7 +17,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Demo
             // Flags this driver as simulated so it can be used without a real instrument.
             Demo = true;
 
-            manufacturer = Globals.CompanyName;
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
             models = new StringParameter(new[] { "Demo Generator Broadband" });
 
             version = 1.0f;
@@ -26,8 +26,8 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Demo
             _deviceParameters.Add(new FrequencyRange(null, null, new FrequencyMagnitude(1, FrequencyUnit.Hz),
                 new FrequencyMagnitude(100, FrequencyUnit.GHz)) { IsReadonly = true });
             // Marked read-only, so the level stays at its starting -19 dBm and cannot be edited.
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", new LogMagnitude(0, LogUnit.Dbm),
-                new LogMagnitude(startPowerLevel, LogUnit.Dbm), new LogMagnitude(0, LogUnit.Dbm), new[] { "Param" }) { IsReadonly = true });
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", new LogMagnitude(0, LogUnit.dBm),
+                new LogMagnitude(startPowerLevel, LogUnit.dBm), new LogMagnitude(0, LogUnit.dBm)) { PredefinedValues = new[] { "Param" }, IsReadonly = true });
             _deviceParameters.Add(new ReferenceOscilator());
 
             #endregion
@@ -44,7 +44,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Demo
 
             Demo = true;
 
-            manufacturer = Globals.CompanyName;
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
             models = new StringParameter(new[] { "Demo Generator Single Frequency" });
 
             version = 1.0f;
@@ -54,12 +54,12 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Demo
                 new FrequencyMagnitude(100, FrequencyUnit.GHz)) { IsReadonly = true });
             // Unlike the broadband demo, this level is editable, starting at -50 dBm with an upper
             // value of 10 dBm.
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", new LogMagnitude(0,LogUnit.Dbm), 
-                new LogMagnitude(startPowerLevel, LogUnit.Dbm), new LogMagnitude(maxPowerLevel, LogUnit.Dbm), new[] { "Param" }));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", new LogMagnitude(0,LogUnit.dBm), 
+                new LogMagnitude(startPowerLevel, LogUnit.dBm), new LogMagnitude(maxPowerLevel, LogUnit.dBm)) { PredefinedValues = new[] { "Param" } });
            
             _deviceParameters.Add(new ReferenceOscilator());
-            // Delay runs from 0s to 100s and also accepts Off as a special value.
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new[] { SpecialValuesEnum.Off.ToString() }));
+            // Delay runs from 0s to 100s and also accepts Param as a special value.
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new[] { SpecialValuesEnum.Param.ToString() }));
         }
 
         #region SignalGenerator members

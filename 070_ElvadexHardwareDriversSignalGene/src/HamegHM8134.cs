@@ -12,7 +12,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HamegHM8134
             manufacturer = "HAMEG";
             models = new StringParameter(new[] { "HM8134-3" });
             _interface = CreateInterfaceParameter(false, false, false);
-            _address = new StringParameter("28", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+            _address = new StringParameter("28", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 2f;
             _deviceParameters.Add(new FrequencyRange(null, null, "1Hz", "1.2GHz") { IsReadonly = true });
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-127dBm", "13dBm",

@@ -23,8 +23,8 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HP8341B
             version = 0.5f;
             // Read-only: the 10 MHz to 20 GHz range is fixed for these models.
             _deviceParameters.Add(new FrequencyRange(null, null, "10MHZ", "20GHz") {IsReadonly=true});
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-75dBm", "20dBm", new string[] { "10dBm", "0dBm", "-10dBm", SpecialValuesEnum.MAX.ToString() }));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.MAX.ToString() }));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-75dBm", "20dBm", new string[] { "10dBm", "0dBm", "-10dBm", SpecialValuesEnum.Param.ToString() }));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.Param.ToString() }));
         }
 
         protected override void PreInit1()
@@ -46,7 +46,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HP8341B
             if (magnitude != null)
             {
                 // Frequency is always sent in MHz, so 2.5 GHz goes out as "CW 2500MHz".
-                WriteSafe("CW " + DoubleToString(magnitude.GetValue(FrequencyUnit.MEGAhz)) + "MHz");
+                WriteSafe("CW " + DoubleToString(magnitude.GetValue(FrequencyUnit.MHz)) + "MHz");
             }
         }
 

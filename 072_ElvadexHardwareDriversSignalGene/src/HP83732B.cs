@@ -13,15 +13,15 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HP83732B
         public HP83732B()
         {
             manufacturer = "Hewlett Packard ";
-            models = new StringParameter("83732B");
+            models = new StringParameter(new[] { "83732B" });
             _interface = DeviceDriver.CreateInterfaceParameter(true, true, false);
-            _address = new StringParameter("28", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+            _address = new StringParameter("28", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             version = 0.7f;
             // Read-only range of 10MHz to 20GHz.
             _deviceParameters.Add(new FrequencyRange(null, null, "10MHz", "20GHz") { IsReadonly = true });
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-20dBm", "10dBm", "10dBm", "0dBm", "-10dBm",
-                                                            SpecialValuesEnum.NoChange.ToString()));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.NoChange.ToString()));
+                                                            SpecialValuesEnum.Param.ToString()));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Param.ToString()));
         }
 
         protected override void PreInit1()

@@ -25,9 +25,9 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Keysight33600A
             });
             // The selectable levels run from 23 dBm down to -30 dBm, and "Param" takes the level
             // as a parameter.
-            DeviceParameters.Add(new LogMagnitudeParameter("PowerLevel", new LogMagnitude(0, LogUnit.dbm),new LogMagnitude(max_dBm, LogUnit.dbm),new LogMagnitude(incr_dBm, LogUnit.dbm), new[] {"23dBm","16dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", "Param"}));
-            DeviceParameters.Add(new TimeParameter("Delay", new TimeMagnitude("0s"), new TimeMagnitude("0s"), new TimeMagnitude("100s"), new[] { "Param" }));
-            DeviceParameters.Add(new ReferenceOscilator());
+            DeviceParameters.Add(new LogMagnitudeParameter("PowerLevel", new LogMagnitude(0, LogUnit.dBm),new LogMagnitude(max_dBm, LogUnit.dBm),new LogMagnitude(incr_dBm, LogUnit.dBm)) { PredefinedValues = new[] {"23dBm","16dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", "Param"} });
+            DeviceParameters.Add(new TimeParameter("Delay", new TimeMagnitude("0s"), new TimeMagnitude("0s"), new TimeMagnitude("100s")) { PredefinedValues = new[] { "Param" } });
+            DeviceParameters.Add(new ReferenceOscilator(REFERENCEOSCILLATOR));
 
         }
 
@@ -125,7 +125,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Keysight33600A
                 var pw = (LogMagnitudeParameter)power;
                 // Converts the value to dBm first, so a level given in another LogUnit is still
                 // sent as dBm.
-                WriteSafe("SOURCE:VOLTAGE " + DoubleToString(pw.Magnitude.GetValue(LogUnit.dbm)) + "dBm");
+                WriteSafe("SOURCE:VOLTAGE " + DoubleToString(pw.Magnitude.GetValue(LogUnit.dBm)) + "dBm");
             }
         }
 

@@ -1,11 +1,8 @@
 using System;
 using System.Text;
 using Elvadex.Common.Data;
-using Elvadex.Common.Extension;
-using Elvadex.Hardware.Drivers.Channel;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Driver.Stimulus;
 using Elvadex.Hardware.Visa;
 
 namespace Elvadex.Hardware.Drivers.SignalGenerator.Agilent_N5183A
@@ -32,22 +29,25 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.Agilent_N5183A
 
             _address = new StringParameter(
                 "28",
-                "1",
-                "2",
-                "3",
-                "4",
-                "5",
-                "6",
-                "7",
-                "8",
-                "9",
-                "10"
+                new[]
+                {
+                    "1",
+                    "2",
+                    "3",
+                    "4",
+                    "5",
+                    "6",
+                    "7",
+                    "8",
+                    "9",
+                    "10"
+                }
             );
 
             _deviceParameters.Add(new FrequencyRange(null, null, "100kHz", "20GHz") { IsReadonly = true});
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-10dBm", "-20dBm", "7dBm", "7dBm", "0dBm", "-10dBm", SpecialValuesEnum.OFF.ToString()));
-            _deviceParameters.Add(new ReferenceOscilator());
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.OFF.ToString()));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-10dBm", "-20dBm", "7dBm", "7dBm", "0dBm", "-10dBm", SpecialValuesEnum.Param.ToString()));
+            _deviceParameters.Add(new ReferenceOscilator(REFERENCEOSCILLATOR));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Param.ToString()));
 
             version = 1.1f;
         }

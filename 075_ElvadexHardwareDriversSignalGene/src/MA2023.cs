@@ -1,3 +1,4 @@
+using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -9,19 +10,19 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.MA2023
         public MA2023()
         {
             manufacturer = "Marconi instruments";
-            models = new StringParameter("2023", "2024");
+            models = new StringParameter(new[] { "2023", "2024" });
             _interface = CreateInterfaceParameter(true, true, false);
-            _address = new StringParameter("29", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10");
+            _address = new StringParameter("29", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10" });
 
             version = 1.1f;
 
             _deviceParameters.Add(new FrequencyRange(
-                frequencyMin: "10kHz",
-                frequencyMax: "2.4GHz"
+                min: "10kHz",
+                max: "2.4GHz"
             )
             { IsReadonly = true });
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-140dBm", "13dBm", "13dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.NULL.ToString()));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.NULL.ToString()));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-140dBm", "13dBm", "13dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.Param.ToString()));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Param.ToString()));
 
         }
 

@@ -1,9 +1,7 @@
 using Elvadex.Common;
 using Elvadex.Common.Data;
-using Elvadex.Hardware.DataInterfaces;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Parameter.Validation;
 
 namespace Elvadex.Hardware.Drivers.SignalGenerator.MA2025;
 
@@ -12,19 +10,16 @@ public class MA2025 : SignalGeneratorDriver
     public MA2025()
     {
         manufacturer = "IFR";
-        models       = new StringParameter("2023A", "2023B", "2025", "2024");
+        models       = new StringParameter(new[] { "2023A", "2023B", "2025", "2024" });
 
         _interface = DeviceDriver.CreateInterfaceParameter(true, true, false);
-        _address   = new StringParameter("29", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10");
+        _address   = new StringParameter("29", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.10.10" });
 
         version           = 1.1f;
-        _deviceParameters = new DeviceParameters
-        {
-            new FrequencyRange(null, null, "9kHz", "2.51GHz") { IsReadonly = true },
-            new LogMagnitudeParameter("PowerLevel", "-30dBm", "-140dBm", "13dBm", "13dBm", "10dBm",
-                                      "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.auto.ToString()),
-            new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.auto.ToString())
-        };
+        _deviceParameters.Add(new FrequencyRange(null, null, "9kHz", "2.51GHz") { IsReadonly = true });
+        _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-140dBm", "13dBm", "13dBm", "10dBm",
+                                      "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.Param.ToString()));
+        _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Param.ToString()));
     }
 
     protected override void PreInit1()
@@ -72,7 +67,7 @@ public class MA2025 : SignalGeneratorDriver
     public override void SetFrequency(FrequencyMagnitude magnitude)
     {
         if (magnitude is not null)
-            WriteSafe($"CFRQ:VALUE {magnitude.GetValue(FrequencyUnit.M).ToDotValueString()}MHz");
+            WriteSafe($"CFRQ:VALUE {magnitude.GetValue(FrequencyUnit.MHz).ToDotValueString()}MHz");
     }
 
     public override void SetPowerLevel(IDeviceParameter power)

@@ -18,24 +18,24 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMB
 		{
 			manufacturer = "Rohde&Schwarz";
 
-			models = new StringParameter("SMB100A", "SMC100A", "SMB100B");
+			models = new StringParameter(new[] { "SMB100A", "SMC100A", "SMB100B" });
 
 			_interface = CreateInterfaceParameter(true, true, false);
-			_address = new StringParameter("28", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+			_address = new StringParameter("28", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
 
 			version = 3.2F;
 
 			// This range is read-only to callers. PreInit1 narrows it from the installed options.
 			_deviceParameters.Add(new FrequencyRange(null, null, "9kHz", "40GHz") { IsReadonly = true });
-			_deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm","-145dBm", "30dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.Default.ToString()));
-			_deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Default.ToString()));
+			_deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm","-145dBm", "30dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "-30dBm", SpecialValuesEnum.Param.ToString()));
+			_deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", SpecialValuesEnum.Param.ToString()));
 		}
 
 		protected override void ConfigureConnection(DeviceConnection conn)
 		{
 			// SRQ stays connected for the whole session. Init depends on this when it calls
 			// EnableSRQ.
-			conn.SrqMode = DeviceConnection.SRQMode.AlwaysConnected;
+			conn.SrqMode = DeviceConnection.SRQMode.Event;
 		}
 
 		protected override void PreInit1()

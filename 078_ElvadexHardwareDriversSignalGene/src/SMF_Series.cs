@@ -20,13 +20,13 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMF
             base.version = 0.7f;
 
             //FrequencyRange
-            _deviceParameters.Add(new FrequencyRange(freqMin: "1GHz", freqMax: "22GHz") { IsReadonly = true });
+            _deviceParameters.Add(new FrequencyRange(min: "1GHz", max: "22GHz") { IsReadonly = true });
 
             //Power
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-10dBm", "-20dBm", "30dBm", new string[] { "10dBm", "0dBm", "-10dBm", "-20dBm", SpecialValuesEnum.MIN.ToString() }));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-10dBm", "-20dBm", "30dBm", new string[] { "10dBm", "0dBm", "-10dBm", "-20dBm", SpecialValuesEnum.Param.ToString() }));
             //ReferenceOscillator
             _deviceParameters.Add(new StringParameter("ReferenceOscillator", "Internal", new string[] { "Internal", "External" }));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.MIN.ToString() }));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.Param.ToString() }));
         }
 
         protected override void PreInit1()

@@ -23,8 +23,8 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMG
             version = 1.0F;
 
             _deviceParameters.Add(new FrequencyRange(null, null, "10kHz", "2GHz") { IsReadonly = true });
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-30dBm", "13dBm", new string[] { "13dBm", "0dBm", "-10dBm", SpecialValuesEnum.SpecialValuesNULL.ToString() }));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.SpecialValuesNULL.ToString() }));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-30dBm", "13dBm", new string[] { "13dBm", "0dBm", "-10dBm", SpecialValuesEnum.Param.ToString() }));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.Param.ToString() }));
             _deviceParameters.Add(new StringParameter("ReferenceOscillator", "Internal", new string[] { "Internal", "External" }));
         }
 
@@ -106,7 +106,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMG
                 // This cast throws InvalidCastException if the parameter is not a
                 // LogMagnitudeParameter. A null parameter is skipped before the cast.
                 LogMagnitudeParameter magnitude = (LogMagnitudeParameter)power;
-                WriteSafe("LEVEL " + DoubleToString(magnitude.Magnitude.GetValue(LogUnit.DBm)) + "dBm");
+                WriteSafe("LEVEL " + DoubleToString(magnitude.Magnitude.GetValue(LogUnit.dBm)) + "dBm");
             }
         }
 

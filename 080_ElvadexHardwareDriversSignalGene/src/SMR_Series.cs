@@ -19,14 +19,14 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMR
             version = 1.0f;
 
             // Read-only here because PreInit1 narrows these bounds from the model and options.
-            _deviceParameters.Add(new FrequencyRange(minValue: "10MHz", maxValue: "40GHz") { IsReadonly = true });
+            _deviceParameters.Add(new FrequencyRange(min: "10MHz", max: "40GHz") { IsReadonly = true });
             
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-30dBm", "13dBm",
-                    new string[] { "10dBm", "0dBm", "-10dBm", "-30dBm", SpecialValuesEnum.MAX_VALUE.ToString() }));
+                    new string[] { "10dBm", "0dBm", "-10dBm", "-30dBm", SpecialValuesEnum.Param.ToString() }));
 
             _deviceParameters.Add(new StringParameter("ReferenceOscillator", "Internal", new string[] { "Internal", "External" }));
 
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", min: "0s", max: "100s", possibleValues: new string[] { SpecialValuesEnum.MAX_VALUE.ToString() }));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", min: "0s", max: "100s", predefinedValues: new string[] { SpecialValuesEnum.Param.ToString() }));
         }
         #endregion ContructorAndInit
 

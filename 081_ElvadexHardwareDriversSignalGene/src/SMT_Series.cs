@@ -12,13 +12,13 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMT
             models = new StringParameter(new string[] { "SMT02", "SMT03", "SMT06" });
 
             _interface = CreateInterfaceParameter(true, true, false);
-            _address = new StringParameter("28", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10");
+            _address = new StringParameter("28", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
 
             version = 1.00f;
 
             _deviceParameters.Add(new FrequencyRange(null, null, "5kHz", "6GHz") { IsReadonly = true });
-            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-144dBm", "13dBm", new string[] { "13dBm", "0dBm", "-10dBm", SpecialValuesEnum.Manual.ToString() }));
-            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.Manual.ToString() }));
+            _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "-30dBm", "-144dBm", "13dBm", new string[] { "13dBm", "0dBm", "-10dBm", SpecialValuesEnum.Param.ToString() }));
+            _deviceParameters.Add(new TimeParameter("Delay", "0s", "0s", "100s", new string[] { SpecialValuesEnum.Param.ToString() }));
         }
 
         protected override void PreInit1()
@@ -65,7 +65,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMT
                 return;
 
             // The value is always sent in MHz, e.g. 2.4 GHz becomes "FREQUENCY 2400MHz".
-            WriteSafe("FREQUENCY " + DoubleToString(magnitude.GetValue(FrequencyUnit.MegaHertz)) + "MHz");
+            WriteSafe("FREQUENCY " + DoubleToString(magnitude.GetValue(FrequencyUnit.MHz)) + "MHz");
         }
 
         public override void SetPowerLevel(IDeviceParameter power)
@@ -75,7 +75,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMT
 
             // Any other parameter type here throws InvalidCastException.
             LogMagnitudeParameter magnitude = (LogMagnitudeParameter)power;
-            WriteSafe("POWER " + DoubleToString(magnitude.Magnitude.GetValue(LogUnit.DBm)) + "dBm");
+            WriteSafe("POWER " + DoubleToString(magnitude.Magnitude.GetValue(LogUnit.dBm)) + "dBm");
         }
 
         public override void Start()

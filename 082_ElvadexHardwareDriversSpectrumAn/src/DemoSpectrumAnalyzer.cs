@@ -18,7 +18,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.Demo
         public DemoSpectrumAnalyzer()
         {
             Demo = true;
-            manufacturer = Globals.CompanyName;
+            manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
             models = new StringParameter(new string[2] { "DemoSA", "DemoSA1" });
             version = 1.1f;
             // Read-only limits describe the simulated hardware and are not user settings.

@@ -63,13 +63,13 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.ESW
             base._deviceParameters.Add(new TimeParameter("SweepTime", "Auto", "0s", "2s", "1s", "100ms", "50ms", "10ms", "Auto", "Param"));
             base._deviceParameters.Add(new LogMagnitudeParameter("ReferenceLevel", "0dBm", "-130dBm", "30dBm", "20dBm", "10dBm", "0dBm", "-10dBm", "-20dBm", "Param"));
             base._deviceParameters.Add(new LogMagnitudeParameter("InputAttenuator", "10dB", "10dB", "75dB", "10dB", "20dB", "30dB", "Auto", "Param"));
-            base._deviceParameters.Add(new StringParameter("Input", "1", "1", "2"));
-            base._deviceParameters.Add(new StringParameter("Coupling", "AC", "AC", "DC"));
-            base._deviceParameters.Add(new StringParameter("Preamplifier", "Off", "On", "Off"));
-            base._deviceParameters.Add(new StringParameter("Detector", "Auto", "Positive", "Negative", "Sample", "Auto"));
-            base._deviceParameters.Add(new StringParameter("ReferenceOscillator", "Internal", "Internal", "External", "E10", "E100", 
-                "EAUTo", "SYNC"));
-            base._deviceParameters.Add(new StringParameter("TrackingGenerator", "OFF", "ON", "OFF"));
+            base._deviceParameters.Add(new StringParameter("Input", "1", new[] { "1", "2" }));
+            base._deviceParameters.Add(new StringParameter("Coupling", "AC", new[] { "AC", "DC" }));
+            base._deviceParameters.Add(new StringParameter("Preamplifier", "Off", new[] { "On", "Off" }));
+            base._deviceParameters.Add(new StringParameter("Detector", "Auto", new[] { "Positive", "Negative", "Sample", "Auto" }));
+            base._deviceParameters.Add(new StringParameter("ReferenceOscillator", "Internal", new[] { "Internal", "External", "E10", "E100", 
+                "EAUTo", "SYNC" }));
+            base._deviceParameters.Add(new StringParameter("TrackingGenerator", "OFF", new[] { "ON", "OFF" }));
             base._deviceParameters.Add(new LogMagnitudeParameter("TrackingGeneratorLevel", "0dBm", "-90dBm", "0dBm", "0dBm", "-10dBm", "-20dBm"));
         }
 
@@ -78,7 +78,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.ESW
         /// </summary>
         protected override void ConfigureConnection(DeviceConnection conn)
         {
-            conn.SrqMode = DeviceConnection.SRQMode.Always;
+            conn.SrqMode = DeviceConnection.SRQMode.Event;
         }
 
         // fonction appellée pendant la détection du périphérique
@@ -178,9 +178,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.ESW
         // set span to zero 
         public override void SetToZeroSpan()
         {
-            // Goes through SetSpan, so the same cast to FrequencyParameter is applied to this
-            // StringParameter.
-            SetSpan(new StringParameter("0Hz"));
+            SetSpan(new FrequencyParameter("Span", "0Hz"));
         }
 
         // pre-start tasks 

@@ -4,11 +4,9 @@ using System.Linq;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Comunication;
-using Elvadex.Hardware.Drivers.SpectrumAnalyzer.Parameter;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Visa;
 using Elvadex.Common.IO;
-using Elvadex.Hardware.Drivers.Generator.Parameter;
 using System.Threading;
 
 
@@ -23,7 +21,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.Fieldfox
             "N9913B","N9914B","N9915B","N9916B","N9917B","N9918B","N9950B","N9951B","N9952B","N9953B","N9961B"});
             // Interface defaults to USB. The choice also decides the SRQ mode in
             // ConfigureConnection.
-            _interface = new EnumParameter<Interfaces>(Interfaces.USB,new[]{Interfaces.LAN.ToString(),Interfaces.USB.ToString()});
+            _interface = new EnumParameter<Interfaces>(Interfaces.USB,new[]{Interfaces.TCPIP.ToString(),Interfaces.USB.ToString()});
             // The address is chosen from the fixed values 1 to 10, with "1" as the default.
             _address = new StringParameter("1", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             
@@ -64,9 +62,9 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.Fieldfox
         {
             // Over USB, completion is waited for by timeout. Over LAN, the status byte is polled.
             if (_interface.Magnitude.Value.ToString() == "USB")
-                conn.SrqMode = DeviceConnection.SRQMode.Timeout;
+                conn.SrqMode = DeviceConnection.SRQMode.Polling;
             else
-                conn.SrqMode = DeviceConnection.SRQMode.StatusByte;
+                conn.SrqMode = DeviceConnection.SRQMode.Polling;
         }
 
         protected override void PreInit1()
@@ -101,7 +99,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.Fieldfox
             }
 
             if (!spectrumAnalyzer)
-                new Exception("Spectrum Analyzer mode not supported.");
+                throw new Exception("Spectrum Analyzer mode not supported.");
 
             // Settings for hardware options that are not installed are removed, so they are never
             // offered or sent to the instrument.

@@ -260,7 +260,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.FPL
 
             this.val = param.ValueInDefaultUnitsAsString;
 
-            if (this.val == SpecialValuesEnum.AUTO.ToString())
+            if (this.val == SpecialValuesEnum.Auto.ToString())
             {
                 // Both the stored Span text and the zeroSpan flag are checked, because
                 // SetToZeroSpan sets the flag without going through the Span parameter.
@@ -304,7 +304,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.FPL
         public virtual void SetInputAttenuator( IDeviceParameter param )
         {
             this.val = param.ValueInDefaultUnitsAsString;
-            if (this.val == SpecialValuesEnum.AUTO.ToString())
+            if (this.val == SpecialValuesEnum.Auto.ToString())
             {
                 this.WriteSafe( "INPUT:ATTENUATION:AUTO ON" );
             }
@@ -349,7 +349,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.FPL
             }
         }
 
-        public virtual void SetReferenceOscilator( IDeviceParameter param )
+        public virtual void SetReferenceOscillator( IDeviceParameter param )
         {
             this.val = param.ValueInDefaultUnitsAsString;
             if (this.val == "Internal")
