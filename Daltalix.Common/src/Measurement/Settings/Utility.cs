@@ -1,6 +1,8 @@
 using System;
+using System.Data;
 using System.Globalization;
 using System.Text.RegularExpressions;
+using System.Xml;
 
 namespace Daltalix.Measurement.Settings
 {
@@ -48,6 +50,34 @@ namespace Daltalix.Measurement.Settings
             value = double.Parse(m.Groups[1].Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
             unit = m.Groups[5].Value;
             return true;
+        }
+
+        /// <summary>
+        /// The trimmed text of the child element of that name, or null when there is none.
+        /// </summary>
+        internal static string ChildText(XmlElement element, string name)
+        {
+            XmlElement child = element[name];
+            return child == null ? null : child.InnerText.Trim();
+        }
+
+        /// <summary>
+        /// Reads the DataSet kept in an element: its first child element is a DataSet as written
+        /// by DataSet.WriteXml (with its schema, so that columns keep their types). Null when
+        /// there is no element.
+        /// </summary>
+        internal static DataSet ReadDataSet(XmlElement element)
+        {
+            if (element == null)
+                return null;
+            DataSet data = new DataSet();
+            foreach (XmlNode child in element.ChildNodes)
+                if (child is XmlElement)
+                {
+                    data.ReadXml(new XmlNodeReader(child));
+                    break;
+                }
+            return data;
         }
     }
 }
