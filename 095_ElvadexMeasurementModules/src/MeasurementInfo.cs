@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Elvadex.Common;
 using Elvadex.Common.Data;
-using Elvadex.Common.Instrument;
 using Elvadex.Common.IO;
-using Elvadex.Common.IO.FileFormat;
 using Elvadex.Gui.Charting;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.DriverSupport;
-using Elvadex.MeasurementLogic.Data.Settings;
 
 
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.DriverSupport.Configuration;
-using Elvadex.MeasurementLogic.Data.Settings;
 
 namespace Elvadex.MeasurementModules
 {

@@ -19,6 +19,7 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using Elvadex.Common;
 using CopyProtectorLib;
+using Utils = Elvadex.MeasurementLogic.Data.Utils;
 
 namespace Elvadex.MeasurementModules
 {
@@ -383,9 +384,9 @@ public void UpdateMeasurementInfo()
                 foreach (var catKvp in MeasurementInfo)
                 {
                     string catKey = catKvp.Name;
-                    // GetCategoryData returns object, so the cast is needed. A category the new
-                    // layout lacks gives null and is skipped.
-                    var newCategoryData = (MeasurementInfoCategoryData)mi.GetCategoryData(catKey);
+                    // A category the new layout lacks gives null and is skipped (GetCategoryData
+                    // throws for it).
+                    var newCategoryData = mi.GetIndexOf(catKey) >= 0 ? mi.GetCategoryData(catKey) : null;
 
                     if (newCategoryData != null)
                     {
@@ -593,7 +594,7 @@ protected virtual void ExportHeightScanData(object o)
             // and not passed on.
             try
             {
-                string file = this.SelectFile("xls");
+                string file = this.SelectFile("xlsx");
                 if (file == null)
                 {
                     return;
@@ -633,7 +634,7 @@ protected FactorData ExportFactorFile0(object o, bool saveToFile, ICollection<XY
                 factorSeries = MeasurementData.GetPositionsActiveTracesResultsData(false);
             }
 
-            FactorData result = FactorData.Create(FactorDataType.Specification);
+            FactorData result = FactorData.Create(FactorDataType.NA);
             result.Name = this.InstanceName;
             result.DataSeriesCollection = DataUtils.ToFrequencyLogMagnitudeSeriesCollection(factorSeries);
             // The measurement info is copied into the factor data as key/value pairs, so later
@@ -787,7 +788,6 @@ public void ReleaseResources()
         [MethodImpl(MethodImplOptions.NoInlining)]
 protected MeasurementModule()
         {
-            InitializeInstance(this);
         }
         #endregion
 

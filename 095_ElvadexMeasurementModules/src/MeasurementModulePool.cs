@@ -50,7 +50,7 @@ namespace Elvadex.MeasurementModules
         #region Loading methods
 
         /// <summary>
-        /// Loads the modules from the given directory.
+        /// Loads the modules from the given directory; the pool becomes ModuleController.MeasurementModulePool.
         /// </summary>
         /// <param name="path">The directory containing the modules, without the trailing directory separator.</param>
         /// <returns>The pool containing all measurement modules from the given directory.</returns>
@@ -59,6 +59,7 @@ namespace Elvadex.MeasurementModules
         {
             MeasurementModulePool pool = new MeasurementModulePool();
             pool.LoadModules(path);
+            ModuleController.MeasurementModulePool = pool;
             return pool;
         }
 
@@ -533,7 +534,6 @@ namespace Elvadex.MeasurementModules
                 {
 
                     module.SaveLayout(file);
-                    module.File = file;
 
                 }
                 catch (Exception e)
@@ -569,7 +569,6 @@ namespace Elvadex.MeasurementModules
                 {
 
                     module.LoadLayout(file);
-                    module.File = file;
 
                 }
                 catch (Exception e)

@@ -18,7 +18,6 @@ using System.Drawing;
 using Elvadex.Gui.Charting;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Common.Gui.ResultTab;
 using FrequencyRange = Elvadex.MeasurementLogic.Parameters.FrequencyRange;
 
 namespace Elvadex.MeasurementModules
@@ -390,16 +389,14 @@ namespace Elvadex.MeasurementModules
 
             if (dataSeriesCollection != null && dataSeriesCollection.Count > 0)
             {
+                // The axis range is fitted to all non-empty series together.
+                DisplayDataInChart(chart, useGlobalDomainUnit, dataSeriesCollection.Where(dataSerie => dataSerie != null && dataSerie.Count != 0).ToArray());
+
                 int i = 0;
                 foreach (XYDataSeries dataSerie in dataSeriesCollection)
                 {
                     if (dataSerie != null && dataSerie.Count != 0)
                     {
-                        // Each series is passed alone, so every call resets the axis range to that
-                        // one series. After the loop the range matches the last non-empty series
-                        // drawn.
-                        DisplayDataInChart(chart, useGlobalDomainUnit, dataSerie);
-
                         ChartSeries cs = dataSerie.ToChartSeries();
                         cs.DrawPointShapes = drawShapes;
 

@@ -1,8 +1,6 @@
 using Elvadex.Common;
 using Elvadex.Common.Gui;
 using Elvadex.Common.IO;
-using Elvadex.Common.Localization;
-using Elvadex.Common.Security;
 using Elvadex.MeasurementModules;
 using Elvadex.ProjectManagement.Data;
 using Elvadex.ProjectManagement.Gui;
@@ -22,7 +20,7 @@ namespace Elvadex.ProjectManagement
     /// <summary>
     /// Interaction logic for App.xaml.
     /// </summary>
-    public partial class App : Application
+    public partial class App : Application, System.Windows.Markup.IComponentConnector
     {
         #region Constants and Fields
 
@@ -45,7 +43,7 @@ namespace Elvadex.ProjectManagement
         {
             try
             {
-                if (!Utils.CheckAITComputer())
+                if (!CopyProtectorLib.Utils.CheckAITComputer())
                     return;
 
                 #region Special section that just updates the measurement info and leaves.
@@ -54,7 +52,7 @@ namespace Elvadex.ProjectManagement
                 {
                     if (args[i] == "--updatemsinfo")
                     {
-                        if (args.Length <= i + 2 || !args[i + 1].IsElvadexMeasurementFile())
+                        if (args.Length <= i + 2 || !FileTypeExtensions.IsElvadexMeasurementFile(args[i + 1]))
                             throw new ArgumentException("Illegal use of --updatemsinfo argument. It must be followed by Daltalix 11 measurement file path and meta data file path.");
                         MeasurementModulePool modulePool = MeasurementModulePool.Load(Paths.ModulesPath);
                         string measurementPath = args[++i];
@@ -217,7 +215,7 @@ namespace Elvadex.ProjectManagement
         
         public bool IsRunningInDevelopmentMode()
         {
-            return System.IO.File.Exists("build.number") == false;
+            return System.IO.File.Exists(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "build.number")) == false;
         }
 
         /// <summary>

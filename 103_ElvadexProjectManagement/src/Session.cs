@@ -34,7 +34,7 @@ namespace Elvadex.ProjectManagement
                 SessionData data = SessionData.CreateProductionInstance();
                 try
                 {
-                    if (File.Exists(Elvadex.Common.IO.Paths.SessionFile))
+                    if (File.Exists(Paths.OrderManagementSessionFile))
                     {
                         SessionData orderManagementData = ObjectUtils.LoadDataContract<SessionData>(Paths.OrderManagementSessionFile);
                         // When the loaded file has no OrderPaths, the production defaults are kept
@@ -116,16 +116,7 @@ namespace Elvadex.ProjectManagement
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetFreeFile(string path, string name, string fileExtension)
         {
-            // The plain name is tried first, then a counter is appended with a space. For example,
-            // if "report.txt" and "report 1.txt" exist, the result is "report 2.txt".
-            string file = Path.Combine(path, name + "." + fileExtension);
-            int i = 1;
-            while (File.Exists(file))
-            {
-                file = Path.Combine(path, string.Format("{0} {1}.{2}", name, i++, fileExtension));
-            }
-
-            return file;
+            return FileIO.GetFreeFile(path, name, fileExtension);
         }
 
         public LE_DB_Connector.LEDBWSWrapper LEDBService{ get; private set; }

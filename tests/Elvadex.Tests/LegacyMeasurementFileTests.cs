@@ -2,17 +2,32 @@ using System;
 using System.Data;
 using System.IO;
 using Daltalix.Measurement.Plugins.CableLoss;
-using Daltalix.Measurement.Settings;
+using Elvadex.Common.Data;
+using Elvadex.MeasurementLogic.Parameters;
+using Elvadex.MeasurementModules.Legacy;
 using dotNETUtils;
 using Xunit;
 
 namespace Elvadex.Tests
 {
-    /// <summary>A measurement file of the previous generation (.cmf), read through the older measurement API.</summary>
+    /// <summary>A measurement file of the previous generation (.cmf), read through the older measurement API and imported.</summary>
     public class LegacyMeasurementFileTests
     {
-        const string PluginXml = "<Plugin><Name>CableLoss</Name><CustomName>Cable 1</CustomName><Description><Customer><Value>ACME</Value></Customer></Description>"
-            + "<MeasurementSettings><FrequencyRange><Start unit='MHz'><Value>30</Value></Start><Stop unit='GHz'><Value>1</Value></Stop></FrequencyRange></MeasurementSettings></Plugin>";
+        static string PluginXml()
+        {
+            var steps = new DataSet();
+            DataTable table = steps.Tables.Add("FrequencyStep");
+            table.Columns.Add("no", typeof(int));
+            foreach (string column in new[] { "start", "stop", "step" })
+                table.Columns.Add(column, typeof(double));
+            table.Rows.Add(1, 30.0, 200.0, 0.5);
+            table.Rows.Add(2, 200.0, 1000.0, 1.0);
+            var writer = new StringWriter();
+            steps.WriteXml(writer, XmlWriteMode.WriteSchema);
+            return "<Plugin><Name>CableLoss</Name><CustomName>Cable 1</CustomName><Description><Customer><Value>ACME</Value></Customer></Description>"
+                + "<MeasurementSettings><FrequencyRange><Start unit='MHz'><Value>30</Value></Start><Stop unit='GHz'><Value>1</Value></Stop></FrequencyRange>"
+                + "<FrequencyStep>" + writer + "</FrequencyStep></MeasurementSettings></Plugin>";
+        }
 
         static DataSet MeasurementData()
         {
@@ -21,7 +36,9 @@ namespace Elvadex.Tests
             traces.Columns.Add("id");
             traces.Columns.Add("no", typeof(int));
             traces.Columns.Add("default", typeof(bool));
-            traces.Rows.Add("dir", 1, true);
+            traces.Columns.Add("xunit");
+            traces.Columns.Add("yunit");
+            traces.Rows.Add("dir", 1, true, "MHz", "dBm");
             DataTable direct = data.Tables.Add("dir");
             direct.Columns.Add("x", typeof(double));
             direct.Columns.Add("1", typeof(double));
@@ -40,7 +57,7 @@ namespace Elvadex.Tests
             dataStream.Position = 0;
             string cmf = Path.Combine(dir, "cable1.cmf");
             ZipStorer zip = ZipStorer.Create(cmf, "");
-            zip.AddStream(ZipStorer.Compression.Deflate, "plugin.xml", new MemoryStream(System.Text.Encoding.UTF8.GetBytes(PluginXml)), DateTime.Now, "");
+            zip.AddStream(ZipStorer.Compression.Deflate, "plugin.xml", new MemoryStream(System.Text.Encoding.UTF8.GetBytes(PluginXml())), DateTime.Now, "");
             zip.AddStream(ZipStorer.Compression.Deflate, "data.xml", dataStream, DateTime.Now, "");
             zip.Close();
             FileIO.unzip(cmf, dir);
@@ -53,8 +70,17 @@ namespace Elvadex.Tests
             Assert.Equal("Cable 1", plugin.getCustomName());
             Assert.Equal(typeof(int), plugin.Settings.Data.Tables["Traces"].Columns["no"].DataType);
             Assert.Equal(-12.25, (double)plugin.Settings.Data.Tables["dir"].Rows[1]["1"]);
-            var range = new FrequencyRangeWrapper(((MeasurementSettings)plugin.Settings.MeasurementSettings).FrequencyRange);
-            Assert.Equal("30 MHz - 1 GHz", range.Start + " " + range.StartUnit + " - " + range.Stop + " " + range.StopUnit);
+
+            var settings = (MeasurementSettings)plugin.Settings.MeasurementSettings;
+            var range = new Elvadex.MeasurementLogic.Parameters.FrequencyRange("9 kHz - 6 GHz");
+            Daltalix10MeasurementImportUtils.ImportFrequencyRange(settings.FrequencyRange, range);
+            Assert.Equal("1 GHz", range.Stop.ValueAsString);
+            FrequencySegments segments = Daltalix10MeasurementImportUtils.ConvertFrequencyStepsToFrequencySegments(settings.FrequencyStep);
+            Assert.Equal(2, segments.Count);
+            Assert.Equal("200 MHz", segments[1].Start.ValueAsString);
+            FrequencyLogMagnitudeSeries trace = Daltalix10MeasurementImportUtils.GetTraceData(plugin.Settings.Data, "Traces", "dir", 1, "Direct");
+            Assert.Equal(-12.25m, trace.GetY(1));
+            Assert.Equal(LogUnit.dBm, trace.AmplitudeUnit);
         }
     }
 }

@@ -28,6 +28,8 @@ namespace Elvadex.MeasurementLogic.Data
         [Text("Site Reference")] APR_MAGNETIC,
         [Text("GSCF")] GSCF,
         [Text("Limits")] Limits,
-        [Text("NA")] NA
+        [Text("NA")] NA,
+        [Text("TRP Radiated Cable Factor")] TotalRadiatedOutputPowerRadiatedCableFactor,
+        [Text("TIS Radiated Cable Factor")] TotalIsotropicSensitivityRadiatedCableFactor
     }
 }

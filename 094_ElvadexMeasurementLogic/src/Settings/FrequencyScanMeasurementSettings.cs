@@ -38,6 +38,17 @@ namespace Elvadex.MeasurementLogic.Settings
         [DataMember]
         public DistanceParameter Distance { get; set; }
 
+        /// <summary>
+        /// Defaults for a new settings object (a deserialized one keeps its stored values): the range
+        /// 30 MHz - 1 GHz, no frequency segments and one empty protective attenuator factor.
+        /// </summary>
+        public FrequencyScanMeasurementSettings()
+        {
+            FrequencyRange = new FrequencyRange(new FrequencyMagnitude(30, FrequencyUnit.MHz), new FrequencyMagnitude(1000, FrequencyUnit.MHz));
+            FrequencySegments = new FrequencySegments();
+            ProtectiveAttenuatorFactor = new List<FactorData> { FactorData.Create(FactorDataType.ProtectiveAttenuator) };
+        }
+
         public string PolarizationValue
         {
             get

@@ -34,6 +34,14 @@ namespace Elvadex.MeasurementLogic.Settings
             }
         }
 
+        /// <summary>
+        /// A new settings object scans the receive antenna from 1 m to 4 m in 10 cm steps.
+        /// </summary>
+        public HeightScanMeasurementMeasurementSettings()
+        {
+            HeightScan = new HeightScan(new Elvadex.Common.Data.DistanceMagnitude("1m"), new Elvadex.Common.Data.DistanceMagnitude("4m"), new Elvadex.Common.Data.DistanceMagnitude("10cm"), HeightScanType.Discrete);
+        }
+
         public HeightScan HeightScan {
             get => _heightScan;
             protected set => _heightScan = value;

@@ -156,7 +156,7 @@ namespace Elvadex.MeasurementModules.Gui
 				if (sparameter.ValueAsString == "S11" ||
 					sparameter.ValueAsString == "S22")
 				{
-					return new KeyValuePair<string, string>("VSWR", ((Enum)LogUnit.Linear).ToText());
+					return new KeyValuePair<string, string>("VSWR", ((Enum)LogUnit.None).ToText());
 				}
 				else if (sparameter.ValueAsString == "S12" ||
 					  sparameter.ValueAsString == "S21")
@@ -166,7 +166,7 @@ namespace Elvadex.MeasurementModules.Gui
 			}
 			else  if (instruments.GetFieldProbeDriver(false) != null)
 			{
-				return new KeyValuePair<string, string>("Field strength", ((Enum)LogUnit.V_m).ToText());
+				return new KeyValuePair<string, string>("Field strength", ((Enum)FieldStrengthUnit.Vperm).ToText());
 			}
 			return new KeyValuePair<string, string>("Level", ((Enum)LogUnit.dBm).ToText());
 		}

@@ -76,28 +76,18 @@ namespace Elvadex.MeasurementModules.Legacy
         public static void ImportHeightScan(XmlElement xml, DeviceSettings mastSettings, HeightScan heightScan)
         {
             ReceiveAntennaWrapper received = new ReceiveAntennaWrapper(xml);
-            // Any movement type other than UP or DOWN is read as a scan in both directions.
-            if (received.MastMovementType == ReceiveAntennaWrapper.MAST_MOVEMENT.UP)
-            {
-                heightScan.ScanType.Magnitude.Value = HeightScanType.Up;
-            }
-            else if (received.MastMovementType == ReceiveAntennaWrapper.MAST_MOVEMENT.DOWN)
-            {
-                heightScan.ScanType.Magnitude.Value = HeightScanType.Down;
-            }
-            else
-            {
-                heightScan.ScanType.Magnitude.Value = HeightScanType.Both;
-            }
+            // The scan types have no direction (UP, DOWN or BOTH): a Daltalix 10 mast scan steps by
+            // the mast's HeightScan step (read below), so it is a discrete scan.
+            heightScan.ScanType.Magnitude.Value = HeightScanType.Discrete;
 
             heightScan.StartValueParameter.ValueAsString = received.MinString;
             heightScan.StopValueParameter.ValueAsString = received.MaxString;
 
-            // Without a mast there is nothing to move, so the scan type is forced to Both whatever
+            // Without a mast there is nothing to move, so the scan type is forced to None whatever
             // the file said, and no step is read.
             if (mastSettings == null || mastSettings.Name == "[None]")
             {
-                heightScan.ScanType.Magnitude.Value = HeightScanType.Both;
+                heightScan.ScanType.Magnitude.Value = HeightScanType.None;
                 return;
             }
 
@@ -186,7 +176,7 @@ namespace Elvadex.MeasurementModules.Legacy
             }
             else
             {
-                driver = driverPool.CreateDriverInstance(deviceType, manufacturer, driverName, -1, Elvadex.Hardware.Drivers.DeviceDriver.DALTALIX_VERSION.v10);
+                driver = driverPool.CreateDriverInstance(deviceType, manufacturer, driverName, -1, Elvadex.Hardware.Drivers.DeviceDriver.DALTALIX_VERSION.C10);
                 if (driver == null)
                 {
                     // A driver the pool cannot create is swapped for the demo driver of the same
@@ -569,9 +559,9 @@ namespace Elvadex.MeasurementModules.Legacy
                 factorData = new APR_OATS();
             else if(factorDataType == FactorDataType.Limits)
                 factorData = new LimitsData();
-            else if(factorDataType == FactorDataType.DAF_FreeSpace)
+            else if(factorDataType == FactorDataType.DAF_FREESPACE)
                 factorData = new DAF_FreeSpace();
-            else if(factorDataType == FactorDataType.APR_FreeSpace)
+            else if(factorDataType == FactorDataType.APR_FREESPACE)
                 factorData = new APR_FreeSpace();
             else
                 factorData = new FactorData(factorDataType);
@@ -670,7 +660,7 @@ namespace Elvadex.MeasurementModules.Legacy
                     // unit the file gives.
                     for(int i = 0; i < yUnitsList.Count; i++)
                     {
-                        yUnitsList[i] = LogUnit.uV_m;
+                        yUnitsList[i] = LogUnit.dBuVperm;
                     }
                 }
             
@@ -728,12 +718,12 @@ namespace Elvadex.MeasurementModules.Legacy
             {
                 // Free-space APR and DAF data always expose their default series at index 0 under
                 // a fixed name.
-                if (factorData.FactorType == FactorDataType.APR_FreeSpace)
+                if (factorData.FactorType == FactorDataType.APR_FREESPACE)
                 {
                     defaultDataSeries.Name = "APR";
                     factorData.DefaultSeriesIndex = 0;
                 }
-                else if (factorData.FactorType == FactorDataType.DAF_FreeSpace)
+                else if (factorData.FactorType == FactorDataType.DAF_FREESPACE)
                 {
                     defaultDataSeries.Name = "DAF";
                     factorData.DefaultSeriesIndex = 0;
@@ -832,7 +822,7 @@ namespace Elvadex.MeasurementModules.Legacy
             {
                 case LogUnit.dB: return "Attenuation";
                 case LogUnit.dBm: return "Level";
-                case LogUnit.dBuV_m: return "Field Strength";
+                case LogUnit.dBuVperm: return "Field Strength";
                 case LogUnit.VSWR: return "VSWR";
                 default: return null;
             }

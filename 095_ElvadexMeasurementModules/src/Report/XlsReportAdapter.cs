@@ -4,8 +4,8 @@ using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
 using Elvadex.MeasurementLogic;
-using Elvadex.MeasurementLogic.Configuration;
 using Elvadex.MeasurementLogic.Data;
+using Elvadex.MeasurementLogic.Devices;
 
 namespace Elvadex.MeasurementModules.Report
 {
@@ -20,9 +20,35 @@ namespace Elvadex.MeasurementModules.Report
         
         protected IXlsEditor Editor = null;
 
+        /// <summary>
+        /// The module reported on, its measurement data and its instruments; set by the constructor
+        /// taking the module.
+        /// </summary>
+        protected MeasurementModule MeasurementModule;
+        protected MeasurementData<XYDataSeries> _measurementData;
+        protected DevicesCombination _devicesCombination;
+
         protected XlsReportAdapter(IXlsEditor editor)
         {
             Editor = editor;
+        }
+
+        /// <summary>
+        /// A report on the module, written with a new editor. Frequencies are given in the module's
+        /// frequency unit; the frequency segments are the module's frequency table (segments clipped
+        /// to the frequency range), when its settings are frequency scan settings.
+        /// </summary>
+        protected XlsReportAdapter(MeasurementModule module) : this(new XlsEditorGemBox())
+        {
+            MeasurementModule = module;
+            _measurementData = module.MeasurementData;
+            _devicesCombination = module.Instruments;
+            _frequencyUnit = module.UiState.FrequencyUnit;
+            var settings = module.MeasurementSettings as MeasurementLogic.Settings.FrequencyScanMeasurementSettings;
+            if (settings != null)
+            {
+                _frequencySegments = settings.GetFrequencyTable(_devicesCombination);
+            }
         }
 
         protected object GetSheet(String name)

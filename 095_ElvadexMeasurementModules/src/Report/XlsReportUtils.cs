@@ -15,12 +15,11 @@ using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Common.Plugins;
 
 
 namespace Elvadex.MeasurementModules.Report
 {
-    public class XlsReportUtils
+    public static class XlsReportUtils
     {
         public enum ColumnNameSource
         {
@@ -155,7 +154,7 @@ namespace Elvadex.MeasurementModules.Report
         }
 
 
-        public static int Write(MeasurementLogic.Parameters.FrequencyRange frequencyRange, object sheet, int row, int col, IXlsEditor editor)
+        public static int Write(this MeasurementLogic.Parameters.FrequencyRange frequencyRange, object sheet, int row, int col, IXlsEditor editor)
         {
             if (frequencyRange == null)
                 return row;
@@ -169,9 +168,9 @@ namespace Elvadex.MeasurementModules.Report
             XlsUtils.Write("Start", heightScan.Start.ValueAsString, sheet, row++, col, editor);
             XlsUtils.Write("Stop", heightScan.Stop.ValueAsString, sheet, row++, col, editor);
             XlsUtils.Write("Movement", heightScan.ScanType.ValueAsString, sheet, row++, col, editor);
-            // Step is only listed for the MAX scan type, matched by comparing the enum name with
-            // the displayed string.
-            if (heightScan.ScanType.ValueAsString == HeightScanType.MAX.ToString())
+            // Step is only listed for the discrete scan type, matched by comparing the enum name
+            // with the displayed string.
+            if (heightScan.ScanType.ValueAsString == HeightScanType.Discrete.ToString())
             {
                 XlsUtils.Write("Step", heightScan.Step.ValueAsString, sheet, row++, col, editor);
             }
@@ -198,9 +197,7 @@ namespace Elvadex.MeasurementModules.Report
         {
             editor.SetCellValue(sheet, row++, col, "Device Under Test");
             XlsUtils.Write("Name", device.Name, sheet, row++, col, editor);
-            // Passing row - 1 makes the parameter list start on the Name row; the first device key
-            // then overwrites the Name cell's row.
-            return Write(device.Parameters, sheet, row - 1, col, editor);
+            return Write(device.Parameters, sheet, row, col, editor);
         }
 
         public static void WriteUncertaintydefinitionVersion(object sheet, int row, int col, IXlsEditor editor)
@@ -230,12 +227,12 @@ namespace Elvadex.MeasurementModules.Report
             return row;
         }
 
-        public static int Write(Hardware.Drivers.Parameter.Base.IDeviceParameter item, object sheet, int row, int col, IXlsEditor editor)
+        public static int Write(this Hardware.Drivers.Parameter.Base.IDeviceParameter item, object sheet, int row, int col, IXlsEditor editor)
         {
             XlsUtils.Write(item.Name, item.ValueAsString, sheet, row++, col, editor);
             return row;
         }
-        public static int Write(MeasurementLogic.Parameters.FrequencySegments segments, object sheet, int row, int col, IXlsEditor editor)
+        public static int Write(this MeasurementLogic.Parameters.FrequencySegments segments, object sheet, int row, int col, IXlsEditor editor)
         {
 
             if (segments == null)
@@ -280,7 +277,7 @@ namespace Elvadex.MeasurementModules.Report
             }
             return row;
         }
-        public static int Write(MeasurementLogic.Parameters.DistanceSegments segments, object sheet, int row, int col, IXlsEditor editor)
+        public static int Write(this MeasurementLogic.Parameters.DistanceSegments segments, object sheet, int row, int col, IXlsEditor editor)
         {
             if (segments == null)
                 return row;
@@ -507,7 +504,7 @@ namespace Elvadex.MeasurementModules.Report
         /// Only the unit label changes to the global unit; the result is a clone, so the caller's
         /// series is not altered. A non-frequency x unit returns the series itself.
         /// </summary>
-        public static XYDataSeries ConvertToGlobalFrequencyUnit(XYDataSeries series)
+        public static XYDataSeries ConvertToGlobalFrequencyUnit(this XYDataSeries series)
         {
             if (series == null)
                 return series;
@@ -521,7 +518,7 @@ namespace Elvadex.MeasurementModules.Report
             return series;
         }
 
-        public static FrequencyLogMagnitudeSeries ConvertToGlobalFrequencyUnit(FrequencyLogMagnitudeSeries series)
+        public static FrequencyLogMagnitudeSeries ConvertToGlobalFrequencyUnit(this FrequencyLogMagnitudeSeries series)
         {
             if (series == null)
                 return series;
@@ -568,7 +565,7 @@ namespace Elvadex.MeasurementModules.Report
                 true, true, sheet, row, col, editor, yNumberFormat), col);
         }
 
-        public static int Write(MeasurementInfo measurementInfo, object sheet, int row, int col, IXlsEditor editor)
+        public static int Write(this MeasurementInfo measurementInfo, object sheet, int row, int col, IXlsEditor editor)
         {
             var maxrow = row;
             foreach (var categoryData in measurementInfo)
@@ -593,8 +590,8 @@ namespace Elvadex.MeasurementModules.Report
             XlsUtils.Write("Movement", parameter.ScanType.ValueAsString, sheet, row++, col, editor);
             XlsUtils.Write("Start", parameter.StartValueParameter.ValueAsString, sheet, row++, col, editor);
             XlsUtils.Write("Stop", parameter.StopValueParameter.ValueAsString, sheet, row++, col, editor);
-            // Step is only shown for manual rotation scans.
-            if (parameter.ScanType.Magnitude.Value == RotationScanType.Manual)
+            // Step is only shown for discrete rotation scans.
+            if (parameter.ScanType.Magnitude.Value == RotationScanType.Discrete)
             {
                 XlsUtils.Write("Step", parameter.Step.ValueAsString, sheet, row++, col, editor);
             }
@@ -618,10 +615,9 @@ namespace Elvadex.MeasurementModules.Report
                 foreach (var angle in sweepDataProcessor.Angles)
                 {
                     Console.WriteLine(angle.Timestamp.ToFileTimeUtc());
-                    // Timestamps are written as FILETIME ticks, which count 100-nanosecond units
-                    // since 1601 UTC, even though the heading says ms.
-                    editor.SetCellValue(sheet, angleRow, firstTimestampCol, (decimal)angle.Timestamp.ToFileTimeUtc());
-                    editor.SetCellValue(sheet, angleRow, firstAngleCol, angle.GetValue(AngleUnit.deg).Value);
+                    // Timestamps are written in ms since 1601 UTC (FILETIME ticks of 100 ns / 10000).
+                    editor.SetCellValue(sheet, angleRow, firstTimestampCol, (decimal)angle.Timestamp.ToFileTimeUtc() / TimeSpan.TicksPerMillisecond);
+                    editor.SetCellValue(sheet, angleRow, firstAngleCol, angle.GetValue(AngleUnit.Degree).Value);
                     angleRow++;
                 }
 
@@ -645,8 +641,8 @@ namespace Elvadex.MeasurementModules.Report
                     // Sweeps are numbered 1, 2, … in their headings and fill columns 5 onward, one
                     // column each, to the right of the frequency column.
                     aRow = XlsUtils.WriteYData(sweep, string.Format("{0}", i++), true, true, sheet, firstFrequencyRow, aCol, editor);
-                    editor.SetCellValue(sheet, aRow + 2, aCol, (decimal)sweep.Timestamp.ToFileTimeUtc());
-                    editor.SetCellValue(sheet, aRow + 3, aCol, (decimal)sweep.EndTimestamp.ToFileTimeUtc());
+                    editor.SetCellValue(sheet, aRow + 2, aCol, (decimal)sweep.Timestamp.ToFileTimeUtc() / TimeSpan.TicksPerMillisecond);
+                    editor.SetCellValue(sheet, aRow + 3, aCol, (decimal)sweep.EndTimestamp.ToFileTimeUtc() / TimeSpan.TicksPerMillisecond);
                     aCol++;
                 }
             }

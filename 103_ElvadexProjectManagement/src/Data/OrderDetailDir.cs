@@ -28,7 +28,7 @@ namespace Elvadex.ProjectManagement.Data
             _file = file ?? throw new ArgumentNullException("File argument must not be null.");
 
             _path = System.IO.Path.GetDirectoryName(file);
-            _name = System.IO.Path.GetFileNameWithoutExtension(Path);
+            _name = System.IO.Path.GetFileName(Path);
         }
 
         public string Name => _name;
@@ -471,10 +471,10 @@ namespace Elvadex.ProjectManagement.Data
                             // this directory: for "C:\x\A\dd.c11" it tries "x\A\dd.c11", then
                             // "A\dd.c11", then "dd.c11", and keeps the first that exists. If none
                             // exists, File stays as loaded.
-                            for (int i = splittedPath.Length - 1; i >= 0; i--)
+                            for (int i = 0; i < splittedPath.Length; i++)
                             {
                                 string relativePath = splittedPath[splittedPath.Length - 1];
-                                for (int j = i; j > 0; j--)
+                                for (int j = splittedPath.Length - 2; j >= i; j--)
                                 {
                                     relativePath = System.IO.Path.Combine(splittedPath[j], relativePath);
                                 }

@@ -142,7 +142,7 @@ namespace Elvadex.ProjectManagement.Data
             ResultsCount = reportHandler.GetResultsCount();
         }
         
-        public void OpenMeasurement(Session session)
+        public void OpenMeasurement(Elvadex.Session session)
         {
             Mouse.OverrideCursor = Cursors.Wait;
             try
@@ -151,7 +151,7 @@ namespace Elvadex.ProjectManagement.Data
                 // session and leaves Module unchanged.
                 if (!session.IsLoaded(File))
                 {
-                    MeasurementModule module = Session.LoadMeasurement(File, session);
+                    MeasurementModule module = Elvadex.Session.LoadMeasurement(File, session);
                     session.AddMeasurementToSession(module);
                     Module = module;
                 }

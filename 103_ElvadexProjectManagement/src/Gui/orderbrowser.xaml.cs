@@ -984,6 +984,7 @@ namespace Elvadex.ProjectManagement.Gui
                     try
                     {
                         Measurement.File = FileIO.RenameFile(Measurement.File, value);
+                        ParentOrderDetailDir.Save();
                     }
                     catch (Exception ex)
                     {
@@ -999,13 +1000,13 @@ namespace Elvadex.ProjectManagement.Gui
             public string Comment
             {
                 get { return Measurement.Comment; }
-                set { Measurement.Comment = value; }
+                set { Measurement.Comment = value; ParentOrderDetailDir.Save(); }
             }
 
             public string Remarks
             {
                 get { return Measurement.Remarks; }
-                set { Measurement.Remarks = value; }
+                set { Measurement.Remarks = value; ParentOrderDetailDir.Save(); }
             }
 
             public OrderDetailMeasurement Measurement => _measurement;

@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.IO;
+using Elvadex.Common.Data;
 using Elvadex.Common.IO;
+using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementModules;
 using Elvadex.MeasurementModules.Report;
+using Elvadex.ProjectManagement.Data;
 
 namespace Elvadex.ProjectManagement.Reports
 {
@@ -11,6 +14,26 @@ namespace Elvadex.ProjectManagement.Reports
     {
         private readonly MeasurementModule _module;
         private readonly HashSet<string> _frequencySet;
+
+        /// <summary>
+        /// The frequencies are the x values of the positions' result series, each listed once.
+        /// </summary>
+        public AntennaPatternResultsDataAccessor(OrderDetailDir orderDetailDir, MeasurementModule module)
+            : base(orderDetailDir, module, positionData => (positionData != null && positionData.ActiveTrace != null) ? positionData.ActiveTrace.ResultData : null)
+        {
+            _module = module;
+            _frequencySet = new HashSet<string>();
+            foreach (MeasurementPositionData<XYDataSeries> positionData in module.MeasurementData.PositionsData)
+            {
+                XYDataSeries series = (!positionData.IsReference && positionData.ActiveTrace != null) ? positionData.ActiveTrace.ResultData : null;
+                if (series == null)
+                    continue;
+                foreach (decimal x in series.XValues)
+                {
+                    _frequencySet.Add(x + " " + series.XUnitDisplay);
+                }
+            }
+        }
 
         public override PositionInSheet WriteMeasurementData(IXlsEditor reportEditor, object sheet)
         {

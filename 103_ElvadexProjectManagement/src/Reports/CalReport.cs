@@ -305,10 +305,10 @@ namespace Elvadex.ProjectManagement.Reports
             var artSupportedMeasurements = Definitions.ArtSupportedMeasurements[art];
             List<MeasurementModuleReportHandler> equipmentMeasurementModules = new List<MeasurementModuleReportHandler>();
 
-            // For the D2_FHRG type, all probe calibration factor measurements go into one combined
+            // For the NormalField type, all probe calibration factor measurements go into one combined
             // handler placed first. The other measurements follow as single handlers in
             // supported-list order.
-            if (art == MeasurementProjectTypes.KalibrierungsArt.D2_FHRG.ToString())
+            if (art == MeasurementProjectTypes.KalibrierungsArt.NormalField.ToString())
             {
                 var probeCalMeasurementList = new List<MeasurementModule>();
                 var otherMeasurementsList = new List<MeasurementModule>();
@@ -334,9 +334,9 @@ namespace Elvadex.ProjectManagement.Reports
                 return equipmentMeasurementModules;
             }
 
-            if (art == MeasurementProjectTypes.KalibrierungsArt.GTEM.ToString())
+            if (art == MeasurementProjectTypes.KalibrierungsArt.AntennenTrack.ToString() || art == MeasurementProjectTypes.KalibrierungsArt.CalibrationKits.ToString())
             {
-                // For GTEM, the measurements are sorted before they are split up, so each group
+                // For these types, the measurements are sorted before they are split up, so each group
                 // keeps that order. The final order is cable loss, then VSWR, then the rest.
                 results.Sort(new MeasurementModulesComparer(artSupportedMeasurements));
 
@@ -414,9 +414,9 @@ namespace Elvadex.ProjectManagement.Reports
                 return equipmentMeasurementModules;
             }
 
-            if (art == MeasurementProjectTypes.KalibrierungsArt.E_Feld.ToString())
+            if (art == MeasurementProjectTypes.KalibrierungsArt.Antenna.ToString())
             {
-                // For E_Feld, measurements are first sorted only by field-strength flag and
+                // For Antenna, measurements are first sorted only by field-strength flag and
                 // frequency. Their final order comes from the handler sort at the end.
                 results.Sort(new MeasurementModulesComparer(null));
 

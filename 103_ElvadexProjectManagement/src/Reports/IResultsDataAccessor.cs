@@ -1,23 +1,10 @@
 using System;
-using Elvadex.MeasurementModules.Common;
 using Elvadex.MeasurementModules.Report;
-using Elvadex.MeasurementModules.Report.Actions;
-using Elvadex.MeasurementModules.Report.Files;
-using Elvadex.MeasurementModules.Report.Page;
 using Elvadex.Common;
-using Elvadex.ProjectManagement.Nodes;
 using Elvadex.Common.Data;
-using dotUtils.Args;
-using LegionPrintLib;
-using Legion.Data;
 using Elvadex.Common.Gui;
-using Elvadex.ProjectManagement.Data.Merged;
-using Elvadex.ProjectManagement.Persistence;
 using Elvadex.ProjectManagement.Data;
 using Elvadex.Common.IO;
-using Unit = Elvadex.Common.Data.Unit;
-using ResultPoint = Elvadex.ProjectManagement.Data.ResultPoint;
-using Elvadex.ProjectManagement.Data.Node;
 
 namespace Elvadex.ProjectManagement.Reports {
     /// <summary>

@@ -7,7 +7,7 @@ using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules;
-using Elvadex.MeasurementModules.Report.XlsReportUtils;
+using static Elvadex.MeasurementModules.Report.XlsReportUtils;
 using Elvadex.ProjectManagement.Data;
 using System;
 using System.Collections.Generic;
@@ -241,7 +241,7 @@ namespace Elvadex.ProjectManagement.Reports
                 linearityAccessor.ResultName = "Linearity";
                 // Columns take their names from the YLabel set above, which keeps one column per
                 // position.
-                linearityAccessor.ColumnNameSource = ColumnNameSource.YLabel;
+                linearityAccessor.ColumnNameSource = ColumnNameSource.SeriesYAxisName;
                 ResultsDataAccessors.Add(linearityAccessor);
             }
             else if (module.Name == "Probe Isotropy")

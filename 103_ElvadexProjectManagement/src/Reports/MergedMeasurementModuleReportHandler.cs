@@ -24,6 +24,25 @@ namespace Elvadex.ProjectManagement.Reports
         }
 
         /// <summary>
+        /// The devices and auxiliary equipment of all modules are listed; the results are the one
+        /// merged accessor built by CreateDataAccessor.
+        /// </summary>
+        public MergedMeasurementModuleReportHandler(OrderDetailDir orderDetailDir, Func<MeasurementPositionData<XYDataSeries>, XYDataSeries> resultDataGetter,
+            bool allowDifferentMeasurements, params MeasurementModule[] modules)
+            : base(orderDetailDir, modules[0])
+        {
+            for (int i = 1; i < modules.Length; i++)
+            {
+                MeasurementModuleReportHandler handler = new MeasurementModuleReportHandler(orderDetailDir, modules[i]);
+                DeviceDrivers.AddRange(handler.DeviceDrivers);
+                DevicesInfo.AddRange(handler.DevicesInfo);
+                AuxiliaryEquipment.AddRange(handler.AuxiliaryEquipment);
+            }
+
+            ResultsDataAccessors = new List<IResultsDataAccessor> { CreateDataAccessor(orderDetailDir, resultDataGetter, allowDifferentMeasurements, modules.ToList()) };
+        }
+
+        /// <summary>
         /// Subclasses override this to supply their own accessor. The policy merges positions by
         /// their order in each module.
         /// </summary>
@@ -31,7 +50,7 @@ namespace Elvadex.ProjectManagement.Reports
         {
             MergeDataPolicy mergePolicy = new MergeDataPolicy
             {
-                AllowDifferentMeasurements = true,
+                AllowDifferentMeasurements = allowDifferentMeasurements,
                 MergePositionsByOrder = true,
             };
 

@@ -2,7 +2,6 @@ using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
 using Elvadex.MeasurementLogic.Data;
-using Elvadex.MeasurementModules.MeasurementManagement;
 using Elvadex.MeasurementModules.Report;
 using Elvadex.ProjectManagement.Data;
 using Elvadex.MeasurementModules;

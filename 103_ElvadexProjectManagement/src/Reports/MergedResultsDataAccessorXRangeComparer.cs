@@ -20,10 +20,10 @@ namespace Elvadex.ProjectManagement.Reports
 
             // Both sets must hold frequency data for this override to apply. If only one does,
             // both keep their model-series ranges so the two bounds stay comparable.
-            if (x.PositionsData is IFrequencyDataSeries && y.PositionsData is IFrequencyDataSeries)
+            if (x.ModelSeries is IFrequencyDataSeries && y.ModelSeries is IFrequencyDataSeries)
             {
-                var xSeries = x.PositionsData as IFrequencyDataSeries;
-                var ySeries = y.PositionsData as IFrequencyDataSeries;
+                var xSeries = x.ModelSeries as IFrequencyDataSeries;
+                var ySeries = y.ModelSeries as IFrequencyDataSeries;
                 // The first and last frequencies stand for the range bounds, so this needs Count
                 // of at least one.
                 xRange = new decimal[] { xSeries.GetFrequencyMagnitude(0).ValueInDefaultUnit.Value, xSeries.GetFrequencyMagnitude(xSeries.Count - 1).ValueInDefaultUnit.Value };

@@ -14,6 +14,11 @@ namespace Elvadex.ProjectManagement.Reports
 {
     public class ProbeIsotropyResultsDataAccessor : ResultsDataAccessor
     {
+        public ProbeIsotropyResultsDataAccessor(OrderDetailDir orderDetailDir, MeasurementModule module)
+            : base(orderDetailDir, module, positionData => (positionData != null && positionData.ActiveTrace != null) ? positionData.ActiveTrace.ResultData : null)
+        {
+        }
+
         public override PositionInSheet WriteMeasurementData(IXlsEditor reportEditor, object sheet)
         {
             PositionInSheet nextPos;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elvadex.Common;
 using Elvadex.Common.Data;
-using Elvadex.Common.Devices;
 using Elvadex.Common.IO;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Settings;
@@ -10,7 +9,6 @@ using Elvadex.MeasurementModules;
 using Elvadex.MeasurementModules.Report;
 using Elvadex.ProjectManagement.Data;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.RfSwitch;
 using static Elvadex.MeasurementModules.Report.XlsReportUtils;
 
 namespace Elvadex.ProjectManagement.Reports
@@ -74,7 +72,7 @@ namespace Elvadex.ProjectManagement.Reports
                 ResultName = ModelSeries?.YLabel;
 
             ResultsCount = dataSeriesList.Count;
-            ColumnNameSource = ColumnNameSource.Y;
+            ColumnNameSource = ColumnNameSource.PositionName;
 
             #region Method description by module
             // This is the default method text. The module-name branches below overwrite it. Names
@@ -95,19 +93,19 @@ namespace Elvadex.ProjectManagement.Reports
                 Method = "SAM, " + conditions.GetParameter( "Standard" )?.ValueAsString;
                 // For these antenna factor types, columns are headed by series name instead of Y
                 // label.
-                ColumnNameSource = ColumnNameSource.Name;
+                ColumnNameSource = ColumnNameSource.SeriesName;
             }
             else if (module.Name == "Antenna Factor SSM")
             {
                 MeasurementInfoCategoryData conditions = module.MeasurementInfo.GetCategoryData("Conditions");
                 Method = "SSM, " + conditions.GetParameter("Standard")?.ValueAsString;
-                ColumnNameSource = ColumnNameSource.Name;
+                ColumnNameSource = ColumnNameSource.SeriesName;
             }
             else if (module.Name == "Antenna Performance")
             {
                 MeasurementInfoCategoryData conditions = module.MeasurementInfo.GetCategoryData("Conditions");
                 Method = ResultName + ", " + conditions.GetParameter("Standard")?.ValueAsString;
-                ColumnNameSource = ColumnNameSource.Name;
+                ColumnNameSource = ColumnNameSource.SeriesName;
             }
             else if (module.Name == "Antenna Factor Loop (TEM)")
             {
@@ -165,7 +163,7 @@ namespace Elvadex.ProjectManagement.Reports
         /// <param name="sheet">Sheet object to write to.</param>
         public virtual PositionInSheet WriteMeasurementData(IXlsEditor reportEditor, object sheet)
         {
-            PositionInSheet currPos = XlsReportUtils.WriteSeriesData(_module.MeasurementData, resultDataGetter, true, ColumnNameSource, sheet, colOffset: 1, rowOffset: 1, reportEditor);
+            PositionInSheet currPos = XlsReportUtils.WriteSeriesData(_module.MeasurementData, resultDataGetter, true, ColumnNameSource, sheet, 1, 1, reportEditor);
 
             // Moves back to row 1 so the uncertainty columns start beside the series, level with
             // their header.
@@ -174,7 +172,7 @@ namespace Elvadex.ProjectManagement.Reports
             // The uncertainty columns continue from the column where the series columns ended.
             currPos = XlsReportUtils.WriteUncertaintyData(sheet, currPos, reportEditor, _module.MeasurementData, resultDataGetter);
 
-            currPos.Row = XlsReportUtils.Write(limitData, false, sheet, colOffset: 1, rowOffset: currPos.Col + 2, reportEditor);
+            currPos.Row = XlsReportUtils.Write(limitData, false, sheet, 1, currPos.Col + 2, reportEditor);
 
             return currPos;
         }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Elvadex.Common.Data;
 using Elvadex.Common.Gui;
-using Elvadex.Common.MeasurementModuleInterfaces;
 
 namespace Elvadex.MeasurementModules.Gui.Charting
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elvadex.Common.Data;
-using Elvadex.Common.MeasurementModuleInterfaces;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementModules.Gui.MeasurementControl;
 
@@ -35,7 +34,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 
             if (posData != null)
             {
-                if (measurementControlDataInfo.View == MeasurementDataControlView.Results)
+                if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
                 {
                     if (posData.ActiveTrace != null)
                     {

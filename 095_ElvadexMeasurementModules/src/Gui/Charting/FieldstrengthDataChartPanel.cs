@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Elvadex.Common.Data;
-using Elvadex.Common.MeasurementModuleInterfaces;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementModules.Gui.MeasurementControl;
 
@@ -34,7 +33,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 
             string title = ChartTitle;
 
-            if (measurementControlDataInfo.View == MeasurementDataControlView.Results)
+            if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
             {
                 DisplayData activeTracesData = GetPositionsActiveTracesResultsData1();
 

@@ -59,7 +59,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 
 			string title = ChartTitle;
 			
-			if (measurementControlDataInfo.View == MeasurementDataControlView.Data)
+			if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
 			{
 				// Auxiliary data has no selection, so no series is highlighted in this branch.
 				if (ResultsToShow == "AuxiliaryData")
@@ -111,7 +111,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 			Chart.Title = title;
 
 			ModuleController.DisplayDataInChart(Chart, series, false, refresh,
-			                                    selectedSerieIndices: selectedSerieIndices);
+			                                    drawBoldIndexes: selectedSerieIndices);
 			if (AdditionalDataGetter != null)
 			{
 				// Additional series are appended after the main ones, so the selected indices

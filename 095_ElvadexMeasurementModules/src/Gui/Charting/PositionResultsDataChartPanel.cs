@@ -61,7 +61,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 
             string chartTitle = ChartTitle;
 
-            if (measurementControlDataInfo.View == MeasurementDataControlView.ActiveTracesDetailed)
+            if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
             {
                 if (ResultsToShow == "AuxiliaryData")
                 {

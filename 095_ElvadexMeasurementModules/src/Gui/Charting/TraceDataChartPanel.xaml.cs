@@ -38,7 +38,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 			// With null data the chart is drawn with an empty list and the plain title.
 			if (data != null)
 			{
-				if (measurementControlDataInfo.View == MeasurementDataControlView.Data)
+				if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
 				{
 					DisplayData displayData = GetPositionsActiveTracesData();
 					serie = displayData.DataSeries;
@@ -72,7 +72,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 			Chart.Title = title;
 
 			ModuleController.DisplayDataInChart(Chart, serie, false, refresh,
-			                                    selectedSerieIndices: selectedSerieIndices);
+			                                    drawBoldIndexes: selectedSerieIndices);
 			if (AdditionalDataGetter != null)
 			{
 				Chart.Data.AddRange(AdditionalDataGetter.Invoke());

@@ -1,7 +1,6 @@
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.Common;
 using Elvadex.Common.Gui;
-using Elvadex.Common.Media.Imaging;
 using Elvadex.Common.IO;
 using System.Windows.Input;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 
 using Elvadex.MeasurementLogic;
 using Elvadex.MeasurementLogic.Data;
-using Daltalix.Measurement.MsmntLogic;
 using Daltalix.Common;
 using Elvadex.Common;
 using Elvadex.Gui.Charting;
@@ -19,6 +18,7 @@ using Elvadex.MeasurementLogic.Settings;
 using Elvadex.Common.Gui;
 using Elvadex.Common.Algo;
 using Elvadex.MeasurementLogic.Algo;
+using Smoothing = Elvadex.MeasurementLogic.Algo.Smoothing;
 
 namespace Elvadex.MeasurementModules.Gui.MeasurementControl
 {

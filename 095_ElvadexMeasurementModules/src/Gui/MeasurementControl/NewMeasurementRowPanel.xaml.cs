@@ -1,3 +1,4 @@
+using Elvadex.Common;
 using System;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware;
 using Elvadex.Hardware.Comunication;
@@ -23,8 +24,16 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
         private List<IDeviceParameter> mMeasurementSettings;
 
-        public DevicePanel() : this(null)
+        public DevicePanel() : this((string)null)
         {
+        }
+
+        /// <summary>
+        /// A panel whose device is chosen from the entry's devices.
+        /// </summary>
+        public DevicePanel(DeviceSelectorEntry selectorEntry) : this((string)null)
+        {
+            this.DeviceSelectionControl.SelectorEntry = selectorEntry;
         }
 
         public DevicePanel(string deviceName)
@@ -108,11 +117,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                         }
 
                         // The server row appears when a server address is already set, or when the
-                        // interface is VISA even with an empty address so one can be entered. The
-                        // cast assumes Interface is a DeviceParameter<EnumValue<Interfaces>>; any
-                        // other type throws here.
+                        // interface is TCPIP (VISA over the network) even with an empty address so one
+                        // can be entered. The cast assumes Interface is a
+                        // DeviceParameter<EnumValue<Interfaces>>; any other type throws here.
                         if ((value.ServerAddress != null && !string.IsNullOrEmpty(value.ServerAddress.ValueAsString))
-                            || (value.Interface != null && ((DeviceParameter<EnumValue<Interfaces>>)value.Interface).Magnitude.Value == Interfaces.VISA))
+                            || (value.Interface != null && ((DeviceParameter<EnumValue<Interfaces>>)value.Interface).Magnitude.Value == Interfaces.TCPIP))
                         {
                             this.ServerAddressControl.Visibility = Visibility.Visible;
                             this.ServerAddressControl.Parameter = value.ServerAddress;

@@ -1,3 +1,4 @@
+using Elvadex.Common;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,6 +18,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         public DeviceSelectionControl()
         {
             InitializeComponent();
+        }
+
+        public DeviceSelectionControl(DeviceSelectorEntry selectorEntry) : this()
+        {
+            SelectorEntry = selectorEntry;
         }
 
         // Data changed event

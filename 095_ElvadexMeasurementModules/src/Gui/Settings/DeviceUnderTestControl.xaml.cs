@@ -3,6 +3,7 @@ using System.Windows.Controls;
 
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
+using SettingControl = System.Windows.Controls.UserControl;
 
 namespace Elvadex.MeasurementModules.Gui.Settings
 {

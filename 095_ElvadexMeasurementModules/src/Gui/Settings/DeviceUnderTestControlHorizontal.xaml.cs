@@ -2,24 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Daltalix.Common;
-using Daltalix.Measurement.Plugins;
-using Daltalix.Measurement.Common;
-using Daltalix.Measurement.MsmntLogic;
 
 using Elvadex.Gui.Charting;
-using Elvadex.Gui.Controls;
-using Elvadex.Gui.Settings;
-using Elvadex.Gui.Window;
-using Elvadex.Gui.Chart;
 
 using Elvadex.MeasurementLogic;
 
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.Hardware.Drivers.Parameter.Combo;
-using Elvadex.Hardware.Drivers.Parameter.Combo.Configuration;
-using Elvadex.Hardware.Drivers.Parameter.Checkbox;
 
 using Elvadex.MeasurementLogic.Parameters;
 

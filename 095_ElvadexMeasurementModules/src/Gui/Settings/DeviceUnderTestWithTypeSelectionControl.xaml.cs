@@ -4,6 +4,7 @@ using Elvadex.MeasurementLogic.Parameters;
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
+using SettingControl = System.Windows.Controls.UserControl;
 
 namespace Elvadex.MeasurementModules.Gui.Settings
 {

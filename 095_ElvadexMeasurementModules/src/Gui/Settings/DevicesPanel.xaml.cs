@@ -1,3 +1,4 @@
+using Elvadex.Common;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

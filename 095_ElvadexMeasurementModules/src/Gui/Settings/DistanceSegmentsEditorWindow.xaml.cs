@@ -10,7 +10,6 @@ using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Common.Gui;
 using Elvadex.Common.IO;
-using Elvadex.Common.Properties;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
@@ -280,8 +279,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             {
                 // Both ends are compared in meters, so segments entered in different units compare
                 // correctly.
-                start = ((DeviceParameter<DistanceMagnitude>) _segments[index].Start).Magnitude.GetValue(DistanceUnit.Meter);
-                stop = ((DeviceParameter<DistanceMagnitude>) _segments[index].Stop).Magnitude.GetValue(DistanceUnit.Meter);
+                start = ((DeviceParameter<DistanceMagnitude>) _segments[index].Start).Magnitude.GetValue(DistanceUnit.m);
+                stop = ((DeviceParameter<DistanceMagnitude>) _segments[index].Stop).Magnitude.GetValue(DistanceUnit.m);
 
                 // A zero-length segment where start equals stop is allowed. Only a reversed one
                 // fails.
@@ -293,8 +292,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 // Foreach other row
                 for (int nextIndex = index + 1; nextIndex < count; ++nextIndex)
                 {
-                    nextStart = ((DeviceParameter<DistanceMagnitude>) _segments[nextIndex].Start).Magnitude.GetValue(DistanceUnit.Meter);
-                    nextStop = ((DeviceParameter<DistanceMagnitude>) _segments[nextIndex].Stop).Magnitude.GetValue(DistanceUnit.Meter);
+                    nextStart = ((DeviceParameter<DistanceMagnitude>) _segments[nextIndex].Start).Magnitude.GetValue(DistanceUnit.m);
+                    nextStop = ((DeviceParameter<DistanceMagnitude>) _segments[nextIndex].Stop).Magnitude.GetValue(DistanceUnit.m);
 
                     if (nextStart > nextStop)
                     {
@@ -581,7 +580,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             TextViewer v = new TextViewer();
             v.Owner = this;
             v.Title = "Help";
-            v.Text = ResourcesLoader.Texts.GetString("How_import_distance_segments_table");
+            v.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_distance_segments_table");
             v.ShowDialog();
         }
 

@@ -130,7 +130,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
     private void EntryOpenElement_MouseRightButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
     {
-	    AddMenuItem.IsEnabled = ActionHandlerFactory != null;
+	    // The menu lives in the resources, so its items get no fields.
+	    ((MenuItem)LogicalTreeHelper.FindLogicalNode(ContextMenuItem, "AddMenuItem")).IsEnabled = ActionHandlerFactory != null;
       // The delete and move handlers act on the element stored here, so the last right-clicked
       // entry is the one they change.
       this.contextMenu = sender;

@@ -1,7 +1,6 @@
 using Elvadex.Common.Data;
 using Elvadex.Common.Gui;
 using Elvadex.Gui.Charting;
-using Elvadex.MeasurementLogic.Calculations;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Parameters;
 using System;
@@ -489,7 +488,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
          // Without a text key, the help window opens with no text.
          if (this.editData.HowToImportTextKey != null)
          {
-            helpWindow.Text = ResourcesLoader.Texts.GetString(this.editData.HowToImportTextKey);
+            helpWindow.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString(this.editData.HowToImportTextKey);
          }
 
          helpWindow.Owner = this;

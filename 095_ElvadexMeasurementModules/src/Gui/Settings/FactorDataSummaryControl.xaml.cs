@@ -19,6 +19,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 			InitializeComponent();
 		}
 
+		public FactorDataSummaryControl(FactorDataBundle factorDataBundle) : this()
+		{
+			FactorDataBundle = factorDataBundle;
+		}
+
 		public FactorDataBundle FactorDataBundle
 		{
 			get { return factorDataBundle; }

@@ -1,4 +1,3 @@
-using Elvadex.Hardware.Drivers.Base;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
 using System.Windows.Controls;

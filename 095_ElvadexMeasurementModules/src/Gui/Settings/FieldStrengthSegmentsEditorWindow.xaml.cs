@@ -18,6 +18,7 @@ using Elvadex.Common.IO;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
+using FieldStrengthRange = Elvadex.Hardware.Drivers.Parameter.FieldStrengthRange;
 
 namespace Elvadex.MeasurementModules.Gui.Settings
 {
@@ -30,7 +31,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
         private readonly Brush ErrorBrush = Brushes.Red;
 
-        public const FieldStrengthUnit DefaultUnit = FieldStrengthUnit.dBuV_m;
+        public const FieldStrengthUnit DefaultUnit = FieldStrengthUnit.dBuVperm;
 
         private FieldStrengthSegments _segments;
 
@@ -237,10 +238,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 return c.Step;
             }
 
-            // Columns past Step map onto Parameters by display position, so the index counts only
-            // visible columns; a hidden parameter before a visible one would shift this onto the
-            // wrong entry, while InitColumns binds by the full Parameters index.
-            return c.Parameters[column - _offsetStep - 1];
+            // Columns past Step show only the visible parameters, in Parameters order.
+            return c.Parameters.Where(p => p.IsVisible).ElementAt(column - _offsetStep - 1);
         }
 
         /// <summary>
@@ -671,7 +670,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
             tv.Owner = this;
             tv.Title = "Help";
-            tv.Text = ResourcesLoader.Texts.GetString("How_import_fieldstrength_segments_table");
+            tv.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_fieldstrength_segments_table");
 
             tv.ShowDialog();
         }

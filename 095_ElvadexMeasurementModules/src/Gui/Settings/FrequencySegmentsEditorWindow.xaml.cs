@@ -5,6 +5,7 @@ using Elvadex.Common.IO;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
+using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -318,8 +319,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             {
                 // Values are compared in GHz so that segments entered in different units compare
                 // correctly.
-                decimal? start = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[i].Start).Magnitude.GetValue(FrequencyUnit.GigaHertz);
-                decimal? stop = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[i].Stop).Magnitude.GetValue(FrequencyUnit.GigaHertz);
+                decimal? start = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[i].Start).Magnitude.GetValue(FrequencyUnit.GHz);
+                decimal? stop = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[i].Stop).Magnitude.GetValue(FrequencyUnit.GHz);
                 if (start > stop)
                 {
                     return false;
@@ -329,8 +330,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 // only checks it later, but returning early here is harmless.
                 for (int j = i + 1; j < mFrequencySegments.Count; j++)
                 {
-                    decimal? otherStart = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[j].Start).Magnitude.GetValue(FrequencyUnit.GigaHertz);
-                    decimal? otherStop = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[j].Stop).Magnitude.GetValue(FrequencyUnit.GigaHertz);
+                    decimal? otherStart = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[j].Start).Magnitude.GetValue(FrequencyUnit.GHz);
+                    decimal? otherStop = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[j].Stop).Magnitude.GetValue(FrequencyUnit.GHz);
                     if (otherStart > otherStop)
                     {
                         return false;
@@ -605,7 +606,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             TextViewer textViewer = new TextViewer();
             textViewer.Owner = this;
             textViewer.Title = "Help";
-            textViewer.Text = ResourcesLoader.Texts.GetString("How_import_frequency_segments_table");
+            textViewer.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_frequency_segments_table");
             textViewer.ShowDialog();
         }
     }

@@ -1,15 +1,8 @@
-using Elvadex.Common.Core;
-using Elvadex.Common.Core.DaltalixCommonContext;
 using Elvadex.Common.Data;
 using Elvadex.Gui.Charting;
-using Elvadex.Hardware.Comm;
 using Elvadex.MeasurementLogic;
 using Elvadex.MeasurementLogic.Data;
-using Elvadex.MeasurementLogic.Emitter;
-using Elvadex.MeasurementLogic.MeasurementParameters;
-using Elvadex.MeasurementLogic.Msmnt;
 using Elvadex.MeasurementLogic.Settings;
-using Elvadex.MeasurementModules.MeasConfig;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;

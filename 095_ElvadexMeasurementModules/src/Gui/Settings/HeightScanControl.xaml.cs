@@ -6,10 +6,10 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;
-using Elvadex.Hardware.Drivers.Definition.Range;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Parameters;
+using DistanceRange = Elvadex.Hardware.Drivers.Parameter.DistanceRange;
 
 namespace Elvadex.MeasurementModules.Gui.Settings
 {
@@ -40,21 +40,21 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 				// The selected index is matched against the enum's declared name order, so the
 				// movement list must hold the values in that same order.
 				if (Enum.GetNames(typeof(HeightScanType))[Movement.InputControl.SelectedIndex] ==
-					HeightScanType.Fixed.ToString())
+					HeightScanType.Continuous.ToString())
 				{
 					Start.Visibility = Visibility.Visible;
 					Step.Visibility = Visibility.Collapsed;
 					Stop.Visibility = Visibility.Visible;
 				}
 				else if (Enum.GetNames(typeof(HeightScanType))[Movement.InputControl.SelectedIndex] ==
-						 HeightScanType.Linear.ToString())
+						 HeightScanType.Discrete.ToString())
 				{
 					Start.Visibility = Visibility.Visible;
 					Step.Visibility = Visibility.Visible;
 					Stop.Visibility = Visibility.Visible;
 				}
 				else if (Enum.GetNames(typeof(HeightScanType))[Movement.InputControl.SelectedIndex] ==
-						 HeightScanType.CalRef.ToString())
+						 HeightScanType.None.ToString())
 				{
 					Start.Visibility = Visibility.Collapsed;
 					Step.Visibility = Visibility.Collapsed;

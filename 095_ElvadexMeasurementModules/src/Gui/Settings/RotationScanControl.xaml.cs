@@ -98,12 +98,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             if (cmb.SelectedIndex == -1)
                 return;
 
-            // The selected index is mapped to a HeightScanType name by position, so the Movement
-            // list must show the enum members in their declared order. Otherwise the wrong set of
-            // fields is shown.
-            string selected = System.Enum.GetNames(typeof(HeightScanType))[cmb.SelectedIndex];
+            // The selected index is mapped to a RotationScanType name by position, so the Movement
+            // list must show the enum members in their declared order.
+            string selected = System.Enum.GetNames(typeof(RotationScanType))[cmb.SelectedIndex];
 
-            if (HeightScanType.Spot.ToString().Equals(selected))
+            if (RotationScanType.None.ToString().Equals(selected))
             {
                 // nothing visible
                 this.Start.Visibility = Visibility.Collapsed;
@@ -111,7 +110,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 this.Step.Visibility = Visibility.Collapsed;
                 this.Interpolation.Visibility = Visibility.Collapsed;
             }
-            else if (HeightScanType.Stepped.ToString().Equals(selected))
+            else if (RotationScanType.Discrete.ToString().Equals(selected))
             {
                 // start, stop & step visible
                 this.Start.Visibility = Visibility.Visible;
@@ -119,7 +118,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 this.Step.Visibility = Visibility.Visible;
                 this.Interpolation.Visibility = Visibility.Collapsed;
             }
-            else if (HeightScanType.UpDown.ToString().Equals(selected))
+            else if (RotationScanType.Continuous.ToString().Equals(selected))
             {
                 // start, stop & interpolation visible
                 this.Start.Visibility = Visibility.Visible;

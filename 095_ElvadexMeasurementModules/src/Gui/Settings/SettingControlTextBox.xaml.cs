@@ -25,6 +25,11 @@ public partial class SettingControlTextBox : UserControl
         InitializeComponent();
     }
 
+    public SettingControlTextBox(IDeviceParameter parameter) : this()
+    {
+        Parameter = parameter;
+    }
+
     public IDeviceParameter Parameter
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -46,10 +51,7 @@ public partial class SettingControlTextBox : UserControl
             if (!string.IsNullOrEmpty(deviceParameter.RangeString))
                 InputControl.ToolTip = deviceParameter.Name + ": " + deviceParameter.RangeString;
 
-            InputControl.IsEnabled = value.CanHaveCustomValue;
-            // This assignment overwrites the one above, so CanHaveCustomValue never decides the
-            // final state; only IsLocked and showRange do.
-            InputControl.IsEnabled = !value.IsLocked && !showRange;
+            InputControl.IsEnabled = value.CanHaveCustomValue && !value.IsLocked && !showRange;
             if (deviceParameter is FieldProbeSpecsValueParameter) OpenButton.Visibility = Visibility.Visible;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -36,12 +36,10 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 				{
 					InputControl.ToolTip = _parameter.Name + @": " + _parameter.RangeString;
 				}
-				// These two assignments only apply while the box is enabled, and the second
-				// overwrites the first, so only the lock and read-only flags decide.
+				// These assignments only apply while the box is enabled.
 				if (IsEditable)
 				{
-					InputControl.IsEnabled = value.CanHaveCustomValue;
-					InputControl.IsEnabled = !value.IsLocked && !value.IsReadonly;
+					InputControl.IsEnabled = value.CanHaveCustomValue && !value.IsLocked && !value.IsReadonly;
 				}
 			}
 			get
@@ -85,6 +83,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 		public SettingControlTextBoxHorizontal()
 		{
 			InitializeComponent();
+		}
+
+		public SettingControlTextBoxHorizontal(IDeviceParameter parameter) : this()
+		{
+			Parameter = parameter;
 		}
 
 		private DeviceParameterValueChanged _parameterValueChanged;

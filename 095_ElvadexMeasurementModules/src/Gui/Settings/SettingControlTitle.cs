@@ -9,9 +9,13 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SettingControlTitle()
 		{
-			InitializeBase(this);
             InitializeComponent();
         }
+
+		public SettingControlTitle(string text) : this()
+		{
+			Text = text;
+		}
 
 		/// <summary>
 		/// Returns null when the label has no content, otherwise the content's string form, so a

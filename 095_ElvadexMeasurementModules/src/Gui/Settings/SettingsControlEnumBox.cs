@@ -18,7 +18,6 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SettingsControlEnumBox()
 		{
-            InitializeBase(this);
             InitializeComponent();
 		}
 

@@ -13,7 +13,6 @@ using Elvadex.Common.Data;
 using Elvadex.Common.Gui;
 using Elvadex.Common.IO;
 using Elvadex.Gui.Charting;
-using Elvadex.Gui.Charting.ChartUtils;
 using Elvadex.MeasurementModules.Gui.Charting;
 using Globals=Elvadex.Common.Globals;
 using MessageBox = System.Windows.MessageBox;
@@ -301,7 +300,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 			TextViewer w = new TextViewer();
 			w.Owner = this;
 			w.Title = "Help";
-			w.Text = (string)ResourcesLoader.Texts.GetString("How_import_factor_file");
+			w.Text = (string)mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_factor_file");
 			w.ShowDialog();
 		}
 

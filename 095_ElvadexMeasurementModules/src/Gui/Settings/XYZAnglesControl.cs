@@ -1,5 +1,4 @@
 using Elvadex.MeasurementLogic.Parameters;
-using Elvadex.MeasurementModules.Gui.Controls;
 using System.Windows.Controls;
 
 namespace Elvadex.MeasurementModules.Gui.Settings

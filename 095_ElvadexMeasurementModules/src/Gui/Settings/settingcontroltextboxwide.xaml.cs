@@ -19,6 +19,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             AllowInvalidChars = true;
         }
 
+        public SettingControlTextBoxWide(IDeviceParameter parameter) : this()
+        {
+            Parameter = parameter;
+        }
+
         public IDeviceParameter Parameter
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -27,6 +27,10 @@ namespace Elvadex.ProjectManagement.Gui.Components
             miRemoveFromView.Header = "Remove from view";
             miRemoveFromView.Click += MiRemoveFromView_Click;
             contextMenu.Items.Add(miRemoveFromView);
+            MenuItem miNewSubordinated = new MenuItem();
+            miNewSubordinated.Header = "New Order Detail...";
+            miNewSubordinated.Click += MiNew_Subordinated_Click;
+            contextMenu.Items.Add(miNewSubordinated);
             return contextMenu;
         }
 
@@ -55,7 +59,8 @@ namespace Elvadex.ProjectManagement.Gui.Components
 
                 // The new detail number is the current detail count plus one, so an order with 3
                 // details gets detail 4.
-                string odDir = new Data.OrderDetail(OrderDir.GetOrderDetailDirs().Count + 1, newOrderDetailDialog.TxtSubject.Text, OrderDir.GetOrder().Id).Save(OrderDir.Path);
+                Data.OrderDetail orderDetail = new Data.OrderDetail(OrderDir.GetOrderDetailDirs().Count + 1, newOrderDetailDialog.TxtSubject.Text, OrderDir.GetOrder().Id);
+                string odDir = orderDetail.Save(System.IO.Path.Combine(OrderDir.Path, orderDetail.GetName()));
                 Data.OrderDetailDir orderDetailDir = new Data.OrderDetailDir(OrderDir, odDir);
                 // Registers the new directory in the order's detail list, so the count used for
                 // the next number grows by one.

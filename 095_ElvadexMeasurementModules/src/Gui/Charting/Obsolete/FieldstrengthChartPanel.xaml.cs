@@ -42,7 +42,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting.Obsolete
             List<XYDataSeries> xyDataSeriesList = new();
             string? title = ChartTitle;
 
-            if (measurementControlDataInfo.View == MeasurementDataControlView.Plot)
+            if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
             {
                 xyDataSeriesList = data.GetPositionsActiveTracesResultsData1();
             }

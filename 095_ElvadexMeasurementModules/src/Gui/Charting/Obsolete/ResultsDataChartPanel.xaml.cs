@@ -39,7 +39,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting.Obsolete
 
             // Plot shows every position's active trace; the highlight marks the selected
             // position's active trace among them.
-            if (measurementControlDataInfo.View == MeasurementDataControlView.Plot)
+            if (measurementControlDataInfo.View == MeasurementDataControlView.Positions)
             {
                 xyDataSeriesList = data.GetPositionsActiveTracesResultsData();
                 // IndexOf gives -1 when the trace's result data is not in the list, and that -1 is
