@@ -132,7 +132,7 @@ namespace Elvadex.MeasurementModules.CableLoss
           Daltalix10MeasurementImportUtils.ConvertFrequencyStepsToFrequencySegments(settings.FrequencyStep);
 
       measurementSettings.ProtectiveAttenuatorFactor =
-          Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.ProtectiveAttenuator, FactorDataType.CableAtt);
+          Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.ProtectiveAttenuator, FactorDataType.ProtectiveAttenuator);
 
       var drivers = new List<DeviceDriver>();
 
@@ -427,6 +427,16 @@ namespace Elvadex.MeasurementModules.CableLoss
 
     public override void SetProjectType(string typeName)
     {
+    }
+
+    /// <summary>
+    /// Writes the device under test into the measurement info: its name, and its maximum power
+    /// (empty for devices without one).
+    /// </summary>
+    public void UpdateMeasurementInfoAccordingDeviceUnderTest(DeviceUnderTest deviceUnderTest)
+    {
+      MeasurementInfo.SetParameterValue("Device", deviceUnderTest.Name);
+      MeasurementInfo.SetParameterValue("Max Power", deviceUnderTest.GetParameter(DeviceUnderTest.MAX_POWER_KEY)?.ValueAsString);
     }
 
     #endregion IDaltalixMeasurement members

@@ -10,13 +10,24 @@ namespace Elvadex.MeasurementModules.CableLoss
 {
 	public class DataHandler : DataHandlerAdapter, IPasteTrace
 	{
+		private readonly CableLossImpl MeasurementModule;
+
+		public DataHandler(CableLossImpl measurementModule) : base(measurementModule.Instruments)
+		{
+			MeasurementModule = measurementModule;
+		}
+
+		private MeasurementSettings Settings => MeasurementModule.MeasurementLogic.MeasurementSettings;
+
+		private MeasurementData<XYDataSeries> MeasurementData => MeasurementModule.MeasurementData;
+
 		public void Paste(MeasurementPositionData<XYDataSeries> position)
 		{
 			// Traces are pasted against the full frequency table with no device combination, so
 			// results are computed only after the data is in place.
-			CopyPaste.PasteTraces(position, ihxhigtjv.FrequencyRange, ihxhigtjv.GetFrequencyTable((DevicesCombination)null));
+			CopyPaste.PasteTraces(position, Settings.FrequencyRange, Settings.GetFrequencyTable((DevicesCombination)null));
 			ComputeResults(position);
-			ziOpVZYln.UpdateUI();
+			MeasurementModule.UpdateUI();
 		}
 
 		public void ComputeResults(MeasurementPositionData<XYDataSeries> position)
@@ -31,13 +42,13 @@ namespace Elvadex.MeasurementModules.CableLoss
 			if (position.ActiveTrace != null)
 			{
 				// A position with no active trace keeps its previous result untouched.
-				position.ActiveTrace.ResultData = CalculateDeviation(Ny5NJUIMk.ReferencePosition, position);
+				position.ActiveTrace.ResultData = CalculateDeviation(MeasurementData.ReferencePosition, position);
 			}
 		}
 
 		public void RecalculateDeviation()
 		{
-			foreach (MeasurementPositionData<XYDataSeries> positionsDatum in Ny5NJUIMk.PositionsData)
+			foreach (MeasurementPositionData<XYDataSeries> positionsDatum in MeasurementData.PositionsData)
 			{
 				if (positionsDatum.IsReference)
 				{
@@ -47,7 +58,7 @@ namespace Elvadex.MeasurementModules.CableLoss
 				{
 					continue;
 				}
-				positionsDatum.ActiveTrace.ResultData = CalculateDeviation(Ny5NJUIMk.ReferencePosition, positionsDatum);
+				positionsDatum.ActiveTrace.ResultData = CalculateDeviation(MeasurementData.ReferencePosition, positionsDatum);
 			}
 		}
 
@@ -58,9 +69,9 @@ namespace Elvadex.MeasurementModules.CableLoss
 
 		public void ComputeResults(MeasurementPositionTraceData<XYDataSeries> trace)
 		{
-			if (trace != null && Ny5NJUIMk.ReferencePosition.ActiveTrace != null)
+			if (trace != null && MeasurementData.ReferencePosition.ActiveTrace != null)
 			{
-				trace.ResultData = CalculateDeviation(Ny5NJUIMk.ReferencePosition.ActiveTrace.DataSeries, trace.DataSeries);
+				trace.ResultData = CalculateDeviation(MeasurementData.ReferencePosition.ActiveTrace.DataSeries, trace.DataSeries);
 			}
 		}
 
@@ -86,7 +97,7 @@ namespace Elvadex.MeasurementModules.CableLoss
 			bool isImpedanceValues = false;
 			string valuesName = "Deviation";
 			UncertaintyCalculation uncertaintyCalculation = UncertaintyDefinitionHandler.GetCableLossUncertaintyCalculation(GetInstrumentModel());
-			DeviceUnderTest deviceUnderTest = ihxhigtjv.DevicesUnderTest.Selected;
+			DeviceUnderTest deviceUnderTest = Settings.DevicesUnderTest.Selected;
 			// These device types keep the default uncertainty and compare as plain values; only
 			// the result label changes.
 			if (deviceUnderTest is Cable || deviceUnderTest is Attenuator || deviceUnderTest is Coupler || deviceUnderTest is Other)

@@ -13,6 +13,10 @@ namespace Elvadex.MeasurementModules.CableLoss
     {
         private CableLossImpl _measurementImpl;
 
+        public MeasurementLogic(MeasurementSettings measurementSettings) : base(measurementSettings)
+        {
+        }
+
         public override void ResetMeasurement()
         {
             // Two positions are always created: the reference first, then the selected device, so

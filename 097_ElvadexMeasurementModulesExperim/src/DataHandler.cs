@@ -12,6 +12,17 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
 {
     public class DataHandler : DataHandlerAdapter, IPasteTrace
 	{
+		private readonly ExperimentalMeasurementImpl MeasurementLogic;
+
+		public DataHandler(ExperimentalMeasurementImpl measurementModule) : base(measurementModule.Instruments)
+		{
+			MeasurementLogic = measurementModule;
+		}
+
+		private MeasurementSettings Settings => MeasurementLogic.MeasurementLogic.MeasurementSettings;
+
+		private MeasurementData<XYDataSeries> MeasurementData => MeasurementLogic.MeasurementData;
+
 		#region IPasteTrace
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

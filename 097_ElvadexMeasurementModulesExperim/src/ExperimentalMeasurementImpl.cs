@@ -146,9 +146,9 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
             newSettings.FrequencySegments = Daltalix10MeasurementImportUtils.ConvertFrequencyStepsToFrequencySegments(settings.FrequencyStep);
 
             // import factors
-            newSettings.ReceiveAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.ReceiveAntennaFactor, FactorDataType.Antenna);
-            newSettings.CableLossFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.CableLossFactor, FactorDataType.Cable);
-            newSettings.ProtectiveAttenuatorFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.ProtectiveAttenuator, FactorDataType.Attenuator);
+            newSettings.ReceiveAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.ReceiveAntennaFactor, FactorDataType.AntennaFactor);
+            newSettings.CableLossFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.CableLossFactor, FactorDataType.CableLossFactor);
+            newSettings.ProtectiveAttenuatorFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(settings.ProtectiveAttenuator, FactorDataType.ProtectiveAttenuator);
 
 
             // import instruments

@@ -9,10 +9,8 @@ using Elvadex.Hardware.Drivers.Parameter.Base;
 
 
 using Elvadex.MeasurementLogic;
-using Elvadex.MeasurementLogic.Charting;
 using Elvadex.MeasurementLogic.Data;
 
-using Elvadex.MeasurementLogic.Exceptions;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementLogic.Parameters;
 
@@ -29,6 +27,10 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
     public class MeasurementLogic: FrequencyHeightScanLogic<MeasurementSettings>
     {
         ExperimentalMeasurementImpl _measurementImpl;
+
+        public MeasurementLogic(MeasurementSettings measurementSettings) : base(measurementSettings)
+        {
+        }
 
         public override void ResetMeasurement()
         {

@@ -14,7 +14,6 @@ using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic;
 using Elvadex.MeasurementLogic.Data;
 
-using Elvadex.MeasurementLogic.Exceptions;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 
@@ -60,9 +59,9 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
 
             ReceiveAntennaFactor = new List<FactorData> { factorData };
 
-            CableLossFactor = new List<FactorData> { (FactorData)FactorData.Create(FactorDataType.CableLosses) };
+            CableLossFactor = new List<FactorData> { (FactorData)FactorData.Create(FactorDataType.CableLossFactor) };
 
-            ((HeightScan)HeightScan).ScanType.Magnitude.Value = HeightScanType.PeakHold;
+            ((HeightScan)HeightScan).ScanType.Magnitude.Value = HeightScanType.None;
 
             // Default devices under test; the same list is locked and unlocked as a whole in
             // SetLock.
@@ -97,7 +96,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
                 // default limits entry.
                 if (_limitsLevel == null)
                 {
-                    var factorData = CreateDefaultLimits(LogUnit.Voltage);
+                    var factorData = CreateDefaultLimits(LogUnit.dBuV);
                     _limitsLevel = new List<FactorData>(){factorData}; 
                 }
 
@@ -119,7 +118,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
                 // Same lazy default as LimitsLevel, in field-strength units.
                 if (_limitsFieldStrength == null)
                 {
-                    var factorData = CreateDefaultLimits(LogUnit.FieldStrength);
+                    var factorData = CreateDefaultLimits(LogUnit.dBuVperm);
                     _limitsFieldStrength = new List<FactorData>() { factorData };
                 }
 
@@ -141,7 +140,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
                 // Same lazy default as LimitsLevel, in deviation dB.
                 if (_limitsDeviation == null)
                 {
-                    var factorData = CreateDefaultLimits(LogUnit.DeviationDb);
+                    var factorData = CreateDefaultLimits(LogUnit.dB);
                     _limitsDeviation = new List<FactorData>() { factorData };
                 }
 
@@ -165,7 +164,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
         /// Builds empty "Min" and "Max" series in MHz against the given unit. The default
         /// collection is cleared first, so these two are the only series.
         /// </summary>
-        protected LimitsData CreateLimits(decimal value=4, LogUnit unit = LogUnit.DeviationDb)
+        protected LimitsData CreateLimits(decimal value=4, LogUnit unit = LogUnit.dB)
         {
             var limitsData = new LimitsData();
 

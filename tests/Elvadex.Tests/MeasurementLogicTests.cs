@@ -45,6 +45,31 @@ namespace Elvadex.Tests
         }
 
         [Fact]
+        public void CableLossModuleResults()
+        {
+            XYDataSeries gain = ResultCalculation.CalculateDeviation(Series(100, -10, 200, -12), Series(100, 10, 200, 8), true);
+            Assert.Equal(new[] { 20m, 20m }, new[] { gain.GetY(0), gain.GetY(1) });
+            XYDataSeries impedance = ResultCalculation.CalculateTransferImpedance(Series(100, -20, 200, -20), Series(100, -10, 200, -14));
+            Assert.Equal(43.9794000867204, (double)impedance.GetY(0), 6);
+        }
+
+        [Fact]
+        public void ExperimentalModuleResults()
+        {
+            var trace = new FrequencyLogMagnitudeSeries("t", FrequencyUnit.MHz, LogUnit.dBuV);
+            trace.Add(100, 40);
+            trace.Add(200, 50);
+            var cableLoss = new FactorData(FactorDataType.CableLossFactor);
+            cableLoss.DataSeriesCollection[0].Add(50, 1);
+            cableLoss.DataSeriesCollection[0].Add(300, 2);
+            XYDataSeries level = ResultCalculation.ComputeLevel(trace, new List<FactorData> { cableLoss });
+            Assert.Equal(new[] { 41.2m, 51.6m }, new[] { level.GetY(0), level.GetY(1) });
+
+            XYDataSeries antennaFactor = ResultCalculation.CalculateAntennaFactor(Series(100, -20, 200, -20), Series(100, -30, 200, -25), 5);
+            Assert.Equal(new[] { 15m, 10m }, new[] { antennaFactor.GetY(0), antennaFactor.GetY(1) });
+        }
+
+        [Fact]
         public void FrequencySegmentsAreParsedFromText()
         {
             FrequencySegments segments = FrequencySegments.Parse("Start\tStop\tStep\r\n30 MHz\t200 MHz\t10 MHz\r\n200 MHz\t1 GHz\t50 MHz");

@@ -29,6 +29,24 @@ namespace Elvadex.Common.Gui
             return dialog.ShowDialog() == true ? dialog.FileName : null;
         }
 
+        /// <summary>
+        /// The picture held as bytes; null when there are none.
+        /// </summary>
+        public static BitmapImage BytesToBitmapImage(byte[] bytes)
+        {
+            if (bytes == null || bytes.Length == 0)
+                return null;
+            BitmapImage image = new BitmapImage();
+            using (MemoryStream stream = new MemoryStream(bytes))
+            {
+                image.BeginInit();
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.StreamSource = stream;
+                image.EndInit();
+            }
+            return image;
+        }
+
         public static byte[] LoadAndNormalizeImage(string file)
         {
             using (FileStream stream = File.OpenRead(file))

@@ -29,10 +29,10 @@ namespace Elvadex.MeasurementLogic.Parameters
 
         #region Data members
         /// <summary>
-        /// The selection and lock state are serialized with the list; the static cache is not.
+        /// The selection (the first device until one is chosen) and lock state are serialized with the list; the static cache is not.
         /// </summary>
         [DataMember]
-        private int _selectedIndex = -1;
+        private int _selectedIndex = 0;
         [DataMember]
         private bool _locked;
         #endregion

@@ -13,6 +13,22 @@ namespace Elvadex.MeasurementLogic.Settings
     [Serializable()]
     public class DistanceScanMeasurementSettings : FrequencyScanMeasurementSettings
     {
+        /// <summary>
+        /// The scan runs over 0 to 40 cm in the six steps of a Daltalix 10 Site VSWR measurement:
+        /// 0, 2, 10, 18, 30 and 40 cm.
+        /// </summary>
+        public DistanceScanMeasurementSettings()
+        {
+            ScanDistance = new DistanceRange(new Elvadex.Common.Data.DistanceMagnitude("0cm"), new Elvadex.Common.Data.DistanceMagnitude("40cm"));
+            ScanDistanceSegments = new DistanceSegments
+            {
+                new DistanceSegment(1, new Elvadex.Common.Data.DistanceMagnitude("0cm"), new Elvadex.Common.Data.DistanceMagnitude("2cm"), new Elvadex.Common.Data.DistanceMagnitude("2cm")),
+                new DistanceSegment(2, new Elvadex.Common.Data.DistanceMagnitude("2cm"), new Elvadex.Common.Data.DistanceMagnitude("18cm"), new Elvadex.Common.Data.DistanceMagnitude("8cm")),
+                new DistanceSegment(3, new Elvadex.Common.Data.DistanceMagnitude("18cm"), new Elvadex.Common.Data.DistanceMagnitude("30cm"), new Elvadex.Common.Data.DistanceMagnitude("12cm")),
+                new DistanceSegment(4, new Elvadex.Common.Data.DistanceMagnitude("30cm"), new Elvadex.Common.Data.DistanceMagnitude("40cm"), new Elvadex.Common.Data.DistanceMagnitude("10cm"))
+            };
+        }
+
         protected override Dictionary<string, IDeviceParameterRange> CriticalMeasurementParameters
         {
             get

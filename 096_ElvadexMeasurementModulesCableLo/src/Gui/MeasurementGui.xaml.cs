@@ -6,7 +6,6 @@ using Xceed.Wpf.AvalonDock.Layout;
 using Elvadex.MeasurementModules.Gui.Charting;
 using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.Gui.Settings;
-using Daltalix.Common.Logging;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -260,7 +259,7 @@ namespace Elvadex.MeasurementModules.CableLoss.Gui
 
         private void UpdateSMatricesChart()
         {
-            KeyValuePair<string, string> unit = Utils.GetMagnitudeNameAndUnit(m_measurement.Instruments, m_measurementSettings);
+            KeyValuePair<string, string> unit = Elvadex.MeasurementModules.Gui.Utils.GetMagnitudeNameAndUnit(m_measurement.Instruments, m_measurementSettings);
 
             MeasurementChart.Chart.YAxisLabel = unit.Key;
             MeasurementChart.Chart.YAxisUnit = unit.Value;
@@ -375,6 +374,44 @@ namespace Elvadex.MeasurementModules.CableLoss.Gui
         #endregion DataViews Management
 
 
+        #region GUI state
+
+        /// <summary>
+        /// Selects the chart saved in the UI state and applies its axis log settings; a saved index
+        /// beyond the documents shown selects the first chart (after the experimental module).
+        /// </summary>
+        public void LoadGUIState()
+        {
+            if (m_measurement.UiState.ChartViewIndex >= DocumentPane.ChildrenCount)
+            {
+                DocumentPane.SelectedContentIndex = 0;
+                return;
+            }
+            DocumentPane.SelectedContentIndex = m_measurement.UiState.ChartViewIndex;
+            IChartDrawing chartDrawing = GetSelectedChartDrawing();
+            if (chartDrawing == null)
+                return;
+            chartDrawing.Chart.XAxisLog = m_measurement.UiState.XLogChart;
+            chartDrawing.Chart.YAxisLog = m_measurement.UiState.YLogChart;
+            chartDrawing.Chart.Refresh();
+        }
+
+        /// <summary>
+        /// Stores the selected chart and its axis log settings in the UI state.
+        /// </summary>
+        public void SaveGUIState()
+        {
+            m_measurement.UiState.ChartViewIndex = DocumentPane.SelectedContentIndex;
+            IChartDrawing chartDrawing = GetSelectedChartDrawing();
+            if (chartDrawing == null)
+                return;
+            m_measurement.UiState.XLogChart = chartDrawing.Chart.XAxisLog;
+            m_measurement.UiState.YLogChart = chartDrawing.Chart.YAxisLog;
+        }
+
+        #endregion GUI state
+
+
         #region Layouts Managemtent
 
         /// <summary>
@@ -411,9 +448,9 @@ namespace Elvadex.MeasurementModules.CableLoss.Gui
             // Maps the selected chart to the view mode of the control panel so the panel matches
             // the visible chart.
             if (currentFrequencySeriesChartPanel == MeasurementChart)
-                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.MeasureChart);
+                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Measurement);
             else if (currentFrequencySeriesChartPanel == TracesDataChart)
-                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Matrix);
+                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Traces);
             else if (currentFrequencySeriesChartPanel == ResultsDataChart)
                 MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Results);
 

@@ -7,7 +7,6 @@ namespace Elvadex.MeasurementModules.CableLoss.Gui
     using Elvadex.Hardware.Drivers.Parameter.Base;
     using Elvadex.MeasurementLogic.Devices;
     using Elvadex.MeasurementLogic.Parameters;
-    using MeasurementLogicAdapter = MeasurementLogic.MeasurementLogicAdapter<MeasurementSettings>;
 
     /// <summary>
     /// Interaction logic for MeasurementSettingPanel.xaml

@@ -14,6 +14,13 @@ namespace Elvadex.MeasurementModules.CableLoss.Report
 {
 	public class XlsReport : XlsReportAdapter
 	{
+		private readonly MeasurementSettings MeasurementSettings;
+
+		public XlsReport(CableLossImpl module) : base(module)
+		{
+			MeasurementSettings = module.MeasurementLogic.MeasurementSettings;
+		}
+
 		/// <summary>
 		/// Keeps this method from being inlined, so GetCallingAssembly below sees the caller of
 		/// WriteToFile and not the caller of an inlined copy.
@@ -21,17 +28,17 @@ namespace Elvadex.MeasurementModules.CableLoss.Report
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void WriteToFile(String filePath)
 		{
-			var cableLossMeas = (CableLossImpl) MeasurementLogic;
+			var cableLossMeas = (CableLossImpl) MeasurementModule;
 			// The resource name follows the namespace, so renaming the namespace breaks the
 			// template lookup.
 			string templateReportName = GetType().Namespace + ".reporttemplate.xlsx";
 			var assembly = System.Reflection.Assembly.GetCallingAssembly();
 			using (Stream stream = assembly.GetManifestResourceStream(templateReportName))
 			{
-				this.Editor.Load(stream, ExcelFiletype.Application);
+				this.Editor.Load(stream, ExcelFiletype.Xlsx);
 
-				XlsReportUtils.Write(((MeasurementModule) MeasurementLogic).MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
-				XlsReportUtils.WriteMeasurementData(MeasurementLogic, true, GetSheet("Measurements"), 1, 1, Editor);
+				XlsReportUtils.Write(MeasurementModule.MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
+				XlsReportUtils.WriteMeasurementData(_measurementData, true, GetSheet("Measurements"), 1, 1, Editor);
 
 				var resultsSheet = GetSheet("Result Data");
 
@@ -45,26 +52,26 @@ namespace Elvadex.MeasurementModules.CableLoss.Report
 					return positionData.ActiveTrace.ResultData;
 				};
 
-				PositionInSheet positionInfo = XlsReportUtils.WriteSeriesData(MeasurementLogic, selectActiveTrace, true, resultsSheet, 1, 1, Editor);
+				PositionInSheet positionInfo = XlsReportUtils.WriteSeriesData(_measurementData, selectActiveTrace, true, resultsSheet, 1, 1, Editor);
 
-				if (((MeasurementModule) MeasurementLogic).IsAdvancedMode)
+				if (MeasurementModule.IsAdvancedMode)
 				{
 					// Restarts at the first row so the uncertainty block sits at the top of the
 					// sheet, at the position WriteSeriesData returned.
 					positionInfo.Row = 1;
-					XlsReportUtils.WriteUncertaintyData(resultsSheet, positionInfo, Editor, MeasurementLogic, selectActiveTrace);
+					XlsReportUtils.WriteUncertaintyData(resultsSheet, positionInfo, Editor, _measurementData, selectActiveTrace);
 				}
 
-				XlsReportUtils.Write(cableLossMeas.ProtectiveAttenuatorFactor, true, GetSheet("Protective Attenuator"), 2, 1, Editor, _frequencySegments.GetFrequencies(_frequencyUnit));
+				XlsReportUtils.Write(MeasurementSettings.ProtectiveAttenuatorFactor, true, GetSheet("Protective Attenuator"), 2, 1, Editor, _frequencySegments.GetFrequencies(_frequencyUnit));
 
 				var frequencyRange = ((FrequencyScanMeasurementSettings) MeasurementSettings).FrequencyRange;
 				int row = XlsReportUtils.Write(frequencyRange, GetSheet("Measurement Settings"), 2, 1, Editor);
 				// Each block starts one row after the row returned by the previous write on this
 				// sheet.
-				row = XlsReportUtils.Write(this.MeasurementSettings, GetSheet("Measurement Settings"), ++row, 1, Editor);
+				row = XlsReportUtils.Write(_frequencySegments, GetSheet("Measurement Settings"), ++row, 1, Editor);
 				XlsReportUtils.Write(((FrequencyScanMeasurementSettings) MeasurementSettings).FrequencySegments, GetSheet("Measurement Settings"), ++row, 1, Editor);
 
-				XlsReportUtils.Write(cableLossMeas.MeasurementInstruments, GetSheet("Instruments"), 2, 1, Editor);
+				XlsReportUtils.Write(cableLossMeas.Instruments, GetSheet("Instruments"), 2, 1, Editor);
 
 				// Saves while the template stream is still open.
 				this.Editor.SaveAndQuit(filePath);

@@ -10,6 +10,7 @@ using Daltalix.Common;
 
 using Elvadex.Common;
 using Elvadex.Common.Data;
+using Elvadex.Common.Gui;
 using Elvadex.Common.IO;
 using Elvadex.MeasurementModules;
 using Elvadex.MeasurementModules.Gui;
@@ -116,7 +117,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 		{
 			BitmapImage img = null;
 			
-			if (o.View == MeasurementDataControlView.PositionTraceCurrent)
+			if (o.View == MeasurementDataControlView.Positions)
 			{
 				if (o.SelectedPosition != null)
 					img = (BitmapImage)ImageUtils.BytesToBitmapImage(o.SelectedPosition.PictureBytes);
@@ -161,6 +162,15 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 			// Runs as a second Invoke after the panels are refreshed, so the finished view is
 			// built from up-to-date panel state.
 			d.Invoke(new System.Windows.Forms.MethodInvoker(FinishMeasurementView));
+		}
+
+		/// <summary>
+		/// Leaves the progress bar empty and determinate once a measurement has finished.
+		/// </summary>
+		private void FinishMeasurementView()
+		{
+			pbMeasurement.IsIndeterminate = false;
+			pbMeasurement.Value = 0;
 		}
 
 		public void SetDataView(MeasurementDataChartViewEnum chartView)
@@ -269,9 +279,9 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 					string s;
 					switch (polarization)
 					{
-						case Polarization.H:
+						case Polarization.Horizontal:
 							s = "H"; break;
-						case Polarization.V:
+						case Polarization.Vertical:
 							s = "V"; break;
 						// Any polarization other than H or V is shown as a dash, the same as
 						// before a run reports one.
@@ -323,7 +333,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 			{
 				if (PositionsView != null && PositionsView.IsSelected)
 				{
-					this.MeasurementControlDataInfo.View = MeasurementDataControlView.PositionTraceCurrent;
+					this.MeasurementControlDataInfo.View = MeasurementDataControlView.Positions;
 					// The positions view works on the position alone, so a trace left over from
 					// another tab is cleared to keep the picture from showing that trace.
 					this.MeasurementControlDataInfo.SelectedTrace = null;
@@ -342,7 +352,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 				}
 				else if (TracesView != null && TracesView.IsSelected)
 				{
-					this.MeasurementControlDataInfo.View = MeasurementDataControlView.Trace;
+					this.MeasurementControlDataInfo.View = MeasurementDataControlView.Traces;
 					this.MeasurementControlDataInfo.SelectedTrace = this.MeasurementControlDataInfo.SelectedTrace ?? (this.MeasurementControlDataInfo.SelectedPosition != null ? this.MeasurementControlDataInfo.SelectedPosition.ActiveTrace : null);
 					this.MeasurementTracesControl.MeasurementControlDataInfo = this.MeasurementControlDataInfo;
 					this.MeasurementTracesControl.RefreshView();

@@ -32,7 +32,6 @@ private FrequencyLogMagnitudeSeries measurementSeries;
 
 public MeasurementGui(ExperimentalMeasurementImpl impl)
 {
-InitializeBase(this);
 InitializeComponent();
 // Document tabs are captured by their position in the XAML (1 traces, 2 field strength, 3
 // deviation) before any are removed, so UpdateDocuments can re-insert them later. Changing the
@@ -341,19 +340,19 @@ return;
 // The selected document is matched by reference to decide which data view the control panel shows.
 if ((object)chartDrawing == MeasurementChart)
 {
-MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.MeasurementData);
+MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Measurement);
 }
 else if ((object)chartDrawing == TracesDataChart)
 {
-MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.TracesData);
+MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Traces);
 }
 else if ((object)chartDrawing == FieldstrengthDataChart)
 {
-MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.FieldstrengthData);
+MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Results);
 }
 else if ((object)chartDrawing == DeviationDataChart)
 {
-MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.PositionResultsData);
+MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.NoReferencePosition);
 }
 DisplayCurrentData();
 }
@@ -383,7 +382,7 @@ if (frequencyLogMagnitudeSeries.AmplitudeUnit == LogUnit.dBuV || frequencyLogMag
 {
 DrawWithLimits(Settings.LimitsLevel, FieldstrengthDataChart);
 }
-else if (frequencyLogMagnitudeSeries.AmplitudeUnit == LogUnit.dBuVm)
+else if (frequencyLogMagnitudeSeries.AmplitudeUnit == LogUnit.dBuVperm)
 {
 DrawWithLimits(Settings.LimitsFieldStrength, FieldstrengthDataChart);
 }

@@ -9,7 +9,6 @@ using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.Gui.MeasurementControl;
 using System.Windows.Controls.Primitives;
-using Xceed.Wpf.AvalonDock.Controls;
 using System.Drawing.Printing;
 using Microsoft.Win32;
 using Elvadex.Common.Data;
@@ -203,7 +202,8 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
             myGrid = GetTracesGrid();
             if (myGrid != null)
             {
-                ImageUtils.SaveJpgImage(((MeasurementPositionTraceData<XYDataSeries>)myGrid.SelectedItem).PictureBytes);
+                var trace = (MeasurementPositionTraceData<XYDataSeries>)myGrid.SelectedItem;
+                ImageUtils.SaveJpgImage(trace.PictureBytes, Elvadex.Common.Format.FormatTraceName(((MeasurementPositionData<XYDataSeries>)PositionsGrid.SelectedItem).Name, trace.Number));
             }
 
         }

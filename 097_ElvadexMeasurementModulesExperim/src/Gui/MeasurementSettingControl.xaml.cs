@@ -4,16 +4,12 @@ using Elvadex.MeasurementModules.Gui.Settings;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.MeasurementLogic.Setup.Settings;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic;
-using Elvadex.Hardware.Network.Devices;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using Elvadex.MeasurementLogic.Devices;
-using Elvadex.MeasurementLogic.Data.Reference;
-using Elvadex.MeasurementLogic.Setup;
 
 namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 {
@@ -98,8 +94,8 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 				DeviationLimitsControl.EntryEditingFinished += EntryEditingFinished;
 
 				var deviceParameters = ((Elvadex.MeasurementLogic.Settings.MeasurementSettings)MeasurementSettings).GetDeviceParameters(mMeasurementImpl.Instruments);
-				Utils.AddDevicesParameters(deviceParameters, TransmitterReceiverDevicesControl, parameter => { OnParameterValueChanged(parameter); }, null);
-				Utils.AddMastParameters(deviceParameters, MastSettingsPanel, parameter => { OnParameterValueChanged(parameter); }, Array.Empty<string>());
+				Elvadex.MeasurementModules.Gui.Utils.AddDevicesParameters(deviceParameters, TransmitterReceiverDevicesControl, parameter => { OnParameterValueChanged(parameter); }, null);
+				Elvadex.MeasurementModules.Gui.Utils.AddMastParameters(deviceParameters, MastSettingsPanel, parameter => { OnParameterValueChanged(parameter); }, Array.Empty<string>());
 
 				// Nothing in this control sets mSilentMode to true, so device selection changes
 				// always reach the measurement info once a module is assigned.

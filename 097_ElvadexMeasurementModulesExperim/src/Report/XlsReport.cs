@@ -13,12 +13,16 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
 {
     public class XlsReport : XlsReportAdapter
     {
+        public XlsReport(ExperimentalMeasurementImpl module) : base(module)
+        {
+        }
+
         /// <summary>
         /// Fills the embedded template sheet by sheet and saves the result to filePath.
         /// </summary>
         public void WriteToFile(string filePath)
         {
-            ExperimentalMeasurementImpl ex = MeasurementLogic as ExperimentalMeasurementImpl;
+            MeasurementSettings ex = (MeasurementSettings)MeasurementModule.MeasurementSettings;
             DevicesCombination instruments = MeasurementModule.Instruments;
             string limitsSheetName = ResourceFile.KEY_LEVEL_LIMITS;
             string deviationLimitsSheetName = ResourceFile.KEY_DEVIATION_LIMITS;
@@ -34,10 +38,10 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
 
             XlsReportUtils.Write(MeasurementModule.MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
 
-            XlsReportUtils.WriteMeasurementData(MeasurementModule, true, GetSheet("Measurements"), 1, 1, Editor);
+            XlsReportUtils.WriteMeasurementData(_measurementData, true, GetSheet("Measurements"), 1, 1, Editor);
 
             var resultsSheet = GetSheet("Result Data");
-            PositionInSheet block = XlsReportUtils.WriteSeriesData(MeasurementModule, o => o?.ActiveTrace?.ResultsData1,
+            PositionInSheet block = XlsReportUtils.WriteSeriesData(_measurementData, o => o?.ActiveTrace?.ResultsData1,
                             true, resultsSheet, 1, 1, Editor);
 
             if (MeasurementModule.IsAdvancedMode)
@@ -46,10 +50,10 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
                 // sheet, beside the series data rather than below it; the column from the returned
                 // position is kept.
                 block.Row = 1;
-                XlsReportUtils.WriteUncertaintyData(resultsSheet, block, Editor, MeasurementModule, o => o?.ActiveTrace?.ResultsData1);
+                XlsReportUtils.WriteUncertaintyData(resultsSheet, block, Editor, _measurementData, o => o?.ActiveTrace?.ResultsData1);
             }// if (MeasurementModule.IsAdvancedMode)
 
-            XlsReportUtils.WriteResultsData(MeasurementModule, true, GetSheet("Deviation"), 1, 1, Editor);
+            XlsReportUtils.WriteResultsData(_measurementData, true, GetSheet("Deviation"), 1, 1, Editor);
 
             XlsReportUtils.Write(ex.ReceiveAntennaFactor, true, GetSheet("Receive Antenna Factor"), 1, 1, Editor, null);
 
@@ -58,7 +62,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
             XlsReportUtils.Write(((FrequencyScanMeasurementSettings)ex).ProtectiveAttenuatorFactor, true, GetSheet("Protective Attenuator"), 1, 1, Editor,
                 _frequencySegments.GetFrequencies(_frequencyUnit, null));
 
-	        List<XYDataSeries> data = MeasurementModule.GetPositionsActiveTracesResultsData1();
+	        List<XYDataSeries> data = _measurementData.GetPositionsActiveTracesResultsData1();
             bool deleteSheet = true;
 
             // Only the first position's series decides the limit type. A dBuV amplitude uses the
@@ -75,7 +79,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
                         deleteSheet = false;
                     }
                 }
-                else if (datas.AmplitudeUnit == LogUnit.dBuV_m)
+                else if (datas.AmplitudeUnit == LogUnit.dBuVperm)
                 {
                     if (ResultCalculation.IsDataAvailable(ex.LimitsFieldStrength[0]))
                     {
@@ -92,7 +96,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
                 Editor.DeleteSheet(GetSheet(limitsSheetName));
             }
 
-            data = MeasurementModule.GetPositionsActiveTracesResultsData();
+            data = _measurementData.GetPositionsActiveTracesResultsData();
             deleteSheet = true;
 
             if (data.Count > 0 && ResultCalculation.IsDataAvailable(ex.LimitsDeviation[0]))
