@@ -7,6 +7,15 @@ namespace Elvadex.MeasurementModules.NSA_FAR
 {
     public class DataHandler : DataHandlerAdapter, IPasteTrace
     {
+        private readonly NSA_FARImpl MeasurementModule;
+
+        public DataHandler(NSA_FARImpl measurementModule) : base(measurementModule.Instruments)
+        {
+            MeasurementModule = measurementModule;
+        }
+
+        private MeasurementSettings FrequencyTables => MeasurementModule.MeasurementLogic.MeasurementSettings;
+
         public void Paste(MeasurementPositionData<XYDataSeries> position)
         {
             // Traces are pasted into the position before results are computed, so the computation

@@ -189,7 +189,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR
                 settings.DualAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(legacySettings.SiteReferenceFreeSpaceFactor, settings.DualAntennaFactor[0]);
             }
 
-            settings.ProtectiveAttenuatorFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(legacySettings.ProtectiveAttenuator, FactorDataType.Attenuator);
+            settings.ProtectiveAttenuatorFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(legacySettings.ProtectiveAttenuator, FactorDataType.ProtectiveAttenuator);
             settings.Limits = Daltalix10MeasurementImportUtils.ConvertToFactorData(legacySettings.Limit);
 
             var drivers = new List<DeviceDriver>();

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 
 using Elvadex.Common;
 using Elvadex.Common.Data;
-using Elvadex.Common.Errors;
 using Elvadex.Common.Gui;
 using Elvadex.Hardware;
 using Elvadex.Hardware.Drivers;
@@ -281,10 +280,10 @@ namespace Elvadex.MeasurementModules.NSA_SAC
       // Each factor list is replaced as a whole. Lists already in the settings are discarded, not
       // merged.
       measurementParameters.TransmitAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.TransmitAntennaFactor, FactorDataType.AntennaFactor);
-      measurementParameters.GeometrySpecificAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.GSCFactor, FactorDataType.GeometrySpecificAntennaFactor);
-      measurementParameters.SiteReferenceFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.SiteReferenceFactor, FactorDataType.SiteReferenceFactor);
-      measurementParameters.DualAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.DualAntennaFactor, FactorDataType.DualAntennaFactor);
-      measurementParameters.ProtectiveAttenuatorFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.ProtectiveAttenuator, FactorDataType.Attenuation);
+      measurementParameters.GeometrySpecificAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.GSCFactor, FactorDataType.GSCF);
+      measurementParameters.SiteReferenceFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.SiteReferenceFactor, FactorDataType.APR_OATS);
+      measurementParameters.DualAntennaFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.DualAntennaFactor, FactorDataType.DAF_OATS);
+      measurementParameters.ProtectiveAttenuatorFactor = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.ProtectiveAttenuator, FactorDataType.ProtectiveAttenuator);
       measurementParameters.Limits = Daltalix10MeasurementImportUtils.ConvertToFactorData(daltalixMsmntSettings.Limit);
 
 	  // Drivers are collected in the order transmitter, receiver, mast. A device that yields no
@@ -393,8 +392,8 @@ namespace Elvadex.MeasurementModules.NSA_SAC
               // that does not have an expected trace number linked to it.
               if (data.Tables["Theoretical"].Columns.Contains(expectedTraceName) == true)
                 {
-                // Theoretical values are read as MHz against µV/m.
-                data1.ResultData2 = Daltalix10MeasurementImportUtils.GetTableData(data, "Theoretical", expectedTraceName, FrequencyUnit.MHz, LogUnit.µVPerMeter);
+                // Theoretical values are read as MHz against dB.
+                data1.ResultData2 = Daltalix10MeasurementImportUtils.GetTableData(data, "Theoretical", expectedTraceName, FrequencyUnit.MHz, LogUnit.dB);
                 }
               }
             }

@@ -4,15 +4,10 @@ using System.Runtime.Serialization;
 using System.Windows.Controls;
 using Elvadex.Common;
 using Elvadex.Common.Data;
-using Elvadex.Common.Model;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Parameter.Value;
-using Elvadex.Hardware.Drivers.PortConnection;
-using Elvadex.Hardware.Impedance;
 using Elvadex.MeasurementLogic.Data;
-using Elvadex.MeasurementLogic.Data.ExportData;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
@@ -22,6 +17,7 @@ using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup;
 using Elvadex.MeasurementModules.Site_Insertion_Loss_Loop.Report;
 using RelayND = Elvadex.Common.Gui.RelayCommand;
+using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
 
 namespace Elvadex.MeasurementModules.NSA_XYZ_Loop
 {

@@ -1,11 +1,7 @@
 using Elvadex.MeasurementLogic.Data;
-using Elvadex.MeasurementLogic.Scanning.Calibration.Adapter;
-using Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic.Data;
 using Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic.Settings;
 using Elvadex.Common.Data;
 using Daltalix.Measurement.Plugins;
-using Elvadex.MeasurementLogic.Secondary;
-using Elvadex.MeasurementLogic.I_O.File;
 
 namespace Elvadex.MeasurementModules.SiteVSWR
 {
@@ -14,6 +10,15 @@ namespace Elvadex.MeasurementModules.SiteVSWR
     /// </summary>
     public class DataHandler : DataHandlerAdapter, IPasteTrace
     {
+        private readonly SiteVSWRImpl MeasurementSetup;
+
+        public DataHandler(SiteVSWRImpl measurementSetup) : base(measurementSetup.Instruments)
+        {
+            MeasurementSetup = measurementSetup;
+        }
+
+        private MeasurementSettings Settings => MeasurementSetup.MeasurementLogic.MeasurementSettings;
+
         /// <summary>
         /// Pastes copied traces to the measurement position.
         /// </summary>

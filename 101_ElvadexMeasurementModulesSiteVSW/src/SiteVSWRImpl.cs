@@ -6,7 +6,6 @@ using System.Runtime;
 using System.Runtime.Serialization;
 using System.Windows;
 using System.Windows.Controls;
-using Daltalix.Measurement.Base;
 using Daltalix.Measurement.Plugins.SiteVSWR;
 using Daltalix.Measurement.Settings;
 using Elvadex.Common;
@@ -204,7 +203,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR
             // Only this exact legacy positioner name maps to the real driver; any other name is
             // replaced by the demo positioner after a message.
             if (orientracDriverName == "Site VSWR SPA1 TALVOTRO LABORATORIES Positioner")
-                deviceDriver = ApplicationSession.DeviceDriverPool.CreateDriverInstance(typeof(AntennaPositionerDriver), "Talvotro Labor GmbH", "Site VSWR SPA1");
+                deviceDriver = ApplicationSession.DeviceDriverPool.CreateDriverInstance(typeof(AntennaPositionerDriver), "Talvotro Labor GmbH", "Site VSWR SPA1", -1);
             else
             {
                 ApplicationMessageHandler.ShowMessage("For compatibility reasons replacing " + orientracDriverName + " with  demo driver.", "");
@@ -315,7 +314,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR
                 throw new ArgumentException("Illegal position number " + no);
             }
 
-            return new DistanceMagnitude(distance, DistanceUnit.CENTIMETER);
+            return new DistanceMagnitude(distance, DistanceUnit.cm);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Elvadex.Hardware.Drivers
     /// </summary>
     public abstract class ListFrequencyReceiverDriver : DeviceDriver
     {
-        protected PercentParameter SmoothingParameter;
+        protected PercentParameter SmoothingParameter = new PercentParameter(SMOOTHING, 0.0);
 
         protected ListFrequencyReceiverDriver()
         {

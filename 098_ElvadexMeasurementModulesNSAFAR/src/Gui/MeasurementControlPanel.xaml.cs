@@ -3,6 +3,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
     using Elvadex.Common;
     using Elvadex.Common.Data;
     using Elvadex.Common.IO;
+    using Elvadex.Common.Gui;
     using Elvadex.MeasurementLogic;
     using Elvadex.MeasurementLogic.Data;
     using Elvadex.MeasurementLogic.Modules;
@@ -107,7 +108,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
         {
             //Update the image on the Image Control
             BitmapImage source = null;
-            if (dataInfo.View == MeasurementDataControlView.PositionsView)
+            if (dataInfo.View == MeasurementDataControlView.Positions)
             {
                 if (dataInfo.SelectedPosition != null)
                 {
@@ -278,7 +279,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
             {
                 // The height is always shown in centimetres, whatever unit the DistanceMagnitude
                 // was created with.
-                this.lAntennaHeight.Content = done.GetValue(DistanceUnit.centimeter) + " cm";
+                this.lAntennaHeight.Content = done.GetValue(DistanceUnit.cm) + " cm";
             });
         }
 
@@ -310,7 +311,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
                 this.MeasurementPositionsControl.Focus();
 
                 //Update View
-                this.MeasurementControlDataInfo.View = MeasurementDataControlView.PositionsView;
+                this.MeasurementControlDataInfo.View = MeasurementDataControlView.Positions;
                 // The positions view shows the position picture, so any trace selection is
                 // dropped.
                 this.MeasurementControlDataInfo.SelectedTrace = null;
@@ -321,7 +322,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
             }
             else if (this.TracesView != null && this.TracesView.IsSelected)
             {
-                this.MeasurementControlDataInfo.View = MeasurementDataControlView.TracesView;
+                this.MeasurementControlDataInfo.View = MeasurementDataControlView.Traces;
                 // Keeps an existing trace selection and otherwise falls back to the active trace
                 // of the selected position. SelectedPosition must be set here, or this line
                 // throws.
@@ -334,7 +335,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
             }
             else if (this.TimelineView != null && this.TimelineView.IsSelected)
             {
-                this.MeasurementControlDataInfo.View = MeasurementDataControlView.TimelineView;
+                this.MeasurementControlDataInfo.View = MeasurementDataControlView.Timeline;
                 this.MeasurementControlDataInfo.SelectedTrace = this.MeasurementControlDataInfo.SelectedTrace ?? this.MeasurementControlDataInfo.SelectedPosition.ActiveTrace;
 
                 //Update UI

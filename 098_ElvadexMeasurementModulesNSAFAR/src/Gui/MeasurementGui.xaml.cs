@@ -403,6 +403,46 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
 			layoutSerializer.Deserialize(file);
 		}
 
+		/// <summary>
+		/// Restores the selected chart tab and its axis log settings from the module's GUI state. A
+		/// saved tab index beyond the current tabs (result tabs are removed while empty) selects the
+		/// first tab.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void LoadGUIState()
+		{
+			if (impl.UiState.ChartViewIndex >= documentPane.ChildrenCount)
+			{
+				documentPane.SelectedContentIndex = 0;
+				return;
+			}
+			documentPane.SelectedContentIndex = impl.UiState.ChartViewIndex;
+			IChartDrawing chartDrawing = (IChartDrawing)((LayoutDocument)documentPane.SelectedContent).Content;
+			((LineChart)chartDrawing.Chart).XAxisLog = impl.UiState.XLogChart;
+			((LineChart)chartDrawing.Chart).YAxisLog = impl.UiState.YLogChart;
+			((LineChart)chartDrawing.Chart).Refresh();
+		}
+
+		/// <summary>
+		/// Stores the selected chart tab and its axis log settings in the module's GUI state.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void SaveGUIState()
+		{
+			if (impl == null)
+			{
+				return;
+			}
+			impl.UiState.ChartViewIndex = documentPane.SelectedContentIndex;
+			LayoutDocument document = (LayoutDocument)documentPane.SelectedContent;
+			if (document != null)
+			{
+				IChartDrawing chartDrawing = (IChartDrawing)document.Content;
+				impl.UiState.XLogChart = ((LineChart)chartDrawing.Chart).XAxisLog;
+				impl.UiState.YLogChart = ((LineChart)chartDrawing.Chart).YAxisLog;
+			}
+		}
+
 		#endregion
 
 		#region Chart Display
@@ -476,7 +516,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
 				// The DSA chart is the one drawn with live set to false, and it is the only one
 				// that gets the limit lines.
 				ChartControlComponent.Data = DSADataChart.Draw(Results,
-					MeasurementControlComponent.MeasurementControlDataInfo, live: false);
+					MeasurementControlComponent.MeasurementControlDataInfo, refresh: false);
 
 				ModuleController.DisplayLimitsInChart(cc.Chart, MeasurementSettings.FrequencyRange,
 					((FrequencyScanMeasurementSettings) impl.MeasurementLogic.MeasurementSettings).FrequencySegments,
@@ -485,7 +525,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
 			else
 			{
 				ChartControlComponent.Data = cc.Draw(Results,
-					MeasurementControlComponent.MeasurementControlDataInfo, live: true);
+					MeasurementControlComponent.MeasurementControlDataInfo, refresh: true);
 			}
 		}
 
@@ -515,7 +555,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
 			{
 				// The return value is dropped here, so ChartControlComponent.Data keeps what it
 				// held before.
-				cc.Draw(Results, MeasurementControlComponent.MeasurementControlDataInfo, live: true);
+				cc.Draw(Results, MeasurementControlComponent.MeasurementControlDataInfo, refresh: true);
 			}
 		}
 

@@ -189,7 +189,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
 
         private void AddParameters(Dictionary<string, ICollection<IDeviceParameter>> parameters)
         {
-            Utils.AddDevicesParameters(parameters, this.TransmitterReceiverDevicesControl, this.parameterValueChanged);
+            Elvadex.MeasurementModules.Gui.Utils.AddDevicesParameters(parameters, this.TransmitterReceiverDevicesControl, this.parameterValueChanged);
         }
 
         private void parameterValueChanged(IDeviceParameter parameter)

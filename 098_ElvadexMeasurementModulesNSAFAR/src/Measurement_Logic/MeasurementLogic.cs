@@ -19,6 +19,15 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic
 	public class MeasurementLogic : FrequencyScanLogic<Settings.MeasurementSettings>
 	{
 		/// <summary>
+		/// A new logic starts with the direct and the thirty chamber positions; a deserialized one
+		/// keeps its own.
+		/// </summary>
+		public MeasurementLogic() : base(new Settings.MeasurementSettings())
+		{
+			ResetMeasurement();
+		}
+
+		/// <summary>
 		/// Resets the specified measurement.
 		/// </summary>
 		public override void ResetMeasurement()
@@ -31,40 +40,40 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic
 			// Each face of the volume (centre, front, right, left, back) gets one trace colour
 			// shared by its six positions, three heights for each polarization, so traces group by
 			// face when plotted.
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Lower", false, NSAFARPositions.CenterHorizontalLower.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Middle", false, NSAFARPositions.CenterHorizontalMiddle.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Upper", false, NSAFARPositions.CenterHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Lower", false, NSAFARPositions.CenterVerticalLower.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Middle", false, NSAFARPositions.CenterVerticalMiddle.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Upper", false, NSAFARPositions.CenterVerticalUpper.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Lower", false, NSAFARPositions.HLC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Middle", false, NSAFARPositions.HMC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Upper", false, NSAFARPositions.HUC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Lower", false, NSAFARPositions.VLC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Middle", false, NSAFARPositions.VMC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Upper", false, NSAFARPositions.VUC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
 
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Lower", false, NSAFARPositions.FrontHorizontalLower.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Middle", false, NSAFARPositions.FrontHorizontalMiddle.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Upper", false, NSAFARPositions.FrontHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Lower", false, NSAFARPositions.FrontVerticalLower.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Middle", false, NSAFARPositions.FrontVerticalMiddle.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Upper", false, NSAFARPositions.FrontVerticalUpper.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Lower", false, NSAFARPositions.HLF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Middle", false, NSAFARPositions.HMF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Upper", false, NSAFARPositions.HUF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Lower", false, NSAFARPositions.VLF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Middle", false, NSAFARPositions.VMF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Upper", false, NSAFARPositions.VUF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
 
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Lower", false, NSAFARPositions.RightHorizontalLower.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Middle", false, NSAFARPositions.RightHorizontalMiddle.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Upper", false, NSAFARPositions.RightHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Lower", false, NSAFARPositions.RightVerticalLower.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Middle", false, NSAFARPositions.RightVerticalMiddle.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Upper", false, NSAFARPositions.RightVerticalUpper.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Lower", false, NSAFARPositions.HLR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Middle", false, NSAFARPositions.HMR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Upper", false, NSAFARPositions.HUR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Lower", false, NSAFARPositions.VLR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Middle", false, NSAFARPositions.VMR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Upper", false, NSAFARPositions.VUR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
 
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Lower", false, NSAFARPositions.LeftHorizontalLower.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Middle", false, NSAFARPositions.LeftHorizontalMiddle.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Upper", false, NSAFARPositions.LeftHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Lower", false, NSAFARPositions.LeftVerticalLower.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Middle", false, NSAFARPositions.LeftVerticalMiddle.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Upper", false, NSAFARPositions.LeftVerticalUpper.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Lower", false, NSAFARPositions.HLL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Middle", false, NSAFARPositions.HML.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Upper", false, NSAFARPositions.HUL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Lower", false, NSAFARPositions.VLL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Middle", false, NSAFARPositions.VML.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Upper", false, NSAFARPositions.VUL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
 
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Lower", false, NSAFARPositions.BackHorizontalLower.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Middle", false, NSAFARPositions.BackHorizontalMiddle.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Upper", false, NSAFARPositions.BackHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Lower", false, NSAFARPositions.BackVerticalLower.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Middle", false, NSAFARPositions.BackVerticalMiddle.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Upper", false, NSAFARPositions.BackVerticalUpper.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Lower", false, NSAFARPositions.HLB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Middle", false, NSAFARPositions.HMB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Upper", false, NSAFARPositions.HUB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Lower", false, NSAFARPositions.VLB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Middle", false, NSAFARPositions.VMB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+			MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Upper", false, NSAFARPositions.VUB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
 
 		}
 
@@ -100,7 +109,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic
 			}
 			else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetSpectrumAnalyzerSFDriver(false) != null) // we should have a combination of signal generator and spectrum analyzer
 			{
-				driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+				driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
 				driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false));
 			}
             else if (instruments.GetCombGeneratorDriver(false) != null && instruments.GetSpectrumAnalyzerSFDriver(false) != null) // we should have a combination of comb generator and spectrum analyzer

@@ -31,6 +31,12 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
         // ReSharper disable once UnusedMember.Global
         public MeasurementSettings MeasurementSettings => ((MeasurementLogicAdapter<MeasurementSettings>)MeasurementLogic).MeasurementSettings;
 
+        public CISPR_16_1_4Setup(Measurement_Logic.MeasurementLogic measurementLogic)
+        {
+            MeasurementLogic = measurementLogic;
+            Name = "CISPR 16-1-4 (NSA method)";
+        }
+
 
         /// <summary>
         /// Method will return a list of all the UiElements available for the setup screen.  
@@ -93,6 +99,13 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
             /// </summary>
             private readonly FactorData transmitAntennaFactor;
 
+            public CombinedAntennaFactorCalculator(MeasurementSettings measurementSettings, string posId, XYDataSeries dirSeries, XYDataSeries siteSeries)
+                : base(measurementSettings, posId, dirSeries, siteSeries)
+            {
+                receiveAntennaFactor = measurementSettings.ReceiveAntennaFactor[0];
+                transmitAntennaFactor = measurementSettings.TransmitAntennaFactor[0];
+            }
+
             /// <summary>
             /// Calculate the NSA measurement result
             /// </summary>
@@ -107,7 +120,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
 
                 // The unit and label are overwritten after the clone so the site trace's level
                 // unit is not carried into the result.
-                resultSeries.YUnit = EnumExtensions.ToText(LogUnit.dBuV_m);
+                resultSeries.YUnit = EnumExtensions.ToText(LogUnit.dB);
                 resultSeries.YLabel = "NSA";
 
                 int i;

@@ -30,6 +30,12 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
         // ReSharper disable once UnusedMember.Global
         public MeasurementSettings MeasurementSettings => ((MeasurementLogicAdapter<MeasurementSettings>)MeasurementLogic).MeasurementSettings;
 
+        public DualAntennaFactorSetup(Measurement_Logic.MeasurementLogic measurementLogic)
+        {
+            MeasurementLogic = measurementLogic;
+            Name = "ARC Transmission Loss Method";
+        }
+
         /// <summary>
         /// Method will return a list of all the UiElements available for the setup screen.  
         /// This includes the basic settings contained in the measurement setup adapter 
@@ -89,6 +95,12 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
             /// </summary>
             private XYDataSeries dualAntennaFactorSeries;
 
+            public DualAntennaFactorCalculator(MeasurementSettings measurementSettings, string posId, XYDataSeries dirSeries, XYDataSeries siteSeries)
+                : base(measurementSettings, posId, dirSeries, siteSeries)
+            {
+                dualAntennaFactorSeries = measurementSettings.DualAntennaFactor[0].GetDefaultSeries(true);
+            }
+
             /// <summary>
             /// Calculate the NSA measurement result
             /// </summary>
@@ -102,8 +114,8 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
                 resultSeries.Clear();
 
                 // The unit and label are set after the clone so they replace the site trace's
-                // level unit; NSA is reported in dBuV/m.
-                resultSeries.YUnit = EnumExtensions.ToText(LogUnit.dBuV_m);
+                // level unit; NSA is reported in dB.
+                resultSeries.YUnit = EnumExtensions.ToText(LogUnit.dB);
                 resultSeries.YLabel = "NSA";
 
                 int i;

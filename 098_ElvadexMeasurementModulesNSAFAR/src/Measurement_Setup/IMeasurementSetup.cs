@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic;
 using Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup;
-using Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup.Ideal_Data;
 
 namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup {
 
@@ -14,7 +13,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup {
 		/// <summary>
 		/// Measurement logic for measuring probe isotropy
 		/// </summary>
-		MeasurementLogic ProbeIsotropyRotMeasurementLogic { get; }
+		Measurement_Logic.MeasurementLogic ProbeIsotropyRotMeasurementLogic { get; }
 
 		/// <summary>
 		/// Method returns all UI elements of the setup, to be displayed in the settings window.

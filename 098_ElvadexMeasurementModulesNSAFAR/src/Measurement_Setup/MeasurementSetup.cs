@@ -101,7 +101,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
                     //Check that series unit are the same for both series.
                     if (referenceSeries.YUnit == series.YUnit)
                     {
-                        if (referenceSeries.YUnit == LogUnit.DecibelMicrovolt.ToText() || referenceSeries.YUnit == LogUnit.DecibelMicrovoltPerMeter.ToText())
+                        if (referenceSeries.YUnit == LogUnit.dBuV.ToText() || referenceSeries.YUnit == LogUnit.dBuVperm.ToText())
                         {
                             // The deviation is computed from the NSA series just produced, so
                             // GetNSA must run before GetDSA.

@@ -4,7 +4,6 @@ using System.Linq;
 using Elvadex.Common;
 using Elvadex.MeasurementLogic.Data;
 using System.Runtime.Serialization;
-using Elvadex.Common.xml;
 using Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic;
 using Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic.Settings;
 using Elvadex.MeasurementLogic.Settings;

@@ -11,8 +11,8 @@ using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.Gui.Settings;
 using Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic.Settings;
 using System.Runtime.Serialization;
-using Measurement.Base.Device.VNA;
 using Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic;
+using MeasurementSettings = Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic.Settings.MeasurementSettings;
 
 namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
 {
@@ -22,6 +22,12 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
         public MeasurementSettings MeasurementSettings
         {
             get { return ((MeasurementLogicAdapter<MeasurementSettings>)MeasurementLogic).MeasurementSettings; }
+        }
+
+        public SiteReferenceMethodSetup(Measurement_Logic.MeasurementLogic measurementLogic)
+        {
+            MeasurementLogic = measurementLogic;
+            Name = "CISPR 16-1-4 (Site Reference)";
         }
 
         /// <summary>
@@ -52,6 +58,12 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
         {
             private readonly object dsaFactor;
 
+            public NSAResultCalculator(MeasurementSettings measurementSettings, string posId, XYDataSeries dirSeries, XYDataSeries siteSeries)
+                : base(measurementSettings, posId, dirSeries, siteSeries)
+            {
+                dsaFactor = measurementSettings.SiteReferenceFactor[0].GetSeriesStartingWith("APR");
+            }
+
             public override XYDataSeries GetNSA()
             {
                 return null;
@@ -69,22 +81,22 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
 
                 // Cloning keeps the site trace's X data settings; Clear drops its points before
                 // the deviations are added.
-                ds = (XYDataSeries)siteSeries.Clone();
+                ds = (XYDataSeries)SiteLevelSeries.Clone();
                 ds.Clear();
                 ds.YUnit = LogUnit.dB.ToText();
                 ds.YLabel = "Deviation";
 
                 // Both traces must share the same X at every index; the loop runs over the direct
                 // trace, so the site trace needs at least as many points.
-                for (i = 0; i < directSeries.Count; i++)
+                for (i = 0; i < DirectLevelSeries.Count; i++)
                 {
-                    if (directSeries.GetX(i) != siteSeries.GetX(i))
+                    if (DirectLevelSeries.GetX(i) != SiteLevelSeries.GetX(i))
                         throw new InvalidOperationException("Unable to calculate result, traces contain different domain values.");
 
-                    dsaVal = Convert.ToDouble(siteSeries.GetY(i));
+                    dsaVal = Convert.ToDouble(SiteLevelSeries.GetY(i));
                     value = ComputeFactor(i) - dsaVal;
 
-                    ds.Add(siteSeries.GetX(i), Convert.ToDecimal(value));
+                    ds.Add(SiteLevelSeries.GetX(i), Convert.ToDecimal(value));
                 }
 
                 return ds;
@@ -92,15 +104,15 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
 
             public override XYDataSeries GetIdealMeasurementData()
             {
-                var ds = (XYDataSeries)directSeries.Clone();
+                var ds = (XYDataSeries)DirectLevelSeries.Clone();
 
                 ds.Clear();
                 ds.Name = "Ideal Measurement";
                 ds.YUnit = LogUnit.dBuV.ToText();
                 ds.YLabel = "Measurement";
 
-                for (int i = 0; i < directSeries.Count; i++)
-                    ds.Add(directSeries.GetX(i), Convert.ToDecimal(ComputeFactor(i)));
+                for (int i = 0; i < DirectLevelSeries.Count; i++)
+                    ds.Add(DirectLevelSeries.GetX(i), Convert.ToDecimal(ComputeFactor(i)));
 
                 return ds;
             }
@@ -111,13 +123,13 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
             /// </summary>
             protected override double ComputeFactor(int index)
             {
-                double value = Convert.ToDouble(directSeries.GetY(index));
-                decimal? factor = ((XYDataSeries)dsaFactor).GetYInterpolated(directSeries.GetX(index));
+                double value = Convert.ToDouble(DirectLevelSeries.GetY(index));
+                decimal? factor = ((XYDataSeries)dsaFactor).GetYInterpolated(DirectLevelSeries.GetX(index));
 
                 // No interpolated value, typically a frequency outside the factor's range, stops
                 // the whole calculation with the frequency in the message.
                 if (!factor.HasValue)
-                    throw new InvalidOperationException("Unable to get Site Reference factor (value) for frequency " + directSeries.GetX(index).ToString() + " " + directSeries.XUnitDisplay);
+                    throw new InvalidOperationException("Unable to get Site Reference factor (value) for frequency " + DirectLevelSeries.GetX(index).ToString() + " " + DirectLevelSeries.XUnitDisplay);
 
                 return value - Convert.ToDouble(factor.Value);
             }

@@ -15,6 +15,13 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Report
 {
     public class XlsReport : XlsReportAdapter
     {
+        private readonly MeasurementSettings _settings;
+
+        public XlsReport(NSA_FARImpl module) : base(module)
+        {
+            _settings = module.MeasurementLogic.MeasurementSettings;
+        }
+
         /// <summary>
         /// Loads the embedded template, fills its sheets and saves to filePath. Sheets that do not
         /// apply to the selected setup or have no data are deleted so the saved workbook holds only
@@ -24,55 +31,55 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Report
         {
             string resource = GetType().Namespace + ".reporttemplate.xlsx";
             Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource);
-            Editor.Load(stream, ExcelFiletype.OpenXml);
+            Editor.Load(stream, ExcelFiletype.Xlsx);
 
-            XlsReportUtils.Write(wqL8pdwxZ.MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
-            WriteVdirectDataToPosColumns(MQ7IfQ41W);
-            WriteResultsDataToColumns(GetSheet("V site"), MQ7IfQ41W, positionData => positionData?.ActiveTrace?.DataSeries);
+            XlsReportUtils.Write(MeasurementModule.MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
+            WriteVdirectDataToPosColumns(_measurementData);
+            WriteResultsDataToColumns(GetSheet("V site"), _measurementData, positionData => positionData?.ActiveTrace?.DataSeries);
 
-            NSA_FARImpl module = (NSA_FARImpl)wqL8pdwxZ;
+            NSA_FARImpl module = (NSA_FARImpl)MeasurementModule;
             FactorData otherFactor = null;
             string otherFactorTitle = null;
             // Dual antenna and site reference setups report a single combined factor on "Other AF"
             // instead of separate transmit and receive factors.
-            if (module.MeasurementSetups.Selected is DualAntennaFactorSetup && !XLYsw6SPb.DualAntennaFactor[0].IsEmpty())
+            if (module.MeasurementSetups.Selected is DualAntennaFactorSetup && !_settings.DualAntennaFactor[0].IsEmpty())
             {
-                otherFactor = XLYsw6SPb.DualAntennaFactor[0];
-                otherFactorTitle = EnumExtensions.ToText(FactorDataType.DualAntennaFactor);
+                otherFactor = _settings.DualAntennaFactor[0];
+                otherFactorTitle = EnumExtensions.ToText(FactorDataType.DAF_FREESPACE);
                 Editor.DeleteSheet(GetSheet("AF Tx"));
                 Editor.DeleteSheet(GetSheet("AF Rx"));
             }
-            else if (module.MeasurementSetups.Selected is SiteReferenceMethodSetup && !XLYsw6SPb.SiteReferenceFactor[0].IsEmpty())
+            else if (module.MeasurementSetups.Selected is SiteReferenceMethodSetup && !_settings.SiteReferenceFactor[0].IsEmpty())
             {
-                otherFactor = Elvadex.MeasurementLogic.Data.Utils.GetFactorData(XLYsw6SPb.SiteReferenceFactor);
+                otherFactor = Elvadex.MeasurementLogic.Data.Utils.GetFactorData(_settings.SiteReferenceFactor);
                 // Only the series whose name starts with "APR" is reported; a copy gets just that
                 // series so the source factor data is not changed.
                 FrequencyLogMagnitudeSeries referenceSeries = (FrequencyLogMagnitudeSeries)otherFactor.GetSeriesStartingWith("APR");
                 otherFactor = ObjectExtensions.Copy(otherFactor, false);
                 otherFactor.DataSeriesCollection = new List<FrequencyLogMagnitudeSeries>() { referenceSeries };
                 otherFactor.DefaultSeriesIndex = 0;
-                otherFactorTitle = EnumExtensions.ToText(FactorDataType.SiteReferenceFactor);
+                otherFactorTitle = EnumExtensions.ToText(FactorDataType.APR_FREESPACE);
                 Editor.DeleteSheet(GetSheet("AF Tx"));
                 Editor.DeleteSheet(GetSheet("AF Rx"));
             }
             else if (module.MeasurementSetups.Selected is CISPR_16_1_4Setup)
             {
-                if (XLYsw6SPb.TransmitAntennaFactor[0].IsEmpty())
+                if (_settings.TransmitAntennaFactor[0].IsEmpty())
                     Editor.DeleteSheet(GetSheet("AF Tx"));
                 else
-                    WriteFactorDataToPositionColumns(GetSheet("AF Tx"), null, XLYsw6SPb.TransmitAntennaFactor[0], MQ7IfQ41W, Editor);
+                    WriteFactorDataToPositionColumns(GetSheet("AF Tx"), null, _settings.TransmitAntennaFactor[0], _measurementData, Editor);
 
-                if (XLYsw6SPb.ReceiveAntennaFactor[0].IsEmpty())
+                if (_settings.ReceiveAntennaFactor[0].IsEmpty())
                     Editor.DeleteSheet(GetSheet("AF Rx"));
                 else
-                    WriteFactorDataToPositionColumns(GetSheet("AF Rx"), null, XLYsw6SPb.ReceiveAntennaFactor[0], MQ7IfQ41W, Editor);
+                    WriteFactorDataToPositionColumns(GetSheet("AF Rx"), null, _settings.ReceiveAntennaFactor[0], _measurementData, Editor);
             }
 
             // "Other AF" is kept only when one of the branches above set a factor.
             if (otherFactor == null)
                 Editor.DeleteSheet(GetSheet("Other AF"));
             else
-                WriteFactorDataToPositionColumns(GetSheet("Other AF"), otherFactorTitle, otherFactor, MQ7IfQ41W, Editor);
+                WriteFactorDataToPositionColumns(GetSheet("Other AF"), otherFactorTitle, otherFactor, _measurementData, Editor);
 
             Func<MeasurementPositionData<XYDataSeries>, XYDataSeries> measuredSelector = positionData => positionData?.ActiveTrace?.ResultData;
             Func<MeasurementPositionData<XYDataSeries>, XYDataSeries> theoreticalSelector = positionData => positionData?.ActiveTrace?.ResultData2;
@@ -84,17 +91,17 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Report
             }
             else
             {
-                WriteResultsDataToColumns(GetSheet("AN Measured"), MQ7IfQ41W, measuredSelector);
-                WriteResultsDataToColumns(GetSheet("AN Theoretical"), MQ7IfQ41W, theoreticalSelector);
+                WriteResultsDataToColumns(GetSheet("AN Measured"), _measurementData, measuredSelector);
+                WriteResultsDataToColumns(GetSheet("AN Theoretical"), _measurementData, theoreticalSelector);
             }
 
-            WriteResultsDataToColumns(GetSheet("Deviation"), MQ7IfQ41W, positionData => positionData?.ActiveTrace?.ResultsData1);
+            WriteResultsDataToColumns(GetSheet("Deviation"), _measurementData, positionData => positionData?.ActiveTrace?.ResultsData1);
             // Limits are placed relative to the theoretical result per position.
             WriteLimits(GetSheet("Limits"), theoreticalSelector);
 
-            XlsReportUtils.Write(XLYsw6SPb.ProtectiveAttenuatorFactor, true, GetSheet("Protective Attenuator"), 2, 1, Editor, _frequencySegments.GetFrequencies(_frequencyUnit, (FrequencyRange)null));
+            XlsReportUtils.Write(_settings.ProtectiveAttenuatorFactor, true, GetSheet("Protective Attenuator"), 2, 1, Editor, _frequencySegments.GetFrequencies(_frequencyUnit, (FrequencyRange)null));
 
-            MeasurementSettings settings = (MeasurementSettings)XLYsw6SPb;
+            MeasurementSettings settings = (MeasurementSettings)_settings;
             int row = XlsReportUtils.Write(settings.FrequencyRange, GetSheet("Measurement Settings"), 2, 1, Editor);
             row = XlsReportUtils.Write(settings.Distance, GetSheet("Measurement Settings"), row, 1, Editor);
             row = XlsReportUtils.Write(settings.Diameter, GetSheet("Measurement Settings"), row, 1, Editor);
@@ -105,10 +112,10 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Report
             row = XlsReportUtils.Write(settings.TransmitAntennaHeightSettings.Middle, GetSheet("Measurement Settings"), row, 1, Editor);
             row = XlsReportUtils.Write(settings.TransmitAntennaHeightSettings.Bottom, GetSheet("Measurement Settings"), row, 1, Editor);
             // The pre-increment leaves one blank row between the blocks.
-            row = XlsReportUtils.Write(SyYiZaC9x, GetSheet("Measurement Settings"), ++row, 1, Editor);
+            row = XlsReportUtils.Write(_frequencySegments, GetSheet("Measurement Settings"), ++row, 1, Editor);
             XlsReportUtils.Write(settings.FrequencySegments, GetSheet("Measurement Settings"), ++row, 1, Editor);
 
-            XlsReportUtils.Write(kBp6XoUjH, GetSheet("Instruments"), 2, 1, Editor);
+            XlsReportUtils.Write(_devicesCombination, GetSheet("Instruments"), 2, 1, Editor);
 
             Editor.SaveAndQuit(filePath);
         }
@@ -120,7 +127,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Report
         /// </summary>
         private void WriteLimits(object sheet, Func<MeasurementPositionData<XYDataSeries>, XYDataSeries> resultSelector)
         {
-            FactorData limit = XLYsw6SPb.Limits[0];
+            FactorData limit = _settings.Limits[0];
             if (limit.IsEmpty())
                 return;
 
@@ -131,11 +138,11 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Report
 
             bool limitsWritten = false;
             List<string> list = new List<string>();
-            foreach (MeasurementPositionData<XYDataSeries> positionData in MQ7IfQ41W.PositionsData)
+            foreach (MeasurementPositionData<XYDataSeries> positionData in _measurementData.PositionsData)
             {
                 // Positions are skipped while the reference position has no active trace, so
                 // nothing is written at all in that case.
-                if (positionData.IsReference || MQ7IfQ41W.ReferencePosition.ActiveTrace == null)
+                if (positionData.IsReference || _measurementData.ReferencePosition.ActiveTrace == null)
                     continue;
 
                 XYDataSeries series = XlsReportUtils.ConvertToGlobalFrequencyUnit(resultSelector(positionData));

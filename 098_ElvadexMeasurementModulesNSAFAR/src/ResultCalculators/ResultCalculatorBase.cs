@@ -15,6 +15,9 @@ namespace ResultCalculators
         protected object series;
         protected object referenceIdPrefix;
 
+        protected XYDataSeries DirectLevelSeries => (XYDataSeries)referenceSeries;
+        protected XYDataSeries SiteLevelSeries => (XYDataSeries)series;
+
         public abstract XYDataSeries GetNSA();
         protected abstract double ComputeFactor(int idx);
 
@@ -25,7 +28,7 @@ namespace ResultCalculators
         protected ResultCalculatorBase(MeasurementSettings measurementSettings, string referenceId, XYDataSeries referenceSeries, XYDataSeries series)
         {
             //Convert measurement distance to meters.
-            distanceInMeters = Convert.ToDouble(((Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings)measurementSettings).Distance.Magnitude.GetValue(DistanceUnit.Meter));
+            distanceInMeters = Convert.ToDouble(((Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings)measurementSettings).Distance.Magnitude.GetValue(DistanceUnit.m));
 
             //Store traces for result calculation.
             this.referenceSeries = referenceSeries;
@@ -50,7 +53,7 @@ namespace ResultCalculators
 
             o.Clear();
             o.Name = "Ideal Measurement";
-            o.YUnit = LogUnit.DecibelMicrovolt.ToText();
+            o.YUnit = LogUnit.dBuV.ToText();
             o.YLabel = "Measurement";
 
             for (i = 0; i < reference.Count; i++)
@@ -80,7 +83,7 @@ namespace ResultCalculators
             //Clear it.
             o.Clear();
 
-            o.YUnit = LogUnit.Decibel.ToText();
+            o.YUnit = LogUnit.dB.ToText();
             o.YLabel = "Theory";
 
             // The theory curve follows the X values of the measured trace, which are assumed to
@@ -103,7 +106,7 @@ namespace ResultCalculators
             XYDataSeries o = (XYDataSeries)nsaSeriesdB.Clone();
 
             o.Clear();
-            o.YUnit = LogUnit.DecibelMicrovoltPerMeter.ToText();
+            o.YUnit = LogUnit.dB.ToText();
             o.YLabel = "Deviation";
 
             int i = 0;

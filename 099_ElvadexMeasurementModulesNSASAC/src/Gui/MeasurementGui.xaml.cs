@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Controls;
 
 using Elvadex.Common.Data;
+using Elvadex.Gui.Charting;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic;
 using Elvadex.MeasurementLogic.Data;
@@ -198,6 +199,44 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Gui
         public void LoadLayout(string file)
         {
             new XmlLayoutSerializer(DockingManager).Deserialize(file);
+        }
+
+        /// <summary>
+        /// Restores the selected chart tab and its axis log settings from the module's GUI state. A
+        /// saved tab index beyond the current tabs (result tabs are removed while empty) selects the
+        /// first tab.
+        /// </summary>
+        public void LoadGUIState()
+        {
+            if (_measurement.UiState.ChartViewIndex >= ChartDocumentPane.ChildrenCount)
+            {
+                ChartDocumentPane.SelectedContentIndex = 0;
+                return;
+            }
+            ChartDocumentPane.SelectedContentIndex = _measurement.UiState.ChartViewIndex;
+            IChartDrawing chartDrawing = (IChartDrawing)((LayoutDocument)ChartDocumentPane.SelectedContent).Content;
+            ((LineChart)chartDrawing.Chart).XAxisLog = _measurement.UiState.XLogChart;
+            ((LineChart)chartDrawing.Chart).YAxisLog = _measurement.UiState.YLogChart;
+            ((LineChart)chartDrawing.Chart).Refresh();
+        }
+
+        /// <summary>
+        /// Stores the selected chart tab and its axis log settings in the module's GUI state.
+        /// </summary>
+        public void SaveGUIState()
+        {
+            if (_measurement == null)
+            {
+                return;
+            }
+            _measurement.UiState.ChartViewIndex = ChartDocumentPane.SelectedContentIndex;
+            LayoutDocument document = (LayoutDocument)ChartDocumentPane.SelectedContent;
+            if (document != null)
+            {
+                IChartDrawing chartDrawing = (IChartDrawing)document.Content;
+                _measurement.UiState.XLogChart = ((LineChart)chartDrawing.Chart).XAxisLog;
+                _measurement.UiState.YLogChart = ((LineChart)chartDrawing.Chart).YAxisLog;
+            }
         }
 
         #region MeasurementEvents

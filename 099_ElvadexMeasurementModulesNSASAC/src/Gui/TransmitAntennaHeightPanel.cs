@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
-using Measurement.Base;
 
 namespace Elvadex.MeasurementModules.NSA_SAC.Gui
 {

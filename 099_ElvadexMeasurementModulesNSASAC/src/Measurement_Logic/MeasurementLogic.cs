@@ -15,6 +15,7 @@ using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup;
+using MeasurementSettings = Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings.MeasurementSettings;
 
 namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic
 {
@@ -45,6 +46,15 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic
 
         #endregion //PROPERTIES
 
+        /// <summary>
+        /// A new logic starts with the direct and the twenty site positions; a deserialized one
+        /// keeps its own.
+        /// </summary>
+        public MeasurementLogic() : base(new MeasurementSettings())
+        {
+            ResetMeasurement();
+        }
+
         #region BEHAVIOR
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -59,30 +69,30 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic
 
             // Positions are grouped by location, with all four polarization and height
             // combinations of a location sharing one trace colour.
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Lower", false, NSASACPositions.CenterHorizontalLower.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Upper", false, NSASACPositions.CenterHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Lower", false, NSASACPositions.CenterVerticalLower.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Upper", false, NSASACPositions.CenterVerticalUpper.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Lower", false, NSASACPositions.HLC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal Upper", false, NSASACPositions.HUC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Lower", false, NSASACPositions.VLC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical Upper", false, NSASACPositions.VUC.ToString()) { TracesColor = Color.FromArgb(0, 128, 128) });
 
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Lower", false, NSASACPositions.FrontHorizontalLower.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Upper", false, NSASACPositions.FrontHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Lower", false, NSASACPositions.FrontVerticalLower.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Upper", false, NSASACPositions.FrontVerticalUpper.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Lower", false, NSASACPositions.HLF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal Upper", false, NSASACPositions.HUF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Lower", false, NSASACPositions.VLF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical Upper", false, NSASACPositions.VUF.ToString()) { TracesColor = Color.FromArgb(255, 128, 64) });
 
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Lower", false, NSASACPositions.RightHorizontalLower.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Upper", false, NSASACPositions.RightHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Lower", false, NSASACPositions.RightVerticalLower.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Upper", false, NSASACPositions.RightVerticalUpper.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Lower", false, NSASACPositions.HLR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal Upper", false, NSASACPositions.HUR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Lower", false, NSASACPositions.VLR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical Upper", false, NSASACPositions.VUR.ToString()) { TracesColor = Color.FromArgb(0, 0, 255) });
 
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Lower", false, NSASACPositions.LeftHorizontalLower.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Upper", false, NSASACPositions.LeftHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Lower", false, NSASACPositions.LeftVerticalLower.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Upper", false, NSASACPositions.LeftVerticalUpper.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Lower", false, NSASACPositions.HLL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal Upper", false, NSASACPositions.HUL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Lower", false, NSASACPositions.VLL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical Upper", false, NSASACPositions.VUL.ToString()) { TracesColor = Color.FromArgb(255, 0, 255) });
 
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Lower", false, NSASACPositions.BackHorizontalLower.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Upper", false, NSASACPositions.BackHorizontalUpper.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Lower", false, NSASACPositions.BackVerticalLower.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Upper", false, NSASACPositions.BackVerticalUpper.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Lower", false, NSASACPositions.HLB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Horizontal Upper", false, NSASACPositions.HUB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Lower", false, NSASACPositions.VLB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Vertical Upper", false, NSASACPositions.VUB.ToString()) { TracesColor = Color.FromArgb(128, 255, 0) });
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -99,31 +109,31 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic
             // setup, then comb generator plus receiver, then receiver alone, then the signal
             // generator or comb generator paired with a spectrum analyzer, and last a spectrum
             // analyzer by itself.
-            if (instruments.GetNetworkAnalyzerDriver() != null)
-                driversToUse.Add(instruments.GetNetworkAnalyzerDriver());
-            else if (instruments.GetCombGeneratorDriver() != null && instruments.GetReceiverDriver() != null)
+            if (instruments.GetNetworkAnalyzerDriver(false) != null)
+                driversToUse.Add(instruments.GetNetworkAnalyzerDriver(false));
+            else if (instruments.GetCombGeneratorDriver(false) != null && instruments.GetReceiverDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetCombGeneratorDriver());
-                driversToUse.Add(instruments.GetReceiverDriver());
+                driversToUse.Add(instruments.GetCombGeneratorDriver(false));
+                driversToUse.Add(instruments.GetReceiverDriver(false));
             }
-            else if (instruments.GetReceiverDriver() != null)
-                driversToUse.Add(instruments.GetReceiverDriver());
-            else if (instruments.GetSingleFrequencySignalGeneratorDriver() != null &&
-                     instruments.GetSpectrumAnalyzerSFDriver() != null)
+            else if (instruments.GetReceiverDriver(false) != null)
+                driversToUse.Add(instruments.GetReceiverDriver(false));
+            else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null &&
+                     instruments.GetSpectrumAnalyzerSFDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver());
-                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver());
+                driversToUse.Add((DeviceDriver)instruments.GetSingleFrequencySignalGeneratorDriver(false));
+                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false));
             }
-            else if (instruments.GetCombGeneratorDriver() != null && instruments.GetSpectrumAnalyzerSFDriver() != null)
+            else if (instruments.GetCombGeneratorDriver(false) != null && instruments.GetSpectrumAnalyzerSFDriver(false) != null)
             {
-                driversToUse.Add(instruments.GetCombGeneratorDriver());
-                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver());
+                driversToUse.Add(instruments.GetCombGeneratorDriver(false));
+                driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false));
             }
-            else if (instruments.GetSpectrumAnalyzerSFDriver() != null)
+            else if (instruments.GetSpectrumAnalyzerSFDriver(false) != null)
             {
                 // A spectrum analyzer alone has no separate source, so it is accepted only when it
                 // has a tracking generator to supply the signal.
-                SpectrumAnalyzerSFDriver spectrumAnalyzer = instruments.GetSpectrumAnalyzerSFDriver();
+                SpectrumAnalyzerSFDriver spectrumAnalyzer = instruments.GetSpectrumAnalyzerSFDriver(false);
                 if(!spectrumAnalyzer.IsTrackingGeneratorSupported)
                     throw new ArgumentException("Spectrum analyzer must support tracking generator when used alone please correct the selected devices combination.");
                 driversToUse.Add(spectrumAnalyzer);

@@ -10,7 +10,6 @@ using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.Gui.Settings;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
-using Measurement.Plugins.NSA_SAC;
 using MeasurementSettings = Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings.MeasurementSettings;
 
 namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
@@ -24,6 +23,12 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
         /// MeasurementSettings type. Any other logic throws InvalidCastException on first access.
         /// </summary>
         public MeasurementSettings MeasurementSettings => ((MeasurementLogicAdapter<MeasurementSettings>) MeasurementLogic).MeasurementSettings;
+
+        public ANSI_C634Setup(Measurement_Logic.MeasurementLogic measurementLogic)
+        {
+            MeasurementLogic = measurementLogic;
+            Name = "ANSI C63.5 (GSCF)";
+        }
 
         public override List<UIElement> GetSettingsUiElements()
         {
@@ -59,7 +64,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             SettingsCheck.CheckRange(MeasurementSettings.TransmitAntennaFactor, MeasurementSettings.FrequencyRange);
         }
 
-        private class ReceiveAntennaResultCalculator : ResultCalculator
+        private class ReceiveAntennaResultCalculator : ResultCalculatorBase
         {
             private readonly FactorData receiveAntennaFactor;
             private readonly FactorData transmitAntennaFactor;
@@ -68,12 +73,12 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             public ReceiveAntennaResultCalculator(MeasurementSettings measurementSettings, string posId, XYDataSeries dirSeries, XYDataSeries siteSeries)
                     : base(measurementSettings, posId, dirSeries, siteSeries)
             {
-                receiveAntennaFactor = measurementSettings.ReceiveAntennaFactor;
-                transmitAntennaFactor = measurementSettings.TransmitAntennaFactor;
+                receiveAntennaFactor = measurementSettings.ReceiveAntennaFactor[0];
+                transmitAntennaFactor = measurementSettings.TransmitAntennaFactor[0];
                 // Resolved once per calculator, so later edits to the settings do not reach a
                 // calculator already built. A null factor gives a null series, which
                 // CalculateAtIndex treats as no geometry correction.
-                gsfcSeries = measurementSettings.GeometrySpecificAntennaFactor?.GetDefaultSeries(true);
+                gsfcSeries = GSCFData.GetFactorDataForPosition(posId, measurementSettings.GeometrySpecificAntennaFactor);
             }
 
             /// <summary>
@@ -101,7 +106,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
                     var site = Convert.ToDouble(siteSeries.GetY(i));
                     // The site reading is subtracted after the corrections. NSA is therefore
                     // direct minus site minus all antenna and geometry factors, in dB.
-                    var value = CalculateAtIndex(i) - site;
+                    var value = GetDelta(i) - site;
                     nsa.Add(siteSeries.GetX(i), Convert.ToDecimal(value));
                 }
                 return nsa;
@@ -114,7 +119,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             /// </summary>
             /// <param name="i">Index of the spectrum to calculate</param>
             /// <returns>Value in dB</returns>
-            protected override double CalculateAtIndex(int i)
+            protected override double GetDelta(int i)
             {
                 var direct = Convert.ToDouble(dirSeries.GetY(i));
                 // Interpolation is at the direct trace's frequency. A null result means the factor

@@ -9,7 +9,6 @@ using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
-using Measurement.Plugins.NSA_SAC;
 using MeasurementSettings = Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings.MeasurementSettings;
 
 namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
@@ -57,7 +56,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             SettingsCheck.CheckRange(MeasurementSettings.TransmitAntennaFactor, MeasurementSettings.FrequencyRange);
         }
 
-        private class ReceiveAntennaResultCalculator : ResultCalculator
+        private class ReceiveAntennaResultCalculator : ResultCalculatorBase
         {
             /// <summary>
             /// Holds the settings' factor objects themselves, and the default series is fetched
@@ -69,8 +68,8 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             public ReceiveAntennaResultCalculator(MeasurementSettings measurementSettings, string posId, XYDataSeries dirSeries, XYDataSeries siteSeries)
                     : base(measurementSettings, posId, dirSeries, siteSeries)
             {
-                receiveAntennaFactor = measurementSettings.ReceiveAntennaFactor;
-                transmitAntennaFactor = measurementSettings.TransmitAntennaFactor;
+                receiveAntennaFactor = measurementSettings.ReceiveAntennaFactor[0];
+                transmitAntennaFactor = measurementSettings.TransmitAntennaFactor[0];
             }
 
 
@@ -98,7 +97,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
                     var site = Convert.ToDouble(siteSeries.GetY(i));
                     // Worked example: direct -20, receive 10 and transmit 12 give -42. With a site
                     // reading of -60 the stored NSA is 18 dB.
-                    var value = CalculateAtIndex(i) - site;
+                    var value = GetDelta(i) - site;
                     nsa.Add(siteSeries.GetX(i), Convert.ToDecimal(value));
                 }
                 return nsa;
@@ -110,7 +109,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             /// </summary>
             /// <param name="i">Index of the spectrum to calculate</param>
             /// <returns>Value in dB</returns>
-            protected override double CalculateAtIndex(int i)
+            protected override double GetDelta(int i)
             {
                 var direct = Convert.ToDouble(dirSeries.GetY(i));
                 // The factor is interpolated at the direct trace's frequency. A null value stops

@@ -2,12 +2,11 @@ using Daltalix.Measurement.Settings;
 using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.MeasurementLogic;
+using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.Gui.Settings;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
-using Measurement.Base;
-using Measurement.Base.Enum;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -30,9 +29,15 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
         /// </summary>
         public MeasurementSettings MeasurementSettings => ((MeasurementLogicAdapter<MeasurementSettings>)this.MeasurementLogic).MeasurementSettings;
 
+        public DualAntennaFactorSetup(Measurement_Logic.MeasurementLogic measurementLogic)
+        {
+            MeasurementLogic = measurementLogic;
+            Name = "ARC Dual Antenna Factor Method";
+        }
+
         public override List<UIElement> GetSettingsUiElements()
         {
-            EntryOpenControl AntennaFactorControl = Gui.Tools.CreateAntennaFactorControl(MeasurementSettings.DualAntennaFactor, "Dual Antenna Factor", true);
+            EntryOpenControl AntennaFactorControl = Elvadex.MeasurementModules.Gui.Tools.CreateAntennaFactorControl(MeasurementSettings.DualAntennaFactor, "Dual Antenna Factor", true);
             // The handler is bound to this settings instance, so edits finished in the control are
             // routed back to the same DualAntennaFactor object.
             AntennaFactorControl.EntryEditingFinished += new DualAntennaFactorDataPostEditHandler(MeasurementSettings.DualAntennaFactor, MeasurementSettings).FactorEditingFinished;
@@ -51,7 +56,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             return new DualAntennaFactorCalculator(this.MeasurementSettings, posId, dirSeries, siteSeries);
         }
 
-        class DualAntennaFactorCalculator : ResultCalculator
+        class DualAntennaFactorCalculator : ResultCalculatorBase
         {
             XYDataSeries Factor;
 
@@ -59,33 +64,33 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             {
                 // Cloning then clearing keeps the site correction's X unit and metadata while
                 // dropping its points; only the Y label and unit are replaced.
-                XYDataSeries NSASeries = this.SiteCorrection.Clone();
+                XYDataSeries NSASeries = this.siteSeries.Clone();
                 NSASeries.Clear();
                 NSASeries.YLabel = "NSA";
-                NSASeries.YUnit = LogUnit.DB.ToText();
-                for (int i = 0; i < DirectivityNotZeroed.Count; i = i + 1)
+                NSASeries.YUnit = LogUnit.dB.ToText();
+                for (int i = 0; i < dirSeries.Count; i = i + 1)
                 {
                     // Points are paired by index, so both series must hold the same X at each
                     // index; the loop runs over the directivity count, so a shorter site
                     // correction fails on GetX.
-                    if (this.DirectivityNotZeroed.GetX(i) != this.SiteCorrection.GetX(i)) { throw new InvalidOperationException("Unable to calculate result, traces contain different domain values."); }
-                    double SiteCorrectionValue = System.Convert.ToDouble(SiteCorrection.GetY(i));
+                    if (this.dirSeries.GetX(i) != this.siteSeries.GetX(i)) { throw new InvalidOperationException("Unable to calculate result, traces contain different domain values."); }
+                    double SiteCorrectionValue = System.Convert.ToDouble(siteSeries.GetY(i));
                     // Values are in dB, so corrections subtract: directivity 40, factor 12 and
                     // site correction 3 give an NSA of 25.
-                    double NSALinear = this.GetValue(i) - SiteCorrectionValue;
-                    NSASeries.Add(this.SiteCorrection.GetX(i), System.Convert.ToDecimal(NSALinear));
+                    double NSALinear = this.GetDelta(i) - SiteCorrectionValue;
+                    NSASeries.Add(this.siteSeries.GetX(i), System.Convert.ToDecimal(NSALinear));
                 }
 
                 return NSASeries;
             }
 
-            protected override double GetValue(int i)
+            protected override double GetDelta(int i)
             {
-                double Directivity = System.Convert.ToDouble(this.DirectivityNotZeroed.GetY(i));
+                double Directivity = System.Convert.ToDouble(this.dirSeries.GetY(i));
                 // Interpolated at the directivity's frequency, so the factor's own point spacing
                 // need not match the measurement.
-                var Transmit = this.Factor.GetYInterpolated(this.DirectivityNotZeroed.GetX(i));
-                if (Transmit == null) { throw new InvalidOperationException("Unable to get value Dual Antenna Factor value for frequency " + this.DirectivityNotZeroed.GetX(i).ToString() + " " + this.DirectivityNotZeroed.XUnitDisplay); }
+                var Transmit = this.Factor.GetYInterpolated(this.dirSeries.GetX(i));
+                if (Transmit == null) { throw new InvalidOperationException("Unable to get value Dual Antenna Factor value for frequency " + this.dirSeries.GetX(i).ToString() + " " + this.dirSeries.XUnitDisplay); }
                 return Directivity - System.Convert.ToDouble(Transmit);
             }
 
@@ -93,7 +98,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             {
                 // Taken once at construction; later edits to the factor do not reach an existing
                 // calculator.
-                this.Factor = Settings.DualAntennaFactor.GetDefaultSeries(true);
+                this.Factor = DAF_OATS.GetFactorDataForPosition(PosId, Settings.DualAntennaFactor);
             }
         }
     }

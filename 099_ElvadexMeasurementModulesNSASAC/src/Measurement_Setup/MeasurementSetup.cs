@@ -3,14 +3,7 @@ using Elvadex.MeasurementLogic;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Calculator;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.InfoObject;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.LoadStructure;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Measurement;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.PlotManagerType;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Saver;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
-using Elvadex.Measurement.Settings.Xml;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -19,12 +12,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using Elvadex.Common;
-using Daltalix.Hardware.Drivers.Sensor.Xml;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Daltalix.Hardware.Drivers.Receiver.Xml;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers;
-using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.LoadStructure.Cumputation;
 
 namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup {
     [Serializable]
@@ -32,12 +22,12 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup {
     public abstract class MeasurementSetup {
 
         [DataMember]
-        private MeasurementLogic _measurementLogic;
+        private Measurement_Logic.MeasurementLogic _measurementLogic;
 
         [DataMember]
         public string Name { get; protected set; }
 
-        public MeasurementLogic MeasurementLogic {
+        public Measurement_Logic.MeasurementLogic MeasurementLogic {
             get { return _measurementLogic; }
             set { _measurementLogic = value; }
         }
@@ -83,10 +73,10 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup {
                         }
                         // Heights and distance are copied even when the factor data is empty,
                         // unlike the frequency range.
-                        _measurementSettings.TransmitAntennaHeightSettings.HorizontalLower.ValueAsString = daf.GetTXHeight(NSASACPositions.TXHLower).ValueAsString;
-                        _measurementSettings.TransmitAntennaHeightSettings.HorizontalUpper.ValueAsString = daf.GetTXHeight(NSASACPositions.TXHUpper).ValueAsString;
-                        _measurementSettings.TransmitAntennaHeightSettings.VerticalLower.ValueAsString = daf.GetTXHeight(NSASACPositions.TXVLower).ValueAsString;
-                        _measurementSettings.TransmitAntennaHeightSettings.VerticalUpper.ValueAsString = daf.GetTXHeight(NSASACPositions.TXVUpper).ValueAsString;
+                        _measurementSettings.TransmitAntennaHeightSettings.HorizontalLower.ValueAsString = daf.GetTXHeight(NSASACPositions.HLC).ValueAsString;
+                        _measurementSettings.TransmitAntennaHeightSettings.HorizontalUpper.ValueAsString = daf.GetTXHeight(NSASACPositions.HUC).ValueAsString;
+                        _measurementSettings.TransmitAntennaHeightSettings.VerticalLower.ValueAsString = daf.GetTXHeight(NSASACPositions.VLC).ValueAsString;
+                        _measurementSettings.TransmitAntennaHeightSettings.VerticalUpper.ValueAsString = daf.GetTXHeight(NSASACPositions.VUC).ValueAsString;
                         _measurementSettings.Distance.ValueAsString = daf.GetTXDistance().ValueAsString;
 
                         // Raised once, after every value has been copied, so listeners see a
@@ -148,11 +138,11 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup {
             }
 
             // Differing or unsupported Y units return silently and leave the previous results in
-            // place. Only field-strength units (uV/m or dBuV/m) are accepted.
+            // place. Only level and field-strength units (dBuV or dBuV/m) are accepted.
             if (refSeries.YUnit != series.YUnit) {
                 return;
             }
-            if (refSeries.YUnit != LogUnit.uVpm.ToText() && refSeries.YUnit != LogUnit.dBuVpm.ToText()) {
+            if (refSeries.YUnit != LogUnit.dBuV.ToText() && refSeries.YUnit != LogUnit.dBuVperm.ToText()) {
                 return;
             }
             IResultCalculator resCalc = GetResultsCalculator(position.Id, refSeries, series);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Elvadex.Common;
-using Elvadex.MeasurementLogic.Tuning;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;

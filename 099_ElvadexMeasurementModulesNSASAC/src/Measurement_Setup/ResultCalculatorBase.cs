@@ -7,6 +7,7 @@ using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings;
 using System;
+using MeasurementSettings = Elvadex.MeasurementModules.NSA_SAC.Measurement_Logic.Settings.MeasurementSettings;
 
 namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
 {
@@ -27,6 +28,9 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
         protected double deltaFreq;
         protected double startFreq;
 
+        protected XYDataSeries dirSeries => (XYDataSeries)theRange;
+        protected XYDataSeries siteSeries => (XYDataSeries)theoryPositions;
+
         abstract public XYDataSeries GetNSA();
 
         /// <summary>
@@ -46,40 +50,40 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
             XYDataSeries _theoryPositions)
         {
             deltaFreq = 0.01;
-            // Start and stop are read in millimetres from the height scan, although stored in the
+            // Start and stop are read in metres from the height scan, although stored in the
             // fields named for frequency.
-            startFreq = Convert.ToDouble(((RangeParameter<DistanceRange>)((HeightScanMeasurementMeasurementSettings)profile).HeightScan).Start.Magnitude.GetValue(DistanceUnit.millimeter));
-            stopFreq = Convert.ToDouble(((RangeParameter<DistanceRange>)((HeightScanMeasurementMeasurementSettings)profile).HeightScan).Stop.Magnitude.GetValue(DistanceUnit.millimeter));
+            startFreq = Convert.ToDouble(((RangeParameter<Elvadex.Hardware.Drivers.Parameter.DistanceRange>)((HeightScanMeasurementMeasurementSettings)profile).HeightScan).Start.Magnitude.GetValue(DistanceUnit.m));
+            stopFreq = Convert.ToDouble(((RangeParameter<Elvadex.Hardware.Drivers.Parameter.DistanceRange>)((HeightScanMeasurementMeasurementSettings)profile).HeightScan).Stop.Magnitude.GetValue(DistanceUnit.m));
             V = 0.0;
             // Polarisation defaults to 2 with V at 0 when polLevPos starts with none of the four
             // prefixes below.
             polar = (byte)2;
 
             // Only the first two characters select polarisation (1 for H, 2 for V) and the
-            // transmit antenna height V in millimetres.
+            // transmit antenna height V in metres.
             if (polLevPos.StartsWith("HL"))
             {
                 polar = (byte)1;
-                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.HorizontalLower.Magnitude.GetValue(DistanceUnit.millimeter));
+                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.HorizontalLower.Magnitude.GetValue(DistanceUnit.m));
             }
             else if (polLevPos.StartsWith("HU"))
             {
                 polar = (byte)1;
-                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.HorizontalUpper.Magnitude.GetValue(DistanceUnit.millimeter));
+                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.HorizontalUpper.Magnitude.GetValue(DistanceUnit.m));
             }
             else if (polLevPos.StartsWith("VL"))
             {
                 polar = (byte)2;
-                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.VerticalLower.Magnitude.GetValue(DistanceUnit.millimeter));
+                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.VerticalLower.Magnitude.GetValue(DistanceUnit.m));
             }
             else if (polLevPos.StartsWith("VU"))
             {
                 polar = (byte)2;
-                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.VerticalUpper.Magnitude.GetValue(DistanceUnit.millimeter));
+                V = Convert.ToDouble(profile.TransmitAntennaHeightSettings.VerticalUpper.Magnitude.GetValue(DistanceUnit.m));
             }
 
-            // Ka is the measurement distance in millimetres.
-            Ka = Convert.ToDouble(((FrequencyScanMeasurementSettings)profile).Distance.Magnitude.GetValue(DistanceUnit.millimeter));
+            // Ka is the measurement distance in metres.
+            Ka = Convert.ToDouble(((FrequencyScanMeasurementSettings)profile).Distance.Magnitude.GetValue(DistanceUnit.m));
             this.posLabel = NSASACPositionUtils.GetPolLevelPos(polLevPos);
             this.theRange = _theRange;
             this.theoryPositions = _theoryPositions;
@@ -110,7 +114,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
         {
             XYDataSeries result = (XYDataSeries)((XYDataSeries)theoryPositions).Clone();
             result.Clear();
-            result.YUnit = LogUnit.degree.ToText();
+            result.YUnit = LogUnit.dB.ToText();
             result.YLabel = "Theory";
 
             for (int i = 0; i < ((XYDataSeries)theoryPositions).Count; ++i)
@@ -129,7 +133,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Measurement_Setup
         {
             XYDataSeries result = (XYDataSeries)((XYDataSeries)nsa).Clone();
             result.Clear();
-            result.YUnit = LogUnit.dBm.ToText();
+            result.YUnit = LogUnit.dB.ToText();
             result.YLabel = "Deviation";
 
             for (int i = 0; i < ((XYDataSeries)nsa).Count; ++i)

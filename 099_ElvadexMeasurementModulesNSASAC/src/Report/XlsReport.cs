@@ -15,6 +15,13 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
 {
     public class XlsReport : XlsReportAdapter
     {
+        private readonly MeasurementSettings _settings;
+
+        public XlsReport(NSA_SACImpl module) : base(module)
+        {
+            _settings = module.MeasurementLogic.MeasurementSettings;
+        }
+
         public void WriteToFile(string filePath)
         {
             // The resource name is built from this class's namespace, so renaming the namespace or
@@ -23,34 +30,34 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
             Stream templateStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(templateName);
             Editor.Load(templateStream, ExcelFiletype.Xlsx);
 
-            XlsReportUtils.Write(((MeasurementModule)hpAW9VKJB).MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
-            WriteVdirectDataToPosColumns(p6OpYq05p);
-            WriteResultsDataToColumns(GetSheet("V site"), p6OpYq05p,
+            XlsReportUtils.Write(((MeasurementModule)MeasurementModule).MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
+            WriteVdirectDataToPosColumns(_measurementData);
+            WriteResultsDataToColumns(GetSheet("V site"), _measurementData,
                 positionData => positionData == null || positionData.ActiveTrace == null ? null : positionData.ActiveTrace.DataSeries);
 
             Func<string, FrequencyLogMagnitudeSeries> getFactorDataForPosition = null;
             string factorDataName = null;
             bool writeAntennaFactors = true;
-            var selectedSetup = ((NSA_SACImpl)hpAW9VKJB).MeasurementSetups.Selected;
+            var selectedSetup = ((NSA_SACImpl)MeasurementModule).MeasurementSetups.Selected;
 
             // Only the first entry of each factor list decides whether it is used. Dual-antenna
             // and site-reference factors replace the separate transmit and receive antenna
             // factors. Geometry-specific factors are written alongside them.
-            if (selectedSetup is DualAntennaFactorSetup && !dvK3iIEs7.DualAntennaFactor[0].IsEmpty())
+            if (selectedSetup is DualAntennaFactorSetup && !_settings.DualAntennaFactor[0].IsEmpty())
             {
                 getFactorDataForPosition = GetDualAntennaFactorData;
-                factorDataName = FactorDataType.DualAntennaFactor.ToText();
+                factorDataName = FactorDataType.DAF_OATS.ToText();
                 writeAntennaFactors = false;
             }
-            else if (selectedSetup is ANSI_C634Setup && !dvK3iIEs7.GeometrySpecificAntennaFactor[0].IsEmpty())
+            else if (selectedSetup is ANSI_C634Setup && !_settings.GeometrySpecificAntennaFactor[0].IsEmpty())
             {
                 getFactorDataForPosition = GetGeometrySpecificFactorData;
-                factorDataName = FactorDataType.GeometrySpecificAntennaFactor.ToText();
+                factorDataName = FactorDataType.GSCF.ToText();
             }
-            else if (selectedSetup is SiteReferenceMethodSetup && !dvK3iIEs7.SiteReferenceFactor[0].IsEmpty())
+            else if (selectedSetup is SiteReferenceMethodSetup && !_settings.SiteReferenceFactor[0].IsEmpty())
             {
                 getFactorDataForPosition = GetSiteReferenceFactorData;
-                factorDataName = FactorDataType.SiteReferenceFactor.ToText();
+                factorDataName = FactorDataType.APR_OATS.ToText();
                 writeAntennaFactors = false;
             }
 
@@ -58,15 +65,15 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
             // the saved workbook has no empty template sheet.
             if (writeAntennaFactors)
             {
-                if (dvK3iIEs7.TransmitAntennaFactor[0].IsEmpty())
+                if (_settings.TransmitAntennaFactor[0].IsEmpty())
                     Editor.DeleteSheet(GetSheet("AF Tx"));
                 else
-                    WriteFactorDataToPositionColumns(GetSheet("AF Tx"), (string)null, dvK3iIEs7.TransmitAntennaFactor[0], p6OpYq05p, Editor);
+                    WriteFactorDataToPositionColumns(GetSheet("AF Tx"), (string)null, _settings.TransmitAntennaFactor[0], _measurementData, Editor);
 
-                if (dvK3iIEs7.ReceiveAntennaFactor[0].IsEmpty())
+                if (_settings.ReceiveAntennaFactor[0].IsEmpty())
                     Editor.DeleteSheet(GetSheet("AF Rx"));
                 else
-                    WriteFactorDataToPositionColumns(GetSheet("AF Rx"), (string)null, dvK3iIEs7.ReceiveAntennaFactor[0], p6OpYq05p, Editor);
+                    WriteFactorDataToPositionColumns(GetSheet("AF Rx"), (string)null, _settings.ReceiveAntennaFactor[0], _measurementData, Editor);
             }
             else
             {
@@ -79,7 +86,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
             if (getFactorDataForPosition == null)
                 Editor.DeleteSheet(GetSheet("Other AF"));
             else
-                WritePositionsFactorData(GetSheet("Other AF"), factorDataName, p6OpYq05p, getFactorDataForPosition, 1, Editor);
+                WritePositionsFactorData(GetSheet("Other AF"), factorDataName, _measurementData, getFactorDataForPosition, 1, Editor);
 
             Func<MeasurementPositionData<XYDataSeries>, XYDataSeries> resultData =
                 positionData => positionData == null || positionData.ActiveTrace == null ? null : positionData.ActiveTrace.ResultData;
@@ -95,19 +102,19 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
             }
             else
             {
-                WriteResultsDataToColumns(GetSheet("AN Measured"), p6OpYq05p, resultData);
-                WriteResultsDataToColumns(GetSheet("AN Theoretical"), p6OpYq05p, resultData2);
+                WriteResultsDataToColumns(GetSheet("AN Measured"), _measurementData, resultData);
+                WriteResultsDataToColumns(GetSheet("AN Theoretical"), _measurementData, resultData2);
             }
 
-            WriteResultsDataToColumns(GetSheet("Deviation"), p6OpYq05p,
+            WriteResultsDataToColumns(GetSheet("Deviation"), _measurementData,
                 positionData => positionData == null || positionData.ActiveTrace == null ? null : positionData.ActiveTrace.ResultsData1);
             // Limits are combined with the theoretical series, the same selector used for "AN
             // Theoretical".
             WriteLimits(GetSheet("Limits"), resultData2);
 
             // These casts throw InvalidCastException if the settings object is not of both types.
-            var scanSettings = (Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings)dvK3iIEs7;
-            var moduleSettings = (MeasurementSettings)dvK3iIEs7;
+            var scanSettings = (Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings)_settings;
+            var moduleSettings = (MeasurementSettings)_settings;
 
             XlsReportUtils.Write(scanSettings.ProtectiveAttenuatorFactor, true, GetSheet("Protective Attenuator"), 2, 1, Editor, _frequencySegments.GetFrequencies(_frequencyUnit, (Elvadex.MeasurementLogic.Parameters.FrequencyRange)null));
 
@@ -126,11 +133,11 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
             row = XlsReportUtils.Write(heightSettings.VerticalUpper, GetSheet("Measurement Settings"), row, 1, Editor);
 
             // The height-scan settings come from a third cast of the same settings object.
-            row = XlsReportUtils.Write(((Elvadex.MeasurementLogic.Settings.HeightScanMeasurementMeasurementSettings)dvK3iIEs7).HeightScan, GetSheet("Measurement Settings"), ++row, 1, Editor);
-            row = XlsReportUtils.Write(vfl4rf7HS, GetSheet("Measurement Settings"), ++row, 1, Editor);
+            row = XlsReportUtils.Write(((Elvadex.MeasurementLogic.Settings.HeightScanMeasurementMeasurementSettings)_settings).HeightScan, GetSheet("Measurement Settings"), ++row, 1, Editor);
+            row = XlsReportUtils.Write(_frequencySegments, GetSheet("Measurement Settings"), ++row, 1, Editor);
             XlsReportUtils.Write(scanSettings.FrequencySegments, GetSheet("Measurement Settings"), ++row, 1, Editor);
 
-            XlsReportUtils.Write(wFTECgrQx, GetSheet("Instruments"), 2, 1, Editor);
+            XlsReportUtils.Write(_devicesCombination, GetSheet("Instruments"), 2, 1, Editor);
 
             // Saving comes last so every sheet edit and deletion above is included in the file.
             Editor.SaveAndQuit(filePath);
@@ -142,7 +149,7 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
         /// </summary>
         private void WriteLimits(object o, System.Func<Elvadex.MeasurementLogic.Data.MeasurementPositionData<Elvadex.Common.Data.XYDataSeries>, Elvadex.Common.Data.XYDataSeries> positionData)
         {
-            FactorData limitData = ((Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings)dvK3iIEs7).Limits[0];
+            FactorData limitData = ((Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings)_settings).Limits[0];
             // With no limit data the Limits sheet is left unfilled rather than deleted.
             if (limitData.IsEmpty())
                 return;
@@ -156,8 +163,8 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
             var list = new List<string>();
             // The reference-trace check does not depend on the position. If the reference position
             // has no active trace, nothing is written and the sheet stays as the template left it.
-            foreach (MeasurementPositionData<XYDataSeries> pos in base.p6OpYq05p.PositionsData)
-                if (!pos.IsReference && base.p6OpYq05p.ReferencePosition.ActiveTrace != null)
+            foreach (MeasurementPositionData<XYDataSeries> pos in base._measurementData.PositionsData)
+                if (!pos.IsReference && base._measurementData.ReferencePosition.ActiveTrace != null)
                 {
                     XYDataSeries data = XlsReportUtils.ConvertToGlobalFrequencyUnit(positionData(pos));
                     if (data == null)
@@ -214,17 +221,17 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Report
 
         private FrequencyLogMagnitudeSeries GetDualAntennaFactorData(string id)
         {
-            return DAF_OATS.GetFactorDataForPosition(id, dvK3iIEs7.DualAntennaFactor);
+            return DAF_OATS.GetFactorDataForPosition(id, _settings.DualAntennaFactor);
         }
 
         private FrequencyLogMagnitudeSeries GetGeometrySpecificFactorData(string id)
         {
-            return GSCFData.GetFactorDataForPosition(id, dvK3iIEs7.GeometrySpecificAntennaFactor);
+            return GSCFData.GetFactorDataForPosition(id, _settings.GeometrySpecificAntennaFactor);
         }
 
         private FrequencyLogMagnitudeSeries GetSiteReferenceFactorData(string id)
         {
-            return APR_OATS.GetFactorDataForPosition(id, dvK3iIEs7.SiteReferenceFactor);
+            return APR_OATS.GetFactorDataForPosition(id, _settings.SiteReferenceFactor);
         }
     }
 }

@@ -8,11 +8,11 @@ using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.Gui.MeasurementControl;
 using Elvadex.Common.IO;
 using Elvadex.Common;
+using Elvadex.Common.Gui;
 using System.Windows.Forms;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Common.Data;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
-using Site_Insertion_Loss_Loop;
 
 namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
 {
@@ -26,8 +26,8 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
             InitializeComponent();
         }
 
-        private Site_Insertion_Loss_Loop.Site_Insertion_Loss_Loop measurement;
-        public Site_Insertion_Loss_Loop.Site_Insertion_Loss_Loop Measurement
+        private Site_Insertion_Loss_Loop measurement;
+        public Site_Insertion_Loss_Loop Measurement
         {
             get
             {
@@ -287,7 +287,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
         {
             // The height is converted and shown in centimetres; a value of 1.5 m shows as "150
             // cm".
-            MethodInvoker di1 = delegate { lAntennaHeight.Content = ((DecimalMagnitude<DistanceUnit>)done).GetValue(DistanceUnit.Centimeter) + " cm"; };
+            MethodInvoker di1 = delegate { lAntennaHeight.Content = ((DecimalMagnitude<DistanceUnit>)done).GetValue(DistanceUnit.cm) + " cm"; };
             this.Dispatcher.Invoke(di1);
         }
 
@@ -296,13 +296,13 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
             MethodInvoker di1 = delegate
             {
                 string o = "-";
-                // X is shown as H and Y as V; any other polarization shows "-".
+                // Horizontal is shown as H and Vertical as V; any other polarization shows "-".
                 switch (polarization)
                 {
-                    case Polarization.X:
+                    case Polarization.Horizontal:
                         o = "H";
                         break;
-                    case Polarization.Y:
+                    case Polarization.Vertical:
                         o = "V";
                         break;
                     default:

@@ -8,7 +8,6 @@ using Elvadex.Common.Data;
 using Elvadex.Gui.Charting;
 using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Hardware.Drivers.Parameter.Types;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementModules.Gui;
 using Elvadex.MeasurementModules.Gui.Charting;
@@ -258,7 +257,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
 
         private void YAxisGenerateRange()
         {
-            KeyValuePair<string, string> magnitudeNameAndUnit = Utils.GetMagnitudeNameAndUnit(measurement.Instruments, measurement.MeasurementLogic.MeasurementSettings);
+            KeyValuePair<string, string> magnitudeNameAndUnit = Elvadex.MeasurementModules.Gui.Utils.GetMagnitudeNameAndUnit(measurement.Instruments, measurement.MeasurementLogic.MeasurementSettings);
 
             MeasurementChart.Chart.YAxisLabel = magnitudeNameAndUnit.Key;
             // This second assignment overrides the label taken from the magnitude name, so the
@@ -351,6 +350,33 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
             var serializer = new Xceed.Wpf.AvalonDock.Layout.Serialization.XmlLayoutSerializer(DockingManager);
             serializer.Deserialize(file);
         }
+
+        public void LoadGUIState()
+        {
+            // A saved index beyond the tabs present (result tabs are removed while empty) shows the
+            // first tab.
+            if (measurement.UiState.ChartViewIndex >= LayoutDocumentPane.ChildrenCount)
+            {
+                LayoutDocumentPane.SelectedContentIndex = 0;
+                return;
+            }
+            LayoutDocumentPane.SelectedContentIndex = measurement.UiState.ChartViewIndex;
+            IChartDrawing chartDrawing = (IChartDrawing)LayoutDocumentPane.SelectedContent.Content;
+            chartDrawing.Chart.XAxisLog = measurement.UiState.XLogChart;
+            chartDrawing.Chart.YAxisLog = measurement.UiState.YLogChart;
+            chartDrawing.Chart.Refresh();
+        }
+
+        public void SaveGUIState()
+        {
+            measurement.UiState.ChartViewIndex = LayoutDocumentPane.SelectedContentIndex;
+            IChartDrawing chartDrawing = GetActiveChart();
+            if (chartDrawing != null)
+            {
+                measurement.UiState.XLogChart = chartDrawing.Chart.XAxisLog;
+                measurement.UiState.YLogChart = chartDrawing.Chart.YAxisLog;
+            }
+        }
         #endregion
 
         private void LayoutDocumentPane_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
@@ -369,11 +395,11 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
             // The control panel switches its data view to match the tab: Measurement uses the
             // timeline, Traces the traces list, Results the positions.
             if (chart == MeasurementChart)
-                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Timeline);
+                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Measurement);
             else if (chart == TracesDataChart)
                 MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Traces);
             else if (chart == DSADataChart)
-                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Positions);
+                MeasurementControlComponent.SetDataView(MeasurementDataChartViewEnum.Results);
 
             DisplayCurrentData();
         }

@@ -3,30 +3,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Elvadex.Common;
-using Elvadex.Gui.Charting.Model;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.Mathematics;
 using Elvadex.MeasurementLogic;
-using Elvadex.MeasurementLogic.Charting;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
 using Elvadex.MeasurementLogic.Parameters;
-using Elvadex.MeasurementLogic.Routines;
 using Elvadex.MeasurementLogic.Settings;
-using Elvadex.MeasurementModules.Gui.Reports;
-using Elvadex.MeasurementModules.Gui.ResultsPresentation.Containers;
 using Elvadex.MeasurementModules.Gui.Settings;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.GeometricalLoss.Gui.ResultsPresentation.Containers;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Routines;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup;
-using Elvadex.Utilities;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.GeometricalLoss;
-using Elvadex.MeasurementLogic.Data.Sources;
-using Elvadex.MeasurementLogic.Data.Stores;
-using Elvadex.MeasurementLogic.Charting.Data;
-using Elvadex.Gui.ResultsPresentation.Containers;
-using Elvadex.MeasurementModules.Gui.Validation;
 
 namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
 {

@@ -9,9 +9,6 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
 
 		public AntennaHeightsPanel()
 		{
-			// InitializePanel runs before InitializeComponent, so RXHeight and TXHeight are not
-			// yet created at that point.
-			InitializePanel(this);
 			InitializeComponent();
 		}
 

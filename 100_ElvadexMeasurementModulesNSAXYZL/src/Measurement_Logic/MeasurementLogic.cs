@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Elvadex.Common;
-using Elvadex.Common.Communication;
 using Elvadex.Common.Data;
-using Elvadex.Common.Misc;
 using Elvadex.Hardware.Drivers;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Devices;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Communication;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup;
 using Elvadex.MeasurementLogic;
@@ -25,6 +22,10 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic
     /// </summary>
     [NonSerialized] private Site_Insertion_Loss_Loop _measurementImpl;
 
+    public MeasurementLogic() : base(new MeasurementSettings())
+    {
+    }
+
     /// <summary>
     /// There are sixteen traces. Direct is first and is the only one passed true. The fifteen
     /// positioned traces follow in groups of X, Y and Z, with one colour per location.
@@ -33,22 +34,22 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic
     {
       //Reset to Default
       MeasurementData = new MeasurementData<XYDataSeries>();
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Direct", true, NSAXYZLoopPositions.DIRECT.ToString()));
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center X", false, NSAXYZLoopPositions.CENTER_X.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Y", false, NSAXYZLoopPositions.CENTER_Y.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Z", false, NSAXYZLoopPositions.CENTER_Z.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front X", false, NSAXYZLoopPositions.FRONT_X.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Y", false, NSAXYZLoopPositions.FRONT_Y.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Z", false, NSAXYZLoopPositions.FRONT_Z.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right X", false, NSAXYZLoopPositions.RIGHT_X.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Y", false, NSAXYZLoopPositions.RIGHT_Y.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Z", false, NSAXYZLoopPositions.RIGHT_Z.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left X", false, NSAXYZLoopPositions.LEFT_X.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Y", false, NSAXYZLoopPositions.LEFT_Y.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Z", false, NSAXYZLoopPositions.LEFT_Z.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back X", false, NSAXYZLoopPositions.BACK_X.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Y", false, NSAXYZLoopPositions.BACK_Y.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
-      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Z", false, NSAXYZLoopPositions.BACK_Z.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Direct", true, NSAXYZLoopPositions.Direct.ToString()));
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center X", false, NSAXYZLoopPositions.CX.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Y", false, NSAXYZLoopPositions.CY.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Z", false, NSAXYZLoopPositions.CZ.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front X", false, NSAXYZLoopPositions.FX.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Y", false, NSAXYZLoopPositions.FY.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Z", false, NSAXYZLoopPositions.FZ.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right X", false, NSAXYZLoopPositions.RX.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Y", false, NSAXYZLoopPositions.RY.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Z", false, NSAXYZLoopPositions.RZ.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left X", false, NSAXYZLoopPositions.LX.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Y", false, NSAXYZLoopPositions.LY.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Z", false, NSAXYZLoopPositions.LZ.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back X", false, NSAXYZLoopPositions.BX.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Y", false, NSAXYZLoopPositions.BY.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
+      MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Back Z", false, NSAXYZLoopPositions.BZ.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
     }
     public override DevicesCombination CheckDeviceCombination(List<DeviceDriver> driversToUse, DevicesCombination instruments)
     {
@@ -67,7 +68,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic
         driversToUse.Add(instruments.GetReceiverDriver(false));
       else if (instruments.GetSingleFrequencySignalGeneratorDriver(false) != null && instruments.GetSpectrumAnalyzerSFDriver(false) != null)
       {
-        driversToUse.Add(instruments.GetSingleFrequencySignalGeneratorDriver(false));
+        driversToUse.Add((DeviceDriver)(object)instruments.GetSingleFrequencySignalGeneratorDriver(false));
         driversToUse.Add(instruments.GetSpectrumAnalyzerSFDriver(false));
       }
       else if (instruments.GetSpectrumAnalyzerSFDriver(false) != null)

@@ -7,11 +7,9 @@ using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementLogic.Settings;
 using Elvadex.MeasurementModules.Gui;
-using Elvadex.MeasurementModules.Gui.Scanning;
 using Elvadex.MeasurementModules.Gui.Settings;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.Hardware;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.Pages;
+using MeasurementSettings = Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings.MeasurementSettings;
 using System.Runtime.Serialization;
 
 namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
@@ -20,6 +18,11 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
     [DataContract]
     public class CISPR_16_1_4_NSIL_AnnexM_Setup : MeasurementSetup
     {
+        public CISPR_16_1_4_NSIL_AnnexM_Setup(Measurement_Logic.MeasurementLogic logic)
+        {
+            MeasurementLogic = logic;
+            Name = "CISPR 16-1-4 NSIL Annex M";
+        }
 
         #region Properties
 
@@ -64,7 +67,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
         #region Private Methods
 
 
-        private class ResultCalculator : NsaFilteredResultCalculator
+        private class ResultCalculator : CalculatorBase
         {
             private readonly XYDataSeries antennaFactorSumSeries;
             private readonly XYDataSeries nsilSeries;
@@ -74,13 +77,13 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
             {
                 // Default series are fetched once, so edits made after this calculator is built do
                 // not affect its results.
-                antennaFactorSumSeries = (XYDataSeries)settings.DualAntennaFactor.GetDefaultSeries();
-                nsilSeries = (XYDataSeries)settings.NSAFactor.GetDefaultSeries();
+                antennaFactorSumSeries = settings.DualAntennaFactor[0].GetDefaultSeries();
+                nsilSeries = Theoretical_NSIL.GetFactorDataForPosition(positionId, settings.NSAFactor);
             }
 
-            protected override double CalculateFunction(int i)
+            protected override double GetAntennaFactor(int i)
             {
-                double deltaInsertion = DirDataSeries.GetY(i).ToDouble();
+                double deltaInsertion = Convert.ToDouble(DirDataSeries.GetY(i));
                 decimal? afSum = antennaFactorSumSeries.GetYInterpolated(DirDataSeries.GetX(i));
                 // Interpolation yields no value outside the data's coverage, which
                 // CheckMeasurementSettings is meant to catch beforehand; here a gap stops the
@@ -96,7 +99,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
                 // The direct-path Y value is taken as the insertion difference, and both the
                 // antenna factor sum and theoretical NSIL are subtracted from it; for example 40 -
                 // 20 - 12 gives 8.
-                double measured = deltaInsertion - afSum.ToDouble()- nsilVal.ToDouble(); 
+                double measured = deltaInsertion - Convert.ToDouble(afSum)- Convert.ToDouble(nsilVal); 
                 return measured;
             }
 
@@ -106,7 +109,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
                 // empty series to be refilled with computed points.
                 XYDataSeries series = this.SiteDataSeries.Clone() as XYDataSeries;
                 series.Clear();
-                series.YUnit = LogUnit.dBpW.ToText();
+                series.YUnit = LogUnit.dB.ToText();
                 series.YLabel = "AN Measured";
 
                 // Iteration runs over the direct-path count and indexes the site trace with it, so
@@ -127,12 +130,12 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
                             " " + DirDataSeries.XUnitDisplay);
 
                     double measured = 0;
-                    double dir = DirDataSeries.GetY(i).ToDouble();
-                    double site = SiteDataSeries.GetY(i).ToDouble();
+                    double dir = Convert.ToDouble(DirDataSeries.GetY(i));
+                    double site = Convert.ToDouble(SiteDataSeries.GetY(i));
                     // Per point the measured value is direct minus site minus antenna factor sum;
                     // for example 10 - (-25) - 20 gives 15.
-                    measured = dir - site - afSum.ToDouble();
-                    series.Add(this.SiteDataSeries.GetX(i), measured.ToDecimal());
+                    measured = dir - site - Convert.ToDouble(afSum);
+                    series.Add(this.SiteDataSeries.GetX(i), Convert.ToDecimal(measured));
                 }
                 return series;
             }

@@ -22,11 +22,15 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
         {
             // The distance is read in meters once, when the calculator is created, so later
             // changes to the settings do not affect this calculator.
-            additionalDistance = Convert.ToDouble(settings.Distance.Magnitude.GetValue(DistanceUnit.Meter));
+            additionalDistance = Convert.ToDouble(settings.Distance.Magnitude.GetValue(DistanceUnit.m));
             refTraceData = refTrace;
             activeTraceData = activeTrace;
             factorSeries = factorId;
         }
+
+        protected XYDataSeries DirDataSeries => refTraceData as XYDataSeries;
+
+        protected XYDataSeries SiteDataSeries => activeTraceData as XYDataSeries;
 
         public XYDataSeries GetDSA()
         {

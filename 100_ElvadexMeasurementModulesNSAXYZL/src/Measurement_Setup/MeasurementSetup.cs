@@ -1,7 +1,6 @@
 using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
-using Elvadex.MeasurementLogic.FrequencyScan;
 using Elvadex.MeasurementLogic.Parameters;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
 using Elvadex.MeasurementLogic.Data;
@@ -12,6 +11,7 @@ using System.Runtime.Serialization;
 using System.Windows.Controls;
 using System.Windows;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic;
+using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
 
 namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup
 {

@@ -6,6 +6,7 @@ using Elvadex.MeasurementLogic;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.Common.IO;
 using Elvadex.Common;
+using Elvadex.Common.Gui;
 using Elvadex.Common.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
@@ -192,7 +193,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
 
             // The positions tab shows the position's picture; the traces and timeline tabs show
             // the selected trace's picture. With no selection the picture is cleared.
-            if (o.View == MeasurementDataControlView.PositionsView)
+            if (o.View == MeasurementDataControlView.Positions)
             {
                 if (o.SelectedPosition != null)
                 {
@@ -373,7 +374,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
 
             if (TimelineView != null && TimelineView.IsSelected)
             {
-                MeasurementControlDataInfo.View = MeasurementDataControlView.TimelineView;
+                MeasurementControlDataInfo.View = MeasurementDataControlView.Timeline;
                 // Keeps a trace already picked, else falls back to the active trace of the
                 // selected position, which must not be null here.
                 MeasurementControlDataInfo.SelectedTrace = MeasurementControlDataInfo.SelectedTrace ?? MeasurementControlDataInfo.SelectedPosition.ActiveTrace;
@@ -382,7 +383,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
             }
             else if (TracesView != null && TracesView.IsSelected)
             {
-                MeasurementControlDataInfo.View = MeasurementDataControlView.TracesView;
+                MeasurementControlDataInfo.View = MeasurementDataControlView.Traces;
                 MeasurementControlDataInfo.SelectedTrace = MeasurementControlDataInfo.SelectedTrace ?? MeasurementControlDataInfo.SelectedPosition.ActiveTrace;
                 MeasurementTracesControl.MeasurementControlDataInfo = MeasurementControlDataInfo;
                 MeasurementTracesControl.RefreshView();
@@ -390,7 +391,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
             else if (PositionsView != null && PositionsView.IsSelected)
             {
                 MeasurementPositionsControl.Focus();
-                MeasurementControlDataInfo.View = MeasurementDataControlView.PositionsView;
+                MeasurementControlDataInfo.View = MeasurementDataControlView.Positions;
                 // The positions view clears the trace so the picture handler shows the position
                 // picture instead.
                 MeasurementControlDataInfo.SelectedTrace = null;

@@ -325,13 +325,40 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
 			serializer.Deserialize(file);
 		}
 
+		public void LoadGUIState()
+		{
+			// A saved index beyond the tabs present (the Traces tab is removed while empty) shows the
+			// first tab.
+			if ( Measurement.UiState.ChartViewIndex >= MeasurementDisplayLayout.ChildrenCount )
+			{
+				MeasurementDisplayLayout.SelectedContentIndex = 0;
+				return;
+			}
+			MeasurementDisplayLayout.SelectedContentIndex = Measurement.UiState.ChartViewIndex;
+			IChartDrawing chartDrawing = (IChartDrawing)MeasurementDisplayLayout.SelectedContent.Content;
+			chartDrawing.Chart.XAxisLog = Measurement.UiState.XLogChart;
+			chartDrawing.Chart.YAxisLog = Measurement.UiState.YLogChart;
+			chartDrawing.Chart.Refresh();
+		}
+
+		public void SaveGUIState()
+		{
+			Measurement.UiState.ChartViewIndex = MeasurementDisplayLayout.SelectedContentIndex;
+			IChartDrawing chartDrawing = GetCurrentVisibleChartSeq();
+			if ( chartDrawing != null )
+			{
+				Measurement.UiState.XLogChart = chartDrawing.Chart.XAxisLog;
+				Measurement.UiState.YLogChart = chartDrawing.Chart.YAxisLog;
+			}
+		}
+
 		#endregion
 
 	#region MeasurementDataChanged
 
 		private void UpdateChartMagnitudeName()
 		{
-			KeyValuePair<string, string> magnitudeNameAndUnit = Utils.GetMagnitudeNameAndUnit( Measurement.Instruments, MeasurementSettings );
+			KeyValuePair<string, string> magnitudeNameAndUnit = Elvadex.MeasurementModules.Gui.Utils.GetMagnitudeNameAndUnit( Measurement.Instruments, MeasurementSettings );
 
 			MeasurementChart.Chart.YAxisLabel = magnitudeNameAndUnit.Key;
 
@@ -375,11 +402,11 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
 			// chart.
 			if ( sequence == MeasurementChart )
 			{
-				MeasurementControlComponent.SetDataView( MeasurementDataChartViewEnum.MeasurementData );
+				MeasurementControlComponent.SetDataView( MeasurementDataChartViewEnum.Measurement );
 			}
 			else if ( sequence == TracesDataChart )
 			{
-				MeasurementControlComponent.SetDataView( MeasurementDataChartViewEnum.TraceData );
+				MeasurementControlComponent.SetDataView( MeasurementDataChartViewEnum.Traces );
 			}
 
 			DisplayCurrentData();

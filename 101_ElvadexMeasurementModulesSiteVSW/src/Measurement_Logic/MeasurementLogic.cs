@@ -21,6 +21,10 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic
         [NonSerialized]
         private SiteVSWRImpl _measurementImpl;
 
+        public MeasurementLogic() : base(new MeasurementSettings())
+        {
+        }
+
         public SiteVSWRImpl MeasurementImpl
         {
             get { return _measurementImpl; }
@@ -33,18 +37,18 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic
             MeasurementData = new MeasurementData<XYDataSeries>();
 
             // create positions traces containers
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal", false, SiteVSWRPositions.CenterHorizontal.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Horizontal", false, SiteVSWRPositions.HLC.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
             // Horizontal and vertical at the same location share a colour, so each location
             // appears as one colour in the plots.
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical", false, SiteVSWRPositions.CenterVertical.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal", false, SiteVSWRPositions.FrontHorizontal.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical", false, SiteVSWRPositions.FrontVertical.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal", false, SiteVSWRPositions.RightHorizontal.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical", false, SiteVSWRPositions.RightVertical.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal", false, SiteVSWRPositions.LeftHorizontal.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical", false, SiteVSWRPositions.LeftVertical.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Top Horizontal", false, SiteVSWRPositions.TopHorizontal.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
-            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Top Vertical", false, SiteVSWRPositions.TopVertical.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Center Vertical", false, SiteVSWRPositions.VLC.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 128, 128) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Horizontal", false, SiteVSWRPositions.HLF.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Front Vertical", false, SiteVSWRPositions.VLF.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 128, 64) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Horizontal", false, SiteVSWRPositions.HLR.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Right Vertical", false, SiteVSWRPositions.VLR.ToString()) { TracesColor = System.Drawing.Color.FromArgb(0, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Horizontal", false, SiteVSWRPositions.HLL.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Left Vertical", false, SiteVSWRPositions.VLL.ToString()) { TracesColor = System.Drawing.Color.FromArgb(255, 0, 255) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Top Horizontal", false, SiteVSWRPositions.HUF.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
+            MeasurementData.PositionsData.Add(new MeasurementPositionData<XYDataSeries>("Top Vertical", false, SiteVSWRPositions.VUF.ToString()) { TracesColor = System.Drawing.Color.FromArgb(128, 255, 0) });
         }
 
         public override DevicesCombination CheckDeviceCombination(List<DeviceDriver> driversToUse, DevicesCombination instruments)
@@ -109,11 +113,11 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic
         protected override void FinishMeasurement()
         {
             base.FinishMeasurement();
-            // Only traces of the current position are relabelled, after the base class has
-            // finished the measurement.
-            foreach (MeasurementPositionTraceData<XYDataSeries> traceData in _measurementData.CurrentPosition.TraceData)
+            // Only the sweeps of the new trace are relabelled; its DataSeries holds the site VSWR
+            // result, which keeps its own label.
+            foreach (XYDataSeries sweep in _measurementData.CurrentPosition.ActiveTrace.IntermediateDataSeries)
             {
-                traceData.DataSeries.YLabel = "Level";
+                sweep.YLabel = "Level";
             }
         }
 

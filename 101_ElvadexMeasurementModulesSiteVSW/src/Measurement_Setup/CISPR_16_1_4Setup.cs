@@ -14,6 +14,12 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Setup
     [DataContract]
     public class CISPR_16_1_4Setup : MeasurementSetup
     {
+        public CISPR_16_1_4Setup(Measurement_Logic.MeasurementLogic logic)
+        {
+            MeasurementLogic = logic;
+            Name = "CISPR 16-1-4";
+        }
+
         public MeasurementSettings MeasurementSettings => MeasurementLogic.MeasurementSettings;
 
         public override List<UIElement> GetSettingsUiElements()

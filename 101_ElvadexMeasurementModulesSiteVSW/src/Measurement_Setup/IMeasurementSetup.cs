@@ -2,9 +2,7 @@ using Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic;
 using System.Collections.Generic;
 using System.Windows;
 using Daltalix.Measurement.Plugins;
-using Elvadex.MeasurementLogic.Scanning.Measurement;
 using Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic.Settings;
-using Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic.Data;
 
 namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Setup
 {
@@ -22,6 +20,6 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Setup
         /// <summary>
         /// Measurement logic.
         /// </summary>
-        MeasurementLogic ProbeIsotropyRotMeasurementLogic { get; }
+        Measurement_Logic.MeasurementLogic ProbeIsotropyRotMeasurementLogic { get; }
     }
 }

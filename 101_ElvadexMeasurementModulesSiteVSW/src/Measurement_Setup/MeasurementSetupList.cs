@@ -30,7 +30,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Setup
 
         public MeasurementSetupList(SiteVSWRImpl measurement)
         {
-            MeasurementLogic logic = (MeasurementLogic)measurement.MeasurementLogic;
+            Measurement_Logic.MeasurementLogic logic = (Measurement_Logic.MeasurementLogic)measurement.MeasurementLogic;
             _cispr1614 = new CISPR_16_1_4Setup(logic);
             _measurement = measurement;
             _selectedIndex = measurement.SelectedSetupIndex;

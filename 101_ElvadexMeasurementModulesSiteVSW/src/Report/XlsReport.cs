@@ -12,6 +12,10 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Report
 {
     public class XlsReport : XlsReportAdapter
     {
+        public XlsReport(SiteVSWRImpl module) : base(module)
+        {
+        }
+
         public void WriteToFile(string filePath)
         {
             string TemplatePath = GetType().Namespace + ".reporttemplate.xlsx";
@@ -24,11 +28,11 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Report
 
             Editor.Load(TemplateStream, ExcelFiletype.Xlsx);
 
-            MeasurementSettings MeasurementSettings = ((MeasurementModule)MeasurementLogic).UiState.FrequencyMeasurementSettings;
-            DevicesCombination Devices = ((MeasurementModule)MeasurementLogic).Instruments;
-            List<decimal> Factors = MeasurementSettings.GetFrequencyTable(Devices);
+            MeasurementSettings MeasurementSettings = ((SiteVSWRImpl)MeasurementModule).MeasurementLogic.MeasurementSettings;
+            DevicesCombination Devices = MeasurementModule.Instruments;
+            FrequencySegments Factors = MeasurementSettings.GetFrequencyTable(Devices);
 
-            ((SiteVSWRImpl)MeasurementLogic).MeasurementInfo.Write(GetSheet("Measurement Info"), 1, 1, Editor);
+            MeasurementModule.MeasurementInfo.Write(GetSheet("Measurement Info"), 1, 1, Editor);
 
             List<MeasurementPositionData<XYDataSeries>> positionData = GetPositionData();
 
@@ -64,7 +68,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Report
             List<MeasurementPositionData<XYDataSeries>> horzPositionData = new List<MeasurementPositionData<XYDataSeries>>();
             List<MeasurementPositionData<XYDataSeries>> vertPositionData = new List<MeasurementPositionData<XYDataSeries>>();
 
-            foreach (MeasurementPositionData<XYDataSeries> posData in PositionsData)
+            foreach (MeasurementPositionData<XYDataSeries> posData in _measurementData.PositionsData)
             {
                 // Inactive positions and positions without traces are dropped; a position that is
                 // neither horizontal nor vertical is also dropped.

@@ -13,6 +13,7 @@ namespace Elvadex.Hardware.Drivers.Parameter
         public SParameter(string value, params string[] predefinedValues)
             : base(value, predefinedValues)
         {
+            name = DeviceDriver.SPARAMETER;
         }
 
         /// <summary>

@@ -131,8 +131,8 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Logic.Settings
             limits.DataSeriesCollection.Clear();
             // Both limits are flat across the whole range, for example -4 dB at 30 MHz and -4 dB
             // at 1 GHz for Min.
-            limits.DataSeriesCollection.Add(new FrequencyLogMagnitudeSeries("Min", start, stop, new LogMagnitude(minLimit)));
-            limits.DataSeriesCollection.Add(new FrequencyLogMagnitudeSeries("Max", start, stop, new LogMagnitude(maxLimit)));
+            limits.DataSeriesCollection.Add(new FrequencyLogMagnitudeSeries("Min", start, stop, new LogMagnitude(minLimit, LogUnit.dB)));
+            limits.DataSeriesCollection.Add(new FrequencyLogMagnitudeSeries("Max", start, stop, new LogMagnitude(maxLimit, LogUnit.dB)));
 
 			return new List<FactorData> {limits};
 		}

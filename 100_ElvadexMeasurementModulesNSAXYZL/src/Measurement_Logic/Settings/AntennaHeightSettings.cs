@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using Elvadex.Hardware.Drivers.Parameter.Base;
-using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Communication;
 
 namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings
 {

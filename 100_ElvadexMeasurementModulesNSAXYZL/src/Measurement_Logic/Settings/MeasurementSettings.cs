@@ -71,24 +71,24 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings
             FrequencySegments = new FrequencySegments
             {
                     new FrequencySegment(1,
-                        new FrequencyMagnitude(Convert.ToDecimal(0.009), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(0.020), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(0.001), FrequencyUnit.Megahertz)),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.009), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.020), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.001), FrequencyUnit.MHz)),
 
                     new FrequencySegment(2,
-                        new FrequencyMagnitude(Convert.ToDecimal(0.020), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(0.150), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(0.005), FrequencyUnit.Megahertz)),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.020), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.150), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.005), FrequencyUnit.MHz)),
 
                     new FrequencySegment(3,
-                        new FrequencyMagnitude(Convert.ToDecimal(0.150), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(1), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(0.05), FrequencyUnit.Megahertz)),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.150), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(1), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.05), FrequencyUnit.MHz)),
 
                     new FrequencySegment(4,
-                        new FrequencyMagnitude(Convert.ToDecimal(1), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(30), FrequencyUnit.Megahertz),
-                        new FrequencyMagnitude(Convert.ToDecimal(0.1), FrequencyUnit.Megahertz))
+                        new FrequencyMagnitude(Convert.ToDecimal(1), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(30), FrequencyUnit.MHz),
+                        new FrequencyMagnitude(Convert.ToDecimal(0.1), FrequencyUnit.MHz))
                     };
 
             // Defaults to 1 m, bounded to 0.5–10 m, with the listed values offered as presets.
@@ -162,9 +162,9 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings
             // LimitsData starts with.
             limitsData.DataSeriesCollection.Clear();
             limitsData.DataSeriesCollection.Add(new FrequencyLogMagnitudeSeries("Min", fmin, fmax,
-                new LogMagnitude(min)));
+                new LogMagnitude(min, LogUnit.dB)));
             limitsData.DataSeriesCollection.Add(new FrequencyLogMagnitudeSeries("Max", fmin, fmax,
-                new LogMagnitude(max)));
+                new LogMagnitude(max, LogUnit.dB)));
 
             return new List<FactorData>
             {

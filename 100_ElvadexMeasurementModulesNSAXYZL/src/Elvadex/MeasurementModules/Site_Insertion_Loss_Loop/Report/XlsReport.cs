@@ -1,6 +1,7 @@
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
 using Elvadex.MeasurementLogic.Data;
+using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
 using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Setup;
 using Elvadex.MeasurementModules.Report;
 using System;
@@ -16,6 +17,13 @@ namespace Elvadex.MeasurementModules.Site_Insertion_Loss_Loop.Report
     /// </summary>
     public class XlsReport : XlsReportAdapter
     {
+        private readonly MeasurementSettings _settings;
+
+        public XlsReport(NSA_XYZ_Loop.Site_Insertion_Loss_Loop module) : base(module)
+        {
+            _settings = module.MeasurementLogic.MeasurementSettings;
+        }
+
         public void WriteToFile(string filePath)
         {
             // The template is looked up by this class's namespace, so moving the class to another
@@ -140,7 +148,7 @@ namespace Elvadex.MeasurementModules.Site_Insertion_Loss_Loop.Report
 
             var settingsSheet = GetSheet("Measurement Settings");
             // One blank row is left between the scalar settings and the frequency table.
-            row = XlsReportUtils.Write(_frequencyTable, settingsSheet, row + 1, 1, Editor);
+            row = XlsReportUtils.Write(_frequencySegments, settingsSheet, row + 1, 1, Editor);
 
             // Titles and files are filled in pairs, so index i in both lists always refers to the
             // same factor; only factors that hold a file are listed.

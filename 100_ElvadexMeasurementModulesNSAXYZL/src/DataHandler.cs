@@ -1,0 +1,47 @@
+using Elvadex.Common;
+using Elvadex.Common.Data;
+using Elvadex.MeasurementLogic.Data;
+using Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic.Settings;
+
+namespace Elvadex.MeasurementModules.NSA_XYZ_Loop
+{
+    public class DataHandler : DataHandlerAdapter, IPasteTrace
+    {
+        private readonly Site_Insertion_Loss_Loop MeasurementModule;
+
+        public DataHandler(Site_Insertion_Loss_Loop measurementModule) : base(measurementModule.Instruments)
+        {
+            MeasurementModule = measurementModule;
+        }
+
+        private MeasurementSettings Settings => MeasurementModule.MeasurementLogic.MeasurementSettings;
+
+        public void Paste(MeasurementPositionData<XYDataSeries> position)
+        {
+            // Traces are pasted into the position before results are computed, so the computation
+            // sees the new data; the frequency table is fetched with a null argument.
+            CopyPaste.PasteTraces(position, Settings.FrequencyRange, Settings.GetFrequencyTable(null));
+
+            // Exceptions are not ignored here, so a failing computation stops the paste before the
+            // UI is refreshed.
+            ComputeResults(position, false);
+
+            MeasurementModule.UpdateUI();
+        }
+
+        public void ComputeResults(MeasurementPositionData<XYDataSeries> position, bool ignoreException)
+        {
+            // Results always come from the currently selected setup, so changing the selection
+            // changes later results.
+            MeasurementModule.MeasurementSetups.Selected.ComputeResults(position, ignoreException);
+        }
+
+        public void RecalculateResults(bool ignoreException)
+        {
+            foreach (var position in MeasurementModule.MeasurementLogic.MeasurementData.PositionsData)
+            {
+                ComputeResults(position, ignoreException);
+            }
+        }
+    }
+}
