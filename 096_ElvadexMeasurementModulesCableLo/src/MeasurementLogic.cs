@@ -15,6 +15,7 @@ namespace Elvadex.MeasurementModules.CableLoss
 
         public MeasurementLogic(MeasurementSettings measurementSettings) : base(measurementSettings)
         {
+            ResetMeasurement();
         }
 
         public override void ResetMeasurement()

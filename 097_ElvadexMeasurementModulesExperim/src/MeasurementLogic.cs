@@ -30,6 +30,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
 
         public MeasurementLogic(MeasurementSettings measurementSettings) : base(measurementSettings)
         {
+            ResetMeasurement();
         }
 
         public override void ResetMeasurement()

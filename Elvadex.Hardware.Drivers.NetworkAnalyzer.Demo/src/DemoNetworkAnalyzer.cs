@@ -43,15 +43,15 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Demo
 		}
 
 		/// <summary>
-		/// Returns one level per frequency of the segments, in segment order; the unit follows the
-		/// selected S-parameter (S21/S12: dB).
+		/// Returns one level per frequency of the segments, in segment order, labelled dBm as the
+		/// network analyzer drivers label log-magnitude levels.
 		/// </summary>
 		public override FrequencyLogMagnitudeItem[] Start(List<FrequencySegment> segments)
 		{
 			if (segments == null || segments.Count == 0)
 				return new FrequencyLogMagnitudeItem[0];
 
-			LogUnit unit = GetMeasurementDataUnit();
+			LogUnit unit = LogUnit.dBm;
 			var frequencyUnit = FrequencyUnit.MHz;
 			var result = new List<FrequencyLogMagnitudeItem>();
 

@@ -24,6 +24,7 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Measurement_Logic
 
     public MeasurementLogic() : base(new MeasurementSettings())
     {
+      ResetMeasurement();
     }
 
     /// <summary>

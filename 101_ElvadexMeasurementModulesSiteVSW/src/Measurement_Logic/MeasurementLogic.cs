@@ -23,6 +23,7 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Logic
 
         public MeasurementLogic() : base(new MeasurementSettings())
         {
+            ResetMeasurement();
         }
 
         public SiteVSWRImpl MeasurementImpl
