@@ -8,6 +8,7 @@ using Elvadex.Hardware.Drivers.Parameter;
 using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.Hardware.Visa;
 using Xunit;
+using Interfaces = Elvadex.Hardware.Comunication.Interfaces;
 
 namespace Elvadex.Tests
 {
@@ -50,6 +51,18 @@ namespace Elvadex.Tests
             Assert.Equal("101234", info.SerialNo);
             Assert.Equal("1.20", info.Version);
             Assert.Equal(new[] { "B10", "K53", "B22" }, DeviceDetector.ParseOPTString("B10, K53,B22"));
+        }
+
+        [Fact]
+        public void SocketAddressesOpenAtTheirAddress()
+        {
+            // The shared-lock key of the VISA sessions lives in the application's data folder.
+            System.IO.Directory.CreateDirectory(Elvadex.Common.IO.Paths.ApplicationDataPath);
+            var connection = new DeviceConnection(Interfaces.TCPIP, "analyzer:5025", null);
+            Assert.Equal("TCPIP::analyzer::5025::SOCKET", connection.ConnectionString);
+            Assert.True(connection.IsConnectionFor(Interfaces.TCPIP, "analyzer:5025", null));
+            Assert.False(connection.IsConnectionFor(Interfaces.TCPIP, "receiver:5025", null));
+            Assert.Null(new DeviceConnection(Interfaces.GPIB, "20", null).ConnectionString);
         }
 
         [Fact]

@@ -104,5 +104,19 @@ namespace Elvadex.Tests
             Assert.Contains("SENS:SEGM1:SWE:DWEL 0.1", connection.Commands);
             Assert.Contains("SENS:SEGM2:SWE:DWEL 0.2", connection.Commands);
         }
+
+        /// <summary>The bridge's connection waits for completion of a command that ends in *OPC.</summary>
+        [Fact]
+        public void WriteSafeAsksForCompletionInTheSameCommand()
+        {
+            var driver = new Daltalix.Hardware.Drivers.Receiver.FieldFox_Spectrum_Analyzer_Keysight.FieldFox_Spectrum_Analyzer_Keysight();
+            var document = new XmlDocument();
+            document.LoadXml(driver.GetDescription());
+            var connection = new RecordingConnection();
+            driver.Comm = connection;
+            driver.InitDevice(new DeviceDescriptionWrapper((XmlElement)document.FirstChild));
+
+            Assert.Contains(":INIT:CONT OFF;*OPC", connection.Commands);
+        }
     }
 }

@@ -203,9 +203,9 @@ namespace Elvadex.Hardware.Drivers
             DistanceMagnitude zero = new DistanceMagnitude(0, DistanceUnit.m);
             decimal? newValue = distance.GetValue(DistanceUnit.m);
             decimal? tolerance = small.GetValue(DistanceUnit.m);
-            // Readings within 1 mm of zero are passed as exactly zero, e.g. 0.0004 m becomes 0 m
-            // while 0.001 m and -0.002 m stay.
-            if (-tolerance < newValue && newValue < tolerance)
+            // Readings below 1 mm are passed as exactly zero, e.g. 0.0004 m becomes 0 m while
+            // 0.001 m stays. Negative readings are also below the tolerance and become zero.
+            if (newValue < tolerance)
                 distance = zero;
             // The stored position is set even when no listener is attached.
             _currentPosition = distance;

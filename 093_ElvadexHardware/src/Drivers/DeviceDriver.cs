@@ -735,8 +735,8 @@ namespace Elvadex.Hardware.Drivers
         }
 
         /// <summary>
-        /// Reconnects when asked, or when the open session's connection string no longer matches
-        /// the current interface, address and server address, so editing any of these in the
+        /// Reconnects when asked, or when the open session was made for another interface,
+        /// address or server address than the current ones, so editing any of these in the
         /// settings takes effect on the next Connect. Any failure, including the open failure, is
         /// rethrown as an IOException that names the device.
         /// </summary>
@@ -748,15 +748,14 @@ namespace Elvadex.Hardware.Drivers
                 if (!IsConnectionCapable)
                     return;
 
-                if (_connection != null)
-                {
-                    var expected =
-                        VisaSession.CreateConnectionString(Interface.Magnitude.Value, Address.ValueAsString,
-                            ServerAddress?.ValueAsString);
+                if (_connection != null &&
+                    !_connection.IsConnectionFor(Interface.Magnitude.Value, Address.ValueAsString, ServerAddress?.ValueAsString))
+                    reconnect = true;
 
-                    if (_connection.ConnectionString != expected)
-                        reconnect = true;
-                }
+                // Read before the connection is replaced: SRQ state lives on the old connection
+                // object, and reading it afterwards would always give false and silently drop SRQ
+                // after a reconnect.
+                var srqEnabled = _connection != null && _connection.IsSRQEnabled;
 
                 if (reconnect)
                 {
@@ -768,11 +767,6 @@ namespace Elvadex.Hardware.Drivers
 
                 if (!IsConnected())
                 {
-                    // Read before the connection is replaced: SRQ state lives on the old
-                    // connection object, and reading it afterwards would always give false and
-                    // silently drop SRQ after a reconnect.
-                    var srqEnabled = _connection != null && _connection.IsSRQEnabled;
-
                     _connection = CreateConnection();
 
                     try
@@ -1067,7 +1061,7 @@ namespace Elvadex.Hardware.Drivers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetSRQTimeout(int sec = 5)
+        protected void SetSRQTimeout(int sec = DEFAULT_SRQ_TIMEOUT)
         {
             _connection.SetSRQTimeout(sec);
         }

@@ -345,6 +345,21 @@ namespace Elvadex.Hardware.Visa
             ServerAddress = server;
             _useLocks = true;
             RegisterPowerModeHandler();
+
+            // A socket resource ("TCPIP::host::5025::SOCKET") is not listed by the INSTR search
+            // of Open, so it is opened at its address.
+            if (iface == Comunication.Interfaces.TCPIP && address != null && address.Contains(":"))
+                _connectionString = CreateConnectionString(iface, address, server);
+        }
+
+        /// <summary>
+        /// Whether this connection was made for this interface, address and VISA server; the
+        /// resource that VISA found for them is named in its own way ("GPIB0::20::INSTR").
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsConnectionFor(Comunication.Interfaces iface, string address, string server)
+        {
+            return Iface == iface && Address == address && ServerAddress == server;
         }
 
         /// <summary>

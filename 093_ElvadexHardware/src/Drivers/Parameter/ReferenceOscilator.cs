@@ -14,7 +14,7 @@ namespace Elvadex.Hardware.Drivers.Parameter
         /// Choice list is exactly the enum names, so "Internal" and "External" are the only
         /// predefined strings.
         /// </summary>
-        public ReferenceOscilator(string name = null)
+        public ReferenceOscilator(string name = DeviceDriver.REFERENCEOSCILLATOR)
             : base(name, ReferenceOscilatorValues.Internal.ToString())
         {
             // The names come from the enum, so renaming a member changes the accepted text.
