@@ -215,7 +215,7 @@ namespace Elvadex.ProjectManagement
         
         public bool IsRunningInDevelopmentMode()
         {
-            return System.IO.File.Exists(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "build.number")) == false;
+            return System.IO.File.Exists("build.number") == false;
         }
 
         /// <summary>

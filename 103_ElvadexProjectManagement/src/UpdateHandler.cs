@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,9 +10,9 @@ using Elvadex.Common;
 namespace Elvadex.ProjectManagement
 {
     /// <summary>
-    /// Reads update-config.xml from the update server named by the updater's own configuration
-    /// (updater/update-config.xml beside the program) and shows the label when the server's build
-    /// is newer than this program's. A click on the label starts the updater for this program.
+    /// Reads the update server's update-config.xml through App.DownloadUpdateInfo and shows the
+    /// label when the server's build is newer than this program's. A click on the label starts the
+    /// updater (updater/ApplicationUpdater.exe beside the program) for this program.
     /// </summary>
     public static class UpdateHandler
     {
@@ -24,26 +23,17 @@ namespace Elvadex.ProjectManagement
             if (!File.Exists(updaterExe))
                 return;
 
-            string configFile = Path.Combine(updaterDir, UpdateConfig.UPDATE_CONFIG_FILE);
-            UpdateConfig config = File.Exists(configFile) ? UpdateConfig.Load(configFile) : new UpdateConfig();
-
             label.MouseLeftButtonUp += (sender, e) =>
                 Process.Start(new ProcessStartInfo(updaterExe, "-run " + exe) { WorkingDirectory = updaterDir });
 
+            // The download has no progress dialog and runs in the background, so the order browser
+            // does not wait for the server.
+            App app = (App)Application.Current;
             Thread thread = new Thread(() =>
             {
                 try
                 {
-                    string tempFile = Path.GetTempFileName();
-                    using (WebClient client = new WebClient())
-                    {
-                        IWebProxy proxy = WebRequest.DefaultWebProxy;
-                        proxy.Credentials = CredentialCache.DefaultCredentials;
-                        client.Proxy = proxy;
-                        client.DownloadFile(config.DeploymentSourceLocation + "/" + UpdateConfig.UPDATE_CONFIG_FILE, tempFile);
-                    }
-                    UpdateConfig onlineConfig = UpdateConfig.Load(tempFile);
-                    File.Delete(tempFile);
+                    UpdateConfig onlineConfig = app.DownloadUpdateInfo(null);
 
                     if (onlineConfig.Build > Globals.ApplicationBuild)
                     {
