@@ -348,8 +348,9 @@ namespace Elvadex.Hardware.Visa
 
             // A socket resource ("TCPIP::host::5025::SOCKET") is not listed by the INSTR search
             // of Open, so it is opened at its address.
-            if (iface == Comunication.Interfaces.TCPIP && address != null && address.Contains(":"))
-                _connectionString = CreateConnectionString(iface, address, server);
+            string resource = address == null ? null : CreateConnectionString(iface, address, server);
+            if (resource != null && resource.EndsWith("::SOCKET"))
+                _connectionString = resource;
         }
 
         /// <summary>
