@@ -344,6 +344,10 @@ namespace Elvadex.Hardware.Visa
             Address = address;
             ServerAddress = server;
             _useLocks = true;
+            // EnableSRQ(): *OPC and the error bits that ReadStandardEvent examines reach the
+            // status byte through bit 5, which raises the service request.
+            _esEnableReg = 61;
+            _srEnableReg = 32;
             RegisterPowerModeHandler();
 
             // A socket resource ("TCPIP::host::5025::SOCKET") is not listed by the INSTR search
