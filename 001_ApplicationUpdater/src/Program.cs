@@ -342,6 +342,7 @@ namespace ApplicationUpdater
         private void Install0(object o)
         {
             ProgressDialog pd = (ProgressDialog)o;
+            bool keepDist = false;
             try
             {
                 pd.SetMessage("Application running check");
@@ -395,6 +396,7 @@ namespace ApplicationUpdater
 
                 pd.SetMessage("Updating files");
                 pd.SetCancelEnabled(false);
+                keepDist = true;
 
                 // delete all directories
                 String[] theDirs = Directory.GetDirectories(installationDirectory);
@@ -440,6 +442,7 @@ namespace ApplicationUpdater
                     file.CopyTo(Path.Combine(installationDirectory, file.Name), true);
                     pd.UpdateProgress(progressStep++, progressMax);
                 }
+                keepDist = false;
                 if (CheckIfInstallAllPlugins())
                 {
                     File.CreateText(Path.Combine(Path.Combine(installationDirectory, "updater"), ALL_PLUGINS_INSTALL_FILE));
@@ -469,7 +472,8 @@ namespace ApplicationUpdater
                     pd.SetMessage("Deleting downloaded files");
                     pd.SetProgressIndetermined(true);
                     pd.SetCancelEnabled(false);
-                    Directory.Delete(GetDistPath(), true);
+                    if (!keepDist)
+                        Directory.Delete(GetDistPath(), true);
                 }
                 catch
                 {
