@@ -149,7 +149,7 @@ namespace Elvadex.Common.Algo
                     int dev = (int)Math.Floor((double)filter / 2);
                     int begin = i - dev;
                     int end = i + dev + 1;
-                    if (end > data.Count)
+                    while (end > data.Count)
                     {
                         filter -= 2;
                         ++begin;
