@@ -33,6 +33,7 @@ namespace Elvadex.Common.Data
             Name = name;
             FieldStrengthUnit = fieldStrengthUnit;
             AmplitudeUnit = amplitudeUnit;
+            base.YUnit = _amplitudeUnit.ToText();
         }
 
         #region Properties
@@ -91,17 +92,16 @@ namespace Elvadex.Common.Data
                     return;
                 }
 
-                // Both X and Y are converted from the old field strength unit to the new one, and
-                // the Y axis unit text follows this unit too.
+                // X is converted from the old field strength unit to the new one, while Y stays
+                // in AmplitudeUnit and keeps its unit text.
                 for (int i = 0; i < Count; i++)
                 {
                     SetX(i, ConvertToUnit(GetX(i), value));
-                    SetY(i, ConvertToUnit(GetY(i), value));
                 }
 
                 _fieldStrengthUnit = value;
-                // Y takes the field strength unit text here, so it can differ from AmplitudeUnit.
-                base.YUnit = _fieldStrengthUnit.ToText();
+                // Y keeps the amplitude unit text here, so it matches AmplitudeUnit.
+                base.YUnit = _amplitudeUnit.ToText();
                 base.XUnit = _fieldStrengthUnit.ToText();
             }
         }
