@@ -49,13 +49,16 @@ namespace Elvadex.Common.Data
 
 
         /// <summary>
-        /// An unparsable unit string leaves the enum default without any error.
+        /// The unit string is matched case-insensitively; an unparsable one throws an ArgumentException.
         /// </summary>
         public FrequencyMagnitude(decimal value, string unitString)
         {
             this.Value = value;
             FrequencyUnit frequencyUnit;
-            Enum.TryParse(unitString, out frequencyUnit);
+            if (!Enum.TryParse(unitString, true, out frequencyUnit))
+            {
+                throw new System.ArgumentException("Invalid unit " + unitString);
+            }
             this.Unit = frequencyUnit;
         }
 
