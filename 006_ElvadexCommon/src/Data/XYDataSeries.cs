@@ -102,7 +102,7 @@ namespace Elvadex.Common.Data
             {
                 if (_xUnit == value) return;
 
-                if (FrequencyMagnitude.IsFrequencyUnit(value) && _xUnit != null)
+                if (FrequencyMagnitude.IsFrequencyUnit(value) && _xUnit != null && FrequencyMagnitude.IsFrequencyUnit(_xUnit))
                 {
                     var fromUnit = _xUnit.ToEnumValue<FrequencyUnit>();
                     var toUnit = value.ToEnumValue<FrequencyUnit>();
