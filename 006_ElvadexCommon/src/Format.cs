@@ -71,7 +71,7 @@ namespace Elvadex.Common
         {
             // Returns null unless two numbers are found. A match that decimal.Parse rejects throws
             // FormatException, and parsing uses the current culture.
-            var floatRegex = @"[-+]{0,1}((.+[E|e][-|+]\d+)|(\d+.\d+)|(\d+))";
+            var floatRegex = @"(?<!\d)[-+]{0,1}(([\d.,]+[E|e][-|+]\d+)|(\d+[.,]\d+)|(\d+))";
 
             var m = Regex.Match(txt, floatRegex);
             if (m.Success)
