@@ -368,6 +368,7 @@ namespace Elvadex.Common.Gui
             }
 
             var items = (List<DataGridUtils.DataGridRow>)DataTableControl.ItemsSource;
+            if (items == null) DataTableControl.ItemsSource = items = new List<DataGridUtils.DataGridRow>();
             items.Insert(irow, new DataGridUtils.DataGridRow(cells, irow));
 
             ReindexRowsAndRefresh();
@@ -459,13 +460,14 @@ namespace Elvadex.Common.Gui
 
         /// <summary>
         /// The value is worked out on the straight line through the neighbouring points. The column
-        /// index minus 1 picks the series, so this fits column 1 but not the X column or any later
-        /// Y column in the grid. Fewer than 2 points gives NaN.
+        /// index minus 1 picks the series, so this fits column 1 but not any later Y column in the
+        /// grid; the X column takes the X that CalculateX gives. Fewer than 3 points gives NaN.
         /// </summary>
         private double InterpolateData(int row, int col)
         {
+            if (col < 1) return (double)CalculateX(row);
             var series = data[col - 1];
-            if (series.Count < 2) return double.NaN;
+            if (series.Count < 3) return double.NaN;
             decimal x1, x2, y1, x3, y3;
             // In the first row the line runs through rows 1 and 2 and is extrapolated to the X of
             // row 0. This needs at least 3 points.
@@ -477,7 +479,7 @@ namespace Elvadex.Common.Gui
                 x3 = series.GetX(row + 2);
                 y3 = series.GetY(row + 2);
             }
-            else if (row >= series.Count)
+            else if (row >= series.Count - 1)
             {
                 x1 = series.GetX(series.Count - 1);
                 x2 = series.GetX(series.Count - 3);
