@@ -209,7 +209,7 @@ namespace Elvadex.Common
     public static T LoadDataContract<T>(string fileName)
     {
         FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-        var reader = XmlDictionaryReader.CreateTextReader(stream, new XmlDictionaryReaderQuotas());
+        var reader = XmlDictionaryReader.CreateTextReader(stream, XmlDictionaryReaderQuotas.Max);
         DataContractSerializer ser = new DataContractSerializer(typeof(T));
         // Deserialize the data and read it from the instance.
         T o = (T)ser.ReadObject(reader, true, new CustomResolver());
@@ -270,7 +270,7 @@ namespace Elvadex.Common
 
     public static T LoadDataContract<T>(Stream stream)
     {
-        var reader = XmlDictionaryReader.CreateTextReader(stream, new XmlDictionaryReaderQuotas());
+        var reader = XmlDictionaryReader.CreateTextReader(stream, XmlDictionaryReaderQuotas.Max);
         DataContractSerializer ser = new DataContractSerializer(typeof(T));
         // Deserialize the data and read it from the instance.
         T o = (T)ser.ReadObject(reader, true, new CustomResolver());
@@ -286,8 +286,7 @@ namespace Elvadex.Common
 
     public static object LoadDataContract(Stream stream, Type type)
     {
-        var quotas = new XmlDictionaryReaderQuotas { MaxArrayLength = int.MaxValue };
-        var reader = XmlDictionaryReader.CreateTextReader(stream, quotas);
+        var reader = XmlDictionaryReader.CreateTextReader(stream, XmlDictionaryReaderQuotas.Max);
         DataContractSerializer ser = new DataContractSerializer(type);
         // Deserialize the data and read it from the instance.
         object o = ser.ReadObject(reader, true, new CustomResolver());
