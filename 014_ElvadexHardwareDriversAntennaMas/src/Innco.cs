@@ -82,11 +82,11 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 			var installedPeripherals = new List<string>();
 			foreach (var peripheral in response.Split(','))
 			{
-				// Entries of "0" and blank entries are dropped, but the kept names are not
+				// Entries of "0" and blank entries are dropped, and the kept names are
 				// trimmed. The list replaces the Deviceaddress choices before Init reads the
 				// chosen value.
-				if (peripheral != "0" && peripheral.Trim() != "")
-					installedPeripherals.Add(peripheral);
+				if (peripheral.Trim() != "0" && peripheral.Trim() != "")
+					installedPeripherals.Add(peripheral.Trim());
 			}
 
 			((StringParameter)this._deviceParameters.Get("Deviceaddress")).PredefinedValues = installedPeripherals.ToArray();
