@@ -81,15 +81,15 @@ namespace Elvadex.Hardware.Drivers.AntennaTurntable.Frankonia
             var newAngle = angle + (_nativeRangeStart - min);
             WriteSafe("POS:ANGL " + newAngle.ToDotValueString());
             decimal? pos;
-            // Polls every 800 ms and reports each reading. The loop ends only when the read angle
-            // equals the requested angle exactly.
+            // Polls every 800 ms and reports each reading. The loop ends when the read angle
+            // equals the requested angle exactly or the device is no longer busy.
             do
             {
                 Thread.Sleep(800);
                 var position = ReadPosition0();
                 FirePositionChanged(position);
                 pos = position.GetValue(angleUnit);
-            } while (pos != angle);
+            } while (pos != angle && IsMoving0());
         }
 
         public override void SetSpeed(IDeviceParameter parameter)
