@@ -146,7 +146,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ELT400
         /// The EMF 2013 calculation takes value from the recommended 2014 report
         /// For occupational exposures, controlled exposure conditions should be met. Significant aspects of controlled exposure conditions are that occupational exposures only occur on condition that workers are informed about related risks and that safety measures are in place to avoid involuntary exposures
         /// </summary>
-        public const string GetOverloadInformation = "CALC:OVLD[?]<SP><param>";
+        public const string GetOverloadInformation = "CALC:OVLD? {0}";
         /// <summary>
         /// Get the system error in form of a text string
         /// </summary>
