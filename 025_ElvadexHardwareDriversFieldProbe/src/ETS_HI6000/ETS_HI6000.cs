@@ -59,9 +59,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
 
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
-            // Convert.ToUInt16 throws on a value that is not a number, so a non-numeric choice in
-            // Nr.Reads is not accepted here.
-            ReadoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // A non-numeric choice in Nr.Reads, such as "No", leaves ReadoutCount unchanged.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                ReadoutCount = count;
         }
 
         #endregion
@@ -84,6 +85,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
 			// counts.
 			_nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5","6","7","8","9","10","15","20", "25", "30", "35", "40", "45", "50", "No" });
 			_deviceParameters.Add(_nrReadOut);
+			_nrReadOut.ParameterValueChanged += NrReadOutChanged;
 
 			_frequencyRange = new FrequencyRange(min: "100kHz", max: "6GHz") { IsReadonly = true };
 			_deviceParameters.Add(_frequencyRange);
@@ -199,8 +201,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
 			//read the peak channels in the requested amount of readouts 
 			for (int ReadCount = 0; ReadCount < ReadoutCount; ReadCount++)
 			{
-				// On a failed query the previous response is reused, so one sample is repeated, or
-				// on the first pass the empty string makes the split below throw.
+				// A failed query is reported and rethrown, so no sample is taken from a stale or
+				// empty response.
 				try
 				{
 					response = QueryCommand(string.Format(Commands.SetProbeFieldValues, _channel.ValueAsString));
@@ -210,6 +212,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6000
 				{
 					Console.WriteLine(e);
 					Console.WriteLine(e.Message);
+					throw;
 
 				}
 
