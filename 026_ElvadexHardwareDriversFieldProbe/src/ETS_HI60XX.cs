@@ -42,6 +42,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
             // Holds the choices for ReadoutCount. Every entry except the Infinity value parses as
             // a UInt16.
             _nrReadOut = new StringParameter("Nr.Reads", "5", new[] { "5", "6", "7", "8", "9", "10", "15", "20", "25", "30", "35", "40", "45", "50", "Infinity" });
+            _nrReadOut.ParameterValueChanged += NrReadOutChanged;
             _deviceParameters.Add(_nrReadOut);
 
             // Starts at the HI-6005 span and is overwritten in PreInit1 with the range of the
@@ -84,8 +85,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
 
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
-            // Parses the selected text, so it only works for numeric choices.
-            ReadoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // A non-numeric choice, such as "Infinity", leaves ReadoutCount unchanged.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                ReadoutCount = count;
         }
 
 
@@ -195,9 +198,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI60xx
                 {
                     Console.WriteLine(e);                    
                     Console.WriteLine(e.Message);
-                    // A failed query is replaced by a fixed reply, so the loop still fills every
-                    // slot. This reply parses to 500.0 on each axis.
-                    rd = ":D500.0500.0500.0N";
+                    // A failed query is passed on to the caller.
+                    throw;
                 }
                 // Each axis is a 5-character field in the reply: X at 2–6, Y at 7–11 and Z at
                 // 12–16.
