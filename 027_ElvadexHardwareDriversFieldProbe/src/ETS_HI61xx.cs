@@ -237,10 +237,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6113
 				{
 					Console.WriteLine(e);
 					Console.WriteLine(e.Message);
-					// A failed read is replaced by a fixed reply that parses to 500.0 on every
-					// axis. The loop keeps its full sample count, but these values are averaged in
-					// with the real ones.
-					temp = ":D500.0500.0500.0N";
+					// A failed read is passed to the caller, so no substitute values are averaged
+					// in with the real ones.
+					throw new IOException("Unable to read field data.", e);
 				}
 
 				x[i] = StringToDouble(temp.Substring(2, 5));
