@@ -242,7 +242,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             answ = QueryCommand("#00?p");
             _CalDate.ValueAsString = answ.Substring(1, 5);
 
-            answ = QueryCommand("#00?b");
+            Write("#00?b");
             // Skips one leading byte before reading a 2-byte little-endian raw value.
             Read(1);
             Int16 int_reply;
@@ -367,7 +367,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
             var z = new double[ReadoutCount];
             for (int i = 0; i < ReadoutCount; i++)
             {
-                QueryCommand("#00?A");
+                Write("#00?A");
                 Read(1);
                 byte[] bufs = Read(4);
                 x[i] = BitConverter.ToSingle(bufs, 0);
