@@ -149,11 +149,11 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.LUM_LSProbe
                 {
                     Thread.Sleep(1000);
                     nrTryStartLaser++;
-                    // The counter is only reset once the laser reports ready. Failed attempts
-                    // therefore add up across calls, and the exception comes on the tenth failed
-                    // check, after about ten seconds in total.
+                    // The counter is reset once the laser reports ready or the attempt gives up, so
+                    // each call throws on its tenth failed check, after about ten seconds.
                     if (nrTryStartLaser > 9)
                     {
+                        nrTryStartLaser = 0;
                         throw new Exception("Probe could not started properly!");
                     }
                 }
