@@ -31,7 +31,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
 
 		//Operation Mode Commands
 		public const string
-			SetOperatingMode = "C142 {1}",
+			SetOperatingMode = "C142 {0}",
 			GetOperatingMode = "C143",
 			OpratingMode_FieldStrength = "0",
 			OpratingMode_ExposureSTD = "1",
@@ -111,8 +111,8 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
 
 		//Detection Modes
 		public const string 
-			SetDetectionMode = "144 {0}",
-			GetDetectionMode = "145",
+			SetDetectionMode = "C144 {0}",
+			GetDetectionMode = "C145",
 			DetectionMode_RMS = "0",
 			DetectionMode_VectPeak = "1"; //3-axis Root Mean Square of 3-axis simaltaneous VectorPeak
 
