@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Ports;
 using Elvadex.Common.Data;
 using Elvadex.Hardware.Comunication;
@@ -222,9 +223,9 @@ using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
                 // reply with no space throws IndexOutOfRange, and a non-numeric token throws
                 // FormatException.
                 var split = (QueryCommand("C254 1").Split(' '));
-                // Parsing uses the current culture, so the decimal separator in the reply must
-                // match it.
-                readouts[i] = double.Parse(split[1]);
+                // Parsing uses the invariant culture, so the dot in the reply is read as the
+                // decimal separator.
+                readouts[i] = double.Parse(split[1], CultureInfo.InvariantCulture);
             }
 
             // Read after the samples, so a unit change during the loop is reported with the last
