@@ -119,7 +119,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
         {
             // ReadoutCount sizes the sample arrays in ReadData, so it sets the number of samples
             // per reading.
-            this.ReadoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                this.ReadoutCount = count;
         }
         private void postFilterChanged(IDeviceParameter parameter)
         {
