@@ -201,8 +201,8 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.ENA
             {
                 this.WriteSafe("SENSE:SWEEP:TIME:AUTO OFF");
                 var mag = sParameter.Magnitude;
-                // The time is converted to ms before it is sent, so 1s is written as 1000.
-                var value = mag.GetValue(TimeUnit.ms);
+                // The time is converted to seconds before it is sent, so 1s is written as 1.
+                var value = mag.GetValue(TimeUnit.s);
                 var calculatedVal = value.ToDotValueString();
                 this.WriteSafe("SENS:SWEEP:TIME " + calculatedVal);
             }
