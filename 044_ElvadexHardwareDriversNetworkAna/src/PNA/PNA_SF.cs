@@ -156,8 +156,8 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.PNA
             }
 
             WriteSafe("SENSE:SWEEP:TIME:AUTO OFF");
-            // The value is sent in milliseconds with no unit suffix.
-            WriteSafe("SENS:SWEEP:TIME " + measTime.ToDotValueString());
+            // The value is sent in seconds with no unit suffix.
+            WriteSafe("SENS:SWEEP:TIME " + (measTime / 1000).ToDotValueString());
         }
 
         public override void SetFrequency(FrequencyMagnitude magnitude)
