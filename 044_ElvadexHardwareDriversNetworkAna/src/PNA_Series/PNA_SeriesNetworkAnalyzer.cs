@@ -251,7 +251,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.PNA_Series
                     {
                         decimal? measTime = new TimeMagnitude(sweepTime).
                             GetValue(TimeUnit.ms);
-                        WriteSafe(":SENS:SWE:TIME " + measTime);
+                        WriteSafe(":SENS:SWE:TIME " + DoubleToString(measTime) + "ms");
                     }
 
                     FrequencyMagnitude rbw = new FrequencyMagnitude(GetParameterValue(segment, "Rbw"));
