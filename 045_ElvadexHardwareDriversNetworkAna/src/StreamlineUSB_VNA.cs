@@ -303,7 +303,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.StreamlineUSB_VNA
                 sgmtListBuilder.Append(",1," + freqs.Count.ToString() + "," + string.Format(numberFormatInfo, "{0:E}", start) + "," + string.Format(numberFormatInfo, "{0:E}", stop) + ",");
                 sgmtListBuilder.Append(string.Format(numberFormatInfo, "{0:E}", ifBand) + ",");
                 sgmtListBuilder.Append(swpDelay.ToString() + ",");
-                sgmtListBuilder.Append(powerLvl);
+                sgmtListBuilder.Append(string.Format(numberFormatInfo, "{0}", powerLvl));
                 sumSweepPoints += freqs.Count;
             }
             // The check uses <=, so a total exactly equal to maxPoints is also rejected. The total
