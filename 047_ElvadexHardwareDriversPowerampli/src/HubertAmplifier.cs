@@ -57,7 +57,7 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.HubertAmplifier
         {
             return new List<FrequencyLogMagnitudeSeries>
             {
-                new FrequencyLogMagnitudeSeries("Band 1", Convert.ToDecimal(0.000001), 7, new LogMagnitude("50dB")),
+                new FrequencyLogMagnitudeSeries("Band 1", Convert.ToDecimal(0.000001), 7, new LogMagnitude("20dB")),
             };
         }
 
