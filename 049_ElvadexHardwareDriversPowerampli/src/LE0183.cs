@@ -164,18 +164,18 @@ namespace Elvadex.Hardware.Drivers.Poweramplifier.LE0183
             // GetDeviceBands is indexed at 0 and 1, so it has to return at least the two bands, in
             // band order.
             var b = GetDeviceBands();
-	        // Both bands report a flat 45 dB gain across their whole range. This is a fixed value
+	        // Both bands report a flat 40 dB gain across their whole range. This is a fixed value
 	        // and is not read from the amplifiers.
 	        return new List<FrequencyLogMagnitudeSeries>
 	        {
 		        new FrequencyLogMagnitudeSeries(
 			        "Band 1",
 			        b[0].StartFrequency.GetValue(FrequencyUnit.MHz).Value,
-			        b[0].StopFrequency.GetValue(FrequencyUnit.MHz).Value, new LogMagnitude("45dB")),
+			        b[0].StopFrequency.GetValue(FrequencyUnit.MHz).Value, new LogMagnitude("40dB")),
 		        new FrequencyLogMagnitudeSeries(
 			        "Band 2",
 			        b[1].StartFrequency.GetValue(FrequencyUnit.MHz).Value,
-			        b[1].StopFrequency.GetValue(FrequencyUnit.MHz).Value, new LogMagnitude("45dB"))
+			        b[1].StopFrequency.GetValue(FrequencyUnit.MHz).Value, new LogMagnitude("40dB"))
 	        };
         }
 
