@@ -171,11 +171,11 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRVD
 
         public override LogMagnitude ReadSensor(int sensorNumber)
         {
-            // Only sensor 1 is accepted, even when two sensors were detected.
-            if (sensorNumber != 1)
+            // Sensor 1 is always accepted; sensor 2 only when two sensors were detected.
+            if (sensorNumber != 1 && (sensorNumber != 2 || _sensorsCount < 2))
                 throw new ArgumentOutOfRangeException("Invalid sensor number " + sensorNumber);
 
-            Write("READ?");
+            Write(sensorNumber == 1 ? "READ?" : "READ" + sensorNumber + "?");
             return new LogMagnitude(Convert.ToDecimal(StringToDouble(ReadString())), LogUnit.dBm);
         }
 
