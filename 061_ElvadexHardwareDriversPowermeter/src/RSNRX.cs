@@ -58,8 +58,10 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRX {
             string[] options=QueryCommand("*OPT?").Trim().Split(',');
             foreach (string option in options) {
                 // Each option is expected to have one leading character before its code and a
-                // colon after it; an entry without a colon makes IndexOf return -1 and Substring
-                // throws.
+                // colon after it; an entry without a colon is skipped.
+                if (option.IndexOf(":") < 1) {
+                    continue;
+                }
                 string code = option.Substring(1, option.IndexOf(":")-1);
                 switch (code) {
                     case "NRX-B1":
