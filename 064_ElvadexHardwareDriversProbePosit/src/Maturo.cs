@@ -142,9 +142,8 @@ namespace Elvadex.Hardware.Drivers.ProbePositioner.Maturo
             // int.MinValue is a sentinel no real reading should match, so the stall check cannot
             // fire before two samples have been taken.
             const int maxError = int.MinValue;
-            var offset = GetSpecialParameter<DistanceParameter>(DISTOFFSET).Magnitude.GetValue(targetDistance.Unit);
-            // The offset is read in the target's unit but added to the target in centimetres, so
-            // the two agree only when the target is given in centimetres.
+            var offset = GetSpecialParameter<DistanceParameter>(DISTOFFSET).Magnitude.GetValue(DistanceUnit.cm);
+            // The offset and the target are both taken in centimetres before they are added.
             var currentWithOffset = targetDistance.GetValue(DistanceUnit.cm) + offset;
 
             WriteSafe("LD " + (currentWithOffset).ToDotValueString() + " NP GO");
