@@ -37,7 +37,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HamegHM8134
             // Reset first so later settings start from known defaults; the error query right after
             // reads back the queue before the power unit is fixed to dBm.
             WriteSafe("*RST");
-            QueryCommand(":SYST:ERR");
+            QueryCommand(":SYST:ERR?");
             WriteSafe(":POW:UNIT DBM");
         }
 
