@@ -57,7 +57,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMB
 				freqParam.Min = new FrequencyMagnitude("9kHz");
 				freqParam.Max = new FrequencyMagnitude("1.1GHz");
 				powerParams.Min = new LogMagnitude("-120dBm");
-				powerParams.Max = options.Contains("SMB") ? powerParams.Max = new LogMagnitude("30dBm") : new LogMagnitude("19dBm");
+				powerParams.Max = options.Contains("SMB-B101") ? powerParams.Max = new LogMagnitude("30dBm") : new LogMagnitude("19dBm");
 			}
 
 			if (options.Contains("SMB-B102"))
@@ -73,7 +73,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMB
 				freqParam.Min = new FrequencyMagnitude("9kHz");
 				freqParam.Max = new FrequencyMagnitude("3.2GHz");
 				powerParams.Min = new LogMagnitude("-120dBm");
-				powerParams.Max = options.Contains("SMB") ? powerParams.Max = new LogMagnitude("30dBm") : new LogMagnitude("19dBm");
+				powerParams.Max = options.Contains("SMB-B103") ? powerParams.Max = new LogMagnitude("30dBm") : new LogMagnitude("19dBm");
 			}
 
 			if (options.Contains("SMB-B106"))
