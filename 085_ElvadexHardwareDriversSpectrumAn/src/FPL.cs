@@ -149,12 +149,9 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.FPL
             this.val = param.ValueInDefaultUnitsAsString;
 
             this.WriteSafe( "SENSE:FREQUENCY:SPAN " + this.val );
-            // The comparison is against the formatted text "0 Hz", with a space; the flag is only
-            // ever set here and in SetToZeroSpan, never cleared.
-            if (this.val == "0 Hz")
-            {
-                this.isZeroSpan = true;
-            }
+            // The comparison is against the formatted text "0 Hz", with a space; the flag is set
+            // here and in SetToZeroSpan, and cleared here for any other span.
+            this.isZeroSpan = this.val == "0 Hz";
         }
 
         public override void SetFrequency( FrequencyMagnitude param )
