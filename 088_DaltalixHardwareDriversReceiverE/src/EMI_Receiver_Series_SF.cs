@@ -250,7 +250,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.EMI_Receiver_Series_SF
             // lost.
             WriteSafe("*RST;*CLS;");
             WriteSafe(":UNIT:POW DBM");
-            WriteSafe(":FORM:DATA REAL");
+            WriteSafe(":FORM:DATA ASC");
             if (parameters.GetParameter("SingleFrequency") != null)
             {
                 // Continuous sweeping is turned off so that each INIT in StartMeasurement triggers
