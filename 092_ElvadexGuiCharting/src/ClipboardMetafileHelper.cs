@@ -35,7 +35,7 @@ namespace Elvadex.Gui.Charting
                             returnValue = hRes.Equals(hEMF2);
                             CloseClipboard();
                         }
-                        else { returnValue = false; }
+                        else { returnValue = false; CloseClipboard(); }
 
                     }
                     else { returnValue = false; }
