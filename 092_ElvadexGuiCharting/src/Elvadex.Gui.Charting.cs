@@ -292,8 +292,10 @@ namespace PointRanges
             // MaxYValue and MinYValue, which lets one item cover a span of Y values rather than a
             // single point.
             ObserveX(ItemXValue(item));
-            maxY = MaxOfPair(ItemMaxYValue(item), maxY);
-            minY = MinOfPair(ItemMinYValue(item), minY);
+            double itemMaxY = ItemMaxYValue(item);
+            double itemMinY = ItemMinYValue(item);
+            if (!IsNotANumber(itemMaxY)) maxY = MaxOfPair(itemMaxY, maxY);
+            if (!IsNotANumber(itemMinY)) minY = MinOfPair(itemMinY, minY);
         }
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
