@@ -640,18 +640,18 @@ namespace Elvadex.Gui.Charting
                 // Step mode inserts a copy of the current point carrying the previous Y before it,
                 // so the path runs flat and then vertical. Example: (1,5) then (2,8) becomes
                 // (1,5), (2,5), (2,8).
-                if (StepChart == true && i > 0)
+                if (StepChart == true && tranformedChartSeries.Count > 1)
                 {
-                  ChartPoint previousPoint = (ChartPoint)tranformedChartSeries[i - 1];
+                  ChartPoint previousPoint = (ChartPoint)tranformedChartSeries[tranformedChartSeries.Count - 2];
                   if (previousPoint.YValue != tempPoint.YValue)
                   {
                     ChartPoint interpolationPoint = new ChartPoint(tempPoint);
                     interpolationPoint.YValue = previousPoint.YValue;
 
-                    // The post-increment shifts i past the inserted point, so
-                    // tranformedChartSeries[i - 1] on the next item still refers to the last real
-                    // point and not to the inserted copy.
-                    tranformedChartSeries.Insert(i++, interpolationPoint);
+                    // The copy goes just before the current point, so on the next item the entry
+                    // before the last one still refers to the last real point and not to the
+                    // inserted copy, and i keeps counting source positions only.
+                    tranformedChartSeries.Insert(tranformedChartSeries.Count - 1, interpolationPoint);
                   }
                 }
               }
