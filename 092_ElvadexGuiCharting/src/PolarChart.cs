@@ -414,9 +414,8 @@ namespace Elvadex.Gui.Charting
                         {
                             float num6 = (float) (0.0 - (chartArc.EndAngle - chartArc.StartAngle));
                             // The sweep is negated because screen Y points down. The floor of 0.1°
-                            // stops AddArc from getting a zero sweep, but an EndAngle greater than
-                            // StartAngle also gives a negative sweep here, which becomes 0.1.
-                            num6 = (float) Math.Max((double) num6, 0.1);
+                            // in either direction stops AddArc from getting a zero sweep.
+                            num6 = (num6 < 0f) ? Math.Min(num6, -0.1f) : Math.Max(num6, 0.1f);
                             graphicsPath.AddArc(rectangle, (float) (0.0 - chartArc.StartAngle), num6);
                             Point point3 = g.ToPoint(chartArc.StartAngle, num5);
                             Point point4 = g.ToPoint(chartArc.EndAngle, num5);
