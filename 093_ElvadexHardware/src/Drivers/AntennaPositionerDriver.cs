@@ -100,6 +100,7 @@ namespace Elvadex.Hardware.Drivers
         public virtual void MoveToDistance(DistanceMagnitude target, bool waitforstop, bool closeConnection = false)
         {
             Exception thrownException = null;
+            Thread movementThread;
             lock (_lockObject)
             {
                 // A new move starts only after the device reports it is at rest, checked every 800
@@ -139,18 +140,19 @@ namespace Elvadex.Hardware.Drivers
                 });
 
                 _movementThread.Start();
+                movementThread = _movementThread;
+            }
 
-                if (waitforstop)
-                {
-                    _movementThread.Join();
-                }
+            if (waitforstop)
+            {
+                movementThread.Join();
+            }
 
-                // An error from the move thread can only be seen here after Join; without waiting,
-                // the thread usually has not failed yet and the error goes only to the listener.
-                if (thrownException != null)
-                {
-                    throw new DeviceErrorException(thrownException.Message, thrownException);
-                }
+            // An error from the move thread can only be seen here after Join; without waiting,
+            // the thread usually has not failed yet and the error goes only to the listener.
+            if (thrownException != null)
+            {
+                throw new DeviceErrorException(thrownException.Message, thrownException);
             }
         }
 
