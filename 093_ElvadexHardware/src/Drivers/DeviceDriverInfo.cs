@@ -169,7 +169,7 @@ namespace Elvadex.Hardware.Drivers
         /// <returns>Manufacturer + ' ' + Model</returns>
         public override string ToString()
         {
-            return Manufacturer + ' ' + Models.ValueAsString;
+            return Manufacturer + ' ' + Models?.ValueAsString;
         }
 
         /// <summary>
@@ -183,10 +183,13 @@ namespace Elvadex.Hardware.Drivers
         {
             get
             {
-                // The value always comes from the mounted driver, so the backing field is
+                // When a driver is mounted the value comes from it, so the backing field is
                 // refreshed on every read and the serialized list follows the driver's current
-                // segments.
-                _frequencySegments = DriverInstance?.FrequencySegments;
+                // segments; otherwise the saved segments are kept.
+                if (DriverInstance != null)
+                {
+                    _frequencySegments = DriverInstance.FrequencySegments;
+                }
                 return _frequencySegments;
             }
             set
