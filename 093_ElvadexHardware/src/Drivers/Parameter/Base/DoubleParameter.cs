@@ -92,9 +92,9 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
 
       set
       {
-        // Writes into the existing Magnitude and leaves SpecialValue as is, so a set special value
-        // keeps being reported by the getters.
+        // Writes into the existing Magnitude and clears SpecialValue, so the getters report the new number.
         Magnitude.FromString(value);
+        SpecialValue = null;
       }
     }
   }
