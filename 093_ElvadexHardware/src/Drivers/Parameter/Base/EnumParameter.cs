@@ -47,9 +47,10 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
 			}
       set
       {
-        // Parsing goes straight into the existing Magnitude; SpecialValue is not cleared here, so
-        // a set special value still wins in the getter.
+        // Parsing goes straight into the existing Magnitude; SpecialValue is then cleared, so
+        // the getter shows the newly chosen option.
         Magnitude.FromString(value);
+        SpecialValue = null;
       }
 		}
 	}
