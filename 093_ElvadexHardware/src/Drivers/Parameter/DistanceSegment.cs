@@ -328,6 +328,8 @@ namespace Elvadex.Hardware.Drivers.Parameter
                 while (accum < stop)
                 {
                     list.Add((decimal)accum);
+                    if (step <= 0)
+                        break;
                     accum = accum + step;
                 }
 
