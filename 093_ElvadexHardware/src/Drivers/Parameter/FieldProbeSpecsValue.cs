@@ -56,7 +56,7 @@ namespace Elvadex.Hardware.Drivers.Parameter
         /// </summary>
         public int CompareTo(FieldProbeSpecsValue other)
         {
-            if (Value == null && other == null)
+            if (Value == null && other?.Value == null)
             {
                 return 0;
             }
@@ -64,7 +64,7 @@ namespace Elvadex.Hardware.Drivers.Parameter
             {
                 return -1;
             }
-            if (other == null)
+            if (other?.Value == null)
             {
                 return 1;
             }
