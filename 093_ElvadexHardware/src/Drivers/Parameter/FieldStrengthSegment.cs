@@ -94,6 +94,9 @@ namespace Elvadex.Hardware.Drivers.Parameter
             if (!this.Step.ValueAsString.Equals(other.Step.ValueAsString))
                 return false;
 
+            if (!this.Stop.ValueAsString.Equals(other.Stop.ValueAsString))
+                return false;
+
             // Parameters are compared by position and by their string form. If either list is
             // null, the parameters are not compared at all.
             if (this.Parameters != null && other.Parameters != null)
@@ -124,6 +127,9 @@ namespace Elvadex.Hardware.Drivers.Parameter
 
             if (!this.Step.ValueAsString.Equals(other.Step.ValueAsString))
                 return false;            
+
+            if (!this.Stop.ValueAsString.Equals(other.Stop.ValueAsString))
+                return false;
 
             // Only visible parameters of the given device type take part in the comparison, and
             // they are compared in list order.
