@@ -36,14 +36,14 @@ namespace Elvadex.Hardware.Drivers.Parameter
 
             var g = new[] { ' ' };
             // Compares only the text before the first space, e.g. "S11 dB" gives "S11".
-            var d = this.ValueAsString.Split(g)[0];
+            var d = this.ValueAsString == null ? null : this.ValueAsString.Split(g)[0];
             this.ValueAsString = this.PredefinedValues[0];
 
             var f = this.PredefinedValues;
             for (int i = 0; i < f.Length; ++i)
             {
                 var v = f[i];
-                if (v.StartsWith(d))
+                if (d != null && v.StartsWith(d))
                 {
                     this.ValueAsString = v;
                     return;
