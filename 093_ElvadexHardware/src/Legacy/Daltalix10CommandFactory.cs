@@ -89,11 +89,15 @@ namespace Elvadex.Hardware.Legacy
                         // the first segment
                         foreach (FrequencySegment calSegment in segments)
                         {
-                            // gets a segment's value
-                            curSegmentParam = calSegment.GetParameter(
+                            // gets a segment's value, keeping the previous one if this segment lacks it
+                            IDeviceParameter segmentParam = calSegment.GetParameter(
                                                 parameter.Name,
                                                 deviceType,
                                                 0);
+                            if (segmentParam != null)
+                            {
+                                curSegmentParam = segmentParam;
+                            }
 
                             // adds value to the list
                             calParameter.AddValueToList(curSegmentParam.ValueInDefaultUnitsAsString);
