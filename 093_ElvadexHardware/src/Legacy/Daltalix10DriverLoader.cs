@@ -28,13 +28,21 @@ namespace Elvadex.Hardware.Legacy
             for (int i = 0; i < files.Length; i++)
             {
                 string driverDll = files[i];
-                // LoadFrom loads each matching file into the process; GetTypes throws if any type
-                // in the file cannot be loaded, which stops the scan of every later file.
-                Type[] types = Assembly.LoadFrom(driverDll).GetTypes();
+                // LoadFrom loads each matching file into the process; if some types in the file
+                // cannot be loaded, the ones that did load are still scanned.
+                Type[] types;
+                try
+                {
+                    types = Assembly.LoadFrom(driverDll).GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types;
+                }
                 for (int j = 0; j < types.Length; j++)
                 {
                     Type type = types[j];
-                    if (type.IsAbstract)
+                    if (type == null || type.IsAbstract)
                     {
                         continue;
                     }
@@ -47,12 +55,12 @@ namespace Elvadex.Hardware.Legacy
                     {
                         continue;
                     }
-                    // Construction sits outside the try below, so a driver without a public
-                    // parameterless constructor, or one whose constructor throws, aborts the whole
-                    // scan instead of being reported.
-                    Daltalix10DeviceDriver daltalix10DeviceDriver = (Daltalix10DeviceDriver)Activator.CreateInstance(type);
+                    // Construction sits inside the try below, so a driver without a public
+                    // parameterless constructor, or one whose constructor throws, is reported
+                    // and the scan continues.
                     try
                     {
+                        Daltalix10DeviceDriver daltalix10DeviceDriver = (Daltalix10DeviceDriver)Activator.CreateInstance(type);
                         AddDriverRows(table, daltalix10DeviceDriver, driverDll);
                     }
                     catch (Exception ex)
