@@ -104,14 +104,12 @@ namespace Elvadex.Hardware
                 //Check if Connected
                 if (mSocket.Connected)
                 {
-                    // EndConnect rethrows any connect error, so a refused connection throws
-                    // instead of returning false.
+                    // EndConnect completes the connect that has succeeded.
                     mSocket.EndConnect(connectionResult);
                     return true;
                 }
                 else
                 {
-                    mSocket.EndConnect(connectionResult);
                     return false;
                 }
             }
@@ -211,8 +209,14 @@ namespace Elvadex.Hardware
             try
             {
                 //Wait for Bytes to be Received
+                Stopwatch waitTimer = Stopwatch.StartNew();
                 while (bytesAvailable <= 0)
                 {
+                    if (waitTimer.ElapsedMilliseconds > stream.ReadTimeout)
+                    {
+                        throw new TimeoutException("Read Timeout");
+                    }
+                    Thread.Sleep(1);
                     bytesAvailable = _Client.Available;
                 }
 
@@ -267,8 +271,8 @@ namespace Elvadex.Hardware
             if (_Client == null)
             {
                 _Client = new TcpClient();
-                // Settings are applied only to a new client; a client kept after a failed connect
-                // is reused.
+                // Settings are applied only to a new client; a client from a failed connect is
+                // dropped.
                 _Client.ReceiveBufferSize = 1024;
                 _Client.NoDelay = true;
             }
@@ -277,8 +281,8 @@ namespace Elvadex.Hardware
             {
                 //Connect Client
                 IAsyncResult result = _Client.BeginConnect(IpAddress, Convert.ToInt32(PortNumber), null, null);
-                // Fixed 3000 ms limit, independent of CommandTimeout; a timeout or error is only
-                // traced, so callers go on with an unconnected client.
+                // Fixed 3000 ms limit, independent of CommandTimeout; a timeout or error is traced
+                // and the client dropped, so callers go on without a connection.
                 if (!result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(3000)))
                 {
                     throw new Exception("Connection Timeout");
@@ -289,6 +293,8 @@ namespace Elvadex.Hardware
             catch (Exception ex)
             {
                 Trace.WriteLine(DateTime.Now.ToString() + " " + ex.ToString());
+                _Client.Close();
+                _Client = null;
             }
         }
 
