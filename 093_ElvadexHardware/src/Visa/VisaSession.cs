@@ -254,15 +254,20 @@ namespace Elvadex.Hardware.Visa
 
             string connectionString;
             string foundConnectionString;
+            string server;
 
             int i;
 
 
             Init();
 
+            // A remote instrument is searched on its VISA server, and the names found there carry
+            // the server prefix ("visa://server/").
+            server = serverAddress == null ? "" : (serverAddress.EndsWith("/") ? serverAddress : serverAddress + "/");
+
             // Serial and USB filters omit the INSTR suffix. All other interfaces match only INSTR
             // resources.
-            filter = iface + "?*";
+            filter = server + iface + "?*";
 
             if (iface != Comunication.Interfaces.ASRL && iface != Comunication.Interfaces.USB)
                 filter = filter + "INSTR";
@@ -286,7 +291,7 @@ namespace Elvadex.Hardware.Visa
                 foundConnectionString = ToAsciiString(result);
 
                 if (foundConnectionString == connectionString ||
-                    Regex.IsMatch(foundConnectionString, "^" + iface + @"\d*::" + Regex.Escape(address) + "(::inst0)?::INSTR$", RegexOptions.IgnoreCase))
+                    Regex.IsMatch(foundConnectionString, "^" + Regex.Escape(server) + iface + @"\d*::" + Regex.Escape(address) + "(::inst0)?::INSTR$", RegexOptions.IgnoreCase))
                     return foundConnectionString;
 
                 if (i + 1 < nrOfMatches)
