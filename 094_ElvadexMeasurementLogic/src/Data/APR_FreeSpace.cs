@@ -23,12 +23,16 @@ namespace Elvadex.MeasurementLogic.Data
             get => base.DataSeriesCollection;
             set
             {
-                // This check looks at the series already held, not at the incoming value, and
-                // throws when no series name starts with "APR".
-                if (GetSeriesStartingWith(APR_POSITION_NAME) == null) // If APR Series does not exist.
-                    throw new ArgumentException("Invalid " + Name + " data. Check Help for proper format.");
-
+                // The incoming series are applied first and checked; the previous series are
+                // restored and an exception is thrown when no series name starts with "APR".
+                List<FrequencyLogMagnitudeSeries> previous = base.DataSeriesCollection;
                 base.DataSeriesCollection = value;
+
+                if (GetSeriesStartingWith(APR_POSITION_NAME) == null) // If APR Series does not exist.
+                {
+                    base.DataSeriesCollection = previous;
+                    throw new ArgumentException("Invalid " + Name + " data. Check Help for proper format.");
+                }
             }
         }
 
@@ -45,8 +49,7 @@ namespace Elvadex.MeasurementLogic.Data
             FrequencyLogMagnitudeSeries s = new FrequencyLogMagnitudeSeries(APR_POSITION_NAME, FrequencyUnit.MHz, Unit);
             seriesCollection.Add(s);
 
-            // Assigns through base to bypass the overriding setter, whose check would run before
-            // any series exists.
+            // Assigns through base to bypass the overriding setter and its check.
             base.DataSeriesCollection = seriesCollection;
 
             base.DataInfo = CreateDataInfo();
