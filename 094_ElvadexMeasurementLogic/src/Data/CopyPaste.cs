@@ -193,9 +193,9 @@ namespace Elvadex.MeasurementLogic.Data
         public static MeasurementPositionTraceData<XYDataSeries>[] PasteTraces(MeasurementPositionData<XYDataSeries> position,
             FrequencyRange frequencyRange, FrequencySegments frequencySegments)
         {
-            // Pasted traces are the clipboard instances themselves, taken as an array snapshot of
-            // the list.
-            return PasteTraces(position, frequencyRange, frequencySegments, MeasurementPositionTraceDataClipboard.ToArray());
+            // Pasted traces are clones of the clipboard instances, so the clipboard keeps its
+            // original contents.
+            return PasteTraces(position, frequencyRange, frequencySegments, CloneClipboardTraces());
         }
 
         public static MeasurementPositionTraceData<XYDataSeries>[] PasteTraces(MeasurementPositionData<XYDataSeries> position,
@@ -214,8 +214,8 @@ namespace Elvadex.MeasurementLogic.Data
                     if (data.DataSeries is IFrequencyDataSeries)
                     {
                         // The trace object itself is changed in place, and the same objects are
-                        // returned. A later paste from the clipboard copy therefore starts from
-                        // the already resampled series.
+                        // returned. Pastes from the clipboard pass clones, so the clipboard keeps
+                        // the original series.
                         data.DataSeries = Recalculate(data.DataSeries, frequencyRange, notOverlappingSegments);
                         if (data.IntermediateDataSeries != null)
                         {
@@ -437,7 +437,14 @@ namespace Elvadex.MeasurementLogic.Data
         public static MeasurementPositionTraceData<XYDataSeries>[] PasteTraces(MeasurementPositionData<XYDataSeries> position, FieldStrengthRange range,
             FieldStrengthSegments segments)
         {
-            return PasteTraces(position, range, segments, MeasurementPositionTraceDataClipboard.ToArray());
+            return PasteTraces(position, range, segments, CloneClipboardTraces());
+        }
+
+        private static MeasurementPositionTraceData<XYDataSeries>[] CloneClipboardTraces()
+        {
+            return MeasurementPositionTraceDataClipboard
+                .Select(t => ObjectUtils.CloneDataContract<MeasurementPositionTraceData<XYDataSeries>>(t))
+                .ToArray();
         }
 
         public static MeasurementPositionTraceData<XYDataSeries>[] PasteTraces(MeasurementPositionData<XYDataSeries> position,
@@ -492,7 +499,7 @@ namespace Elvadex.MeasurementLogic.Data
         public static MeasurementPositionTraceData<XYDataSeries>[] PasteTraces(MeasurementPositionData<XYDataSeries> position,
             RotationScanParameter rotationScan)
         {
-            return PasteTraces(position, rotationScan, MeasurementPositionTraceDataClipboard.ToArray());
+            return PasteTraces(position, rotationScan, CloneClipboardTraces());
         }
 
         public static MeasurementPositionTraceData<XYDataSeries>[] PasteTraces(MeasurementPositionData<XYDataSeries> position,
