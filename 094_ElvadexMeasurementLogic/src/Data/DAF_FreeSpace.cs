@@ -18,11 +18,11 @@ namespace Elvadex.MeasurementLogic.Data
         }
 
         /// <summary>
-        /// The check calls GetSeries on the current collection before the new value is stored, so
-        /// it tests the existing data, not the incoming one.
+        /// The new value is stored first and checked with GetSeries; if the DAF series is missing,
+        /// the previous collection is restored before throwing.
         /// </summary>
         [DataMember]
-        public override List<FrequencyLogMagnitudeSeries> DataSeriesCollection { get => base.DataSeriesCollection; set { if (GetSeries(DAF_POSITION_NAME) == null) { throw new ArgumentException("Invalid " + this.Name + " data. Check Help for proper format."); } base.DataSeriesCollection = value; } }
+        public override List<FrequencyLogMagnitudeSeries> DataSeriesCollection { get => base.DataSeriesCollection; set { List<FrequencyLogMagnitudeSeries> previous = base.DataSeriesCollection; base.DataSeriesCollection = value; if (GetSeries(DAF_POSITION_NAME) == null) { base.DataSeriesCollection = previous; throw new ArgumentException("Invalid " + this.Name + " data. Check Help for proper format."); } } }
         [DataMember]
         public override KeyValuePairList<string, string> DataInfo { get => base.DataInfo; set => base.DataInfo = value; }
 
