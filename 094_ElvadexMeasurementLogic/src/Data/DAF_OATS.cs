@@ -41,12 +41,15 @@ namespace Elvadex.MeasurementLogic.Data
                         GetTXHeight(value, nsasacPosition);
                     }
 
-                    // Unlike the heights, the distance is read from the stored DataInfo, not from
-                    // the incoming value.
-                    if (this.GetTXDistance() == null)
+                    // Like the heights, the distance is read from the incoming value and must
+                    // parse.
+                    WritableKeyValuePair<string, string> distance =
+                        value.GetPair(DAF_OATS.TX_MeasurementDistance);
+                    if (distance == null)
                     {
                         throw new ArgumentException("Transmit antenna distance is missing");
                     }
+                    new DistanceMagnitude(distance.Value);
                 }
                 catch (Exception ex)
                 {
