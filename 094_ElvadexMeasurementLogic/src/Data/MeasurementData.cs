@@ -41,9 +41,9 @@ namespace Elvadex.MeasurementLogic.Data
         {
             get
             {
-                // Only the upper bound is checked; a negative index, such as the -1 that the
-                // setter stores for an unknown position, reaches the list indexer.
-                if (CurrentPositionIndex >= _positionsData.Count)
+                // Both bounds are checked; a negative index, such as the -1 that the
+                // setter stores for an unknown position, yields null.
+                if (CurrentPositionIndex < 0 || CurrentPositionIndex >= _positionsData.Count)
                 {
                     return null;
                 }
