@@ -96,17 +96,17 @@ namespace Elvadex.MeasurementLogic.Data
             {
                 try
                 {
-                    // The checks read the current DataInfo through the getters, not the incoming
-                    // value, so a new value is checked only against what is already stored.
-                    if (this.GetRXHeight() == null)
+                    // The checks read the incoming value, so a new value is checked before it is
+                    // stored.
+                    if (Theoretical_NSIL.GetDistance(value, Theoretical_NSIL.RX_Height) == null)
                     {
                         throw new ArgumentException("Receive antenna height is missing");
                     }
-                    if (this.GetTXHeight() == null)
+                    if (Theoretical_NSIL.GetDistance(value, Theoretical_NSIL.TX_Height) == null)
                     {
                         throw new ArgumentException("Transmit antenna height is missing");
                     }
-                    if (this.GetTXDistance() == null)
+                    if (Theoretical_NSIL.GetDistance(value, Theoretical_NSIL.TX_MeasurementDistance) == null)
                     {
                         throw new ArgumentException("Transmit antenna distance is missing");
                     }
@@ -213,6 +213,19 @@ namespace Elvadex.MeasurementLogic.Data
         {
             WritableKeyValuePair<string, string> pair = 
                 this.DataInfo.GetPair(Theoretical_NSIL.TX_MeasurementDistance);
+
+            if (pair == null)
+            {
+                return null;
+            }
+
+            return new DistanceMagnitude(pair.Value);
+        }
+
+        private static DistanceMagnitude GetDistance(
+            KeyValuePairList<string, string> info, string key)
+        {
+            WritableKeyValuePair<string, string> pair = info.GetPair(key);
 
             if (pair == null)
             {
