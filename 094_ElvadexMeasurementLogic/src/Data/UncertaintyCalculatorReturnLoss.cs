@@ -9,6 +9,7 @@ namespace Elvadex.MeasurementLogic.Data {
 
         public UncertaintyCalculatorReturnLoss(string frequencyRange, string uvrc)
             : base(frequencyRange, uvrc) {
+            UVRC = fj;
         }
 
         protected override double GetUncertainty0(double frequency, double VSWR) {
