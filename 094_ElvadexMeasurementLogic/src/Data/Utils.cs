@@ -128,10 +128,10 @@ namespace Elvadex.MeasurementLogic.Data
             {
                 if (f >= a && f <= aa)
                 {
-                    if (outSeries.Count <= 0 || !(outSeries.GetX(outSeries.Count - 1) == f))
+                    if (outSeries.Count <= 0 || !(outSeries.GetFrequencyMagnitude(outSeries.Count - 1).GetValue(freqUnit) == f))
                     {
                         outSeries.Add(new FrequencyLogMagnitudeItem(
-                            new FrequencyMagnitude(f),
+                            new FrequencyMagnitude(f, freqUnit),
                             interpolation.GetValueForFrequency(new FrequencyMagnitude(f, freqUnit))));
                     }
                 }
