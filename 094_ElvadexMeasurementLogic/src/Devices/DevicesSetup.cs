@@ -63,8 +63,9 @@ namespace Elvadex.MeasurementLogic.Devices
 
 
         /// <summary>
-        /// Counts the connected drivers of the entry's instrument type, less one. Two drivers of
-        /// that type give 1, and an unknown name gives -1.
+        /// Counts the connected drivers of the entry's instrument type up to and including the
+        /// entry's own position, less one. The first driver of that type gives 0, and an unknown
+        /// name gives -1.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDeviceTypeIndex(String name, DevicesCombination instruments)
@@ -77,7 +78,7 @@ namespace Elvadex.MeasurementLogic.Devices
                 DeviceDriver[] deviceDrivers = instruments.DeviceDrivers;
                 // The entry's own driver always matches its type, so a known name never returns
                 // below 0.
-                for (int i = 0; i < deviceDrivers.Length; i++)
+                for (int i = 0; i <= entry.DeviceIndex; i++)
                 {
                     DeviceDriver testDriver = deviceDrivers[i];
                     if (driver.DeviceType == testDriver.DeviceType)
