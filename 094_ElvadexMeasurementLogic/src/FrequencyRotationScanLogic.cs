@@ -164,6 +164,8 @@ namespace Elvadex.MeasurementLogic
                     break;
             }
 
+            _polarization = DeterminePolarization();
+
             // With a turntable module the sweep runs as its submodule, once per step or during
             // rotation; otherwise the sweep itself is the root.
             if (_rotationScanModule != null)
