@@ -132,6 +132,10 @@ namespace Elvadex.MeasurementLogic.Modules
 			catch
 			{
 				IsSuspended = false;
+				if(!IsStopped)
+				{
+					throw;
+				}
 			}
 		}
 
