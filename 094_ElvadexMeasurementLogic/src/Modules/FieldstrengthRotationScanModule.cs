@@ -116,21 +116,13 @@ namespace Elvadex.MeasurementLogic.Modules
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void CheckRotationRangeValidity()
         {
-            // Step is compared against start and stop as plain values, not against the span
-            // between them; start 0, stop 360, step 10 passes, while start 20 with step 10 throws.
+            // Step is compared against the span between start and stop.
             decimal? step = RotationScan.StepValue;
             decimal? start = RotationScan.StartValue;
-            // Lifted decimal? comparison: if step or start is null the result is false, so a null
-            // value passes this check instead of throwing.
-            if (step < start)
-            {
-                throw new ArgumentException("Angle step doesn't fit the angle range.");
-            }
-
-            // Stop is read only after the start check passes, so a step below start always reports
-            // the first error.
             decimal? stop = RotationScan.StopValue;
-            if (step > stop)
+            // Lifted decimal? comparison: if step, start or stop is null the result is false, so a
+            // null value passes this check instead of throwing.
+            if (step > stop - start)
             {
                 throw new ArgumentException("Angle step doesn't fit the angle range.");
             }
