@@ -18,9 +18,9 @@ namespace Elvadex.MeasurementLogic.Parameters
             }
             // The choices follow the order GetVSWRCalKits returns them in.
             PredefinedValues = calKits;
-            // Preselects the first kit; if GetVSWRCalKits returns an empty list, calKits[0] throws
-            // IndexOutOfRangeException here.
-            this.Magnitude = new StringValue(calKits[0]);
+            // Preselects the first kit when GetVSWRCalKits returns any.
+            if (calKits.Length > 0)
+                this.Magnitude = new StringValue(calKits[0]);
         }
 	}
 }
