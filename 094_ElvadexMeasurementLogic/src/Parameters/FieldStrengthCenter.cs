@@ -68,9 +68,10 @@ namespace Elvadex.MeasurementLogic.Parameters
 
             uint sequence = 1;
 
-            // The cast truncates, so a spread that is not a whole multiple of the step stops short
-            // of +variation. A zero step makes this division non-finite.
-            int steps = (int)(2 * variation / step);
+            // A quotient just below a whole number (0.6 / 0.1) still counts as that number, so the
+            // last level reaches +variation. A spread that is not a whole multiple of the step
+            // stops short of +variation. A zero step makes this division non-finite.
+            int steps = (int)Math.Floor(2 * variation / step + 1e-9);
 
             for (int i = 0; i <= steps; i++)
             {
@@ -106,10 +107,10 @@ namespace Elvadex.MeasurementLogic.Parameters
             var min = Convert.ToDecimal(lowRatio * center);
             var max = Convert.ToDecimal(highRatio * center);
 
-            // The magnitudes were computed in V/m but are tagged with the center's own unit.
+            // The magnitudes were computed in V/m and are tagged with V/m.
             var ret = new FieldStrengthRange(
-                new FieldStrengthMagnitude(min, Center.Magnitude.Unit),
-                new FieldStrengthMagnitude(max, Center.Magnitude.Unit));
+                new FieldStrengthMagnitude(min, FieldStrengthUnit.Vperm),
+                new FieldStrengthMagnitude(max, FieldStrengthUnit.Vperm));
 
             ret.IsLocked = true;
 
