@@ -132,13 +132,13 @@ namespace Elvadex.MeasurementLogic.Parameters
 
                         stopFrequency = frequency;
                     }
-
-                    result.Add(new FrequencySegment(
-                        id,
-                        new FrequencyMagnitude(startFrequency + unitStringDef),
-                        new FrequencyMagnitude(stopFrequency + unitStringDef),
-                        new FrequencyMagnitude(stepFrequency + unitStringDef)));
                 }
+
+                result.Add(new FrequencySegment(
+                    id,
+                    new FrequencyMagnitude(startFrequency + unitStringDef),
+                    new FrequencyMagnitude(stopFrequency + unitStringDef),
+                    new FrequencyMagnitude(stepFrequency + unitStringDef)));
             }
             else
             {
@@ -293,6 +293,11 @@ namespace Elvadex.MeasurementLogic.Parameters
                 if (f < fStart)
                 {
                     f = fStart;
+                }
+                // Clamps a grid point that falls above the range to the range stop.
+                if (f > fStop)
+                {
+                    f = fStop;
                 }
                 frequencies.Add(Convert.ToDecimal(f));
             }
