@@ -309,10 +309,10 @@ namespace Elvadex.MeasurementLogic.Parameters
             series.FrequencyUnit = FrequencyUnit.MHz;
             series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
-            // The first point is computed from the formula 300 / 30^0.7, which gives about 27.7
-            // V/m. This matches the flat value that starts at the next point, so the curve is
-            // continuous there.
-            series.Add(100000, System.Convert.ToDecimal(300 / System.Math.Pow(30, 0.7)));
+            // The first point is computed from the formula 300 / f^0.7 at 0.1 MHz, which gives
+            // about 1500 V/m. At 30 MHz the same formula gives about 27.7 V/m, the flat value
+            // that starts at the next point, so the curve is continuous there.
+            series.Add(100000, System.Convert.ToDecimal(300 / System.Math.Pow(0.1, 0.7)));
             series.Add(30000000, 27.7m);
             series.Add(400000000, 27.7m);
             // 1.375 * sqrt(2000) is about 61.5 V/m. The series stops at this point and has no
@@ -379,8 +379,9 @@ namespace Elvadex.MeasurementLogic.Parameters
             series.FrequencyUnit = FrequencyUnit.MHz;
             series.AmplitudeUnit = FieldStrengthUnit.Vperm;
 
-            // 660 / 30^0.7 is about 61 V/m, which joins the flat 61 V/m stretch that follows.
-            series.Add(100000, System.Convert.ToDecimal(660 / System.Math.Pow(30, 0.7)));
+            // 660 / 0.1^0.7 is about 3300 V/m; at 30 MHz the formula gives about 61 V/m, which
+            // joins the flat 61 V/m stretch that follows.
+            series.Add(100000, System.Convert.ToDecimal(660 / System.Math.Pow(0.1, 0.7)));
             series.Add(30000000, 61);
             series.Add(400000000, 61);
             // 3 * sqrt(2000) is about 134 V/m.
