@@ -552,9 +552,9 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // The antenna gain is interpolated at each point of P6, so P6 and the gain series
                 // may have different frequency grids.
                 var gain = Convert.ToDouble(antennaGain.GetYInterpolated(Convert.ToDecimal(frequency.GetValue(antennaGain.FrequencyUnit))));
-                // E = sqrt(P·G·Z0/(4πd)) with P in watts and G linear. For example, P = 1 W, G = 1
+                // E = sqrt(P·G·Z0/(4πd²)) with P in watts and G linear. For example, P = 1 W, G = 1
                 // and d = 1 m give sqrt(376.73/12.566) ≈ 5.48 V/m.
-                var fieldstrength = Math.Sqrt(p6Power.GetAmplitudeMagnitude(index).toW() * gain * FreeSpaceImpedance / (4 * Math.PI * distance));
+                var fieldstrength = Math.Sqrt(p6Power.GetAmplitudeMagnitude(index).toW() * gain * FreeSpaceImpedance / (4 * Math.PI * distance * distance));
                 fieldSeries.Add(Convert.ToDecimal(frequency.Value), Convert.ToDecimal(fieldstrength));
             }
 
@@ -626,7 +626,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             {
                 var frequency = new FrequencyMagnitude(e1Min.GetX(index), fieldSeries.FrequencyUnit);
                 var gain = Convert.ToDouble(antennaGain.GetYInterpolated(Convert.ToDecimal(frequency.GetValue(antennaGain.FrequencyUnit))));
-                var fieldstrength = Math.Sqrt(e1Min.GetAmplitudeMagnitude(index).toW() * gain * FreeSpaceImpedance / (4 * Math.PI * distance));
+                var fieldstrength = Math.Sqrt(e1Min.GetAmplitudeMagnitude(index).toW() * gain * FreeSpaceImpedance / (4 * Math.PI * distance * distance));
                 fieldSeries.Add(Convert.ToDecimal(frequency.Value), Convert.ToDecimal(fieldstrength));
             }
 
@@ -656,9 +656,9 @@ namespace Elvadex.MeasurementLogic.Procedures
             double distance = Convert.ToDouble(this.MeasurementSettings.Distance.Magnitude.GetValue(DistanceUnit.m));
             var antennaGainSeries = this.GetTxAntennaGainSeries(); //the gain of the transmitting antenna
             double antennaGainValue = Convert.ToDouble(antennaGainSeries.GetYInterpolated(Convert.ToDecimal(frequency.GetValue(antennaGainSeries.FrequencyUnit))));
-            // Inverse of the field formula: P = E²·4πd/(G·Z0), converted to dBm. For example, 5.48
+            // Inverse of the field formula: P = E²·4πd²/(G·Z0), converted to dBm. For example, 5.48
             // V/m at 1 m with G = 1 gives about 1 W, or 30 dBm.
-            double Etarget = UnitConversions.WattTodBm(EtargetValue * EtargetValue * (4 * Math.PI * distance) / (antennaGainValue * FreeSpaceImpedance));
+            double Etarget = UnitConversions.WattTodBm(EtargetValue * EtargetValue * (4 * Math.PI * distance * distance) / (antennaGainValue * FreeSpaceImpedance));
 
             var loss3FactorData = (Elvadex.Common.Data.FrequencyLogMagnitudeSeries)this.MeasurementSettings.Loss3FactorData.GetIntersectingFactorData().GetDefaultSeries(true);
             double loss3FactorValue = Convert.ToDouble(loss3FactorData.GetYInterpolated(Convert.ToDecimal(frequency.GetValue(loss3FactorData.FrequencyUnit))));
@@ -692,7 +692,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // Inverse of PTarget: the meter reading P8 is moved back to the antenna input, then
             // the field formula is applied. PTarget followed by ECalc at the same frequency
             // returns the starting field.
-            double vm1 = UnitConversions.dBToWatt(P8 + loss4FactorValue + fwdFactorValue - thruFactorValue - loss3FactorValue) * antennaGain * FreeSpaceImpedance / (4 * Math.PI * distance);
+            double vm1 = UnitConversions.dBToWatt(P8 + loss4FactorValue + fwdFactorValue - thruFactorValue - loss3FactorValue) * antennaGain * FreeSpaceImpedance / (4 * Math.PI * distance * distance);
             double Vm = Math.Sqrt(vm1);
 
             return Vm;
@@ -730,7 +730,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             // A manual turntable needs the user to place the probe. Cancel aborts the check with
             // an exception before any RF is applied.
-            if (turntableDriver.Manual)
+            if (turntableDriver == null || turntableDriver.Manual)
             {
                 if (MessageBox.Show("Please set axis position to " + fieldAxis.ToString(), "Probe Position", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) == MessageBoxResult.Cancel)
                     throw new Exception("Measurement interrupted by user.");
@@ -870,7 +870,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             var fieldProbeDriver = (FieldProbeDriver)this.Instruments.GetFieldProbeDriver(true);
             var turntableDriver = (AntennaTurntableDriver)this.Instruments.GetAntennaTurntableDriver(false);
 
-            if (turntableDriver.Manual)
+            if (turntableDriver == null || turntableDriver.Manual)
             {
                 if (MessageBox.Show("Please set axis position to " + fieldAxis.ToString(), "Probe Position", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) == MessageBoxResult.Cancel)
                     throw new Exception("Measurement interrupted by user.");
@@ -1045,7 +1045,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 
                         // The second reading comes from sensor 1 of the power meter and goes
                         // through the same level-to-field conversion as the receiver reading.
-                        double sensorField = Math.Sqrt(UnitConversions.dBToWatt((double)powerMeterDriver.ReadSensor(1).Value.Value + loss3Value) * 50d) / distance;
+                        // Without a power meter the receiver field is used.
+                        double sensorField = powerMeterDriver != null ? Math.Sqrt(UnitConversions.dBToWatt((double)powerMeterDriver.ReadSensor(1).Value.Value + loss3Value) * 50d) / distance : receivedField;
 
                         // The new level becomes the base for the next correction, so each pass
                         // steps from the level just set rather than from the initial power.
