@@ -464,10 +464,10 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // The gain here is what AF_Gain.AFToGain returns, used directly as a linear
                 // factor; a dB value at this point would give a wrong estimate.
                 double gain = (double)nfFactor.GetY(i);
-                // Far-field estimate from P = 1 W: E = sqrt(P * G * Z0 / (4 * pi * d)), with Z0
+                // Far-field estimate from P = 1 W: E = sqrt(P * G * Z0 / (4 * pi * d * d)), with Z0
                 // about 376.73 ohm taken as the free-space impedance. Example: G = 2 and d = 1 m
                 // give sqrt(2 * 376.73 / 12.566), about 7.74 V/m.
-                double normFSSqrt = power * gain * 376.730313667 / (4 * Math.PI * distance);
+                double normFSSqrt = power * gain * 376.730313667 / (4 * Math.PI * distance * distance);
                 result.Add(nfFactor.GetX(i), (decimal)Math.Sqrt(normFSSqrt));
             }
             return result;
@@ -493,9 +493,9 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             FieldProbeDriver probe = (FieldProbeDriver)Instruments.GetFieldProbeDriver(true);
             AntennaTurntableDriver turntable = (AntennaTurntableDriver)Instruments.GetAntennaTurntableDriver(false);
-            // A manual turntable means the operator places the probe by hand. Cancel aborts the
-            // check with an exception.
-            if (turntable.Manual)
+            // A missing or manual turntable means the operator places the probe by hand. Cancel
+            // aborts the check with an exception.
+            if (turntable == null || turntable.Manual)
             {
                 if (MessageBox.Show("Please set axis position to " + fieldAxis.ToString(), "Probe Position", MessageBoxButton.OKCancel, MessageBoxImage.Information) == MessageBoxResult.Cancel)
                 {
@@ -547,6 +547,11 @@ namespace Elvadex.MeasurementLogic.Procedures
             {
                 if (MessageBox.Show("Initial signal generator level is > " + safetyLevel.ToString() + "dBm, use this value anyway?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.No)
                     throw new Exception("Safety check failed.");
+            }
+
+            if (powerLevel.GetValue(LogUnit.dBm) > maxLimitPoint.GetValue(LogUnit.dBm))
+            {
+                throw new Exception("Safety check failed.");
             }
 
             LogMagnitudeParameter powerParameter = new LogMagnitudeParameter("PowerLevel", powerLevel, null, null);
