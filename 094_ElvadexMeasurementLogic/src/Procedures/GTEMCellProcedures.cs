@@ -379,9 +379,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 			for (int k = 0; k < p6.Count; k++)
 			{
 				FrequencyMagnitude frequency = new FrequencyMagnitude(p6.GetX(k), maxE1S.FrequencyUnit);
-				// ECalc0 expects dBW, so the dBm amplitude is converted first. Passing dBm would
-				// overstate the power by 30 dB.
-				double fieldStrength = ECalc0((double)((LogMagnitude)p6.GetAmplitudeMagnitude(k)).GetValue(LogUnit.dBW).Value, frequency);
+				// ECalc0 takes dBm. Converting to dBW first would understate the power by 30 dB.
+				double fieldStrength = ECalc0((double)((LogMagnitude)p6.GetAmplitudeMagnitude(k)).GetValue(LogUnit.dBm).Value, frequency);
 				maxE1S.Add(Convert.ToDecimal(frequency.Value), Convert.ToDecimal(fieldStrength));
 			}
 
@@ -447,7 +446,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 			for (int i = 0; i < minPowerLimitS.Count; i++)
 			{
 				FrequencyMagnitude frequency = new FrequencyMagnitude(minPowerLimitS.GetX(i), minE1S2.FrequencyUnit);
-				double fieldStrength = ECalc0((double)((LogMagnitude)minPowerLimitS.GetAmplitudeMagnitude(i)).GetValue(LogUnit.dBW).Value, frequency);
+				double fieldStrength = ECalc0((double)((LogMagnitude)minPowerLimitS.GetAmplitudeMagnitude(i)).GetValue(LogUnit.dBm).Value, frequency);
 				minE1S2.Add(minPowerLimitS.GetX(i), Convert.ToDecimal(fieldStrength));
 			}
 
@@ -467,7 +466,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 		/// <summary>
 		/// Returns the generator-side power in dBm needed for a target field, using the normalized
 		/// Z factor. The factor is converted with 1e-6 × 10^(dB/20). For example, a 120 dB factor
-		/// gives 1, so 10 V/m needs 100 W, which is 50 dBm; Loss 3 is then subtracted. A frequency
+		/// gives 1, so 10 V/m needs 100 W, which is 50 dBm; Loss 3 is then added. A frequency
 		/// outside the factor series makes .Value throw.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)] public double PTarget(double EtargetValue, FrequencyMagnitude frequency)	// target frequency field E
@@ -483,7 +482,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 			FrequencyLogMagnitudeSeries FrSeries2 = loss3;
 			decimal? aa = FrSeries2.GetYInterpolated((decimal)frequency.GetValue(FrSeries2.FrequencyUnit));
 			double calculatedLoss = Convert.ToDouble(aa.Value);
-			return UnitConversions.WattTodBm(pow) - calculatedLoss;
+			return UnitConversions.WattTodBm(pow) + calculatedLoss;
 		}
 
 		/// <summary>
@@ -516,8 +515,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 		}
 
 		/// <summary>
-		/// P is in dB relative to one watt. The field is sqrt(watts) × the normalized factor. For
-		/// an E probe the factor is the magnitude of the X, Y and Z factors, so 0 dBW with factors
+		/// P is in dBm, as dBToWatt takes it. The field is sqrt(watts) × the normalized factor. For
+		/// an E probe the factor is the magnitude of the X, Y and Z factors, so 30 dBm with factors
 		/// 3, 4 and 0 gives 1 × 5 = 5 V/m. For an H probe only Z is used.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)] public double ECalc0(double P, FrequencyMagnitude frequency)		// field calculation
@@ -619,6 +618,8 @@ namespace Elvadex.MeasurementLogic.Procedures
 			decimal warningLevel = -20;
 			if (powerLevel.GetValue(LogUnit.dBm) > warningLevel &&
 				MessageBox.Show("Initial signal generator level is > " + warningLevel.ToString() + "dBm, use this value anyway?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) == MessageBoxResult.No)
+				throw new Exception("Safety check failed.");
+			if (powerLevel.GetValue(LogUnit.dBm) > maxPowerLevel.GetValue(LogUnit.dBm))
 				throw new Exception("Safety check failed.");
 
 			LogMagnitudeParameter powerLevelParameter = new LogMagnitudeParameter("PowerLevel", powerLevel, null, null);
