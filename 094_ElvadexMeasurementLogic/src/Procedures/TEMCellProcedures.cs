@@ -467,12 +467,12 @@ namespace Elvadex.MeasurementLogic.Procedures
             FieldProbeDriver probe = Instruments.GetFieldProbeDriver(true);
             AntennaTurntableDriver tntbl = Instruments.GetAntennaTurntableDriver(false);
 
-            // With an axis given, a manual turntable needs the user to confirm the position, where
-            // Cancel aborts. Otherwise the turntable moves to the probe's angle for that axis
-            // before the probe is told which axis to measure.
+            // With an axis given, a missing or manual turntable needs the user to confirm the
+            // position, where Cancel aborts. Otherwise the turntable moves to the probe's angle
+            // for that axis before the probe is told which axis to measure.
             if (fieldAxis.HasValue)
             {
-                if (tntbl.Manual)
+                if (tntbl == null || tntbl.Manual)
                 {
                     if (MessageBox.Show("Please set axis position to " + fieldAxis.ToString(), "Probe Position", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) == MessageBoxResult.Cancel)
                     {
@@ -555,7 +555,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
                 // The step is refused before it is applied. Example: starting at -30 dBm with a 5
                 // dBm limit, the levels -30, -20, -10 and 0 are tried; then 0 + 10 > 5 throws.
-                if (pMeterPower.Value + KADDPOWERUPPERINDBM > minPower.Value)//safety check, do not exceed the maximum allowed power
+                if (pMeterPower.GetValue(LogUnit.dBm).Value + KADDPOWERUPPERINDBM > minPower.GetValue(LogUnit.dBm).Value)//safety check, do not exceed the maximum allowed power
                     throw new Exception("Safety check failed.");
                 pMeterPower.Value = pMeterPower.Value + KADDPOWERUPPERINDBM;
                 p = new LogMagnitudeParameter("PowerLevel", pMeterPower, null, null);
