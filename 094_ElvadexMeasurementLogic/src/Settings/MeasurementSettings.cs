@@ -35,6 +35,11 @@ namespace Elvadex.MeasurementLogic.Settings
             {
                 Dictionary<string, ICollection<IDeviceParameter>> parameters =
                     new Dictionary<string, ICollection<IDeviceParameter>>();
+                if (_deviceParameters == null)
+                {
+                    return parameters;
+                }
+
                 foreach (var deviceTypeName in _deviceParameters.Keys)
                 {
                     parameters.Add(deviceTypeName, _deviceParameters[deviceTypeName].Values);
@@ -76,7 +81,7 @@ namespace Elvadex.MeasurementLogic.Settings
                 // different instance key here.
                 int typeIndex = sortedDevices[driverInfo.DeviceTypeName].LastIndexOf(driverInfo);
                 string key = GetDeviceTypeName(driverInfo.DeviceTypeName, typeIndex);
-                if (_deviceParameters.ContainsKey(key))
+                if (_deviceParameters != null && _deviceParameters.ContainsKey(key))
                 {
                     parameters.Add(key, _deviceParameters[key].Values);
                 }
@@ -92,7 +97,7 @@ namespace Elvadex.MeasurementLogic.Settings
         public ICollection<IDeviceParameter> GetDeviceParameters(string deviceTypeDisplayName, int deviceTypeIndex = 0)
         {
             deviceTypeDisplayName = GetDeviceTypeName(deviceTypeDisplayName, deviceTypeIndex);
-            if (_deviceParameters.ContainsKey(deviceTypeDisplayName))
+            if (_deviceParameters != null && _deviceParameters.ContainsKey(deviceTypeDisplayName))
             {
                 return _deviceParameters[deviceTypeDisplayName].Values;
             }
