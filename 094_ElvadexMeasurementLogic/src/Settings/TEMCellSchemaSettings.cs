@@ -80,9 +80,11 @@ namespace Elvadex.MeasurementLogic.Settings
             saveFileDialog.Title = "Save TEM Cell settings file";
 
             FileOpenPaths fileOpenPaths = Globals.FileOpenPaths;
-            // Unlike Load, this reads the stored path without a null check on the path set or a
-            // check that the folder exists.
-            saveFileDialog.InitialDirectory = fileOpenPaths.DaltalixFilePath;
+            // Unlike Load, this reads the stored path without a check that the folder exists.
+            if(fileOpenPaths != null)
+            {
+                saveFileDialog.InitialDirectory = fileOpenPaths.DaltalixFilePath;
+            }
 
             if(saveFileDialog.ShowDialog() == true && !string.IsNullOrEmpty(saveFileDialog.FileName))
             {
