@@ -507,6 +507,7 @@ namespace Elvadex.MeasurementModules.Gui.MeasurementControl
                 MeasurementData.PositionsData.Remove(position);
                 MeasurementData.CurrentPositionIndex = 0;
                 this.MeasurementControlDataInfo.SelectedPosition = MeasurementData.CurrentPosition;
+                FillGrid(MeasurementData);
             }
             // Runs on every path, including refusals, so the grid always reflects PositionsData.
             PositionsGrid.Items.Refresh();
