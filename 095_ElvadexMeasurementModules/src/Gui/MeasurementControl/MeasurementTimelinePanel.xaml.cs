@@ -134,7 +134,9 @@ namespace Elvadex.MeasurementModules.Gui.MeasurementControl
                 controlData_ = value;
                 // Rebuilding creates new row objects, so the old selection is looked up again by
                 // position name and trace number rather than kept by reference.
+                var selectedPosition = value.SelectedPosition;
                 createTimelineTableData(measurementData_);
+                value.SelectedPosition = selectedPosition;
 
                 if (value.SelectedPosition == null)
                     return;
@@ -292,9 +294,9 @@ namespace Elvadex.MeasurementModules.Gui.MeasurementControl
             // no data available -> return
             if (data == null)
             {
-                // With no data the row list is dropped but ItemsSource is not reassigned, so the
-                // grid keeps whatever list it had before.
+                // With no data the row list is dropped and the grid is cleared as well.
                 this.timelineTableData_ = null;
+                TracesGrid.ItemsSource = null;
                 return;
             }
 
