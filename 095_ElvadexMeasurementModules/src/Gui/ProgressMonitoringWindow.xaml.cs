@@ -88,8 +88,11 @@ namespace Elvadex.MeasurementModules.Gui
 			{
                 // Setting a value switches off indeterminate mode so that the value is actually
                 // displayed.
-                if (ProgressIntermediate)
-                    Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(() => ProgressBar.IsIndeterminate = false));
+                Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(() =>
+                {
+                    if (ProgressBar.IsIndeterminate)
+                        ProgressBar.IsIndeterminate = false;
+                }));
                 // The bar's range is 0 to 100, and WPF coerces values outside it, so 150 shows as
                 // 100.
                 Dispatcher.Invoke(new System.Windows.Forms.MethodInvoker(() => ProgressBar.Value = value));
