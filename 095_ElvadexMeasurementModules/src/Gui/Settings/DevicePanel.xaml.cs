@@ -24,6 +24,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
         private List<IDeviceParameter> mMeasurementSettings;
 
+        private readonly HashSet<IDeviceParameter> mListenedParameters = new HashSet<IDeviceParameter>();
+
         public DevicePanel() : this((string)null)
         {
         }
@@ -164,9 +166,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                                 // Listeners are added only to parameters already reporting
                                 // HasValueChangeListeners. Each one reassigns DeviceInfo, which
                                 // rebuilds the whole panel so dependent parameters and rows
-                                // refresh together. Every rebuild adds one more listener to the
-                                // same parameter.
-                                if (sparam.HasValueChangeListeners == true)
+                                // refresh together. A parameter receives this listener only once.
+                                if (sparam.HasValueChangeListeners == true && mListenedParameters.Add(sparam))
                                     sparam.AddValueChangedListener(new DeviceParameterValueChanged((p) =>
                                     {
                                         DeviceInfo = mDeviceInfo;
@@ -190,7 +191,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                             if (param.IsReadonly || Constants.ParameterRangesToShow.Contains(param.Name))
                                 this.ReadOnlyParametersPanel.Children.Add(new SettingControlTextBox(param));
 
-                            if (param.HasValueChangeListeners == true)
+                            if (param.HasValueChangeListeners == true && mListenedParameters.Add(param))
                                 param.AddValueChangedListener(new DeviceParameterValueChanged((p) =>
                                 {
                                     DeviceInfo = mDeviceInfo;
