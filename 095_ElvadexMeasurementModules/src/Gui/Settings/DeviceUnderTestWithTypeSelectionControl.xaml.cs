@@ -161,6 +161,10 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 return;
 
             DeviceComboBox.Items.Clear();
+            // The device list of another type may have no selection, so the previous device's
+            // fields are removed here rather than when the device combo loses its selection
+            // (typing a new name in the editable combo also does that).
+            _showDeviceParameters(null);
 
             if (_dictionaryDUT == null)
                 return;
