@@ -117,7 +117,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                         // The binding index counts every parameter, visible or not, so the path
                         // stays aligned with the Parameters list even when some columns are
                         // skipped.
-                        SegmentsGrid.Columns.Add(CreateColumn(p.Name, "Parameters[" + ncol + "].ValueAsString", false));
+                        SegmentsGrid.Columns.Add(CreateColumn(p.Name, "Parameters[" + ncol + "].ValueAsString", seg.IsLocked));
                     }
 
                     ++ncol;
@@ -196,9 +196,19 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 return s.Step;
             }
 
-            // Columns after Step map to entries in Parameters. Column 4 maps to Parameters[0].
-            // This only holds while every parameter is visible, because hidden ones add no column.
-            return s.Parameters[x - _stepColumnIndex - 1];
+            // Columns after Step map to the visible entries in Parameters, in order.
+            // Hidden parameters add no column, so they are skipped here.
+            int n = x - _stepColumnIndex - 1;
+
+            foreach (IDeviceParameter p in s.Parameters)
+            {
+                if (p.IsVisible && n-- == 0)
+                {
+                    return p;
+                }
+            }
+
+            return null;
         }
 
         // Ok button.
@@ -302,7 +312,12 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
                     // Strict comparisons let segments touch end to end, so a Stop may equal the
                     // next Start. Any partial overlap fails. Two identical ranges also fail,
-                    // through the check that a start lies strictly inside another range.
+                    // through a separate equality check.
+                    if (start == nextStart && stop == nextStop)
+                    {
+                        return false;
+                    }
+
                     if (start > nextStart && start < nextStop)
                     {
                         return false;
@@ -383,7 +398,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            MenuItemDeleteRow.IsEnabled = Segments.Count > 1;
+            MenuItemDeleteRow.IsEnabled = !Segments.IsLocked && Segments.Count > 1;
         }
 
         // Load factory default sgements.
