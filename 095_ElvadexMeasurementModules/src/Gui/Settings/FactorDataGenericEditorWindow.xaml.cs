@@ -33,7 +33,17 @@ namespace Elvadex.MeasurementModules.Gui.Settings
       private FactorDataGeneric<XYDataSeries> editData;
 
       // Indicates, whether user is allowed to select the device under test.
-      public bool DeviceSelectionEnabled { get; set; }
+      public bool DeviceSelectionEnabled
+      {
+         get { return this.deviceSelectionEnabled; }
+         set
+         {
+            this.deviceSelectionEnabled = value;
+            this.DeviceUnderTestControl.IsEnabled = value;
+         }
+      }
+
+      private bool deviceSelectionEnabled;
 
       // Indicated whether edit was cancelled.
       private bool isCanceled = true;
