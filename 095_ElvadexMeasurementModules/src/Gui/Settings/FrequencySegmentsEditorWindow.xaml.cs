@@ -216,8 +216,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
         /// <summary>
         /// Maps a column display index to the segment's parameter. Column 0 is the "#" id column,
-        /// which has no parameter. With the Step column, display index 4 is Parameters[0] and 5 is
-        /// Parameters[1]. Without it, index 3 is Parameters[0].
+        /// which has no parameter. With the Step column, display index 4 is the first visible
+        /// parameter and 5 is the second. Without it, index 3 is the first visible parameter.
         /// </summary>
         private IDeviceParameter GetParameter(int rowIndex, int columnIndex)
         {
@@ -237,9 +237,9 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 return segment.Stop;
             }
 
-            if (ParameterValueSegmentsEditingMode)
+            if (ParameterValueSegmentsEditingMode || !IsStepColumnVisible)
             {
-                return segment.Parameters[columnIndex - COLUMN_INDEX_STEP];
+                return GetVisibleParameter(segment, columnIndex - COLUMN_INDEX_STEP);
             }
 
             if (columnIndex == COLUMN_INDEX_STEP)
@@ -247,7 +247,20 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 return segment.Step;
             }
 
-            return segment.Parameters[columnIndex - COLUMN_INDEX_STEP - 1];
+            return GetVisibleParameter(segment, columnIndex - COLUMN_INDEX_STEP - 1);
+        }
+
+        private static IDeviceParameter GetVisibleParameter(FrequencySegment segment, int visibleIndex)
+        {
+            foreach (IDeviceParameter current in segment.Parameters)
+            {
+                if (current.IsVisible && visibleIndex-- == 0)
+                {
+                    return current;
+                }
+            }
+
+            return null;
         }
 
 
@@ -337,6 +350,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                         return false;
                     }
 
+                    if (start.HasValue && stop.HasValue && start == otherStart && stop == otherStop)
+                    {
+                        return false;
+                    }
+
                     if (start > otherStart && start < otherStop)
                     {
                         return false;
@@ -409,7 +427,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         {
             // Delete is offered only when more than one segment exists, which matches the guard in
             // DeleteRowMenuItem_Click.
-            MenuItemDeleteRow.IsEnabled = mFrequencySegments.Count > 1;
+            MenuItemDeleteRow.IsEnabled = !mFrequencySegments.IsLocked && mFrequencySegments.Count > 1;
         }
 
 
@@ -563,7 +581,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
                     FrequencyRange start = (FrequencyRange)GetParameter(num, COLUMN_INDEX_START);
                     FrequencyRange stop = (FrequencyRange)parameter;
-                    FrequencyRange step = (FrequencyRange)GetParameter(num, COLUMN_INDEX_STEP);
+                    FrequencyRange step = (FrequencyRange)((FrequencySegment)SegmentsGrid.Items[num]).Step;
                     // The step's maximum is the segment width in the default unit. For example,
                     // start 1 GHz and stop 3 GHz give a maximum of 2 GHz, taking GHz as the
                     // default unit.
@@ -581,7 +599,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
                     FrequencyRange start = (FrequencyRange)parameter;
                     FrequencyRange stop = (FrequencyRange)GetParameter(num, COLUMN_INDEX_STOP);
-                    FrequencyRange step = (FrequencyRange)GetParameter(num, COLUMN_INDEX_STEP);
+                    FrequencyRange step = (FrequencyRange)((FrequencySegment)SegmentsGrid.Items[num]).Step;
                     step.Max.Value = stop.Magnitude.ValueInDefaultUnit - start.Magnitude.ValueInDefaultUnit;
                     step.Max.Unit = stop.Magnitude.DefaultUnit;
                 }
