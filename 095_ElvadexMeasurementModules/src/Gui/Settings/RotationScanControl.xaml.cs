@@ -61,6 +61,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                     this.Movement.IsEnabled = !_parameter.IsLocked;
                     this.Step.IsEnabled = !_parameter.IsLocked;
                     this.SetupCorrection.IsEnabled = !_parameter.IsLocked;
+                    this.SetupCorrectionHPlane.IsEnabled = !_parameter.IsLocked;
+                    this.SetupCorrectionEPlane.IsEnabled = !_parameter.IsLocked;
                     this.Interpolation.IsEnabled = !_parameter.IsLocked;
                 }
             }
@@ -152,14 +154,14 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         {
             var handler = ParameterValueChanged;
             if (handler != null)
-                handler(_parameter.SetupCorrection);
+                handler(_parameter.SetupCorrectionHPlane);
         }
 
         private void SetupCorrectionEPlane_ParameterValueChanged(Elvadex.Hardware.Drivers.Parameter.Base.IDeviceParameter value)
         {
             var handler = ParameterValueChanged;
             if (handler != null)
-                handler(_parameter.SetupCorrection);
+                handler(_parameter.SetupCorrectionEPlane);
         }
 
         #endregion
