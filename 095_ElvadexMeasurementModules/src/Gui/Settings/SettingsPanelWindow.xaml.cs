@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows.Input;
 
 namespace Elvadex.MeasurementModules.Gui.Settings
@@ -20,6 +21,14 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         /// Defaults to false, so the panel stays open when it loses focus unless a caller opts in.
         /// </summary>
         private bool _closeOnDeactivated;
+        private bool _isClosing;
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            base.OnClosing(e);
+            _isClosing = !e.Cancel;
+        }
+
         public bool CloseOnDeactivated
         {
             get { return _closeOnDeactivated; }
@@ -45,8 +54,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
         private void SettingsPanelWindow_Deactivated(object sender, EventArgs e)
         {
-            // Only a visible panel is closed, and focus is handed to the owner after the close.
-            if (IsVisible && CloseOnDeactivated)
+            // Only a visible panel that is not already closing is closed, and focus is handed to the owner after the close.
+            if (IsVisible && !_isClosing && CloseOnDeactivated)
             {
                 Close();
                 Owner.Focus();
