@@ -39,7 +39,7 @@ namespace Elvadex.MeasurementModules.Gui
                         }
                         {
                                 p = rect.TransformToAncestor(ancestor)
-                                    .Transform(new Point(ancestor.Top, ancestor.Left));
+                                    .Transform(new Point(ancestor.Left, ancestor.Top));
                         }
                         // rect.Height is the Height property. For an element sized by layout it is
                         // NaN, and then y becomes NaN too.
@@ -75,7 +75,7 @@ namespace Elvadex.MeasurementModules.Gui
                         }
                         {
                                 p = rect.TransformToAncestor(ancestor).
-                                    Transform(new Point(ancestor.Top, ancestor.Left));
+                                    Transform(new Point(ancestor.Left, ancestor.Top));
                         }
                         y = p.Y + rect.Height;
                         return new Point(p.X, y);
