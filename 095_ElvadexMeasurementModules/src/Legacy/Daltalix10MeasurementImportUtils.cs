@@ -378,7 +378,7 @@ namespace Elvadex.MeasurementModules.Legacy
                 throw new ArgumentNullException("Device type must be known for parameter determination.");
             }
 
-            FrequencySegments retSegments = new FrequencySegments();
+            FrequencySegments retSegments = segments;
 
             foreach(FrequencySegment segment in segments)
             {
