@@ -394,7 +394,7 @@ public void UpdateMeasurementInfo()
                         {
                             int newIndex = newCategoryData.GetIndexOf(infoKvp.Name);
 
-                            if (newIndex >= 0)
+                            if (newIndex >= 0 && !(catKey == "Software" && infoKvp.Name != "Template"))
                             {
                                 // Values move through ValueAsString, so any typed parameter must
                                 // round-trip through its string form to survive this rebuild.
