@@ -208,7 +208,8 @@ namespace Elvadex.MeasurementModules.Report
             if (!data.IsEmpty())
             {
                 var frequencyUnit = data.GetDefaultSeries().FrequencyUnit;
-                XlsReportUtils.Write(data, true, sheet, 2, 1, Editor, _frequencySegments.GetFrequencies(frequencyUnit)); 
+                // Without segments, Write takes the series' own frequencies in the global unit.
+                XlsReportUtils.Write(data, true, sheet, 2, 1, Editor, _frequencySegments?.GetFrequencies(frequencyUnit)); 
             }
             else
             {
