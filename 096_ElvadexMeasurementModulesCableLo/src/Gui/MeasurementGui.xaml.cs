@@ -211,12 +211,10 @@ namespace Elvadex.MeasurementModules.CableLoss.Gui
         /// </summary>
         private void OnMeasurementStopped(Exception exception)
         {
-            MeasurementChart.Chart.YAxisRangeMaxHold = false;
-
             var dispatcher = Dispatcher;
             if (dispatcher == null)
                 return;
-            dispatcher.Invoke(() => { UpdateUI(); });
+            dispatcher.Invoke(() => { MeasurementChart.Chart.YAxisRangeMaxHold = false; UpdateUI(); });
         }
         public void UpdateUI()
         {
