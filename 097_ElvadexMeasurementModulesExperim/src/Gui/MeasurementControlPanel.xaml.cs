@@ -329,7 +329,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
 			
 			// Only the tab whose IsSelected is true decides the view; the null checks cover the
 			// event firing during InitializeComponent before all tab fields are assigned.
-			if (e != null && e.Source is TabControl)
+			if (e != null && e.Source is TabControl && this.MeasurementControlDataInfo != null)
 			{
 				if (PositionsView != null && PositionsView.IsSelected)
 				{
