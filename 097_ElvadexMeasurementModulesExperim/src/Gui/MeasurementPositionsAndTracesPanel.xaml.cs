@@ -322,9 +322,9 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
             // events from the selected position's grid are handled.
             if (sender != myTracesGrid) { return; }
 
-            MeasurementControlDataInfo.SelectedTrace = (MeasurementPositionTraceData<XYDataSeries>)myTracesGrid.CurrentItem;
+            MeasurementControlDataInfo.SelectedTrace = (MeasurementPositionTraceData<XYDataSeries>)myTracesGrid.SelectedItem;
 
-            Console.WriteLine("Trace selection changed: " + MeasurementControlDataInfo.SelectedPosition.Name + " Trace " + MeasurementControlDataInfo.SelectedTrace.Number.ToString());
+            Console.WriteLine("Trace selection changed: " + MeasurementControlDataInfo.SelectedPosition.Name + " Trace " + MeasurementControlDataInfo.SelectedTrace?.Number.ToString());
 
             // SelectedTrace is updated even when the selection is only cleared, but listeners are
             // told only when a trace was added to the selection.
@@ -377,9 +377,12 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
             // position.
             if (MeasurementControlDataInfo.SelectedTrace == null) { return; }
 
-            MeasurementControlDataInfo.SelectedPosition.ActiveTrace = MeasurementControlDataInfo.SelectedTrace; 
-
             DataGrid myTracesGrid = GetTracesGrid();
+
+            // The selected trace must belong to the selected position's traces grid.
+            if (myTracesGrid != null && !myTracesGrid.Items.Contains(MeasurementControlDataInfo.SelectedTrace)) { return; }
+
+            MeasurementControlDataInfo.SelectedPosition.ActiveTrace = MeasurementControlDataInfo.SelectedTrace; 
 
             if (myTracesGrid == null) { return; }
 
@@ -394,7 +397,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Gui
         {
             DataGrid myGrid = GetTracesGrid();
 
-            if (myGrid == null) { return; }
+            if (myGrid == null || myGrid.SelectedItem == null) { return; }
 
             string myFileName = ImageUtils.OpenPictureFile();
 
