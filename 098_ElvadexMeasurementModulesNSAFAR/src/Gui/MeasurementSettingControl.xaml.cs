@@ -182,6 +182,7 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Gui
             this.FrequencyRangeControl.Parameter = this.MeasurementSettings.FrequencyRange;
             this.TransmitAntennaControl.Parameter = this.MeasurementSettings.TransmitAntennaHeightSettings;
             this.TestDistanceControl.Parameter = this.MeasurementSettings.Distance;
+            this.VolumeDiameterControl.Parameter = this.MeasurementSettings.Diameter;
             var handler = this.ParameterValueChanged;
             if (handler == null) return;
             handler.Invoke(null);
