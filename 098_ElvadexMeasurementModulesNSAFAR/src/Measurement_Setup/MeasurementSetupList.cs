@@ -96,7 +96,8 @@ namespace Elvadex.MeasurementModules.NSA_FAR.Measurement_Setup
 
                 _selectedIndex = value;
                 // Mirrors the index back into the measurement so both stay in step.
-                _measurement.SelectedSetupIndex = value;
+                if (_measurement != null)
+                    _measurement.SelectedSetupIndex = value;
 
                 // Listeners receive the newly selected setup, raised even when the index did not
                 // change.
