@@ -89,9 +89,9 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
 
                 this.MeasurementLayout.SelectedPositionChanged -= MeasurementLayout_SelectedPositionChanged;
                 this.MeasurementLayout.SelectedPositionChanged += MeasurementLayout_SelectedPositionChanged;
-                // The status comes from the panel's currently selected position, not from the
-                // layout position passed in; it throws if SelectedPosition is null.
-                this.MeasurementLayout.FinishStatusGetter = (NSAXYZLoopPositions o) => MeasurementPositionsControl.MeasurementControlDataInfo.SelectedPosition.TraceCount > 0;
+                // The status comes from the measured position matching the layout position passed
+                // in; an unmatched position counts as not finished.
+                this.MeasurementLayout.FinishStatusGetter = (NSAXYZLoopPositions o) => IsPositionFinished(o);
 
                 this.MeasurementPositionsControl.AdvancedModeEnabled = this.Measurement.IsAdvancedMode;
                 // Positions in this loop measurement are fixed, so the user must not delete them.
@@ -144,6 +144,17 @@ namespace Elvadex.MeasurementModules.NSA_XYZ_Loop.Gui
                     break;
                 }
             }
+        }
+
+        private bool IsPositionFinished(NSAXYZLoopPositions o)
+        {
+            string oId = o.ToString();
+            foreach (MeasurementPositionData<XYDataSeries> po in this.MeasurementPositionsControl.MeasurementData.PositionsData)
+            {
+                if (oId == po.Id)
+                    return po.TraceCount > 0;
+            }
+            return false;
         }
 
         private void AddPositionToUI(string o)
