@@ -116,9 +116,20 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Gui
 
                 MeasurementLayout.SelectedPositionChanged += MeasurementLayout_SelectedPositionChanged;
 
-                // The getter ignores its argument and reads the shared selection info, so it
-                // throws if no position is selected when the layout asks.
-                MeasurementLayout.FinishStatusGetter = finish => MeasurementPositionsControl.MeasurementControlDataInfo.SelectedPosition.TraceCount > 0;
+                // The getter matches the asked position to position data by the same string form
+                // used for selection; a position without data reports as not finished.
+                MeasurementLayout.FinishStatusGetter = finish =>
+                {
+                    string finishName = finish.ToString();
+
+                    foreach (MeasurementPositionData<XYDataSeries> data in MeasurementPositionsControl.MeasurementData.PositionsData)
+                    {
+                        if (finishName == data.Id)
+                            return data.TraceCount > 0;
+                    }
+
+                    return false;
+                };
 
                 MeasurementPositionsControl.AdvancedModeEnabled = _Measurement.IsAdvancedMode;
 
