@@ -67,8 +67,9 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Measurement_Setup
                     throw new IndexOutOfRangeException();
 
                 _selectedIndex = value;
-                // Keeps the measurement's own index in step with this list.
-                _measurement.SelectedSetupIndex = value;
+                // Keeps the measurement's own index, when one is attached, in step with this list.
+                if (_measurement != null)
+                    _measurement.SelectedSetupIndex = value;
                 
                 if ( SetupSelectionChanged != null)
                 {
