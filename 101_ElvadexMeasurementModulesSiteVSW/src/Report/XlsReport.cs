@@ -19,10 +19,9 @@ namespace Elvadex.MeasurementModules.SiteVSWR.Report
         public void WriteToFile(string filePath)
         {
             string TemplatePath = GetType().Namespace + ".reporttemplate.xlsx";
-            // GetCallingAssembly resolves the assembly of the caller of WriteToFile, so the
-            // template is found only if that caller's assembly embeds a resource with this
-            // namespace-derived name.
-            Stream TemplateStream = System.Reflection.Assembly.GetCallingAssembly().GetManifestResourceStream(TemplatePath);
+            // The template is read from the assembly that defines this report type, so it is
+            // found only if that assembly embeds a resource with this namespace-derived name.
+            Stream TemplateStream = GetType().Assembly.GetManifestResourceStream(TemplatePath);
 
             int reportRow;
 
