@@ -207,9 +207,9 @@ namespace Elvadex.ProjectManagement.Reports
 
                 for (int i = 0; i < moduleData.Individual.Count; ++i)
                 {
-                    // The first series written fixes the frequency unit shown for all later
-                    // frequency series.
-                    if (firstSeries == null) firstSeries = moduleData.Individual[i];
+                    // The first frequency series written fixes the frequency unit shown for all
+                    // later frequency series.
+                    if (firstSeries == null && moduleData.Individual[i] is IFrequencyDataSeries) firstSeries = moduleData.Individual[i];
 
                     XYDataSeries series = moduleData.Individual[i];
 
