@@ -33,7 +33,7 @@ namespace Elvadex.ProjectManagement.Reports
             // The getter ignores its position argument and always returns the module's overall
             // result data.
             Func<MeasurementPositionData<XYDataSeries>, XYDataSeries> resultDataGetter = (positionData) => _module.MeasurementData.ResultData;
-            XlsReportUtils.WriteUncertaintyData(sheet, nextPos, reportEditor, _module.MeasurementData, resultDataGetter, null);
+            nextPos = XlsReportUtils.WriteUncertaintyData(sheet, nextPos, reportEditor, _module.MeasurementData, resultDataGetter, null);
 
             string filename = Path.GetFileNameWithoutExtension(_module.File) + "-Isolog.emf";
 
