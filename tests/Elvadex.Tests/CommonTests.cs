@@ -62,6 +62,11 @@ namespace Elvadex.Tests
             Assert.Equal(2, loaded.Count);
             Assert.Equal(20m, loaded.GetY(1));
             Assert.Equal(LogUnit.dBm, loaded.AmplitudeUnit);
+
+            var longName = Series(new string('a', 10000), 100, 10);
+            ObjectUtils.SaveDataContract(longName, file);
+            Assert.Equal(10000, ObjectUtils.LoadDataContract<FrequencyLogMagnitudeSeries>(file).Name.Length);
+            Assert.Equal(10000, ((XYDataSeries)ObjectUtils.CloneDataContract((object)longName)).Name.Length);
         }
 
         [Fact]
