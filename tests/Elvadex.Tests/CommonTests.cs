@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using Elvadex.Common;
 using Elvadex.Common.Data;
@@ -67,6 +68,22 @@ namespace Elvadex.Tests
             ObjectUtils.SaveDataContract(longName, file);
             Assert.Equal(10000, ObjectUtils.LoadDataContract<FrequencyLogMagnitudeSeries>(file).Name.Length);
             Assert.Equal(10000, ((XYDataSeries)ObjectUtils.CloneDataContract((object)longName)).Name.Length);
+        }
+
+        [Fact]
+        public void ConditionRangesAreParsed()
+        {
+            Assert.Equal(Tuple.Create(20m, 27m), Format.ParseRange("20-27"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(Tuple.Create(22.5m, 23.5m), Format.ParseRange("22,5 - 23,5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
