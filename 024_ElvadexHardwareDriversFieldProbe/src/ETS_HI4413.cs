@@ -111,8 +111,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
 
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
-            // The chosen text must parse as an unsigned 16-bit number, otherwise Convert throws.
-            ReadoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // A non-numeric choice, such as "Manual", leaves ReadoutCount unchanged.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                ReadoutCount = count;
         }
 
         private SensorsList CreateSensorsList()

@@ -91,8 +91,8 @@ public class FI7000 : FieldProbeDriver
             "50",
             "Infinity"
         });
-        // Keeps _readoutCount in step with the chosen entry. The Infinity entry is a choice too,
-        // and its text goes through the same conversion.
+        // Keeps _readoutCount in step with the chosen entry. The Infinity entry leaves it
+        // unchanged.
         _nrReadOut.AddValueChangedListener(NrReadOutChanged);
         _deviceParameters.Add(_nrReadOut);
         // Has its own list with the same name, separate from _nrReadOut; changing it does not
@@ -161,9 +161,10 @@ public class FI7000 : FieldProbeDriver
 
     void NrReadOutChanged(IDeviceParameter parameter)
     {
-        // Converts the parameter's ToString text, so that text must be a plain whole number from 0
-        // to 65535 or the conversion throws.
-        _readoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+        // A non-numeric choice, such as "Infinity", leaves _readoutCount unchanged.
+        ushort count;
+        if (ushort.TryParse(_nrReadOut.ToString(), out count))
+            _readoutCount = count;
     }
 
     /// <summary>

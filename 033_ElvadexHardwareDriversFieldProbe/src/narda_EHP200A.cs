@@ -156,9 +156,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EHP200A
 
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
-            // This must stay a value from the Nr.Reads list that converts to a ushort. Otherwise
-            // Convert throws.
-            _readoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // A non-numeric choice, such as "MaxValue", leaves _readoutCount unchanged.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                _readoutCount = count;
         }
 
         public override SensorsList GetSensorsList()

@@ -126,9 +126,11 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.RadiCentre
 
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
-            // Converts the parameter's text to a read count; a value that is not a whole number
-            // from 0 to 65535 makes Convert throw.
-            _readoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // Converts the parameter's text to a read count; a non-numeric choice, such as
+            // "UnsetValue", leaves it unchanged.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                _readoutCount = count;
         }
 
         public override void SetFrequency(FrequencyMagnitude magnitude)

@@ -107,9 +107,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.WG_EMR_20_30_200_300
 
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
-            // Parses the parameter's text, so choosing AUTO would make Convert.ToUInt16 throw a
-            // FormatException and leave the previous count in place.
-            _readoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // Parses the parameter's text; choosing Auto leaves the previous count in place.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                _readoutCount = count;
         }
 
         public override SensorsList GetSensorsList()
