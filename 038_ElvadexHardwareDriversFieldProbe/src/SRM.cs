@@ -359,7 +359,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
         public override FieldProbeOutput ReadData()
         {
             // The marker value is the fourth comma-separated field of the MRK_VALUE? reply.
-            decimal max_val = Convert.ToDecimal(QueryCommand("MRK_VALUE?").Split(new Char[] { ',' })[3]);
+            decimal max_val = Convert.ToDecimal(QueryCommand("MRK_VALUE?").Split(new Char[] { ',' })[3], System.Globalization.CultureInfo.InvariantCulture);
 
             // The lookup uses an exact double match with the values in lst_MR. A value that is not
             // in the list gives -1, which clears both reachTop and reachBottom. The last index
