@@ -93,15 +93,20 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.TA
 
             _isMoving = true;
             decimal? currentHeight = null;
-            // Polls once a second and reports each reading; the loop ends only when the reported
-            // height equals the target exactly, so a mast that settles off target keeps this loop
-            // running.
+            decimal? oldHeight = null, oldOldHeight = null;
+            // Polls once a second and reports each reading; the loop ends when the reported
+            // height equals the target exactly, or when three readings in a row are equal, so a
+            // mast that settles off target ends it too.
             do
             {
                 Thread.Sleep(1000);
                 DistanceMagnitude currentHeightMag = ReadMastHeight0();
                 FireHeightChanged(currentHeightMag);
                 currentHeight = currentHeightMag.GetValue(DistanceUnit.cm);
+                if (currentHeight == oldHeight && oldHeight == oldOldHeight)
+                    break;
+                oldOldHeight = oldHeight;
+                oldHeight = currentHeight;
             } while (currentHeight != target);
             _isMoving = false;
         }
