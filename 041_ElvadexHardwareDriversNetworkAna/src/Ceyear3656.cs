@@ -363,9 +363,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                              + String.Format(numberFormatInfo, "{0:E}", stop) + ","
                              + frequencies.Count + ",");
                 sb.Append(String.Format(numberFormatInfo, "{0:E}", rbw) + ",");
-                // The power is appended with the current culture's formatting, unlike the other
-                // fields in this table.
-                sb.Append(powerLevel + ",");
+                sb.Append(String.Format(numberFormatInfo, "{0}", powerLevel) + ",");
                 string sw = GetParameterValue(segment, "SweepTime");
                 // "Auto" is sent as a sweep time of 0 ms. Any other value is converted to ms. For
                 // example, "100ms" becomes 1.000000E+002.
