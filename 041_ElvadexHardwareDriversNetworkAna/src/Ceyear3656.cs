@@ -365,10 +365,10 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                 sb.Append(String.Format(numberFormatInfo, "{0:E}", rbw) + ",");
                 sb.Append(String.Format(numberFormatInfo, "{0}", powerLevel) + ",");
                 string sw = GetParameterValue(segment, "SweepTime");
-                // "Auto" is sent as a sweep time of 0 ms. Any other value is converted to ms. For
-                // example, "100ms" becomes 1.000000E+002.
-                decimal? sweepTimeMs = sw == "Auto" ? (decimal?)0 : new TimeMagnitude(sw).GetValue(TimeUnit.ms);
-                sb.Append(String.Format(numberFormatInfo, "{0:E}", sweepTimeMs) ?? "");
+                // "Auto" is sent as a sweep time of 0 s. Any other value is converted to seconds,
+                // e.g. "100ms" becomes 1.000000E-001.
+                decimal? sweepTimeS = sw == "Auto" ? (decimal?)0 : new TimeMagnitude(sw).GetValue(TimeUnit.s);
+                sb.Append(String.Format(numberFormatInfo, "{0:E}", sweepTimeS) ?? "");
             }
             WriteSafe(":SENS1:SWE:TYPE SEGM");
             WriteSafe(":FORM:DATA ASCII");
