@@ -340,7 +340,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
                 WriteSafe("SENS:SWE:TIME 0");
             else
             {
-                decimal? _sweepTime = _deviceParameters.Get<TimeParameter>("SweepTime").Magnitude.Value;
+                decimal? _sweepTime = _deviceParameters.Get<TimeParameter>("SweepTime").Magnitude.GetValue(TimeUnit.s);
                 WriteSafe("SENS:SWE:TIME " + _sweepTime.ToDotValueString());
             }
 
