@@ -118,5 +118,19 @@ namespace Elvadex.Tests
 
             Assert.Contains(":INIT:CONT OFF;*OPC", connection.Commands);
         }
+
+        /// <summary>The receiver parses its level reply as text, so it asks for the trace data in ASCII.</summary>
+        [Fact]
+        public void ReceiverAsksForTheTraceAsText()
+        {
+            var driver = new Daltalix.Hardware.Drivers.Receiver.EMI_Receiver_Series_SF.EMI_Receiver_Series_SF();
+            var document = new XmlDocument();
+            document.LoadXml(driver.GetDescription());
+            var connection = new RecordingConnection();
+            driver.Comm = connection;
+            driver.InitDevice(new DeviceDescriptionWrapper((XmlElement)document.FirstChild));
+
+            Assert.Contains(":FORM:DATA ASC;*OPC", connection.Commands);
+        }
     }
 }
