@@ -272,7 +272,7 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_N5244
                 this.Write("SENS:SEGM" + i + ":FREQ:STOP " + DeviceDriver.DoubleToString(stopFreqMHz) + "MHZ");
                 this.Write("SENS:SEGM" + i + ":SWE:POIN " + nPoints);
                 this.Write("SENS:SEGM" + i + ":BWID " + DeviceDriver.DoubleToString(ifbwHz));
-                this.Write("SENS:SEGM" + i + ":POW " + powerLevelDBm);
+                this.Write("SENS:SEGM" + i + ":POW " + DeviceDriver.DoubleToString(powerLevelDBm));
                 this.Write("SENS:SEGM" + i + ":SWE:DWEL " + DeviceDriver.DoubleToString(dwellMs));
                 this.Write("SENS:SEGM" + i + " ON");
             }
