@@ -327,7 +327,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
 
             //-----> Set Power level
             var _powL = _deviceParameters.Get<LogMagnitudeParameter>("PowerLevel");
-            WriteSafe("SOUR:POW " + _powL.Magnitude.Value.ToString());
+            WriteSafe("SOUR:POW " + DoubleToString(_powL.Magnitude.Value));
 
             // -----> set IFBandwith 
 
