@@ -363,7 +363,7 @@ namespace Elvadex.Hardware.Drivers.SpectrumAnalyzer.Fieldfox
                 var p = DeviceParameters.Get<LogMagnitudeParameter>("TrackingGeneratorLevel");
                 WriteSafe("SOUR:ENAB 1");
                 // The level is sent as the bare number of the magnitude, with no unit appended.
-                WriteSafe("SOUR:POW " + p.Magnitude.Value.ToString());
+                WriteSafe("SOUR:POW " + DoubleToString(p.Magnitude.Value));
                 WriteSafe(":SOURce:TRAC TSWP");
             }
             else
