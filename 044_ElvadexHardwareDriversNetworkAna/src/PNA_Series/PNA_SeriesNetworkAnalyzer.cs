@@ -237,8 +237,8 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.PNA_Series
                     WriteSafe(":SENS:FREQ:STAR " + segment.Start.Magnitude.GetValue(FrequencyUnit.Hz));
                     WriteSafe(":SENS:FREQ:STOP " + segment.Stop.Magnitude.GetValue(FrequencyUnit.Hz));
 
-                    WriteSafe(":SOUR:POW " + new LogMagnitude(GetParameterValue(segment, "PowerLevel")).
-                                                 GetValue(LogUnit.dBm));
+                    WriteSafe(":SOUR:POW " + DoubleToString(new LogMagnitude(GetParameterValue(segment, "PowerLevel")).
+                                                 GetValue(LogUnit.dBm)));
                     WriteSafe(":SENS:BAND " + new FrequencyMagnitude(GetParameterValue(segment, "Rbw")).GetValue(
                         FrequencyUnit.Hz));
 
