@@ -87,10 +87,10 @@ namespace Elvadex.Hardware.Drivers
 		/// <param name="waitforstop">Function returns when movement is finished</param>
 		public virtual void MoveToHeight(DistanceMagnitude height, bool waitforstop, bool closeConnection = false)
 		{
+			Exception thrownException = null;
+			Thread movementThread;
 			lock (_lockObject)
 			{
-				Exception thrownException = null;
-
 				// The worker reports the height before and after the move, then calls
 				// MovementFinished with null on success or with the exception that ended the move.
 				ThreadStart threadWorker = delegate
@@ -147,17 +147,20 @@ namespace Elvadex.Hardware.Drivers
 
 				_movementThread = new Thread(threadWorker);
 				_movementThread.Start();
-				// With waitforstop false the worker has usually not finished by the next check, so
-				// its failure reaches callers only through MovementFinished.
-				if (waitforstop)
-				{
-					_movementThread.Join();
-				}
+				movementThread = _movementThread;
+			}
 
-				if (thrownException != null)
-				{
-					throw new DeviceErrorException(thrownException.Message, thrownException);
-				}
+			// The join is outside the lock, so listeners on the worker can query the mast.
+			// With waitforstop false the worker has usually not finished by the next check, so
+			// its failure reaches callers only through MovementFinished.
+			if (waitforstop)
+			{
+				movementThread.Join();
+			}
+
+			if (thrownException != null)
+			{
+				throw new DeviceErrorException(thrownException.Message, thrownException);
 			}
 		}
 
@@ -242,8 +245,8 @@ namespace Elvadex.Hardware.Drivers
 		}
 
 		/// <summary>
-		/// MoveToHeight holds this lock while it waits for the mast and, with waitforstop, while it
-		/// joins the worker. This call blocks for that whole time.
+		/// MoveToHeight holds this lock while it waits for an earlier move to end and starts the
+		/// worker. This call blocks for that time.
 		/// </summary>
 		public virtual bool IsMastMoving()
 		{

@@ -68,8 +68,9 @@ namespace Elvadex.Hardware.Drivers
         public virtual void MoveToPosition(AngleMagnitude angle, bool waitforstop, bool closeConnection = false)
         {
             Exception thrownException = null;
-            // The lock is held for the whole wait, and IsMoving and ReadPosition take the same
-            // lock, so they block until the new movement thread has been started.
+            Thread movementThread;
+            // The lock is held until the new movement thread has been started, and IsMoving and
+            // ReadPosition take the same lock, so they block until then.
             lock (_lockObject)
             {
                 // Polls every 800 ms until any running movement ends, so a new move never starts
@@ -112,11 +113,12 @@ namespace Elvadex.Hardware.Drivers
                     }
                 });
                 this._movementThread.Start();
-                if (waitforstop)
-                    this._movementThread.Join();
-                if (thrownException != null)
-                    throw new DeviceErrorException(thrownException.Message, thrownException);
+                movementThread = this._movementThread;
             }
+            if (waitforstop)
+                movementThread.Join();
+            if (thrownException != null)
+                throw new DeviceErrorException(thrownException.Message, thrownException);
         }
         protected abstract void MoveToPosition0(AngleMagnitude targetAngle);
 

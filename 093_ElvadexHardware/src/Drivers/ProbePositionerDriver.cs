@@ -100,6 +100,7 @@ namespace Elvadex.Hardware.Drivers
 		private void Move(bool horizontal, DistanceMagnitude target, bool waitforstop, bool closeConnection = false)
 		{
 			Exception thrownException = null;
+			Thread movementThread;
 			// Only one move can be started at a time; a second caller waits here until the first
 			// has finished starting.
 			lock (_lockObject)
@@ -153,14 +154,15 @@ namespace Elvadex.Hardware.Drivers
 				});
 
 				_movementThread.Start();
-				if (waitforstop)
-				{
-					_movementThread.Join();
-				}
-				if (thrownException != null)
-				{
-					throw new DeviceErrorException(thrownException.Message, thrownException);
-				}
+				movementThread = _movementThread;
+			}
+			if (waitforstop)
+			{
+				movementThread.Join();
+			}
+			if (thrownException != null)
+			{
+				throw new DeviceErrorException(thrownException.Message, thrownException);
 			}
 		}
 

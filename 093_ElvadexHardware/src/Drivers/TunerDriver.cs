@@ -78,16 +78,17 @@ namespace Elvadex.Hardware.Drivers
         #endregion
 
         /// <summary>
-        /// Holds the lock while it waits for a running movement and, when waitforstop is true, for
-        /// the whole new movement, so concurrent calls run one after another.
+        /// Holds the lock while it waits for a running movement and starts the new one; with
+        /// waitforstop it then waits for the new movement outside the lock.
         /// </summary>
         public virtual void MoveToPosition(AngleMagnitude angle, bool waitforstop, bool closeConnection = false)
         {
+            Exception thrownException = null;
+            Thread movementThread;
+
             // make this method thread safe
             lock (_lockObject)
             {
-                Exception thrownException = null;
-
                 // wait until a running movement has finished
                 while (IsMoving0())
                 {
@@ -137,20 +138,20 @@ namespace Elvadex.Hardware.Drivers
                 );
 
                 _movementThread.Start();
+                movementThread = _movementThread;
+            }
 
 
-                if (waitforstop)
-                {
-                    _movementThread.Join();
-                }
+            if (waitforstop)
+            {
+                movementThread.Join();
+            }
 
-                // Rewraps the movement thread's error so the caller gets a DeviceErrorException
-                // with the original as inner exception.
-                if (thrownException != null)
-                {
-                    throw new DeviceErrorException(thrownException.Message, thrownException);
-                }
-
+            // Rewraps the movement thread's error so the caller gets a DeviceErrorException
+            // with the original as inner exception.
+            if (thrownException != null)
+            {
+                throw new DeviceErrorException(thrownException.Message, thrownException);
             }
         }
 
