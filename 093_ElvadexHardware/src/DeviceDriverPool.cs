@@ -232,25 +232,43 @@ namespace Elvadex.Hardware
             {
                 String file = files[i];
 
-                // A dll that fails to load or whose types cannot be resolved throws here and stops
-                // the whole fill.
+                // A dll that fails to load throws here and stops the whole fill; if some types in
+                // it cannot be loaded, the ones that did load are still scanned.
                 Assembly assembly = Assembly.LoadFrom(file);
-                Type[] types = assembly.GetTypes();
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types;
+                }
 
                 for (int j = 0; j < types.Length; j++)
                 {
                     Type t = types[j];
 
-                    if (t.IsAbstract)
+                    if (t == null || t.IsAbstract)
                         continue;
 
                     // Only concrete DeviceDriver subclasses that carry DeviceDriverAttribute,
-                    // including inherited ones, are instantiated. Each one needs a public
-                    // parameterless constructor.
+                    // including inherited ones, are instantiated. One without a public
+                    // parameterless constructor, or whose constructor throws, is reported and
+                    // the scan continues.
                     if (!(t.IsDefined(typeof(DeviceDriverAttribute), true) && typeof(DeviceDriver).IsAssignableFrom(t)))
                         continue;
 
-                    DeviceDriver d = (DeviceDriver)Activator.CreateInstance(t);
+                    DeviceDriver d;
+                    try
+                    {
+                        d = (DeviceDriver)Activator.CreateInstance(t);
+                    }
+                    catch (Exception ex)
+                    {
+                        ApplicationMessageHandler.ShowError(ex);
+                        continue;
+                    }
 
                     // A driver is listed when its version is above 0.7 and it is not
                     // internal-only. Development mode or an internal computer lists every driver.
