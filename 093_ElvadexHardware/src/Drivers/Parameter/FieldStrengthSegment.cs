@@ -280,6 +280,8 @@ namespace Elvadex.Hardware.Drivers.Parameter
                 while (curr < stop)
                 {
                     result.Add(curr.Value);
+                    if (step <= 0)
+                        break;
                     curr += step;
                 }
 

@@ -413,6 +413,8 @@ namespace Elvadex.Hardware.Drivers.Parameter
                 for (freq = start; freq < stop; freq += step)
                 {
                     frequencies.Add(freq.Value);
+                    if (step <= 0)
+                        break;
                 }
 
                 // Stop is added even when the last step lands short of it, so the final gap can be
