@@ -93,7 +93,7 @@ namespace Elvadex.Hardware.Drivers.Parameter
         }
 
         /// <summary>
-        /// Compares Start, Step and all parameters by their string values.
+        /// Compares Start, Stop, Step and all parameters by their string values.
         /// </summary>
         public bool IsEqual(DistanceSegment other)
         {
@@ -103,10 +103,10 @@ namespace Elvadex.Hardware.Drivers.Parameter
             {
                 if (Start.ValueAsString.Equals(other.Start.ValueAsString))
                 {
-                    if (Step.ValueAsString.Equals(other.Step.ValueAsString))
+                    if (Step.ValueAsString.Equals(other.Step.ValueAsString) && Stop.ValueAsString.Equals(other.Stop.ValueAsString))
                     {
                         // If either segment has no parameter list, the segments count as equal
-                        // once Start and Step match. Stop is never compared.
+                        // once Start, Stop and Step match.
                         if (Parameters == null || other.Parameters == null)
                             return true;
 
@@ -134,8 +134,8 @@ namespace Elvadex.Hardware.Drivers.Parameter
         }
 
         /// <summary>
-        /// Compares Start, Step and the visible parameters of one device kind, matching them by
-        /// their string values.
+        /// Compares Start, Stop, Step and the visible parameters of one device kind, matching them
+        /// by their string values.
         /// </summary>
         public bool IsEqual(DistanceSegment other, Type deviceType)
         {
@@ -146,7 +146,7 @@ namespace Elvadex.Hardware.Drivers.Parameter
             {
                 if (Start.ValueAsString.Equals(other.Start.ValueAsString))
                 {
-                    if (Step.ValueAsString.Equals(other.Step.ValueAsString))
+                    if (Step.ValueAsString.Equals(other.Step.ValueAsString) && Stop.ValueAsString.Equals(other.Stop.ValueAsString))
                     {
                         // Only visible parameters of the given device kind take part. Hidden ones
                         // and other devices' settings are ignored.
