@@ -47,9 +47,10 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             }
             set
             {
-                // The result of FromString is not checked and SpecialValue is left as it is, so a
-                // special value still wins in the getter after this assignment.
+                // FromString throws on text that is not a boolean; SpecialValue is then cleared, so
+                // the getter shows the new value.
                 Magnitude.FromString(value);
+                SpecialValue = null;
             }
         }
     }

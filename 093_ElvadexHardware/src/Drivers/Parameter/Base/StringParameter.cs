@@ -124,6 +124,7 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             set
             {
                 Magnitude = new StringValue(value);
+                SpecialValue = null;
             }
         }
 
