@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 using Daltalix.Measurement.Settings;
+using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers;
 using Elvadex.Hardware;
 using Elvadex.Hardware.Legacy;
@@ -26,6 +28,14 @@ namespace Elvadex.Tests
             var models = new StringParameter(new[] { "N9010A", "N9020A" });
             Assert.Equal("N9010A", models.ValueAsString);
             Assert.Equal(new[] { "N9010A", "N9020A" }, models.PredefinedValues);
+
+            // A value assigned after a special value replaces it.
+            var mean = new DoubleParameter("Mean", 0) { SpecialValue = "Param" };
+            mean.ValueAsString = "2";
+            Assert.Equal("2", mean.ValueAsString);
+            var connection = new EnumParameter<Interfaces>(Interfaces.GPIB) { SpecialValue = "Param" };
+            connection.ValueAsString = "TCPIP";
+            Assert.Equal("TCPIP", connection.ValueAsString);
         }
 
         [Fact]
@@ -41,6 +51,12 @@ namespace Elvadex.Tests
             Assert.Equal("10 MHz - 20 GHz", range.RangeString);
             range.IntersectRange(new FrequencyRange(min: "1GHz", max: "40GHz"));
             Assert.Equal("1 GHz - 20 GHz", range.RangeString);
+
+            // An analyzer without S-parameters clears the choice; the next one offers them again.
+            var sParameter = new SParameter("S11", "S11", "S21");
+            sParameter.SynchronizeRange(new StringParameter(new string[0]));
+            sParameter.SynchronizeRange(new StringParameter(new[] { "S11", "S21" }));
+            Assert.Equal("S21", sParameter.ValueAsString);
         }
 
         [Fact]
@@ -75,6 +91,36 @@ namespace Elvadex.Tests
             Assert.IsType<FrequencyParameter>(parameter);
             Assert.Equal("1 MHz", parameter.ValueAsString);
             Assert.Equal(new[] { "10 MHz", "Param" }, parameter.PredefinedValues);
+        }
+
+        [Fact]
+        public void DriverInfoWithoutADriverKeepsItsSettings()
+        {
+            // As loaded from a measurement file, before any driver is mounted.
+            var info = new DeviceDriverInfo(null) { Manufacturer = "Rohde&Schwarz" };
+            info.FrequencySegments = new List<FrequencySegment> { new FrequencySegment(0, new FrequencyMagnitude(100), new FrequencyMagnitude(200), new FrequencyMagnitude(10)) };
+            Assert.Single(info.FrequencySegments);
+            Assert.Equal("Rohde&Schwarz ", info.ToString());
+        }
+
+        [Fact]
+        public void LegacyListFrequencyCommandHasAValueForEverySegment()
+        {
+            var document = new XmlDocument();
+            document.LoadXml("<Devicedescription><Parameters><Rbw unit='MHz' type='System.Double'><Value>1MHz</Value></Rbw></Parameters></Devicedescription>");
+            var segments = new List<FrequencySegment>();
+            foreach (string rbw in new[] { "1MHz", "3MHz", null })
+            {
+                var segment = new FrequencySegment((uint)segments.Count, new FrequencyMagnitude(100 * segments.Count + 100), new FrequencyMagnitude(100 * segments.Count + 200), new FrequencyMagnitude(10));
+                segment.Parameters = new List<IDeviceParameter>();
+                if (rbw != null)
+                    segment.Parameters.Add(new FrequencyParameter("Rbw", rbw) { DeviceType = nameof(HardwareTests) });
+                segments.Add(segment);
+            }
+
+            // The last segment has no Rbw of its own.
+            var command = Daltalix10CommandFactory.CreateListFrequencyCommand(segments, new DeviceDescriptionWrapper(document.DocumentElement), typeof(HardwareTests));
+            Assert.Equal(new[] { "1MHz", "3MHz", "3MHz", "ParameterFile" }, command.GetParameter("Rbw").Values);
         }
     }
 }
