@@ -78,6 +78,8 @@ namespace Elvadex.MeasurementLogic.Modules
             catch
             {
                 IsSuspended = false;
+                if (!IsStopped)
+                    throw;
             }
         }
 
