@@ -24,8 +24,9 @@ protected override void CheckInstruments0() { _mastDriver = Instruments.GetDrive
  Elvadex.Hardware.Drivers.AntennaMastDriver mast = _mastDriver; if (mast != null) { mast.Stop(); } base.Stop(); if (Settings.HeightScan != null) { MoveToHeight(Settings.HeightScan.Start.Magnitude, false, true); } }
 public override void Suspend() { Elvadex.Hardware.Drivers.AntennaMastDriver mast = _mastDriver; if (mast == null) { } else { mast.Stop(); } base.Suspend(); } protected override void BlockTillSuspended() { if (!IsSuspended) { return; }
  // After the pause ends, the last requested move is sent again, since MoveToHeight only records
- // the target while suspended. Any failure here clears the suspended flag instead of propagating.
- try { while (IsSuspended) { Thread.Sleep(50); } MoveToHeight(heightRequest, waitforstopRequest, false); } catch { IsSuspended = false; } } public virtual void MoveToHeight(Elvadex.Common.Data.DistanceMagnitude height, bool waitforstop, bool closeConnection = false)
+ // the target while suspended. Any failure here clears the suspended flag, and one that a stop did
+ // not cause is passed on.
+ try { while (IsSuspended) { Thread.Sleep(50); } MoveToHeight(heightRequest, waitforstopRequest, false); } catch { IsSuspended = false; if (!IsStopped) { throw; } } } public virtual void MoveToHeight(Elvadex.Common.Data.DistanceMagnitude height, bool waitforstop, bool closeConnection = false)
 { heightRequest = height; waitforstopRequest = waitforstop; if (IsSuspended) { return; } Elvadex.Hardware.Drivers.AntennaMastDriver mast = _mastDriver; if (mast == null) { return; }
  mast.MoveToHeight(height, waitforstop, closeConnection); } public virtual void SetPolarization(Elvadex.Hardware.Drivers.Parameter.Polarization polarization)
 { if (polarization != Hardware.Drivers.Parameter.Polarization.NA) { _mastDriver.SetPolarization(polarization); } if (PolarizationChanged != null) { PolarizationChanged(polarization); } }
