@@ -95,6 +95,24 @@ namespace Elvadex.Tests
             var shunt = new ShuntFactorGeneric();
             shunt.ParseDataFromText("f [MHz]\tR [Ohm]\n1\t10\n10\t10.5");
             Assert.Equal(10.5m, shunt.DataSeriesCollection[0].GetY(1));
+
+            var info = new KeyValuePairList<string, string>();
+            info.Add(Theoretical_NSIL.RX_Height, "1m");
+            info.Add(Theoretical_NSIL.TX_Height, "2m");
+            info.Add(Theoretical_NSIL.TX_MeasurementDistance, "3m");
+            var nsil = new Theoretical_NSIL();
+            nsil.DataInfo = info;
+            Assert.Equal(3m, nsil.GetTXDistance().GetValue(DistanceUnit.m));
+
+            var oats = new DAF_OATS();
+            KeyValuePairList<string, string> noDistance = new DAF_OATS().DataInfo;
+            noDistance.RemoveAll(p => p.Key == DAF_OATS.TX_MeasurementDistance);
+            Assert.Throws<ArgumentException>(() => oats.DataInfo = noDistance);
+
+            var apr = new APR_FreeSpace();
+            var noApr = new List<FrequencyLogMagnitudeSeries> { new FrequencyLogMagnitudeSeries("X", FrequencyUnit.MHz, LogUnit.dB) };
+            Assert.Throws<ArgumentException>(() => apr.DataSeriesCollection = noApr);
+            Assert.NotNull(apr.GetSeries(APR_FreeSpace.APR_POSITION_NAME));
         }
 
         [Fact]
