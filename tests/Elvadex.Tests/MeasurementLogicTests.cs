@@ -116,6 +116,25 @@ namespace Elvadex.Tests
         }
 
         [Fact]
+        public void CopiedTracesArePastedIntoSeveralPositions()
+        {
+            var source = new MeasurementPositionData<XYDataSeries>("A", false);
+            source.AddTrace(new MeasurementPositionTraceData<XYDataSeries>(1, null) { DataSeries = Series(30, -10, 1000, -20) });
+            CopyPaste.CopyTraces(source, source.TraceData.ToArray());
+
+            var range = new FrequencyRange(new FrequencyMagnitude(30), new FrequencyMagnitude(1000));
+            FrequencySegments segments = FrequencySegments.Parse("Start\tStop\tStep\r\n30 MHz\t1 GHz\t10 MHz");
+            var b = new MeasurementPositionData<XYDataSeries>("B", false);
+            var c = new MeasurementPositionData<XYDataSeries>("C", false);
+            CopyPaste.PasteTraces(b, range, segments);
+            CopyPaste.PasteTraces(c, range, segments);
+
+            Assert.StartsWith("B", b.ActiveTrace.DataSeries.Name);
+            Assert.StartsWith("C", c.ActiveTrace.DataSeries.Name);
+            Assert.Equal(2, CopyPaste.MeasurementPositionTraceDataClipboard[0].DataSeries.Count);
+        }
+
+        [Fact]
         public void UncertaintyIsLookedUpInTheShippedWorkbook()
         {
             var handler = new UncertaintyDefinitionHandler();
