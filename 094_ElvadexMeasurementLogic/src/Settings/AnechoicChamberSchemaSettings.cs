@@ -81,9 +81,10 @@ namespace Elvadex.MeasurementLogic.Settings {
 			dlg.Filter = "Daltalix Setting Files|*.csf";
 			dlg.Title = "Save GTEM Cell settings file";
 			FileOpenPaths fileOpenPaths = Globals.FileOpenPaths;
-			// Unlike Load, this reads FileOpenPaths without a null check, so Globals.FileOpenPaths
-			// must be set before saving.
-			dlg.InitialDirectory = fileOpenPaths.DaltalixFilePath;
+			// Unlike Load, this sets the stored folder without a check that it exists.
+			if (fileOpenPaths != null) {
+				dlg.InitialDirectory = fileOpenPaths.DaltalixFilePath;
+			}
 			if ((dlg.ShowDialog() != true) || string.IsNullOrEmpty(dlg.FileName)) {
 				return false;
 			}

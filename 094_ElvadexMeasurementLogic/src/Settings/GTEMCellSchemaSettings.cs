@@ -61,7 +61,7 @@ public class GTEMCellSchemaSettings
     {
         var saveDia = new SaveFileDialog
         {
-            InitialDirectory = Globals.FileOpenPaths.DaltalixFilePath,
+            InitialDirectory = Globals.FileOpenPaths?.DaltalixFilePath,
             Title = "Save GTEM Cell settings file",
             Filter = "Daltalix Setting Files|*.csf"
         };
