@@ -39,6 +39,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 		    set
 		    {
 		        this.deviceSelectionEnabled = value;
+		        this.DeviceUnderTestControl.IsEnabled = value;
 		    }
 		}
 
