@@ -72,8 +72,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
                 InitColumns(_segments);
 
-                // A locked set may still be viewed and saved, but its rows and Start, Stop and
-                // Step cannot be changed from here.
+                // A locked set may still be viewed and saved, but its rows and values cannot be
+                // changed from here.
                 MenuItemInsertRow.IsEnabled = !_segments.IsLocked;
                 MenuItemLoad.IsEnabled = !_segments.IsLocked;
                 MenuItemImportFromClipboard.IsEnabled = !_segments.IsLocked;
@@ -136,7 +136,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                                 tooltip = p.DeviceType;
                             }
 
-                            SegmentsGrid.Columns.Add(CreateColumn(p.Name, "Parameters[" + index + "].ValueAsString", false, tooltip));
+                            SegmentsGrid.Columns.Add(CreateColumn(p.Name, "Parameters[" + index + "].ValueAsString", o.IsLocked, tooltip));
                         }
 
                         // The index advances for hidden parameters too, so the binding path
@@ -315,6 +315,12 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                         return false;
                     }
 
+                    // Two identical segments overlap fully, which the strict checks below miss.
+                    if (start.HasValue && stop.HasValue && (start == otherStart) && (stop == otherStop))
+                    {
+                        return false;
+                    }
+
                     // Each of these four checks uses strict comparisons, so segments that only
                     // touch at an edge, such as 20-40 and 40-60, count as consistent.
                     if ((start > otherStart) && (start < otherStop))
@@ -445,7 +451,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void ContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            MenuItemDeleteRow.IsEnabled = (Segments.Count > 1);
+            MenuItemDeleteRow.IsEnabled = !Segments.IsLocked && (Segments.Count > 1);
         }
 
         /// <summary>
