@@ -154,7 +154,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                             toolTip = current.DeviceType;
                         }
 
-                        SegmentsGrid.Columns.Add(UI(current.Name, "Parameters[" + dynamicParametersBasePropertyIndex + "].ValueAsString", false, (string)toolTip));
+                        SegmentsGrid.Columns.Add(UI(current.Name, "Parameters[" + dynamicParametersBasePropertyIndex + "].ValueAsString", segments.IsLocked, (string)toolTip));
                     }
 
                     dynamicParametersBasePropertyIndex++;
