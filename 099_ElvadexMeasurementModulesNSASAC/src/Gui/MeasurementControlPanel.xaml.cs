@@ -77,9 +77,8 @@ namespace Elvadex.MeasurementModules.NSA_SAC.Gui
 
                 this.MeasurementLayout.SelectedPositionChanged -= this.MeasurementLayout_SelectedPositionChanged;
                 this.MeasurementLayout.SelectedPositionChanged += this.MeasurementLayout_SelectedPositionChanged;
-                // The getter ignores its argument and reports whether the currently selected
-                // position has traces, not whether position p does.
-                this.MeasurementLayout.FinishStatusGetter = p => this.MeasurementPositionsControl.MeasurementControlDataInfo.SelectedPosition.TraceCount > 0;
+                // The getter reports whether position p has traces, matching by position Id.
+                this.MeasurementLayout.FinishStatusGetter = p => this.MeasurementPositionsControl.MeasurementData.PositionsData.Any(d => string.Equals(p.ToString(), d.Id) && d.TraceCount > 0);
 
                 this.MeasurementPositionsControl.AdvancedModeEnabled = this.Measurement.IsAdvancedMode;
                 this.MeasurementTracesControl.AdvancedModeEnabled = this.Measurement.IsAdvancedMode;
