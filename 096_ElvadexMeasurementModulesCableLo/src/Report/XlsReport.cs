@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
@@ -21,18 +20,13 @@ namespace Elvadex.MeasurementModules.CableLoss.Report
 			MeasurementSettings = module.MeasurementLogic.MeasurementSettings;
 		}
 
-		/// <summary>
-		/// Keeps this method from being inlined, so GetCallingAssembly below sees the caller of
-		/// WriteToFile and not the caller of an inlined copy.
-		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void WriteToFile(String filePath)
 		{
 			var cableLossMeas = (CableLossImpl) MeasurementModule;
 			// The resource name follows the namespace, so renaming the namespace breaks the
 			// template lookup.
 			string templateReportName = GetType().Namespace + ".reporttemplate.xlsx";
-			var assembly = System.Reflection.Assembly.GetCallingAssembly();
+			var assembly = GetType().Assembly;
 			using (Stream stream = assembly.GetManifestResourceStream(templateReportName))
 			{
 				this.Editor.Load(stream, ExcelFiletype.Xlsx);
