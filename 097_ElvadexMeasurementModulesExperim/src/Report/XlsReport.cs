@@ -28,13 +28,13 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement.Report
             string deviationLimitsSheetName = ResourceFile.KEY_DEVIATION_LIMITS;
             string path = GetType().Namespace + ".reporttemplate.xlsx";
 
-            // The template is read from resources embedded in the calling assembly, under the name
-            // built from this class's namespace plus ".reporttemplate.xlsx". Loading must finish
-            // before any sheet is looked up.
-            using(Stream stream = Assembly.GetCallingAssembly().GetManifestResourceStream(path))
+            // The template is read from resources embedded in the assembly that defines this
+            // report type, under the name built from this class's namespace plus
+            // ".reporttemplate.xlsx". Loading must finish before any sheet is looked up.
+            using(Stream stream = GetType().Assembly.GetManifestResourceStream(path))
             {
                 Editor.Load(stream, ExcelFiletype.Xlsx);
-            }// using (Stream stream = Assembly.GetCallingAssembly().GetManifestResourceStream(path))
+            }// using (Stream stream = GetType().Assembly.GetManifestResourceStream(path))
 
             XlsReportUtils.Write(MeasurementModule.MeasurementInfo, GetSheet("Measurement Info"), 1, 1, Editor);
 
