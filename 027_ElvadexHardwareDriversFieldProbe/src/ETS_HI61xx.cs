@@ -90,9 +90,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI6113
 
 		private void NrReadOutChanged(IDeviceParameter parameter)
 		{
-			// Convert.ToUInt16 throws on "MAX", one of the allowed choices, so selecting it raises
-			// an error inside the listener.
-			ReadoutCount= Convert.ToUInt16(this._nrReadOut.ToString());
+			// A non-numeric choice such as "MAX" keeps the last count.
+			ushort count;
+			if (ushort.TryParse(this._nrReadOut.ToString(), out count))
+				ReadoutCount = count;
 		}
 
 		protected override void ConfigureConnection(DeviceConnection conn)

@@ -158,8 +158,10 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
             // Reads the parameter through ToString(), not ValueAsString as SetNrReads does.
-            // Convert.ToUInt16 throws on any text that is not a number from 0 to 65535.
-            ReadoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // A non-numeric choice such as "Custom" keeps the last count.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                ReadoutCount = count;
         }
 
         protected override void ConfigureConnection(DeviceConnection conn)

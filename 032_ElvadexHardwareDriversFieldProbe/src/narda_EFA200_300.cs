@@ -111,8 +111,10 @@ using FrequencyRange = Elvadex.Hardware.Drivers.Parameter.FrequencyRange;
         private void NrReadOutChanged(IDeviceParameter parameter)
         {
             // Converts the parameter's text to a count. A non-numeric choice such as the Auto
-            // entry makes Convert.ToUInt16 throw, so _readoutCount keeps its old value.
-            _readoutCount = Convert.ToUInt16(_nrReadOut.ToString());
+            // entry keeps the old value.
+            ushort count;
+            if (ushort.TryParse(_nrReadOut.ToString(), out count))
+                _readoutCount = count;
         }
 
         public override SensorsList GetSensorsList()
