@@ -776,7 +776,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             // default button, so pressing Enter aborts.
             decimal maxInitialLevel = -20;
 
-            if (initialPower.GetValue(LogUnit.dB) > maxInitialLevel)
+            if (initialPower.GetValue(LogUnit.dBm) > maxInitialLevel)
             {
                 if (MessageBox.Show("Initial signal generator level is > " + maxInitialLevel.ToString() + "dBm, use this value anyway?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) == MessageBoxResult.No)
                     throw new Exception("Safety check failed.");
@@ -820,7 +820,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // The level never exceeds the system limit at the check frequency. The check fails
                 // before a step would cross it. For example, start −30 with limit −5 gives −30,
                 // −20, −10, then fails because −10 + 10 = 0 > −5.
-                if (powerLevel.Value + 10 > maxMagnitude.Value)
+                if (powerLevel.GetValue(LogUnit.dBm) + 10 > maxMagnitude.GetValue(LogUnit.dBm))
                     throw new Exception("Safety check failed.");
 
                 // powerLevel is the copy made from InitialPower, so raising it leaves the setting
@@ -969,7 +969,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
                     // Every frequency starts again from the initial power and a fresh receiver
                     // reading, not from the level reached at the previous frequency.
-                    double powerLevel = Convert.ToDouble(initialPower.Value);
+                    double powerLevel = Convert.ToDouble(initialPower.GetValue(LogUnit.dBm));
                     double measuredLevel = Convert.ToDouble(((LogMagnitude)receiverDriver.Start()).Value);
 
                     while (true)

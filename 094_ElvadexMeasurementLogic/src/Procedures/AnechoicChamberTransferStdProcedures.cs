@@ -598,7 +598,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // The level goes up in 10 dB steps. A step that would pass the maximum limit
                 // aborts instead of being applied, so the level set never goes above
                 // maxLimitPoint.
-                if (powerLevel.Value + 10 > maxLimitPoint.Value)
+                if (powerLevel.GetValue(LogUnit.dBm) + 10 > maxLimitPoint.GetValue(LogUnit.dBm))
                 {
                     throw new Exception("Safety check failed.");
                 }

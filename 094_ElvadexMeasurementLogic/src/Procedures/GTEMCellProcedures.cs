@@ -657,7 +657,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 					break;
 
 				// Raise the level by 10 dB unless the maximum would be exceeded
-				if (powerLevel.Value + 10 > maxPowerLevel.Value)
+				if (powerLevel.GetValue(LogUnit.dBm) + 10 > maxPowerLevel.GetValue(LogUnit.dBm))
 					throw new Exception("Safety check failed.");
 
 				// The level is raised only after the check above, so the last level tried never
