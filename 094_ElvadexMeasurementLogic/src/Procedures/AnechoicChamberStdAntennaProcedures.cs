@@ -782,6 +782,9 @@ namespace Elvadex.MeasurementLogic.Procedures
                     throw new Exception("Safety check failed.");
             }
 
+            if (initialPower.GetValue(LogUnit.dBm) > maxMagnitude.GetValue(LogUnit.dBm))
+                throw new Exception("Safety check failed.");
+
             var powerLevelParameter = new LogMagnitudeParameter("PowerLevel", initialPower, null, null);
 
             if (singleFrequencySignalGeneratorDriver != null)

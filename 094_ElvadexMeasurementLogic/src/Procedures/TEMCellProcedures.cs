@@ -519,6 +519,8 @@ namespace Elvadex.MeasurementLogic.Procedures
             if (sgPower.GetValue(LogUnit.dBm) > safetyCheckPower)
                 if (MessageBox.Show("Initial signal generator level is > " + safetyCheckPower.ToString() + "dBm, use this value anyway?", "Warning", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.No) == MessageBoxResult.No)
                     throw new Exception("Safety check failed.");
+            if (sgPower.GetValue(LogUnit.dBm) > minPower.GetValue(LogUnit.dBm))
+                throw new Exception("Safety check failed.");
 
             LogMagnitudeParameter p = new LogMagnitudeParameter("PowerLevel", sgPower, null, null);
             if (sg != null)
