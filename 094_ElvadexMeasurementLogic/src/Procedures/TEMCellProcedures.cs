@@ -330,9 +330,9 @@ namespace Elvadex.MeasurementLogic.Procedures
             for (int i = 0; i < p4.Count; i++)
             {
                 decimal freq = p4.GetX(i);
-                // GetECalculated takes dBW, so each P4 point is converted from its own unit first;
-                // passing dBm here would give a field 30 dB too high in power.
-                double ecalcp = GetECalculated((double)p4.GetAmplitudeMagnitude(i).GetValue(LogUnit.dBW).Value);
+                // GetECalculated takes dBm, so each P4 point is converted from its own unit first;
+                // passing dBW here would give a field 30 dB too low in power.
+                double ecalcp = GetECalculated((double)p4.GetAmplitudeMagnitude(i).GetValue(LogUnit.dBm).Value);
                 e1FieldStrengthData.Add(freq, Convert.ToDecimal(ecalcp));
             }
 
@@ -385,7 +385,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             for (int i = 0; i < minPower.Count; i++)
             {
                 decimal freq = minPower.GetX(i);
-                double eCalc = GetECalculated((double)minPower.GetAmplitudeMagnitude(i).GetValue(LogUnit.dBW).Value);
+                double eCalc = GetECalculated((double)minPower.GetAmplitudeMagnitude(i).GetValue(LogUnit.dBm).Value);
                 e1FieldStrengthData.Add(freq, Convert.ToDecimal(eCalc));
             }
 
@@ -416,7 +416,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
         /// <summary>
         /// Field in the cell from the input power: E = sqrt(P * Z) / d, where d is half of the b
-        /// dimension. Example: b in dBW of 0 is 1 W; with Z = 50 Ohm and b = 0.2 m (d = 0.1 m), E =
+        /// dimension. Example: b of 30 dBm is 1 W; with Z = 50 Ohm and b = 0.2 m (d = 0.1 m), E =
         /// sqrt(50) / 0.1, about 70.7 V/m.
         /// </summary>
         private double GetECalculated(double b)
