@@ -518,8 +518,7 @@ namespace Elvadex.MeasurementLogic.Data
                 decimal step = rotationScan.Step.Magnitude.GetValueInUnit(data.DataSeries.XUnit).Value;
                 decimal x = start;
                 // The stop angle itself is never added: with start 0, stop 360 and step 90 the
-                // grid is 0, 90, 180, 270. A step of zero or less keeps this loop from ending
-                // whenever start is below stop.
+                // grid is 0, 90, 180, 270. A step of zero or less adds the start angle only.
                 while (x < stop)
                 {
                     decimal? yInterpolated = data.DataSeries.GetYInterpolated(x);
@@ -528,6 +527,8 @@ namespace Elvadex.MeasurementLogic.Data
                         throw new ArgumentException("Unable to interpolate Y value for X = " + x);
                     }
                     series.Add(x, yInterpolated.Value);
+                    if (step <= 0)
+                        break;
                     x += step;
                 }
                 data.DataSeries = series;
