@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Elvadex.Common.Data;
+using Elvadex.Hardware.Drivers.Parameter.Base;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Parameters;
 using Xunit;
@@ -75,6 +76,32 @@ namespace Elvadex.Tests
             FrequencySegments segments = FrequencySegments.Parse("Start\tStop\tStep\r\n30 MHz\t200 MHz\t10 MHz\r\n200 MHz\t1 GHz\t50 MHz");
             Assert.Equal(2, segments.Count);
             Assert.Equal("1 GHz", segments[1].Stop.ValueAsString);
+            Assert.Single(FrequencySegments.Parse("f [MHz]\r\n30\r\n40"));
+            List<decimal> divided = FrequencySegments.Parse("Start\tStop\tStep\r\n1 MHz\t5 MHz\t1 MHz").GetFrequencies(FrequencyUnit.MHz, 0.1, new FrequencyMagnitude(10, FrequencyUnit.MHz));
+            Assert.Equal(5m, divided[divided.Count - 1]);
+        }
+
+        [Fact]
+        public void FieldStrengthLevelsAndLimits()
+        {
+            var center = new FieldStrengthCenter(new FieldStrengthParameter("Center", "100 mV/m"),
+                new LogMagnitudeParameter("Variation", new LogMagnitude(0.3m, LogUnit.dB), null, null), new LogMagnitudeParameter("Step", new LogMagnitude(0.1m, LogUnit.dB), null, null));
+            Assert.Equal(7, center.GetSegments().Count);
+            Assert.Equal(0.1 * Math.Pow(10, 0.3 / 20), (double)center.GetRange().Stop.Magnitude.GetValue(FieldStrengthUnit.Vperm), 6);
+
+            // 300 / f^0.7 and 660 / f^0.7 V/m with f in MHz; the curves hold their frequencies in Hz.
+            var icnirp = new ICNIRPParameter { ValueAsString = "E ICNIRP 2020 Gen. Pub." };
+            Assert.Equal(300, (double)icnirp.Selected.GetYInterpolated(1000000, true, true), 0);
+            icnirp.ValueAsString = "E ICNIRP 2020 Occ.";
+            Assert.Equal(660, (double)icnirp.Selected.GetYInterpolated(1000000, true, true), 0);
+        }
+
+        [Fact]
+        public void FreshSettingsHaveNoDeviceParameters()
+        {
+            var settings = new Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings();
+            Assert.Empty(settings.DeviceParameters);
+            Assert.Null(settings.GetDeviceParameter("Signal Generator", "Power"));
         }
 
         [Fact]
