@@ -595,7 +595,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             TextViewer v = new TextViewer();
             v.Owner = this;
             v.Title = "Help";
-            v.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_distance_segments_table");
+            v.Text = Elvadex.MeasurementModules.Properties.Resources.ResourceManager.GetString("How_import_distance_segments_table");
             v.ShowDialog();
         }
 

@@ -498,7 +498,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
          // Without a text key, the help window opens with no text.
          if (this.editData.HowToImportTextKey != null)
          {
-            helpWindow.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString(this.editData.HowToImportTextKey);
+            helpWindow.Text = Elvadex.MeasurementModules.Properties.Resources.ResourceManager.GetString(this.editData.HowToImportTextKey);
          }
 
          helpWindow.Owner = this;

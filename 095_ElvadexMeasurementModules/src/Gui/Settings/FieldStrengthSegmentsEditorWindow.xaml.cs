@@ -676,7 +676,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
             tv.Owner = this;
             tv.Title = "Help";
-            tv.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_fieldstrength_segments_table");
+            tv.Text = Elvadex.MeasurementModules.Properties.Resources.ResourceManager.GetString("How_import_fieldstrength_segments_table");
 
             tv.ShowDialog();
         }

@@ -624,7 +624,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             TextViewer textViewer = new TextViewer();
             textViewer.Owner = this;
             textViewer.Title = "Help";
-            textViewer.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_frequency_segments_table");
+            textViewer.Text = Elvadex.MeasurementModules.Properties.Resources.ResourceManager.GetString("How_import_frequency_segments_table");
             textViewer.ShowDialog();
         }
     }

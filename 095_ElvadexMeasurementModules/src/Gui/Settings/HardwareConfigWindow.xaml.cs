@@ -574,7 +574,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 			// Without a help text key the viewer opens empty.
 			if (this.originalFactorData.HowToImportTextKey != null)
 			{
-				viewer.Text = mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString(this.originalFactorData.HowToImportTextKey);
+				viewer.Text = Elvadex.MeasurementModules.Properties.Resources.ResourceManager.GetString(this.originalFactorData.HowToImportTextKey);
 			}
 			
 			viewer.ShowDialog();

@@ -300,7 +300,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 			TextViewer w = new TextViewer();
 			w.Owner = this;
 			w.Title = "Help";
-			w.Text = (string)mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg.ResourceManager.GetString("How_import_factor_file");
+			w.Text = (string)Elvadex.MeasurementModules.Properties.Resources.ResourceManager.GetString("How_import_factor_file");
 			w.ShowDialog();
 		}
 

@@ -1,4 +1,4 @@
-namespace mSy6DEixuEK55X8py3 {
+namespace Elvadex.MeasurementModules.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -8,7 +8,7 @@ namespace mSy6DEixuEK55X8py3 {
     // with the /str option, or rebuild your VS project.
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal class NIVwTcwRUffXF4NKtg {
+    internal class Resources {
         
         /// <summary>
         /// Created on first use by the ResourceManager getter and reused afterwards.
@@ -21,7 +21,7 @@ namespace mSy6DEixuEK55X8py3 {
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal NIVwTcwRUffXF4NKtg() {
+        internal Resources() {
         }
         
         /// <summary>
@@ -35,7 +35,7 @@ namespace mSy6DEixuEK55X8py3 {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     // The base name must match the embedded .resources name, namespace plus class
                     // name, or every GetString below returns null.
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("mSy6DEixuEK55X8py3.NIVwTcwRUffXF4NKtg", typeof(NIVwTcwRUffXF4NKtg).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Elvadex.MeasurementModules.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
