@@ -188,7 +188,7 @@ namespace Elvadex.MeasurementModules.CableLoss.Gui
             new DataHandler(m_measurement).RecalculateResults();
         }
 
-        void OnMeasurementControlDataChanged(MeasurementControlDataInfo f4UhFhd8b)
+        void OnMeasurementControlDataChanged(MeasurementControlDataInfo info)
         {
             UpdateMeasurementComponents();
         }
