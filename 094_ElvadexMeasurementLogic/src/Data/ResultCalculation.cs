@@ -1,5 +1,6 @@
 using Elvadex.Common;
 using Elvadex.Common.Data;
+using Elvadex.MeasurementLogic.Algo;
 using Elvadex.MeasurementLogic.Data;
 using Elvadex.MeasurementLogic.Settings;
 using System;
@@ -450,7 +451,7 @@ namespace Elvadex.MeasurementLogic.Data
                     {
                         double value = Convert.ToDouble(afhSeries.GetY(i));
 
-                        double result = value + 20 * Math.Log10(376.730313667);
+                        double result = value + 20 * Math.Log10(Constants.FreeSpaceImpedance);
 
                         antennaFactorSeries.Add(afhSeries.GetX(i), Convert.ToDecimal(result));
                     }

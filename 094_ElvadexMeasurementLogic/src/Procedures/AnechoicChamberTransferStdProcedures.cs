@@ -467,7 +467,7 @@ namespace Elvadex.MeasurementLogic.Procedures
                 // Far-field estimate from P = 1 W: E = sqrt(P * G * Z0 / (4 * pi * d * d)), with Z0
                 // about 376.73 ohm taken as the free-space impedance. Example: G = 2 and d = 1 m
                 // give sqrt(2 * 376.73 / 12.566), about 7.74 V/m.
-                double normFSSqrt = power * gain * 376.730313667 / (4 * Math.PI * distance * distance);
+                double normFSSqrt = power * gain * Constants.FreeSpaceImpedance / (4 * Math.PI * distance * distance);
                 result.Add(nfFactor.GetX(i), (decimal)Math.Sqrt(normFSSqrt));
             }
             return result;
