@@ -58,8 +58,8 @@ namespace Elvadex.Gui.Charting
                 // throws DivideByZeroException here instead of ArgumentException.
                 if (360 % value != 0)
                 {
-                    throw new ArgumentException((string) ("Invalid step value " + value.ToString() +
-                                                          ". Condition is 360 % step = 0."));
+                    throw new ArgumentException("Invalid step value " + value.ToString() +
+                                                ". Condition is 360 % step = 0.");
                 }
 
                 anglestep_ = value;
@@ -145,19 +145,19 @@ namespace Elvadex.Gui.Charting
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void DrawChart(Graphics g)
         {
-            Tuple<double, double> tuple = CalculateValuesRange(Data);
-            tuple = CustomRangeAxisRange ?? tuple;
+            Tuple<double, double> range = CalculateValuesRange(Data);
+            range = CustomRangeAxisRange ?? range;
             // An empty or reversed range would make the value-to-radius scale zero or negative, so
             // it throws here and OnPaint shows the message.
-            if (tuple.Item1 >= tuple.Item2)
+            if (range.Item1 >= range.Item2)
             {
-                throw new ArgumentException((string) ("Illegal display range <" + tuple.Item1 + "; " + tuple.Item2 +
-                                                      ">"));
+                throw new ArgumentException("Illegal display range <" + range.Item1 + "; " + range.Item2 +
+                                            ">");
             }
 
             AxisRangeInfo axisInfo = ((customRangeAxisTicks != null)
                 ? CreateCustomAxisData(customRangeAxisTicks, g)
-                : CalculateAxisData(tuple.Item1, tuple.Item2, maxAxisDivisionFactor, false, false, g));
+                : CalculateAxisData(range.Item1, range.Item2, maxAxisDivisionFactor, false, false, g));
             VerticalAxisAligmentData verticalAligment = CalculateVerticalAligment(axisInfo.TickTextWidth, g);
             HorizontalAxisAligmentData horizontalAligment = CalculateHorizontalAligment(axisInfo.TickTextHeight, g);
             ChartTitleAligmentData titleAligment = CalculateChartTitleAligment(g);
@@ -350,12 +350,12 @@ namespace Elvadex.Gui.Charting
         /// a gap.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void DrawSeries(Graphics e, PolarTransform g, Tuple<double, double> o)
+        private void DrawSeries(Graphics g, PolarTransform transform, Tuple<double, double> effectiveRange)
         {
             Pen pen = new Pen(Color.White);
             SolidBrush solidBrush = new SolidBrush(Color.White);
             Colors colors = new Colors();
-            int num = 0;
+            int seriesIndex = 0;
             foreach (ChartSeries datum in Data)
             {
                 // A series with no color gets the next palette color once. This writes to the
@@ -369,8 +369,8 @@ namespace Elvadex.Gui.Charting
                 pen.Width = datum.LineWidth;
                 solidBrush.Color = datum.Color;
                 GraphicsPath graphicsPath = new GraphicsPath();
-                List<PointF> list = new List<PointF>();
-                int num2 = 0;
+                List<PointF> linePoints = new List<PointF>();
+                int itemIndex = 0;
                 ChartPoint lastpoint = null;
                 foreach (ChartSeriesItem item in datum)
                 {
@@ -382,86 +382,86 @@ namespace Elvadex.Gui.Charting
                     if (item is ChartLine)
                     {
                         ChartLine chartLine = (ChartLine) item;
-                        double num3 = ClampValue(chartLine.Y1, o);
-                        double num4 = ClampValue(chartLine.Y2, o);
-                        if (double.IsNaN(num3))
+                        double y1 = ClampValue(chartLine.Y1, effectiveRange);
+                        double y2 = ClampValue(chartLine.Y2, effectiveRange);
+                        if (double.IsNaN(y1))
                         {
-                            num3 = o.Item2;
+                            y1 = effectiveRange.Item2;
                         }
 
-                        if (double.IsNaN(num4))
+                        if (double.IsNaN(y2))
                         {
-                            num4 = o.Item2;
+                            y2 = effectiveRange.Item2;
                         }
 
-                        Point point = g.ToPoint(chartLine.X1, num3);
-                        Point point2 = g.ToPoint(chartLine.X2, num4);
-                        graphicsPath.AddLine(point, point2);
-                        AddTooltipForPoint(point, new ChartPoint(chartLine.X1, num3), datum, num2, num);
-                        AddTooltipForPoint(point2, new ChartPoint(chartLine.X2, num4), datum, num2, num);
+                        Point lineStart = transform.ToPoint(chartLine.X1, y1);
+                        Point lineEnd = transform.ToPoint(chartLine.X2, y2);
+                        graphicsPath.AddLine(lineStart, lineEnd);
+                        AddTooltipForPoint(lineStart, new ChartPoint(chartLine.X1, y1), datum, itemIndex, seriesIndex);
+                        AddTooltipForPoint(lineEnd, new ChartPoint(chartLine.X2, y2), datum, itemIndex, seriesIndex);
                     }
                     else if (item is ChartArc)
                     {
                         ChartArc chartArc = (ChartArc) item;
-                        double num5 = ClampValue(chartArc.Value, o);
-                        if (double.IsNaN(num5))
+                        double arcValue = ClampValue(chartArc.Value, effectiveRange);
+                        if (double.IsNaN(arcValue))
                         {
-                            num5 = o.Item2;
+                            arcValue = effectiveRange.Item2;
                         }
 
-                        Rectangle rectangle = g.GetBoundingRectangle(num5);
+                        Rectangle rectangle = transform.GetBoundingRectangle(arcValue);
                         if (rectangle.Width != 0)
                         {
-                            float num6 = (float) (0.0 - (chartArc.EndAngle - chartArc.StartAngle));
+                            float sweep = (float) -(chartArc.EndAngle - chartArc.StartAngle);
                             // The sweep is negated because screen Y points down. The floor of 0.1°
                             // in either direction stops AddArc from getting a zero sweep.
-                            num6 = (num6 < 0f) ? Math.Min(num6, -0.1f) : Math.Max(num6, 0.1f);
-                            graphicsPath.AddArc(rectangle, (float) (0.0 - chartArc.StartAngle), num6);
-                            Point point3 = g.ToPoint(chartArc.StartAngle, num5);
-                            Point point4 = g.ToPoint(chartArc.EndAngle, num5);
-                            AddTooltipForPoint(point3, new ChartPoint(chartArc.StartAngle, num5), datum, num2, num);
-                            AddTooltipForPoint(point4, new ChartPoint(chartArc.EndAngle, num5), datum, num2, num);
+                            sweep = (sweep < 0f) ? Math.Min(sweep, -0.1f) : Math.Max(sweep, 0.1f);
+                            graphicsPath.AddArc(rectangle, (float) -chartArc.StartAngle, sweep);
+                            Point arcStart = transform.ToPoint(chartArc.StartAngle, arcValue);
+                            Point arcEnd = transform.ToPoint(chartArc.EndAngle, arcValue);
+                            AddTooltipForPoint(arcStart, new ChartPoint(chartArc.StartAngle, arcValue), datum, itemIndex, seriesIndex);
+                            AddTooltipForPoint(arcEnd, new ChartPoint(chartArc.EndAngle, arcValue), datum, itemIndex, seriesIndex);
                         }
                     }
                     else if (item is ChartPoint)
                     {
                         ChartPoint chartPoint = new ChartPoint((ChartPoint) item);
-                        chartPoint.YValue = ClampValue(chartPoint.YValue, o);
+                        chartPoint.YValue = ClampValue(chartPoint.YValue, effectiveRange);
                         if (double.IsNaN(chartPoint.YValue))
                         {
                             // An out-of-range point ends the current polyline at the outer circle.
                             // That point is then reused as the start of the next part, so the line
                             // follows the rim instead of joining across the gap.
-                            Point point5 = g.ToPoint(chartPoint.XValue, o.Item2);
+                            Point rimPoint = transform.ToPoint(chartPoint.XValue, effectiveRange.Item2);
                             if (datum.DrawPointLines)
                             {
-                                if (list.Count > 1)
+                                if (linePoints.Count > 1)
                                 {
-                                    list.Add(point5);
-                                    e.DrawCurve(pen, list.ToArray());
-                                    list = new List<PointF>();
-                                    list.Add(point5);
+                                    linePoints.Add(rimPoint);
+                                    g.DrawCurve(pen, linePoints.ToArray());
+                                    linePoints = new List<PointF>();
+                                    linePoints.Add(rimPoint);
                                 }
                                 else if (lastpoint != null && double.IsNaN(lastpoint.YValue) &&
                                          double.IsNaN(chartPoint.YValue))
                                 {
-                                    list.Clear();
-                                    list.Add(point5);
+                                    linePoints.Clear();
+                                    linePoints.Add(rimPoint);
                                 }
                             }
                         }
                         else
                         {
-                            Point point6 = g.ToPoint(chartPoint.XValue, chartPoint.YValue);
+                            Point position = transform.ToPoint(chartPoint.XValue, chartPoint.YValue);
                             if (datum.DrawPointShapes && !double.IsNaN(chartPoint.YValue))
                             {
-                                e.FillRectangle(solidBrush, point6.X - 1, point6.Y - 1, 3, 3);
+                                g.FillRectangle(solidBrush, position.X - 1, position.Y - 1, 3, 3);
                             }
 
-                            AddTooltipForPoint(point6, chartPoint, datum, num2, num);
+                            AddTooltipForPoint(position, chartPoint, datum, itemIndex, seriesIndex);
                             if (datum.DrawPointLines)
                             {
-                                list.Add(point6);
+                                linePoints.Add(position);
                             }
                         }
 
@@ -470,15 +470,15 @@ namespace Elvadex.Gui.Charting
                     else if (item is ChartLabel)
                     {
                         ChartLabel chartLabel = (ChartLabel) item;
-                        double num7 = ClampValue(chartLabel.Value, o);
-                        if (!double.IsNaN(num7))
+                        double labelValue = ClampValue(chartLabel.Value, effectiveRange);
+                        if (!double.IsNaN(labelValue))
                         {
-                            Point point7 = g.ToPoint(chartLabel.Angle, num7);
-                            int num8 = ScaleFont(tickLabelsMaxFontSize);
-                            Font font = new Font(fontName, num8);
-                            SizeF sizeF = e.MeasureString(chartLabel.Text, font);
-                            float num9 = (float) point7.Y - sizeF.Height / 2f;
-                            e.DrawString(chartLabel.Text, font, solidBrush, (float) point7.X, num9,
+                            Point labelPosition = transform.ToPoint(chartLabel.Angle, labelValue);
+                            int fontSize = ScaleFont(tickLabelsMaxFontSize);
+                            Font font = new Font(fontName, fontSize);
+                            SizeF sizeF = g.MeasureString(chartLabel.Text, font);
+                            float top = (float) labelPosition.Y - sizeF.Height / 2f;
+                            g.DrawString(chartLabel.Text, font, solidBrush, (float) labelPosition.X, top,
                                 new StringFormat());
                             font.Dispose();
                         }
@@ -486,25 +486,25 @@ namespace Elvadex.Gui.Charting
 
                     // The item index counts every item, including labels, so tooltip keys match
                     // item positions in the series.
-                    num2++;
+                    itemIndex++;
                 }
 
                 // Points that are still pending are drawn as one polyline, or as a curve when
                 // DrawSplines is set.
-                if (list.Count > 1)
+                if (linePoints.Count > 1)
                 {
                     if (DrawSplines)
                     {
-                        e.DrawCurve(pen, list.ToArray());
+                        g.DrawCurve(pen, linePoints.ToArray());
                     }
                     else
                     {
-                        e.DrawLines(pen, list.ToArray());
+                        g.DrawLines(pen, linePoints.ToArray());
                     }
                 }
 
-                e.DrawPath(pen, graphicsPath);
-                num++;
+                g.DrawPath(pen, graphicsPath);
+                seriesIndex++;
             }
 
             pen.Dispose();
@@ -531,11 +531,11 @@ namespace Elvadex.Gui.Charting
         /// region. It runs before the grid so grid lines stay visible on top of the fill.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void DrawFilledSeries(Graphics e, PolarTransform g, Tuple<double, double> o)
+        private void DrawFilledSeries(Graphics g, PolarTransform transform, Tuple<double, double> effectiveRange)
         {
             Pen pen = new Pen(Color.White);
             SolidBrush solidBrush = new SolidBrush(Color.White);
-            int num = 0;
+            int seriesIndex = 0;
             foreach (ChartSeries datum in Data)
             {
                 if (!datum.Fill)
@@ -546,68 +546,68 @@ namespace Elvadex.Gui.Charting
                 pen.Color = datum.Color;
                 solidBrush.Color = datum.Color;
                 GraphicsPath graphicsPath = new GraphicsPath();
-                int num2 = 0;
+                int itemIndex = 0;
                 foreach (ChartSeriesItem item in datum)
                 {
                     if (item is ChartLine)
                     {
                         ChartLine chartLine = (ChartLine) item;
-                        double num3 = ClampValue(chartLine.Y1, o);
-                        double num4 = ClampValue(chartLine.Y2, o);
-                        if (double.IsNaN(num3))
+                        double y1 = ClampValue(chartLine.Y1, effectiveRange);
+                        double y2 = ClampValue(chartLine.Y2, effectiveRange);
+                        if (double.IsNaN(y1))
                         {
-                            num3 = o.Item2;
+                            y1 = effectiveRange.Item2;
                         }
 
-                        if (double.IsNaN(num4))
+                        if (double.IsNaN(y2))
                         {
-                            num4 = o.Item2;
+                            y2 = effectiveRange.Item2;
                         }
 
-                        Point point = g.ToPoint(chartLine.X1, num3);
-                        Point point2 = g.ToPoint(chartLine.X2, num4);
-                        graphicsPath.AddLine(point, point2);
+                        Point lineStart = transform.ToPoint(chartLine.X1, y1);
+                        Point lineEnd = transform.ToPoint(chartLine.X2, y2);
+                        graphicsPath.AddLine(lineStart, lineEnd);
                         if (datum.DrawPointShapes)
                         {
-                            e.FillRectangle(solidBrush, point.X - 1, point.Y - 1, 4, 4);
-                            e.FillRectangle(solidBrush, point2.X - 1, point2.Y - 1, 4, 4);
+                            g.FillRectangle(solidBrush, lineStart.X - 1, lineStart.Y - 1, 4, 4);
+                            g.FillRectangle(solidBrush, lineEnd.X - 1, lineEnd.Y - 1, 4, 4);
                         }
 
-                        AddTooltipForPoint(point, new ChartPoint(chartLine.X1, num3), datum, num2, num);
-                        AddTooltipForPoint(point2, new ChartPoint(chartLine.X2, num4), datum, num2, num);
+                        AddTooltipForPoint(lineStart, new ChartPoint(chartLine.X1, y1), datum, itemIndex, seriesIndex);
+                        AddTooltipForPoint(lineEnd, new ChartPoint(chartLine.X2, y2), datum, itemIndex, seriesIndex);
                         continue;
                     }
 
                     if (item is ChartArc)
                     {
                         ChartArc chartArc = (ChartArc) item;
-                        double num5 = ClampValue(chartArc.Value, o);
-                        if (double.IsNaN(num5))
+                        double arcValue = ClampValue(chartArc.Value, effectiveRange);
+                        if (double.IsNaN(arcValue))
                         {
-                            num5 = o.Item2;
+                            arcValue = effectiveRange.Item2;
                         }
 
-                        Rectangle rectangle = g.GetBoundingRectangle(num5);
+                        Rectangle rectangle = transform.GetBoundingRectangle(arcValue);
                         if (rectangle.Width != 0)
                         {
-                            graphicsPath.AddArc(rectangle, (float) (0.0 - chartArc.StartAngle),
-                                (float) (0.0 - (chartArc.EndAngle - chartArc.StartAngle)));
-                            Point point3 = g.ToPoint(chartArc.StartAngle, num5);
-                            Point point4 = g.ToPoint(chartArc.EndAngle, num5);
+                            graphicsPath.AddArc(rectangle, (float) -chartArc.StartAngle,
+                                (float) -(chartArc.EndAngle - chartArc.StartAngle));
+                            Point arcStart = transform.ToPoint(chartArc.StartAngle, arcValue);
+                            Point arcEnd = transform.ToPoint(chartArc.EndAngle, arcValue);
                             if (datum.DrawPointShapes)
                             {
-                                e.FillRectangle(solidBrush, point3.X - 1, point3.Y - 1, 4, 4);
-                                e.FillRectangle(solidBrush, point4.X - 1, point4.Y - 1, 4, 4);
+                                g.FillRectangle(solidBrush, arcStart.X - 1, arcStart.Y - 1, 4, 4);
+                                g.FillRectangle(solidBrush, arcEnd.X - 1, arcEnd.Y - 1, 4, 4);
                             }
 
-                            AddTooltipForPoint(point3, new ChartPoint(chartArc.StartAngle, num5), datum, num2, num);
-                            AddTooltipForPoint(point4, new ChartPoint(chartArc.EndAngle, num5), datum, num2, num);
+                            AddTooltipForPoint(arcStart, new ChartPoint(chartArc.StartAngle, arcValue), datum, itemIndex, seriesIndex);
+                            AddTooltipForPoint(arcEnd, new ChartPoint(chartArc.EndAngle, arcValue), datum, itemIndex, seriesIndex);
                         }
                     }
                 }
 
-                e.FillRegion(solidBrush, new Region(graphicsPath));
-                num++;
+                g.FillRegion(solidBrush, new Region(graphicsPath));
+                seriesIndex++;
             }
 
             pen.Dispose();
@@ -615,14 +615,14 @@ namespace Elvadex.Gui.Charting
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private double ClampValue(double e, Tuple<double, double> g)
+        private double ClampValue(double value, Tuple<double, double> range)
         {
-            if (e < g.Item1)
+            if (value < range.Item1)
             {
-                return g.Item1;
+                return range.Item1;
             }
 
-            return (e > g.Item2) ? double.NaN : e;
+            return (value > range.Item2) ? double.NaN : value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -640,8 +640,8 @@ namespace Elvadex.Gui.Charting
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Point GetCenter(Point begining, int size)
         {
-            int num = size / 2;
-            return new Point(begining.X + num, begining.Y + num);
+            int halfSize = size / 2;
+            return new Point(begining.X + halfSize, begining.Y + halfSize);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -655,11 +655,11 @@ namespace Elvadex.Gui.Charting
         {
             // Width is reduced by space for axis labels on both sides, height by the title and
             // bottom labels, and the smaller of the two is used so the chart stays circular.
-            int num = Math.Min(Height - spaceForTitle - spaceForAxisLabels, Width - 2 * spaceForAxisLabels);
+            int diameter = Math.Min(Height - spaceForTitle - spaceForAxisLabels, Width - 2 * spaceForAxisLabels);
             // Rounds the diameter down to a multiple of 2 × the division factor so every ring
             // radius is a whole pixel. For example, 407 px with 5 divisions gives 2 × floor(40.7)
             // × 5 = 400.
-            return 2 * (int) Math.Floor((double) num * 0.5 / (double) axisDivisionFactor) * axisDivisionFactor;
+            return 2 * (int) Math.Floor((double) diameter * 0.5 / (double) axisDivisionFactor) * axisDivisionFactor;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -711,21 +711,21 @@ namespace Elvadex.Gui.Charting
             [MethodImpl(MethodImplOptions.NoInlining)]
             public PointF ToPointF(double angle, double value)
             {
-                double num = ValueToRadius(value);
-                double num2 = center_.X + num * Math.Cos(PolarChart.ToRadians(angle));
-                double num3 = center_.Y - num * Math.Sin(PolarChart.ToRadians(angle));
-                return new PointF((float) num2, (float) num3);
+                double radius = ValueToRadius(value);
+                double x = center_.X + radius * Math.Cos(PolarChart.ToRadians(angle));
+                double y = center_.Y - radius * Math.Sin(PolarChart.ToRadians(angle));
+                return new PointF((float) x, (float) y);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public Point ToPoint(double angle, double value)
             {
-                double num = ValueToRadius(value);
-                double num2 = center_.X + num * Math.Cos(PolarChart.ToRadians(angle));
-                double num3 = center_.Y - num * Math.Sin(PolarChart.ToRadians(angle));
+                double radius = ValueToRadius(value);
+                double x = center_.X + radius * Math.Cos(PolarChart.ToRadians(angle));
+                double y = center_.Y - radius * Math.Sin(PolarChart.ToRadians(angle));
                 // The cast to int truncates toward zero, so points can move up to one pixel toward
                 // the origin.
-                return new Point((int) num2, (int) num3);
+                return new Point((int) x, (int) y);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -739,8 +739,8 @@ namespace Elvadex.Gui.Charting
             [MethodImpl(MethodImplOptions.NoInlining)]
             public Rectangle GetBoundingRectangle(double value)
             {
-                int num = (int) ValueToRadius(value);
-                return new Rectangle(center_.X - num, center_.Y - num, 2 * num, 2 * num);
+                int radius = (int) ValueToRadius(value);
+                return new Rectangle(center_.X - radius, center_.Y - radius, 2 * radius, 2 * radius);
             }
         }
     }
