@@ -14,52 +14,44 @@ namespace Elvadex.MeasurementLogic.Data
         {
             if (position != null && position.TraceCount > 0)
             {
-                decimal? nullable = null;
-                decimal? nullable2 = null;
+                decimal? minDistance = null;
+                decimal? maxDistance = null;
                 foreach (MeasurementPositionTraceData<XYDataSeries> traceDatum in position.TraceData)
                 {
                     // Min and max distances are tracked, but only the maximum feeds the
                     // correction.
-                    decimal? value = traceDatum.DataSeries.Distance.GetValue(DistanceUnit.m);
-                    decimal? nullable3 = nullable;
-                    decimal? num = value;
-                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() > num.GetValueOrDefault() && num.HasValue))
+                    decimal? distance = traceDatum.DataSeries.Distance.GetValue(DistanceUnit.m);
+                    if (!minDistance.HasValue || (minDistance.GetValueOrDefault() > distance.GetValueOrDefault() && distance.HasValue))
                     {
-                        nullable = value;
+                        minDistance = distance;
                     }
-                    nullable3 = nullable2;
-                    num = value;
-                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() < num.GetValueOrDefault() && num.HasValue))
+                    if (!maxDistance.HasValue || (maxDistance.GetValueOrDefault() < distance.GetValueOrDefault() && distance.HasValue))
                     {
-                        nullable2 = value;
+                        maxDistance = distance;
                     }
                 }
                 // A position code matching no rule in ComputeD gives NaN, which then spreads into
                 // every corrected value.
-                double num2 = ComputeD(position.Id, r, d, Convert.ToDouble(nullable2));
+                double referenceDistance = ComputeD(position.Id, r, d, Convert.ToDouble(maxDistance));
                 // The first trace defines the frequency grid; other traces are assumed to share
                 // its point count and order.
                 XYDataSeries dataSeries = position.TraceData[0].DataSeries;
-                double?[] array = new double?[dataSeries.Count];
-                double?[] array2 = new double?[dataSeries.Count];
-                foreach (MeasurementPositionTraceData<XYDataSeries> traceDatum2 in position.TraceData)
+                double?[] maxValues = new double?[dataSeries.Count];
+                double?[] minValues = new double?[dataSeries.Count];
+                foreach (MeasurementPositionTraceData<XYDataSeries> traceDatum in position.TraceData)
                 {
-                    decimal? value2 = traceDatum2.DataSeries.Distance.GetValue(DistanceUnit.m);
-                    double num3 = ComputeCorrA(Convert.ToDouble(nullable2), Convert.ToDouble(value2), num2);
-                    for (int i = 0; i < traceDatum2.DataSeries.Count; i++)
+                    decimal? distance = traceDatum.DataSeries.Distance.GetValue(DistanceUnit.m);
+                    double correction = ComputeCorrA(Convert.ToDouble(maxDistance), Convert.ToDouble(distance), referenceDistance);
+                    for (int i = 0; i < traceDatum.DataSeries.Count; i++)
                     {
-                        double num4 = num3 + Convert.ToDouble(traceDatum2.DataSeries.GetY(i));
-                        double? num5 = array[i];
-                        double num6 = num4;
-                        if (!num5.HasValue || num5.GetValueOrDefault() < num6)
+                        double correctedValue = correction + Convert.ToDouble(traceDatum.DataSeries.GetY(i));
+                        if (!maxValues[i].HasValue || maxValues[i].GetValueOrDefault() < correctedValue)
                         {
-                            array[i] = num4;
+                            maxValues[i] = correctedValue;
                         }
-                        num5 = array2[i];
-                        num6 = num4;
-                        if (!num5.HasValue || num5.GetValueOrDefault() > num6)
+                        if (!minValues[i].HasValue || minValues[i].GetValueOrDefault() > correctedValue)
                         {
-                            array2[i] = num4;
+                            minValues[i] = correctedValue;
                         }
                     }
                 }
@@ -70,7 +62,7 @@ namespace Elvadex.MeasurementLogic.Data
                 xYDataSeries.YUnit = "dB";
                 for (int j = 0; j < dataSeries.Count; j++)
                 {
-                    xYDataSeries.Add(dataSeries.GetX(j), Convert.ToDecimal((array[j] != null && array2[j] != null) ? new double?(array[j].GetValueOrDefault() - array2[j].GetValueOrDefault()) : null));
+                    xYDataSeries.Add(dataSeries.GetX(j), Convert.ToDecimal((maxValues[j] != null && minValues[j] != null) ? new double?(maxValues[j].GetValueOrDefault() - minValues[j].GetValueOrDefault()) : null));
                 }
                 return xYDataSeries;
             }
@@ -85,69 +77,61 @@ namespace Elvadex.MeasurementLogic.Data
         {
             if (measuredSweeps != null && measuredSweeps.Count > 0)
             {
-                decimal? nullable = null;
-                decimal? nullable2 = null;
+                decimal? minDistance = null;
+                decimal? maxDistance = null;
                 foreach (XYDataSeries measuredSweep in measuredSweeps)
                 {
-                    decimal? value = measuredSweep.Distance.GetValue(DistanceUnit.m);
-                    decimal? nullable3 = nullable;
-                    decimal? num = value;
+                    decimal? distance = measuredSweep.Distance.GetValue(DistanceUnit.m);
                     // A null distance never replaces a value already held, though it can seed the
                     // first one.
-                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() > num.GetValueOrDefault() && num.HasValue))
+                    if (!minDistance.HasValue || (minDistance.GetValueOrDefault() > distance.GetValueOrDefault() && distance.HasValue))
                     {
-                        nullable = value;
+                        minDistance = distance;
                     }
-                    nullable3 = nullable2;
-                    num = value;
-                    if (!nullable3.HasValue || (nullable3.GetValueOrDefault() < num.GetValueOrDefault() && num.HasValue))
+                    if (!maxDistance.HasValue || (maxDistance.GetValueOrDefault() < distance.GetValueOrDefault() && distance.HasValue))
                     {
-                        nullable2 = value;
+                        maxDistance = distance;
                     }
                 }
                 // The farthest sweep distance is passed as L2, which only the left and right
                 // branches of ComputeD use.
-                double num2 = ComputeD(positionId, r, d, Convert.ToDouble(nullable2));
-                XYDataSeries xYDataSeries = measuredSweeps[0];
-                double?[] array = new double?[xYDataSeries.Count];
-                double?[] array2 = new double?[xYDataSeries.Count];
-                foreach (XYDataSeries measuredSweep2 in measuredSweeps)
+                double referenceDistance = ComputeD(positionId, r, d, Convert.ToDouble(maxDistance));
+                XYDataSeries firstSweep = measuredSweeps[0];
+                double?[] maxValues = new double?[firstSweep.Count];
+                double?[] minValues = new double?[firstSweep.Count];
+                foreach (XYDataSeries measuredSweep in measuredSweeps)
                 {
-                    decimal? value2 = measuredSweep2.Distance.GetValue(DistanceUnit.m);
+                    decimal? distance = measuredSweep.Distance.GetValue(DistanceUnit.m);
                     // Each sweep's offset depends on its own distance, so a sweep at distance 0
                     // gets a correction of 0 dB.
-                    double num3 = ComputeCorrA(Convert.ToDouble(nullable2), Convert.ToDouble(value2), num2);
+                    double correction = ComputeCorrA(Convert.ToDouble(maxDistance), Convert.ToDouble(distance), referenceDistance);
                     // Sweeps longer than the first sweep overrun the arrays and throw; shorter
                     // ones leave their trailing points to the remaining sweeps.
-                    for (int i = 0; i < measuredSweep2.Count; i++)
+                    for (int i = 0; i < measuredSweep.Count; i++)
                     {
-                        double num4 = num3 + Convert.ToDouble(measuredSweep2.GetY(i));
-                        double? num5 = array[i];
-                        double num6 = num4;
+                        double correctedValue = correction + Convert.ToDouble(measuredSweep.GetY(i));
                         // An empty slot is always filled, so one sweep seeds both the max and the
                         // min.
-                        if (!num5.HasValue || num5.GetValueOrDefault() < num6)
+                        if (!maxValues[i].HasValue || maxValues[i].GetValueOrDefault() < correctedValue)
                         {
-                            array[i] = num4;
+                            maxValues[i] = correctedValue;
                         }
-                        num5 = array2[i];
-                        num6 = num4;
-                        if (!num5.HasValue || num5.GetValueOrDefault() > num6)
+                        if (!minValues[i].HasValue || minValues[i].GetValueOrDefault() > correctedValue)
                         {
-                            array2[i] = num4;
+                            minValues[i] = correctedValue;
                         }
                     }
                 }
                 FrequencyLogMagnitudeSeries frequencyLogMagnitudeSeries = new FrequencyLogMagnitudeSeries(SiteVSWRPositionUtils.To2CH(positionId));
-                frequencyLogMagnitudeSeries.XLabel = xYDataSeries.XLabel;
-                frequencyLogMagnitudeSeries.XUnit = xYDataSeries.XUnit;
+                frequencyLogMagnitudeSeries.XLabel = firstSweep.XLabel;
+                frequencyLogMagnitudeSeries.XUnit = firstSweep.XUnit;
                 frequencyLogMagnitudeSeries.YLabel = "Site VSWR";
                 frequencyLogMagnitudeSeries.YUnit = "dB";
-                for (int j = 0; j < xYDataSeries.Count; j++)
+                for (int j = 0; j < firstSweep.Count; j++)
                 {
                     // A point no sweep reached stays null here. Converting that null to decimal
                     // gives 0 rather than a gap.
-                    frequencyLogMagnitudeSeries.Add(xYDataSeries.GetX(j), Convert.ToDecimal((array[j] != null && array2[j] != null) ? new double?(array[j].GetValueOrDefault() - array2[j].GetValueOrDefault()) : null));
+                    frequencyLogMagnitudeSeries.Add(firstSweep.GetX(j), Convert.ToDecimal((maxValues[j] != null && minValues[j] != null) ? new double?(maxValues[j].GetValueOrDefault() - minValues[j].GetValueOrDefault()) : null));
                 }
                 return frequencyLogMagnitudeSeries;
             }
