@@ -73,8 +73,8 @@ namespace Elvadex.MeasurementLogic.Settings
         {
             FieldStrengthMagnitude min = fieldStrengthRange.Min;
             FieldStrengthMagnitude max = fieldStrengthRange.Max;
-            // fs1 is read in the limit unit. It is used directly only for the absolute case below.
-            decimal? fs1 = fieldStrength.GetValue(min.Unit);
+            // target is read in the limit unit. It is used directly only for the absolute case below.
+            decimal? target = fieldStrength.GetValue(min.Unit);
 
             // A percent target is taken relative to each series amplitude. Every point must stay
             // within the limits, or the first failing point throws.
@@ -83,7 +83,7 @@ namespace Elvadex.MeasurementLogic.Settings
                 for (int i = 0; i < series.Count; i++)
                 {
                     decimal amplitude = series.GetAmplitude(i, min.Unit);
-                    decimal? value = amplitude * fs1 / 100;
+                    decimal? value = amplitude * target / 100;
                     if (value < min.Value || value > max.Value)
                         throw new ArgumentException("Target fieldstrength is not in min/max range");
                 }
@@ -91,7 +91,7 @@ namespace Elvadex.MeasurementLogic.Settings
                 return;
             }
 
-            if (fs1 < min.Value || fs1 > max.Value)
+            if (target < min.Value || target > max.Value)
                 throw new ArgumentException("Target fieldstrength is not in field probe range");
         }
 
@@ -119,17 +119,17 @@ namespace Elvadex.MeasurementLogic.Settings
 
             // A driver that does not publish a "FrequencyRange" parameter is accepted without any
             // check.
-            Elvadex.Hardware.Drivers.Parameter.FrequencyRange frequencyRange2 = deviceDriver.DeviceParameters.Get<Elvadex.Hardware.Drivers.Parameter.FrequencyRange>("FrequencyRange");
-            if (frequencyRange2 == null)
+            Elvadex.Hardware.Drivers.Parameter.FrequencyRange deviceRange = deviceDriver.DeviceParameters.Get<Elvadex.Hardware.Drivers.Parameter.FrequencyRange>("FrequencyRange");
+            if (deviceRange == null)
                 return;
 
             decimal? stop = frequencyRange.Stop.Magnitude.ValueInDefaultUnit;
-            decimal? num2 = frequencyRange2.Max.ValueInDefaultUnit;
+            decimal? deviceMax = deviceRange.Max.ValueInDefaultUnit;
             decimal? start = frequencyRange.Start.Magnitude.ValueInDefaultUnit;
-            decimal? num = frequencyRange2.Min.ValueInDefaultUnit;
+            decimal? deviceMin = deviceRange.Min.ValueInDefaultUnit;
 
             // The measurement range must lie inside the device's own minimum and maximum.
-            if (stop > num2 || start < num)
+            if (stop > deviceMax || start < deviceMin)
                 throw new ArgumentOutOfRangeException(deviceDriver.DeviceTypeName + " doesn't support measurement frequency range");
         }
 
@@ -219,8 +219,8 @@ namespace Elvadex.MeasurementLogic.Settings
             // or ICNIRP targets need the reference curve.
             if (!isIcnirp && targetFieldStrength.Magnitude.Unit != FieldStrengthUnit.perc)
             {
-                decimal? value4 = targetFieldStrength.Magnitude.GetValue(unit);
-                if (value4 < Emin.Value || value4 > Emax.Value)
+                decimal? target = targetFieldStrength.Magnitude.GetValue(unit);
+                if (target < Emin.Value || target > Emax.Value)
                 {
                     ApplicationMessageHandler.ShowWarningMessage(message, null);
                 }
@@ -264,9 +264,9 @@ namespace Elvadex.MeasurementLogic.Settings
                             // double and converted back, so the result can differ from an
                             // all-decimal product in the last digits. Convert.ToDecimal throws
                             // OverflowException if the product is outside the decimal range.
-                            double num1 = (double)limit.Value, num2 = (double)targetFieldStrengthSegment.Magnitude.Value.Value;
-                            double num3 = (num1 * num2) / 100;
-                            value = Convert.ToDecimal(num3);
+                            double limitValue = (double)limit.Value, percent = (double)targetFieldStrengthSegment.Magnitude.Value.Value;
+                            double scaled = (limitValue * percent) / 100;
+                            value = Convert.ToDecimal(scaled);
                         }
                         else
                         {
@@ -347,8 +347,8 @@ namespace Elvadex.MeasurementLogic.Settings
                 return;
             }
 
-            decimal? value2 = targetFieldStrength.GetValue(Emin.Unit);
-            if (value2 < Emin.Value || value2 > Emax.Value)
+            decimal? target = targetFieldStrength.GetValue(Emin.Unit);
+            if (target < Emin.Value || target > Emax.Value)
             {
                 ApplicationMessageHandler.ShowWarningMessage("Target field strength is not in field probe range", null);
             }
