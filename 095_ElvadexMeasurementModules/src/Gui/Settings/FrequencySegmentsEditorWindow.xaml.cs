@@ -102,7 +102,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 MenuItemImportFromClipboard.IsEnabled = isEditable;
                 MenuItemInsertRow.IsEnabled = isEditable;
                 MenuItemDeleteRow.IsEnabled = isEditable;
-                hashCodeOnOpen = (string)ObjectUtils.GetDataContractHash(mFrequencySegments);
+                hashCodeOnOpen = ObjectUtils.GetDataContractHash(mFrequencySegments);
             }
         }
 
@@ -148,13 +148,13 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                     {
                         // The header tooltip shows the setup position name, or the device type
                         // when there is none.
-                        object toolTip = current.DevicesSetupPositionName;
+                        string toolTip = current.DevicesSetupPositionName;
                         if (toolTip == null)
                         {
                             toolTip = current.DeviceType;
                         }
 
-                        SegmentsGrid.Columns.Add(UI(current.Name, "Parameters[" + dynamicParametersBasePropertyIndex + "].ValueAsString", segments.IsLocked, (string)toolTip));
+                        SegmentsGrid.Columns.Add(UI(current.Name, "Parameters[" + dynamicParametersBasePropertyIndex + "].ValueAsString", segments.IsLocked, toolTip));
                     }
 
                     dynamicParametersBasePropertyIndex++;
@@ -287,7 +287,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             // If the segments changed since opening or since the last save, outside
             // parameter-value mode, they must be saved before OK. Cancelling the save dialog keeps
             // the window open.
-            if (!ParameterValueSegmentsEditingMode && hashCodeOnOpen != (string)ObjectUtils.GetDataContractHash(mFrequencySegments) && GetSelectedFileName() == null)
+            if (!ParameterValueSegmentsEditingMode && hashCodeOnOpen != ObjectUtils.GetDataContractHash(mFrequencySegments) && GetSelectedFileName() == null)
             {
                 return;
             }
@@ -303,11 +303,11 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         /// </summary>
         private bool CheckInputErrors()
         {
-            int num = SegmentsGrid.Items.Count;
-            int num2 = SegmentsGrid.Columns.Count;
-            for (int i = 0; i < num; i++)
+            int rowCount = SegmentsGrid.Items.Count;
+            int columnCount = SegmentsGrid.Columns.Count;
+            for (int i = 0; i < rowCount; i++)
             {
-                for (int j = 0; j < num2; j++)
+                for (int j = 0; j < columnCount; j++)
                 {
                     DataGridCell cell = DataGridHelper.GetCell(SegmentsGrid, i, j);
                     if (cell != null && cell.Content is TextBlock content && content.Foreground.Equals(FORECOLOR_INVALIDINPUT))
@@ -332,8 +332,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             {
                 // Values are compared in GHz so that segments entered in different units compare
                 // correctly.
-                decimal? start = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[i].Start).Magnitude.GetValue(FrequencyUnit.GHz);
-                decimal? stop = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[i].Stop).Magnitude.GetValue(FrequencyUnit.GHz);
+                decimal? start = mFrequencySegments[i].Start.Magnitude.GetValue(FrequencyUnit.GHz);
+                decimal? stop = mFrequencySegments[i].Stop.Magnitude.GetValue(FrequencyUnit.GHz);
                 if (start > stop)
                 {
                     return false;
@@ -343,8 +343,8 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 // only checks it later, but returning early here is harmless.
                 for (int j = i + 1; j < mFrequencySegments.Count; j++)
                 {
-                    decimal? otherStart = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[j].Start).Magnitude.GetValue(FrequencyUnit.GHz);
-                    decimal? otherStop = ((DeviceParameter<FrequencyMagnitude>)mFrequencySegments[j].Stop).Magnitude.GetValue(FrequencyUnit.GHz);
+                    decimal? otherStart = mFrequencySegments[j].Start.Magnitude.GetValue(FrequencyUnit.GHz);
+                    decimal? otherStop = mFrequencySegments[j].Stop.Magnitude.GetValue(FrequencyUnit.GHz);
                     if (otherStart > otherStop)
                     {
                         return false;
@@ -393,8 +393,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         private void NewRowMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // Inserting needs a selected row. The new segment goes at the selected index.
-            int num = SegmentsGrid.SelectedIndex;
-            if (num > -1)
+            if (SegmentsGrid.SelectedIndex > -1)
             {
                 // Commit pending edits first so a half-typed value is not lost when the list
                 // changes under the grid.
@@ -408,7 +407,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         {
             SegmentsGrid.CommitEdit();
 
-            foreach (FrequencySegment item in SegmentsGrid.SelectedItems)
+            foreach (FrequencySegment segment in SegmentsGrid.SelectedItems)
             {
                 // At least one segment is always kept. With every row selected, the last one
                 // remains. Note that SetColumns needs a non-empty list.
@@ -417,7 +416,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                     break;
                 }
 
-                mFrequencySegments.Remove(item);
+                mFrequencySegments.Remove(segment);
             }
 
             SegmentsGrid.Items.Refresh();
@@ -451,8 +450,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 openFileDialog.InitialDirectory = directory;
             }
 
-            bool? flag = openFileDialog.ShowDialog();
-            if (flag == true && !string.IsNullOrEmpty(openFileDialog.FileName))
+            if (openFileDialog.ShowDialog() == true && !string.IsNullOrEmpty(openFileDialog.FileName))
             {
                 FrequencySegments frequencySegments = ObjectUtils.LoadDataContract<FrequencySegments>(openFileDialog.FileName);
                 if (frequencySegments != null)
@@ -475,17 +473,17 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         {
             // Asks for a target file. It returns null when the user cancels, and in that case
             // nothing is written and the hash stays as it was.
-            string text = (string)ObjectUtils.SaveDataContractToFile(FrequencySegments, "cfs", "Segments File", ModuleController.SaveLoadDirectory, FrequencySegments.Name);
-            if (text != null)
+            string filePath = ObjectUtils.SaveDataContractToFile(FrequencySegments, "cfs", "Segments File", ModuleController.SaveLoadDirectory, FrequencySegments.Name);
+            if (filePath != null)
             {
-                Globals.FileOpenPaths.FactorFilePath = Path.GetDirectoryName(text);
-                FrequencySegments.Name = Path.GetFileNameWithoutExtension(text);
-                ObjectUtils.SaveDataContract(FrequencySegments, text);
+                Globals.FileOpenPaths.FactorFilePath = Path.GetDirectoryName(filePath);
+                FrequencySegments.Name = Path.GetFileNameWithoutExtension(filePath);
+                ObjectUtils.SaveDataContract(FrequencySegments, filePath);
                 // Re-hashing after the save means OK no longer asks to save these same contents.
-                hashCodeOnOpen = (string)ObjectUtils.GetDataContractHash(mFrequencySegments);
+                hashCodeOnOpen = ObjectUtils.GetDataContractHash(mFrequencySegments);
             }
 
-            return text;
+            return filePath;
         }
 
         private void MenuItemImportFromFile_Click(object sender, RoutedEventArgs e)
@@ -498,8 +496,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                     Title = "Import data",
                     Multiselect = false
                 };
-                bool? flag = openFileDialog.ShowDialog();
-                if (flag != true)
+                if (openFileDialog.ShowDialog() != true)
                 {
                     return;
                 }
@@ -551,14 +548,14 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
             // The selected row stands in for the edited row. Display index mapping follows
             // GetParameter.
-            int num = SegmentsGrid.SelectedIndex;
+            int rowIndex = SegmentsGrid.SelectedIndex;
             if (SegmentsGrid.CurrentColumn == null)
             {
                 return;
             }
 
-            int num2 = SegmentsGrid.CurrentColumn.DisplayIndex;
-            IDeviceParameter parameter = GetParameter(num, num2);
+            int columnIndex = SegmentsGrid.CurrentColumn.DisplayIndex;
+            IDeviceParameter parameter = GetParameter(rowIndex, columnIndex);
             if (parameter == null)
             {
                 return;
@@ -568,38 +565,38 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             {
                 // Writes the edited text to the model now, so the neighbour copy and the step
                 // limit below use the new value.
-                parameter.ValueAsString = GetCellText(num, num2);
+                parameter.ValueAsString = GetCellText(rowIndex, columnIndex);
 
-                if (num2 == COLUMN_INDEX_STOP)
+                if (columnIndex == COLUMN_INDEX_STOP)
                 {
-                    if (num < SegmentsGrid.Items.Count - 1)
+                    if (rowIndex < SegmentsGrid.Items.Count - 1)
                     {
                         // Editing a stop copies it to the next segment's start so that neighbours
                         // stay contiguous. The last row has no next segment.
-                        GetParameter(num + 1, COLUMN_INDEX_START).ValueAsString = parameter.ValueAsString;
+                        GetParameter(rowIndex + 1, COLUMN_INDEX_START).ValueAsString = parameter.ValueAsString;
                     }
 
-                    FrequencyRange start = (FrequencyRange)GetParameter(num, COLUMN_INDEX_START);
+                    FrequencyRange start = (FrequencyRange)GetParameter(rowIndex, COLUMN_INDEX_START);
                     FrequencyRange stop = (FrequencyRange)parameter;
-                    FrequencyRange step = (FrequencyRange)((FrequencySegment)SegmentsGrid.Items[num]).Step;
+                    FrequencyRange step = ((FrequencySegment)SegmentsGrid.Items[rowIndex]).Step;
                     // The step's maximum is the segment width in the default unit. For example,
                     // start 1 GHz and stop 3 GHz give a maximum of 2 GHz, taking GHz as the
                     // default unit.
                     step.Max.Value = stop.Magnitude.ValueInDefaultUnit - start.Magnitude.ValueInDefaultUnit;
                     step.Max.Unit = stop.Magnitude.DefaultUnit;
                 }
-                else if (num2 == COLUMN_INDEX_START)
+                else if (columnIndex == COLUMN_INDEX_START)
                 {
-                    if (num > 0)
+                    if (rowIndex > 0)
                     {
                         // Editing a start copies it to the previous segment's stop. The first row
                         // has no previous segment.
-                        GetParameter(num - 1, COLUMN_INDEX_STOP).ValueAsString = parameter.ValueAsString;
+                        GetParameter(rowIndex - 1, COLUMN_INDEX_STOP).ValueAsString = parameter.ValueAsString;
                     }
 
                     FrequencyRange start = (FrequencyRange)parameter;
-                    FrequencyRange stop = (FrequencyRange)GetParameter(num, COLUMN_INDEX_STOP);
-                    FrequencyRange step = (FrequencyRange)((FrequencySegment)SegmentsGrid.Items[num]).Step;
+                    FrequencyRange stop = (FrequencyRange)GetParameter(rowIndex, COLUMN_INDEX_STOP);
+                    FrequencyRange step = ((FrequencySegment)SegmentsGrid.Items[rowIndex]).Step;
                     step.Max.Value = stop.Magnitude.ValueInDefaultUnit - start.Magnitude.ValueInDefaultUnit;
                     step.Max.Unit = stop.Magnitude.DefaultUnit;
                 }
