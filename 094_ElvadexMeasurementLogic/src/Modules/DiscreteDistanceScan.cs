@@ -13,8 +13,6 @@ namespace Elvadex.MeasurementLogic.Modules
     {        
         public override void Start0()
         {
-            int lii;                
-
             if (Settings == null) throw new ArgumentNullException("Settings");
             if (Settings.ScanDistance == null) throw new ArgumentNullException("ScanDistance");
             // An empty segment list is rejected here, before any device parameters are set or
@@ -22,31 +20,31 @@ namespace Elvadex.MeasurementLogic.Modules
             if (Settings.ScanDistanceSegments == null || Settings.ScanDistanceSegments.Count == 0) throw new ArgumentException("Distance Scan Segments are not defined");
 
             Settings.ScanDistanceSegments.CheckValidity();
-            DistanceRange ldi = Settings.ScanDistance;
-            ldi.Check();
+            DistanceRange scanDistance = Settings.ScanDistance;
+            scanDistance.Check();
 
             CheckInstruments();
             DeviceDriver.CallParameterValuesSetters(PositionerDriver, Settings.GetDeviceParameters(PositionerDriver.DeviceTypeName, 0));
             PositionerDriver.AddDistanceChangeHandler(new DistanceDataHandler(OnDistanceChanged));
 
-            lii = 0;
-            List<decimal> ldo = Settings.GetDistanceSegments().GetDistances(DistanceUnit.cm);
+            int iteration = 0;
+            List<decimal> distances = Settings.GetDistanceSegments().GetDistances(DistanceUnit.cm);
 
-            foreach (decimal ldu in ldo)
+            foreach (decimal distance in distances)
             {
-                MoveToDistance(new DistanceMagnitude(ldu, DistanceUnit.cm), true, false);
+                MoveToDistance(new DistanceMagnitude(distance, DistanceUnit.cm), true, false);
                 BlockTillSuspended();
                 StartSubModules();
 
                 // The counter is incremented before the division, so the last distance reports
                 // exactly 100. For example, 4 distances report 25, 50, 75 and 100.
-                FireTaskProgress((int)((double)(100 * ++lii) / ldo.Count));
+                FireTaskProgress((int)((double)(100 * ++iteration) / distances.Count));
             }
 
             // The positioner returns to the range start only when its orientation is 0. Otherwise
             // it stays at the last measured distance.
             if (PositionerDriver.GetOrientation() == 0)
-                MoveToDistance(ldi.Start.Magnitude, false, true);
+                MoveToDistance(scanDistance.Start.Magnitude, false, true);
 
             FireTaskFinished();
         }
