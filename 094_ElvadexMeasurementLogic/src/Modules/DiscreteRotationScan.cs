@@ -10,39 +10,38 @@ namespace Elvadex.MeasurementLogic.Modules
     {
         public override void Start0()
         {
-            int lds; decimal? ldq;
             if (Settings == null) throw new ArgumentNullException("Settings");
             if (Settings.RotationScan == null) throw new ArgumentNullException("RotationScan");
 
-            var ldi = Settings.RotationScan;
-            ldi.Check();
+            var scan = Settings.RotationScan;
+            scan.Check();
 
             CheckInstruments();
             DeviceDriver.CallParameterValuesSetters(_turntableDriver, Settings.GetDeviceParameters(_turntableDriver.DeviceTypeName, 0));
             _turntableDriver.AddPositionChangeHandler(new RotationDataHandler(OnPositionChanged));
 
-            lds = 0;
-            ldq = ldi.StartValue;
+            int iteration = 0;
+            decimal? angle = scan.StartValue;
             // The stop value is included. If the start is greater than the stop, no step is
             // measured.
-            while (ldq <= ldi.StopValue)
+            while (angle <= scan.StopValue)
             {
-                MoveToPosition(new AngleMagnitude(ldq.Value, ldi.Step.Magnitude.Unit), true, false);
+                MoveToPosition(new AngleMagnitude(angle.Value, scan.Step.Magnitude.Unit), true, false);
                 BlockTillSuspended();
                 StartSubModules();
 
-                decimal? steps = (ldi.StopValue - ldi.StartValue) / ldi.StepValue;
+                decimal? steps = (scan.StopValue - scan.StartValue) / scan.StepValue;
                 // Progress counts both endpoints. For example, start 0, stop 90 and step 30 give 3
                 // intervals, reported as 25, 50, 75 and 100.
-                FireTaskProgress((int)((100 * ++lds) / (1 + steps)).Value);
+                FireTaskProgress((int)((100 * ++iteration) / (1 + steps)).Value);
 
-                ldq += ldi.StepValue;
+                angle += scan.StepValue;
             }
 
             // Speed is raised before the return move, so going back to the start is not limited by
             // the scan speed.
             SetSpeedToMax();
-            MoveToPosition(ldi.Start.Magnitude, false, true);
+            MoveToPosition(scan.Start.Magnitude, false, true);
 
             FireTaskFinished();
         }
