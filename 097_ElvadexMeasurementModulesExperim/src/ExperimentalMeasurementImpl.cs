@@ -444,21 +444,19 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
 
         public override void CreateTemplate(bool templateForNewMeasurement = false)
         {
-            IDeviceParameter mve;
-
             // keep the order type across the template
-            mve = MeasurementInfo.GetCategoryData("Order")?.GetParameter("Art (LE-dB)");
-            var orderType = mve?.ValueAsString;
+            var orderTypeParameter = MeasurementInfo.GetCategoryData("Order")?.GetParameter("Art (LE-dB)");
+            var orderType = orderTypeParameter?.ValueAsString;
 
             base.CreateTemplate(templateForNewMeasurement);
 
             if (!templateForNewMeasurement)
                 return;
 
-            mve = MeasurementInfo.GetCategoryData("Order")?.GetParameter("Art (LE-dB)");
-            if (mve == null) return;
+            orderTypeParameter = MeasurementInfo.GetCategoryData("Order")?.GetParameter("Art (LE-dB)");
+            if (orderTypeParameter == null) return;
 
-            mve.ValueAsString = orderType;
+            orderTypeParameter.ValueAsString = orderType;
         }
 
         private bool CanExportHeightScanData(object param)
