@@ -202,11 +202,9 @@ namespace Elvadex.MeasurementLogic.Parameters
         /// <returns></returns>
         public List<decimal> GetFrequencies(FrequencyUnit unit, FrequencyRange frequencyRange = null)
         {
-            // Despite its name, this holds the range start and serves as the lower bound. The
-            // filter's other variable holds the range stop and serves as the upper bound. Both
-            // bounds are inclusive.
-            decimal? filterStopFrequency = frequencyRange?.Start.Magnitude.GetValue(unit);
-            decimal? filterStartFrequency = frequencyRange?.Stop.Magnitude.GetValue(unit);
+            // Both bounds are inclusive.
+            decimal? filterStartFrequency = frequencyRange?.Start.Magnitude.GetValue(unit);
+            decimal? filterStopFrequency = frequencyRange?.Stop.Magnitude.GetValue(unit);
 
             List<decimal> frequencies = new List<decimal>();
 
@@ -214,12 +212,12 @@ namespace Elvadex.MeasurementLogic.Parameters
             {
                 // Filtering applies only when a range with both ends is given. Otherwise every
                 // frequency of the trimmed segments is returned.
-                if (filterStopFrequency != null && filterStartFrequency != null)
+                if (filterStartFrequency != null && filterStopFrequency != null)
 
                 {
                     foreach (decimal tmpFrequency in frequencySegment.GetFrequencies(unit))
                     {
-                        if (tmpFrequency >= filterStopFrequency && tmpFrequency <= filterStartFrequency)
+                        if (tmpFrequency >= filterStartFrequency && tmpFrequency <= filterStopFrequency)
                         {
                             frequencies.Add(tmpFrequency);
                         }
