@@ -306,14 +306,13 @@ namespace Elvadex.Common.Gui
             textBox.LostFocus -= editedTextbox_LostFocus;
             textBox.LostFocus += editedTextbox_LostFocus;
 
-            // The flag is true when the text does NOT parse as a number, whatever its name says.
-            var txtIsNumeric = !double.TryParse(textBox.Text, out double _);
+            var txtIsNotNumeric = !double.TryParse(textBox.Text, out double _);
 
             // Errors are keyed by column and row object identity. A row that is recycled or
             // rebuilt may therefore leave a stale entry, or drop one.
             var errorRef = e.Column.GetHashCode() + ";" + e.Row.GetHashCode();
 
-            if (txtIsNumeric)
+            if (txtIsNotNumeric)
             {
                 if (!_errors.Contains(errorRef))
                 {
