@@ -16,7 +16,6 @@ namespace Elvadex.MeasurementLogic.Algo
         public static void LimitPower(PowerMagnitude power, ISingleFrequencySignalGeneratorDriver sg)
         {
             LogMagnitudeParameter p;
-            decimal maxPwrdBm;
             if (sg != null)
             {
                 p = sg.DeviceParameters.Get<LogMagnitudeParameter>("PowerLevel");
@@ -24,18 +23,15 @@ namespace Elvadex.MeasurementLogic.Algo
                 {
                     if (p.Max != null)
                     {
-                        // The limit is in watts even though the variable name says dBm, and the
-                        // comparison below is in watts.
-                        maxPwrdBm = Convert.ToDecimal(p.Max.toW());
+                        decimal maxPowerW = Convert.ToDecimal(p.Max.toW());
                         decimal? userValue = power.GetValue(PowerUnit.W);
-                        decimal maxValue = maxPwrdBm;
                         // If userValue is null, the lifted comparison is false and power stays
                         // unchanged.
-                        if (userValue > maxValue)
+                        if (userValue > maxPowerW)
                         {
                             // The value and unit are both set, because the limit is in watts
                             // whatever unit the caller gave.
-                            power.Value = maxPwrdBm; // assign max value
+                            power.Value = maxPowerW; // assign max value
                             power.Unit = PowerUnit.W;
                         }
                     }
