@@ -593,24 +593,22 @@ namespace Elvadex.MeasurementModules.Legacy
             List<SettingsParameterWrapper> remainingParameterWrappers = new List<SettingsParameterWrapper>();
             foreach (SettingsParameterWrapper parameterWrapper in measFileInfo.Parameters)
             {
-                bool notInDic = false;
+                bool found = false;
                 foreach (Elvadex.Common.Data.WritableKeyValuePair<string, string> data in factorData.DataInfo)
                 {
                     // Names match when they are equal after removing spaces from the existing key
                     // and ignoring case, e.g. "Antenna Type" matches "AntennaType".
                     if (data.Key.Replace(" ", "").ToLower().Equals(parameterWrapper.Name.ToLower()))
                     {
-                        // Despite its name, the flag is true when the parameter was found and
-                        // updated.
                         data.Value = parameterWrapper.Value.ToString();
-                        notInDic = true;
+                        found = true;
                         break;
                     }
                 }
 
                 // Parameters with no matching key are added afterwards, so adding them cannot
                 // disturb the loop over DataInfo.
-                if (!notInDic)
+                if (!found)
                 {
                     remainingParameterWrappers.Add(parameterWrapper);
                 }
