@@ -520,7 +520,7 @@ namespace Elvadex.MeasurementModules.Legacy
                                 foreach (var dRow in table.Rows)
                                 {
                                     double x = (double)((System.Data.DataRow)dRow)["x"];
-                                    double y = (double)((System.Data.DataRow)dRow)[(string)column.ToString()];
+                                    double y = (double)((System.Data.DataRow)dRow)[column.ToString()];
 
                                     // Missing points stored as NaN are plotted as 0 so that
                                     // Convert.ToDecimal does not throw on them.
