@@ -399,12 +399,12 @@ namespace Elvadex.ProjectManagement.Data
         public int GetDetailNumber()
         {
             int number;
-            // Despite the name, this is the first underscore: "12_A" gives 12. A leading part that
-            // is not a number also gives 0, because TryParse sets the out value to 0 on failure.
-            int lastUnderlineIndex = Name.IndexOf("_");
-            if (lastUnderlineIndex > -1)
+            // "12_A" gives 12. A leading part that is not a number also gives 0, because TryParse
+            // sets the out value to 0 on failure.
+            int firstUnderscoreIndex = Name.IndexOf("_");
+            if (firstUnderscoreIndex > -1)
             {
-                Int32.TryParse(Name.Substring(0, lastUnderlineIndex), out number);
+                Int32.TryParse(Name.Substring(0, firstUnderscoreIndex), out number);
             }
             else
             {
