@@ -35,13 +35,13 @@ namespace Elvadex.ProjectManagement
     public static int GetDetailNumber(string txt)
     {
       int detailNumber; 
-      int num = txt.IndexOf("_");
+      int underscoreIndex = txt.IndexOf("_");
 
-      if (num > -1)
+      if (underscoreIndex > -1)
       {
         // TryParse leaves 0 when the text after the first underscore is not a whole number, so
         // "AB-12_x" gives 0.
-        int.TryParse(txt.Substring(num + 1), out detailNumber);
+        int.TryParse(txt.Substring(underscoreIndex + 1), out detailNumber);
       }
       else
       {
