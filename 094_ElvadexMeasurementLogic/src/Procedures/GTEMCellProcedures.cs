@@ -472,15 +472,13 @@ namespace Elvadex.MeasurementLogic.Procedures
 		[MethodImpl(MethodImplOptions.NoInlining)] public double PTarget(double EtargetValue, FrequencyMagnitude frequency)	// target frequency field E
 		{
 			FrequencyFieldStrengthDataSeries beta = (FrequencyFieldStrengthDataSeries)MeasurementSettings.CellConfig.NormalizedFieldstrength.GetNormZSeries();
-			FrequencyFieldStrengthDataSeries FrSeries = beta;
-			decimal? beta_opt = FrSeries.GetYInterpolated((decimal)frequency.GetValue(FrSeries.FrequencyUnit));
+			decimal? beta_opt = beta.GetYInterpolated((decimal)frequency.GetValue(beta.FrequencyUnit));
 
 			double betaV = 0.000001 * Math.Pow(10, (Convert.ToDouble(beta_opt.Value)) / 20);
-			double pow = Math.Pow((EtargetValue / (double)betaV), 2);
+			double pow = Math.Pow((EtargetValue / betaV), 2);
 			FrequencyLogMagnitudeSeries loss3 = (FrequencyLogMagnitudeSeries)MeasurementSettings.Loss3FactorData.GetIntersectingFactorData().GetDefaultSeries(true);
 
-			FrequencyLogMagnitudeSeries FrSeries2 = loss3;
-			decimal? aa = FrSeries2.GetYInterpolated((decimal)frequency.GetValue(FrSeries2.FrequencyUnit));
+			decimal? aa = loss3.GetYInterpolated((decimal)frequency.GetValue(loss3.FrequencyUnit));
 			double calculatedLoss = Convert.ToDouble(aa.Value);
 			return UnitConversions.WattTodBm(pow) + calculatedLoss;
 		}
@@ -501,14 +499,14 @@ namespace Elvadex.MeasurementLogic.Procedures
 			aa = ThruSeries.GetYInterpolated(frequency2);
 			double ThruV = Convert.ToDouble(aa.Value);
 
-			FrequencyLogMagnitudeSeries FrSeries;
+			FrequencyLogMagnitudeSeries lossSeries;
 
-			FrSeries = (FrequencyLogMagnitudeSeries)MeasurementSettings.Loss3FactorData.GetIntersectingFactorData().GetDefaultSeries(true);
-			aa = FrSeries.GetYInterpolated(frequency2);
+			lossSeries = (FrequencyLogMagnitudeSeries)MeasurementSettings.Loss3FactorData.GetIntersectingFactorData().GetDefaultSeries(true);
+			aa = lossSeries.GetYInterpolated(frequency2);
 			double Loss3V = Convert.ToDouble(aa.Value);
 
-			FrSeries = (FrequencyLogMagnitudeSeries)MeasurementSettings.Loss4FactorData.GetIntersectingFactorData().GetDefaultSeries(true);
-			aa = FrSeries.GetYInterpolated(frequency2);
+			lossSeries = (FrequencyLogMagnitudeSeries)MeasurementSettings.Loss4FactorData.GetIntersectingFactorData().GetDefaultSeries(true);
+			aa = lossSeries.GetYInterpolated(frequency2);
 			double Loss4V = Convert.ToDouble(aa.Value);
 
 			return ECalc0(P + Loss4V + S21FwdV - ThruV - Loss3V, frequency);
@@ -530,10 +528,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 			// instead.
 			if (!value.HasValue)
 			{
-				string str = "Unable to get GTEM normalized fieldstrength factor for ";
-				FrequencyMagnitude fm = frequency;
-				string str2; if (frequency == null) str2 = null; else str2 = fm.ToString();
-				throw new ArgumentException(str + str2);
+				throw new ArgumentException("Unable to get GTEM normalized fieldstrength factor for " + frequency?.ToString());
 			}
 
 			double normXV = Convert.ToDouble(value.Value);
