@@ -425,7 +425,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
             // The minimum usable field is set by the highest of the three floors. Its Name becomes
             // LimitingBranchName.
-            FrequencyLogMagnitudeSeries minPowerLimit = (FrequencyLogMagnitudeSeries)FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { signalGenerator, amplifierNoise, powerMeter });
+            FrequencyLogMagnitudeSeries minPowerLimit = FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { signalGenerator, amplifierNoise, powerMeter });
 
             var fsMinSeries = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPowerLimit.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (int i = 0; i < minPowerLimit.Count; i++)

@@ -440,7 +440,7 @@ namespace Elvadex.MeasurementLogic.Procedures
 
 			// The pointwise maximum is used because the field cannot be resolved below any one of
 			// the three floors.
-			FrequencyLogMagnitudeSeries minPowerLimitS = (FrequencyLogMagnitudeSeries)FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { signalGenerator, amplifierNoise, powerMeter });
+			FrequencyLogMagnitudeSeries minPowerLimitS = FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { signalGenerator, amplifierNoise, powerMeter });
 
 			FrequencyFieldStrengthDataSeries minE1S2 = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPowerLimitS.FrequencyUnit, FieldStrengthUnit.Vperm);
 			for (int i = 0; i < minPowerLimitS.Count; i++)

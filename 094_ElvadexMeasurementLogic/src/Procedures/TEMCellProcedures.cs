@@ -379,7 +379,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             FrequencyLogMagnitudeSeries freqsAndMinPowerMeter = (FrequencyLogMagnitudeSeries)Utils.CreateFrSegmentsSeries((FrequencyLogMagnitudeSeries)this.MeasurementSettings.P6PowerData[0].GetSeries("Min"), freqs).GetIntersectionSum(loss3);
             freqsAndMinPowerMeter.Name = "Power Meter";
 
-            FrequencyLogMagnitudeSeries minPower = (FrequencyLogMagnitudeSeries)FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { freqsAndMinGen, amplifierNoise, freqsAndMinPowerMeter });
+            FrequencyLogMagnitudeSeries minPower = FrequencyLogMagnitudeSeries.GetIntersectionMax(new FrequencyLogMagnitudeSeries[] { freqsAndMinGen, amplifierNoise, freqsAndMinPowerMeter });
 
             FrequencyFieldStrengthDataSeries e1FieldStrengthData = new FrequencyFieldStrengthDataSeries("Min fieldstrength", minPower.FrequencyUnit, FieldStrengthUnit.Vperm);
             for (int i = 0; i < minPower.Count; i++)
