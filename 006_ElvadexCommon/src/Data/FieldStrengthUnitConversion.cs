@@ -7,11 +7,11 @@ namespace Elvadex.Common.Data
 
     public static class FieldStrengthUnitConversion
 	{
-	    private static readonly CTable _convertor = null;
+	    private static readonly ConversionTable _convertor = null;
 
 		static FieldStrengthUnitConversion()
 		{
-			_convertor = new CTable();
+			_convertor = new ConversionTable();
 		}
 
 		public static decimal? Convert(FieldStrengthMagnitude value, FieldStrengthUnit toUnit)
@@ -36,37 +36,36 @@ namespace Elvadex.Common.Data
             return System.Convert.ToDecimal(_convertor.Convert(System.Convert.ToDouble(value.Value), from, to));
         }
 
-		private class CTable : UnitConversionTable
+		private class ConversionTable : UnitConversionTable
 		{
 			/// <summary>
-			/// V5 is used as the free-space wave impedance in ohms: E = H·V5 and S = E²/V5. V7
-			/// converts A/m to T.
+			/// E = H·FreeSpaceImpedance (ohms), S = E²/FreeSpaceImpedance and B = H·VacuumPermeability.
 			/// </summary>
-			private const double V5 = 376.73031346177066;
-			private const double V6 = 8.854187817E-12;
-			private const double V7 = 1.2566370614359173E-06;
+			private const double FreeSpaceImpedance = 376.73031346177066;
+			private const double VacuumPermittivity = 8.854187817E-12;
+			private const double VacuumPermeability = 1.2566370614359173E-06;
 
-			public CTable()
+			public ConversionTable()
 			{
 				Dict.Add("A/m", new Dictionary<string, Func<double, double>> {
 					{ "V/m", x => {
-						return x * V5;
+						return x * FreeSpaceImpedance;
 					} },
 					{ "T", x => {
-						return x * V7;
+						return x * VacuumPermeability;
 					} },
 					{ "W/cm²", x => {
 						// Power density in W/m² is H²·Z0. Dividing by 10000 gives W/cm².
-						return x*x*V5/10000;
+						return x*x*FreeSpaceImpedance/10000;
 					}},
 					{ "W/m²", x => {
-						return x*x*V5;
+						return x*x*FreeSpaceImpedance;
 					}},
 					{ "G", x => {
-						return x*V7*10000;
+						return x*VacuumPermeability*10000;
 					}},
 					{ "Oe", x => {
-						return x*V7*1E+4;
+						return x*VacuumPermeability*1E+4;
 					}},
 					{ "dBµA/m", x => {
 						return 20*Math.Log10(x/1E-6);
@@ -75,19 +74,19 @@ namespace Elvadex.Common.Data
 
 				Dict.Add("V/m", new Dictionary<string, Func<double, double>> {
 					{ "A/m", x => {
-						return x/V5;
+						return x/FreeSpaceImpedance;
 					} },
 					{ "T", x => {
-						return x*V7/V5;
+						return x*VacuumPermeability/FreeSpaceImpedance;
 					} },
 					{ "W/cm²", x => {
-						return Math.Pow(x,2)/V5/10000;
+						return Math.Pow(x,2)/FreeSpaceImpedance/10000;
 					}},
 					{ "W/m²", x => {
-						return x*x/V5;
+						return x*x/FreeSpaceImpedance;
 					}},
 					{ "G", x => {
-						return x*V7*10000/V5;
+						return x*VacuumPermeability*10000/FreeSpaceImpedance;
 					}},
 					{ "dBµV/m", x => {
 						// This gives dB relative to 1 µV/m. For example, 1 V/m gives 20·log10(1e6)
@@ -95,7 +94,7 @@ namespace Elvadex.Common.Data
 						return 20*Math.Log10(x/1E-6);
 					}},
 					{ "Oe", x => {
-						return x/V5*V7*1E+4;
+						return x/FreeSpaceImpedance*VacuumPermeability*1E+4;
 					}},
 				});
 
@@ -107,16 +106,16 @@ namespace Elvadex.Common.Data
 
 				Dict.Add("T", new Dictionary<string, Func<double, double>> {
 					{ "A/m", x => {
-						return x/V7;
+						return x/VacuumPermeability;
 					} },
 					{ "V/m", x => {
-						return x/V7*V5;
+						return x/VacuumPermeability*FreeSpaceImpedance;
 					} },
 					{ "W/cm²", x => {
-						return Math.Pow(x/V7,2)*V5/10000;
+						return Math.Pow(x/VacuumPermeability,2)*FreeSpaceImpedance/10000;
 					}},
 					{ "W/m²", x => {
-						return Math.Pow(x/V7,2)*V5;
+						return Math.Pow(x/VacuumPermeability,2)*FreeSpaceImpedance;
 					}},
 					{ "G", x => {
 						return x*10000;
@@ -130,55 +129,55 @@ namespace Elvadex.Common.Data
 					{ "A/m", x => {
 						// W/cm² is scaled by 10·1000 = 1e4 to W/m² before E = √(S·Z0). For
 						// example, 1 W/cm² gives √(1e4·376.73) ≈ 1941 V/m.
-						return Math.Sqrt(10*x*V5*1000)/V5;
+						return Math.Sqrt(10*x*FreeSpaceImpedance*1000)/FreeSpaceImpedance;
 					} },
 					{ "V/m", x => {
-						return Math.Sqrt(10*x*V5*1000);
+						return Math.Sqrt(10*x*FreeSpaceImpedance*1000);
 					} },
 					{ "T", x => {
-						return Math.Sqrt(x*10/V5*1000)*V7;
+						return Math.Sqrt(x*10/FreeSpaceImpedance*1000)*VacuumPermeability;
 					} },
 					{ "W/m²", x => {
 						return x*1E+4;
 					}},
 					{ "G", x => {
-						return Math.Sqrt(x*10/V5*1000)*V7*1E+4;
+						return Math.Sqrt(x*10/FreeSpaceImpedance*1000)*VacuumPermeability*1E+4;
 					}},
 				});
 
 				Dict.Add("W/m²", new Dictionary<string, Func<double, double>> {
 					{ "A/m", x => {
-						return Math.Sqrt(x*V5)/V5;
+						return Math.Sqrt(x*FreeSpaceImpedance)/FreeSpaceImpedance;
 					} },
 					{ "V/m", x => {
-						return Math.Sqrt(x*V5);
+						return Math.Sqrt(x*FreeSpaceImpedance);
 					} },
 					{ "T", x => {
-						return Math.Sqrt(x/V5)*V7;
+						return Math.Sqrt(x/FreeSpaceImpedance)*VacuumPermeability;
 					} },
 					{ "W/cm²", x => {
 						return x/10/1000;
 					}},
 					{ "G", x => {
-						return Math.Sqrt(x/V5)*V7*10000;
+						return Math.Sqrt(x/FreeSpaceImpedance)*VacuumPermeability*10000;
 					}},
 				});
 
 				Dict.Add("G", new Dictionary<string, Func<double, double>> {
 					{ "A/m", x => {
-						return x/V7/10000;
+						return x/VacuumPermeability/10000;
 					} },
 					{ "V/m", x => {
-						return x/V7*V5/10000;
+						return x/VacuumPermeability*FreeSpaceImpedance/10000;
 					} },
 					{ "T", x => {
 						return x/10000;
 					} },
 					{ "W/cm²", x => {
-						return Math.Pow(x/V7/10000,2)*V5/10/1000;
+						return Math.Pow(x/VacuumPermeability/10000,2)*FreeSpaceImpedance/10/1000;
 					}},
 					{ "W/m²", x => {
-						return Math.Pow(x/V7/10000,2)*V5;
+						return Math.Pow(x/VacuumPermeability/10000,2)*FreeSpaceImpedance;
 					}},
 					{ "Oe", x => {
 						return x;
@@ -188,10 +187,10 @@ namespace Elvadex.Common.Data
 				// 1 Oe is the field of 1 G in vacuum: 1E-4 T, 1000/(4π) A/m.
 				Dict.Add("Oe", new Dictionary<string, Func<double, double>> {
 					{ "A/m", x => {
-						return x*1E-4/V7;
+						return x*1E-4/VacuumPermeability;
 					} },
 					{ "V/m", x => {
-						return x*1E-4/V7*V5;
+						return x*1E-4/VacuumPermeability*FreeSpaceImpedance;
 					} },
 					{ "T", x => {
 						return x*1E-4;
