@@ -128,24 +128,24 @@ namespace Elvadex.MeasurementModules.Gui.Settings
             SegmentsGrid.ItemsSource = seg;
         }
 
-        private DataGridTextColumn CreateColumn(string h, string b, bool ism)
+        private DataGridTextColumn CreateColumn(string header, string member, bool readOnly)
         {
-            DataGridTextColumn dgc = new DataGridTextColumn
+            DataGridTextColumn column = new DataGridTextColumn
             {
-                Header = h
+                Header = header
             };
 
-            Binding bdg = new Binding(b)
+            Binding binding = new Binding(member)
             {
                 ValidatesOnExceptions = true,
                 Mode = BindingMode.TwoWay,
                 NotifyOnValidationError = true
             };
 
-            dgc.Binding = bdg;
-            dgc.CanUserReorder = false;
-            dgc.IsReadOnly = ism;
-            return dgc;
+            column.Binding = binding;
+            column.CanUserReorder = false;
+            column.IsReadOnly = readOnly;
+            return column;
         }
 
         // Returns the value of a specified cell
