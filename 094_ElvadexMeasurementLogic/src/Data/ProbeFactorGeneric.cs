@@ -102,16 +102,16 @@ namespace Elvadex.MeasurementLogic.Data
         /// </summary>
         private bool CheckDataValidity(List<XYDataSeries> dataSeriesCollection, string[] seriesNames)
         {
-            int num = 0;
+            int validSeriesCount = 0;
             foreach (string seriesName in seriesNames)
             {
                 XYDataSeries series = GetSeries(dataSeriesCollection, seriesName);
                 if (series != null && series.YUnit == "1")
                 {
-                    num++;
+                    validSeriesCount++;
                 }
             }
-            if (num == seriesNames.Length)
+            if (validSeriesCount == seriesNames.Length)
             {
                 return true;
             }
