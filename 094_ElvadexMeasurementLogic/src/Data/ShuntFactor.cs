@@ -77,16 +77,16 @@ namespace Elvadex.MeasurementLogic.Data
         /// </summary>
         private bool CheckDataValidity(List<FrequencyLogMagnitudeSeries> dataSeriesCollection, string[] seriesNames)
         {
-            int num = 0;
+            int validSeriesCount = 0;
             foreach (string seriesName in seriesNames)
             {
                 FrequencyLogMagnitudeSeries series = GetSeries(dataSeriesCollection, seriesName);
                 if (series != null && series.AmplitudeUnit == _amplitudeUnit)
                 {
-                    num++;
+                    validSeriesCount++;
                 }
             }
-            if (num == seriesNames.Length)
+            if (validSeriesCount == seriesNames.Length)
             {
                 return true;
             }
