@@ -349,14 +349,14 @@ namespace Elvadex.MeasurementLogic.Data
                             double shuntFactorValue = Convert.ToDouble(shuntFactorSeries.GetYInterpolated(((DecimalMagnitude<FrequencyUnit>)shuntFrequency).GetValue(shuntFactorUnit).Value));
 
                             // sqrt(50*P) is the voltage across 50 Ω for power P.
-                            double Z0 = Math.Sqrt(50 * UnitConversions.dBToWatt(shuntValue));
-                            double Z1 = Math.Sqrt(50 * UnitConversions.dBToWatt(antennaValue));
+                            double shuntVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(shuntValue));
+                            double antennaVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(antennaValue));
 
                             // A zero shunt factor or a zero antenna voltage makes this infinite.
                             // Log10 of that then cannot be converted to decimal.
-                            double num = (Z0 / shuntFactorValue) * coilFactor / Z1;
+                            double ratio = (shuntVoltage / shuntFactorValue) * coilFactor / antennaVoltage;
 
-                            double H = 20 * Math.Log10(num);
+                            double H = 20 * Math.Log10(ratio);
 
                             antennaFactorSeries.Add(antennaSeries.GetX(i), Convert.ToDecimal(H));
 
@@ -410,12 +410,12 @@ namespace Elvadex.MeasurementLogic.Data
 
                             double shuntFactorValue = Convert.ToDouble((((XYDataSeries)shuntFactorSeries)).GetYInterpolated(((DecimalMagnitude<FrequencyUnit>)shuntFrequency).GetValue(shuntFactorSeries.FrequencyUnit).Value));
 
-                            double Z0 = Math.Sqrt(50 * UnitConversions.dBToWatt(shuntValue));
-                            double Z1 = Math.Sqrt(50 * UnitConversions.dBToWatt(antennaValue));
+                            double shuntVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(shuntValue));
+                            double antennaVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(antennaValue));
 
-                            double num = (Z0 / shuntFactorValue) * coilFactor / Z1;
+                            double ratio = (shuntVoltage / shuntFactorValue) * coilFactor / antennaVoltage;
 
-                            double H = 20 * Math.Log10(num);
+                            double H = 20 * Math.Log10(ratio);
 
                             antennaFactorSeries.Add(antennaSeries.GetX(i), Convert.ToDecimal(H));
 
@@ -485,7 +485,7 @@ namespace Elvadex.MeasurementLogic.Data
 
                 // The impedance is read in Ω and b in metres, so the formula below gets consistent
                 // SI units whatever units the config holds.
-                double num = Convert.ToDouble(((DecimalMagnitude<ImpedanceUnit>)temCellConfig.Impedance.Magnitude).GetValue(ImpedanceUnit.Ohm));
+                double impedanceOhm = Convert.ToDouble(((DecimalMagnitude<ImpedanceUnit>)temCellConfig.Impedance.Magnitude).GetValue(ImpedanceUnit.Ohm));
                 double d = Convert.ToDouble(((DecimalMagnitude<DistanceUnit>)temCellConfig.b.Magnitude).GetValue(DistanceUnit.m));
 
                 if (referenceSeries.YUnit == series.YUnit &&
@@ -505,7 +505,7 @@ namespace Elvadex.MeasurementLogic.Data
 
                             double seriesValue = Convert.ToDouble(series.GetY(i));
 
-                            double fieldStrength = Math.Sqrt(Math.Pow(10, -3) * Math.Pow(10, (referenceValue / 10)) * num) / 377 / (d / 2);
+                            double fieldStrength = Math.Sqrt(Math.Pow(10, -3) * Math.Pow(10, (referenceValue / 10)) * impedanceOhm) / 377 / (d / 2);
 
                             fieldStrength = 20 * Math.Log10(fieldStrength * Math.Pow(10, 6));
 
