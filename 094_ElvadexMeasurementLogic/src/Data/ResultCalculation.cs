@@ -24,14 +24,14 @@ namespace Elvadex.MeasurementLogic.Data
         {
             FrequencyLogMagnitudeSeries isotropySeries = new FrequencyLogMagnitudeSeries("Isotropy");
             isotropySeries.XLabel = ("Frequency");
-            isotropySeries.XUnit = (((FrequencyUnit)frequency.Unit).ToText());
+            isotropySeries.XUnit = (frequency.Unit.ToText());
             isotropySeries.YLabel = ("Isotropy");
             isotropySeries.YUnit = ("dB");
             // GetMinMaxYValues returns a decimal array holding the minimum at index 0 and the
             // maximum at index 1.
-            object o = series.GetMinMaxYValues();
-            decimal min = ((decimal[])o)[0];
-            decimal max = ((decimal[])o)[1];
+            decimal[] minMax = series.GetMinMaxYValues();
+            decimal min = minMax[0];
+            decimal max = minMax[1];
             isotropySeries.Add(frequency.Value.Value, Convert.ToDecimal(ResultCalculation.CalculateIsotropy(Convert.ToDouble(min), Convert.ToDouble(max))));
             return isotropySeries;
         }
@@ -117,8 +117,8 @@ namespace Elvadex.MeasurementLogic.Data
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public static void NormalizeToMaxValue(XYDataSeries series)
         {
-            object minMaxYValues = series.GetMinMaxYValues();
-            decimal factor = ((decimal[])minMaxYValues)[1];
+            decimal[] minMaxYValues = series.GetMinMaxYValues();
+            decimal factor = minMaxYValues[1];
 
             for (int i = 0; i < series.Count; i++)
             {
@@ -183,9 +183,9 @@ namespace Elvadex.MeasurementLogic.Data
                     throw new InvalidOperationException("Unable to calculate deviation, traces differs in size.");
                 }
                 if (referenceSeries.YUnit == series.YUnit &&
-                    (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuVperm).ToText()))
+                    (referenceSeries.YUnit == LogUnit.dBm.ToText() ||
+                     referenceSeries.YUnit == LogUnit.dBuV.ToText() ||
+                     referenceSeries.YUnit == LogUnit.dBuVperm.ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -236,9 +236,9 @@ namespace Elvadex.MeasurementLogic.Data
                     throw new InvalidOperationException("Unable to calculate Transfer Impedance, traces differs in size.");
                 }
                 if (referenceSeries.YUnit == series.YUnit &&
-                    (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuVperm).ToText()))
+                    (referenceSeries.YUnit == LogUnit.dBm.ToText() ||
+                     referenceSeries.YUnit == LogUnit.dBuV.ToText() ||
+                     referenceSeries.YUnit == LogUnit.dBuVperm.ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -280,8 +280,8 @@ namespace Elvadex.MeasurementLogic.Data
                     throw new InvalidOperationException("Unable to calculate Antenna Factor, traces differs in size.");
                 }
                 if (referenceSeries.YUnit == series.YUnit &&
-                    (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
+                    (referenceSeries.YUnit == LogUnit.dBm.ToText() ||
+                     referenceSeries.YUnit == LogUnit.dBuV.ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -328,20 +328,20 @@ namespace Elvadex.MeasurementLogic.Data
                     throw new InvalidOperationException("Unable to calculate Antenna Factor H, traces differs in size.");
                 }
                 if (shuntSeries.YUnit == antennaSeries.YUnit &&
-                    (shuntSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     shuntSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
+                    (shuntSeries.YUnit == LogUnit.dBm.ToText() ||
+                     shuntSeries.YUnit == LogUnit.dBuV.ToText()))
                 {
                     antennaFactorSeries = (XYDataSeries)antennaSeries.Clone();
                     antennaFactorSeries.Clear();
                     antennaFactorSeries.YUnit = "dB/Ωm";
                     antennaFactorSeries.YLabel = "Antenna Factor H";
                     // The shunt factor's X unit text must parse as a FrequencyUnit.
-                    FrequencyUnit shuntFactorUnit = ((string)shuntFactorSeries.XUnit).ToEnumValue<FrequencyUnit>();
+                    FrequencyUnit shuntFactorUnit = shuntFactorSeries.XUnit.ToEnumValue<FrequencyUnit>();
                     for (int i = 0; i < shuntSeries.Count; i++)
                     {
                         if (comparer.Equal(shuntSeries.GetX(i), shuntSeries.XUnit, antennaSeries.GetX(i), antennaSeries.XUnit))
                         {
-                            FrequencyMagnitude shuntFrequency = new FrequencyMagnitude(shuntSeries.GetX(i), (string)shuntSeries.XUnit);
+                            FrequencyMagnitude shuntFrequency = new FrequencyMagnitude(shuntSeries.GetX(i), shuntSeries.XUnit);
 
                             double shuntValue = Convert.ToDouble(shuntSeries.GetY(i));
                             double antennaValue = Convert.ToDouble(antennaSeries.GetY(i));
@@ -392,8 +392,8 @@ namespace Elvadex.MeasurementLogic.Data
                 FrequencyLogMagnitudeSeries shuntFactorSeries = (FrequencyLogMagnitudeSeries)shuntFactorData.GetDefaultSeries();
 
                 if (shuntSeries.YUnit == antennaSeries.YUnit &&
-                    (shuntSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     shuntSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
+                    (shuntSeries.YUnit == LogUnit.dBm.ToText() ||
+                     shuntSeries.YUnit == LogUnit.dBuV.ToText()))
                 {
                     XYDataSeries antennaFactorSeries = (XYDataSeries)antennaSeries.Clone();
                     antennaFactorSeries.Clear();
@@ -403,7 +403,7 @@ namespace Elvadex.MeasurementLogic.Data
                     {
                         if (comparer.Equal(shuntSeries.GetX(i), shuntSeries.XUnit, antennaSeries.GetX(i), antennaSeries.XUnit))
                         {
-                            FrequencyMagnitude shuntFrequency = new FrequencyMagnitude(shuntSeries.GetX(i), (string)shuntSeries.XUnit);
+                            FrequencyMagnitude shuntFrequency = new FrequencyMagnitude(shuntSeries.GetX(i), shuntSeries.XUnit);
 
                             double shuntValue = Convert.ToDouble(shuntSeries.GetY(i));
                             double antennaValue = Convert.ToDouble(antennaSeries.GetY(i));
@@ -441,7 +441,7 @@ namespace Elvadex.MeasurementLogic.Data
         {
             if (afhSeries != null)
             {
-                if (afhSeries.YUnit == ((LogUnit)LogUnit.dBuAperm).ToText())
+                if (afhSeries.YUnit == LogUnit.dBuAperm.ToText())
                 {
                     XYDataSeries antennaFactorSeries = (XYDataSeries)afhSeries.Clone();
                     antennaFactorSeries.Clear();
@@ -489,8 +489,8 @@ namespace Elvadex.MeasurementLogic.Data
                 double d = Convert.ToDouble(((DecimalMagnitude<DistanceUnit>)temCellConfig.b.Magnitude).GetValue(DistanceUnit.m));
 
                 if (referenceSeries.YUnit == series.YUnit &&
-                    (referenceSeries.YUnit == ((LogUnit)LogUnit.dBm).ToText() ||
-                     referenceSeries.YUnit == ((LogUnit)LogUnit.dBuV).ToText()))
+                    (referenceSeries.YUnit == LogUnit.dBm.ToText() ||
+                     referenceSeries.YUnit == LogUnit.dBuV.ToText()))
                 {
                     deviationSeries = (XYDataSeries)series.Clone();
                     deviationSeries.Clear();
@@ -530,7 +530,7 @@ namespace Elvadex.MeasurementLogic.Data
         {
             if (series != null)
             {
-                if (series.YUnit == ((LogUnit)LogUnit.dBuAperm).ToText())
+                if (series.YUnit == LogUnit.dBuAperm.ToText())
                 {
                     XYDataSeries antennaFactorSeries = (XYDataSeries)series.Clone();
                     antennaFactorSeries.Clear();
@@ -750,7 +750,7 @@ namespace Elvadex.MeasurementLogic.Data
                 }
 
                 FrequencyLogMagnitudeSeries result;
-                result = new FrequencyLogMagnitudeSeries((string)series.Name, series.FrequencyUnit, series.AmplitudeUnit);
+                result = new FrequencyLogMagnitudeSeries(series.Name, series.FrequencyUnit, series.AmplitudeUnit);
                 for (int i = 0; i < series.Count; i++)
                 {
                     FrequencyMagnitude frequency;
