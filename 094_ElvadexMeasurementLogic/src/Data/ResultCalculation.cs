@@ -248,7 +248,7 @@ namespace Elvadex.MeasurementLogic.Data
                     {
                         if (comparer.Equal(referenceSeries.GetX(i), referenceSeries.XUnit, series.GetX(i), series.XUnit))
                         {
-                            decimal delta = Convert.ToDecimal(20 * Math.Log10(50)) + series.GetY(i) - referenceSeries.GetY(i);
+                            decimal delta = Convert.ToDecimal(20 * Math.Log10(Constants.Z0)) + series.GetY(i) - referenceSeries.GetY(i);
                             deviationSeries.Add(series.GetX(i), delta);
                         }
                         else
@@ -349,8 +349,8 @@ namespace Elvadex.MeasurementLogic.Data
                             double shuntFactorValue = Convert.ToDouble(shuntFactorSeries.GetYInterpolated(((DecimalMagnitude<FrequencyUnit>)shuntFrequency).GetValue(shuntFactorUnit).Value));
 
                             // sqrt(50*P) is the voltage across 50 Ω for power P.
-                            double shuntVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(shuntValue));
-                            double antennaVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(antennaValue));
+                            double shuntVoltage = Math.Sqrt(Constants.Z0 * UnitConversions.dBToWatt(shuntValue));
+                            double antennaVoltage = Math.Sqrt(Constants.Z0 * UnitConversions.dBToWatt(antennaValue));
 
                             // A zero shunt factor or a zero antenna voltage makes this infinite.
                             // Log10 of that then cannot be converted to decimal.
@@ -410,8 +410,8 @@ namespace Elvadex.MeasurementLogic.Data
 
                             double shuntFactorValue = Convert.ToDouble((((XYDataSeries)shuntFactorSeries)).GetYInterpolated(((DecimalMagnitude<FrequencyUnit>)shuntFrequency).GetValue(shuntFactorSeries.FrequencyUnit).Value));
 
-                            double shuntVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(shuntValue));
-                            double antennaVoltage = Math.Sqrt(50 * UnitConversions.dBToWatt(antennaValue));
+                            double shuntVoltage = Math.Sqrt(Constants.Z0 * UnitConversions.dBToWatt(shuntValue));
+                            double antennaVoltage = Math.Sqrt(Constants.Z0 * UnitConversions.dBToWatt(antennaValue));
 
                             double ratio = (shuntVoltage / shuntFactorValue) * coilFactor / antennaVoltage;
 
