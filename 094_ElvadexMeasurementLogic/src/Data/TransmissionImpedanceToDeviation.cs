@@ -1,4 +1,5 @@
 using System;
+using Elvadex.MeasurementLogic.Algo;
 
 namespace Elvadex.MeasurementLogic.Data
 {
@@ -7,7 +8,7 @@ namespace Elvadex.MeasurementLogic.Data
         public decimal Process(decimal val)
         {
             // Subtracts 20*log10(50), about 33.98 dB, so a reading of 40 becomes roughly 6.02.
-            return val - Convert.ToDecimal(20.0 * Math.Log10(50.0));
+            return val - Convert.ToDecimal(20.0 * Math.Log10(Constants.Z0));
         }
     }
 }
