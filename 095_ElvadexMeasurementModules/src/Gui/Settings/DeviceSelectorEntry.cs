@@ -51,19 +51,19 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 				return -1;
 			}
 			string deviceTypeName = selectedDeviceDriverInfo.DeviceTypeName;
-			int num = -1;
+			int index = -1;
 			foreach (DeviceDriverInfoHolder device in this.devicesList)
 			{
 				if (device.DeviceDriverInfo.DeviceTypeName == deviceTypeName)
 				{
-					num++;
+					index++;
 				}
 				if (deviceEntry.IsDevice(device.DeviceDriverInfo, device.Index))
 				{
-					return num;
+					return index;
 				}
 			}
-			return num;
+			return index;
 		}
 	}
 }
