@@ -54,10 +54,7 @@ namespace Elvadex.MeasurementModules.Gui.Charting
 			return atab ;
 			}
 
-		/// <summary>
-		/// Despite its name, this handler only closes the window.
-		/// </summary>
-		private void NewTab_Click(object o, RoutedEventArgs x)
+		private void CloseButton_Click(object sender, RoutedEventArgs e)
 			{
 			// close the window
 			this.Close();
