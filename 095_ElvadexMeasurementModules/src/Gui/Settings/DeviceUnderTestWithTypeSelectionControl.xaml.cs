@@ -199,18 +199,18 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 
             IDeviceParameter previousSn = null;
             if (previous != null)
-                previousSn = (IDeviceParameter)previous.GetParameter("SN");
+                previousSn = previous.GetParameter("SN");
 
             string SN = null;
             if (previousSn != null)
-                SN = (string)previousSn.ValueAsString;
+                SN = previousSn.ValueAsString;
 
-            IDeviceParameter sn = (IDeviceParameter)dut.GetParameter("SN");
+            IDeviceParameter sn = dut.GetParameter("SN");
 
             // The old serial number is copied only when it is non-empty and the new device has an
             // SN parameter that is empty. For example, moving from "A12" to a device with a blank
             // SN gives it "A12", while a device whose SN is already "B7" keeps "B7".
-            if (!string.IsNullOrEmpty(SN) && (sn != null) && string.IsNullOrEmpty((string)sn.ValueAsString))
+            if (!string.IsNullOrEmpty(SN) && (sn != null) && string.IsNullOrEmpty(sn.ValueAsString))
                 sn.ValueAsString = SN;
 
             _dictionaryDUT.SelectedDeviceUnderTestList.Selected = dut;
