@@ -173,10 +173,10 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string GetKalibrierungsArt()
         {
-			var parameter = MeasurementLogic.MeasurementInfo.GetCategoryData("Order").GetParameter("Art (LE-dB)") as IDeviceParameter;
+			var parameter = MeasurementLogic.MeasurementInfo.GetCategoryData("Order").GetParameter("Art (LE-dB)");
 			if (parameter != null)
             {
-				return (string)parameter.ValueAsString;
+				return parameter.ValueAsString;
 			}
 
 			return null;
