@@ -143,11 +143,11 @@ namespace Elvadex.ProjectManagement.Reports
                 Editor.SetCellValue(sheetConditions, 8, 3, Format.FormatDate(DateTime.Now));
 
                 var deviceInfo = firstModule.MeasurementInfo.GetCategoryData("Device");
-                var dev = (IDeviceParameter)deviceInfo.GetParameter("Device");
+                var dev = deviceInfo.GetParameter("Device");
                 if (dev != null) { Editor.SetCellValue(sheetConditions, 10, 3, dev.ValueAsString); }
-                dev = (IDeviceParameter)deviceInfo.GetParameter("Model/Type");
+                dev = deviceInfo.GetParameter("Model/Type");
                 if (dev != null) { Editor.SetCellValue(sheetConditions, 11, 3, dev.ValueAsString); }
-                dev = (IDeviceParameter)deviceInfo.GetParameter("Serial No");
+                dev = deviceInfo.GetParameter("Serial No");
                 if (dev != null) { Editor.SetCellValue(sheetConditions, 12, 3, dev.ValueAsString); }
 
                 if (rangeSiteTemperature != null) Editor.SetCellValue(sheetConditions, 14, 3, string.Format("{0}°C - {1}°C", rangeSiteTemperature.Item1, rangeSiteTemperature.Item2));
