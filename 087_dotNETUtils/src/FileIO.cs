@@ -79,19 +79,19 @@ namespace dotNETUtils
 
         public static void writeObjectToFile(object o, string file)
         {
-            Stream obpf = File.Open(file, FileMode.Create);
+            Stream stream = File.Open(file, FileMode.Create);
             var bf = new BinaryFormatter();
-            bf.Serialize(obpf, o);
-            obpf.Close();
+            bf.Serialize(stream, o);
+            stream.Close();
         }
 
         public static object readObjectFromFile(string file)
         {
-            Stream obpf = File.Open(file, FileMode.Open);
+            Stream stream = File.Open(file, FileMode.Open);
             var bf = new BinaryFormatter();
 
-            var o = bf.Deserialize(obpf) as object;
-            obpf.Close();
+            var o = bf.Deserialize(stream);
+            stream.Close();
 
             return o;
         }
