@@ -59,7 +59,7 @@ namespace Elvadex.MeasurementModules.ExperimentalMeasurement
 
             ReceiveAntennaFactor = new List<FactorData> { factorData };
 
-            CableLossFactor = new List<FactorData> { (FactorData)FactorData.Create(FactorDataType.CableLossFactor) };
+            CableLossFactor = new List<FactorData> { FactorData.Create(FactorDataType.CableLossFactor) };
 
             ((HeightScan)HeightScan).ScanType.Magnitude.Value = HeightScanType.None;
 
