@@ -276,7 +276,7 @@ namespace Elvadex.MeasurementModules.Gui.Settings
 		{
 			try
 			{
-				XYDataCollection data = (XYDataCollection)XYDataCollection.LoadFromDir((string)ModuleController.SaveLoadDirectory);
+				XYDataCollection data = XYDataCollection.LoadFromDir(ModuleController.SaveLoadDirectory);
 				// A null result means nothing was loaded and the current working copy stays as it
 				// is.
 				if (data == null) return;
