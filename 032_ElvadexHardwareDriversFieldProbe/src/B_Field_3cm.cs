@@ -24,11 +24,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             SenzorType = SENZORTYPE.External;
 
             // Range is 100 kHz to 3 GHz, with a field strength of 0.2 to 320 V/m.
-            var frr697 = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible=true };
-            FrequencyRange = frr697;
+            FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible=true };
 
-            var fsr697 = new FieldStrengthRange(null, null, "0.2 V/m", "320 V/m") { IsReadonly = true, IsVisible = true };
-            FieldStrengthRange = fsr697;
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.2 V/m", "320 V/m") { IsReadonly = true, IsVisible = true };
 
             // The range objects go into DeviceParameters as well, so both properties and the list
             // refer to the same instances.

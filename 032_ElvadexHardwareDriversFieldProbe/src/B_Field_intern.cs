@@ -25,11 +25,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.narda_EFA200_300
             FieldProbeType = FIELDPROBETYPE.H;
 
             // Range is 100 kHz to 3 GHz, same as the other B-field specifications here.
-            var frr697 = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible=true };
-            FrequencyRange = frr697;
+            FrequencyRange = new FrequencyRange(null, null, "100kHz", "3GHz") { IsReadonly = true, IsVisible=true };
 
-            var fsr697 = new FieldStrengthRange(null, null, "0.2 V/m", "320 V/m") { IsReadonly = true, IsVisible = true };
-            FieldStrengthRange = fsr697;
+            FieldStrengthRange = new FieldStrengthRange(null, null, "0.2 V/m", "320 V/m") { IsReadonly = true, IsVisible = true };
 
             DeviceParameters.Add(FrequencyRange);
             DeviceParameters.Add(FieldStrengthRange);
