@@ -41,7 +41,7 @@ namespace Elvadex.Hardware.Drivers
         /// </summary>
         public virtual List<FrequencyLogMagnitudeSeries> GetPowerSeries()
         {
-            int min = -100;
+            int minPowerValue = -100;
             // POWERLEVEL is checked first and POWERLEVEL1 only when it is absent.
             var powerParameter = DeviceParameters.Get<LogMagnitudeParameter>(POWERLEVEL);
             if(powerParameter == null)
@@ -55,18 +55,16 @@ namespace Elvadex.Hardware.Drivers
                 minfrequncy=frequencyRangeParameter.Min.ValueInDefaultUnit.Value;
                 maxfrequncy=frequencyRangeParameter.Max.ValueInDefaultUnit.Value;
             }
-            // The parameter's Min feeds the "Min" series and its Max feeds the "Max" series,
-            // despite the local names.
-            var max = powerParameter?.Min;
-            var min2 = powerParameter?.Max;
-            if (min2 == null)
-                min2 = new LogMagnitude(0, LogUnit.dBm);
-            if (max == null)
-                max = new LogMagnitude(min, LogUnit.dBm);
+            var minPower = powerParameter?.Min;
+            var maxPower = powerParameter?.Max;
+            if (maxPower == null)
+                maxPower = new LogMagnitude(0, LogUnit.dBm);
+            if (minPower == null)
+                minPower = new LogMagnitude(minPowerValue, LogUnit.dBm);
             return new List<FrequencyLogMagnitudeSeries>()
             {
-                new FrequencyLogMagnitudeSeries("Min",minfrequncy,maxfrequncy,max),
-                new FrequencyLogMagnitudeSeries("Max",minfrequncy,maxfrequncy,min2),
+                new FrequencyLogMagnitudeSeries("Min",minfrequncy,maxfrequncy,minPower),
+                new FrequencyLogMagnitudeSeries("Max",minfrequncy,maxfrequncy,maxPower),
             };
         }
 
