@@ -282,34 +282,34 @@ namespace Elvadex.Hardware.Drivers
 
             // These frequency bounds are used only when no frequency range parameter exists. The
             // values are taken as they stand, with no unit attached.
-            decimal mn = 0, mx = 100000;
+            decimal minFrequency = 0, maxFrequency = 100000;
 
-            var fq = DeviceParameters.Get<FrequencyRange>(FREQUENCYRANGE);
+            var frequencyRange = DeviceParameters.Get<FrequencyRange>(FREQUENCYRANGE);
 
-            if (fq != null)
+            if (frequencyRange != null)
             {
                 // Values are in the range's default unit and are read with .Value, so a range
                 // whose bounds are null throws here.
-                mn = fq.Min.ValueInDefaultUnit.Value;
-                mx = fq.Max.ValueInDefaultUnit.Value;
+                minFrequency = frequencyRange.Min.ValueInDefaultUnit.Value;
+                maxFrequency = frequencyRange.Max.ValueInDefaultUnit.Value;
             }
 
-            var mni = power?.Min;
-            var mxi = power?.Max;
+            var minPower = power?.Min;
+            var maxPower = power?.Max;
 
             // A missing maximum defaults to 0 dBm and a missing minimum defaults to -100 dBm. The
             // limits are constant across the whole frequency span.
-            if (mxi == null)
-                mxi = new LogMagnitude(0, LogUnit.dBm);
+            if (maxPower == null)
+                maxPower = new LogMagnitude(0, LogUnit.dBm);
 
-            if (mni == null)
-                mni = new LogMagnitude(minPowerValue, LogUnit.dBm);
+            if (minPower == null)
+                minPower = new LogMagnitude(minPowerValue, LogUnit.dBm);
 
             // Always returns two series, "Min" then "Max", each covering the same frequency span.
             List < FrequencyLogMagnitudeSeries> points = new List<FrequencyLogMagnitudeSeries>
             {
-                new FrequencyLogMagnitudeSeries("Min", mn, mx, mni),
-                new FrequencyLogMagnitudeSeries("Max", mn, mx, mxi)
+                new FrequencyLogMagnitudeSeries("Min", minFrequency, maxFrequency, minPower),
+                new FrequencyLogMagnitudeSeries("Max", minFrequency, maxFrequency, maxPower)
             };
 
             return points;
