@@ -34,22 +34,20 @@ namespace Elvadex.Hardware.Drivers.Parameter
                 return;
             }
 
-            var g = new[] { ' ' };
             // Compares only the text before the first space, e.g. "S11 dB" gives "S11".
-            var d = this.ValueAsString == null ? null : this.ValueAsString.Split(g)[0];
+            var prefix = this.ValueAsString == null ? null : this.ValueAsString.Split(' ')[0];
             this.ValueAsString = this.PredefinedValues[0];
 
-            var f = this.PredefinedValues;
-            for (int i = 0; i < f.Length; ++i)
+            for (int i = 0; i < this.PredefinedValues.Length; ++i)
             {
-                var v = f[i];
-                if (d != null && v.StartsWith(d))
+                var predefinedValue = this.PredefinedValues[i];
+                if (prefix != null && predefinedValue.StartsWith(prefix))
                 {
-                    this.ValueAsString = v;
+                    this.ValueAsString = predefinedValue;
                     return;
                 }
-                if (v.StartsWith("S21"))
-                    this.ValueAsString = v;
+                if (predefinedValue.StartsWith("S21"))
+                    this.ValueAsString = predefinedValue;
             }
         }
     }
