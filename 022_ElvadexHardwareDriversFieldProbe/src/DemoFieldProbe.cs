@@ -124,13 +124,13 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.DemoFieldProbe
             magnitude.FieldStrengthFType = FieldStrengthMagnitude.FType.Electric;
             // Each axis gets the square root of the set total squared divided by three; for 0.6 V/m
             // that is sqrt(0.36 / 3) = 0.346 per axis.
-            double num = Math.Sqrt(Math.Pow((double)magnitude.Value.Value, 2.0) / 3.0);
+            double perAxisValue = Math.Sqrt(Math.Pow((double)magnitude.Value.Value, 2.0) / 3.0);
             FieldStrengthMagnitude fieldStrength = magnitude.GetCopy();
             FieldStrengthMagnitude fieldStrength2 = magnitude.GetCopy();
             FieldStrengthMagnitude fieldStrength3 = magnitude.GetCopy();
-            fieldStrength.Value = (decimal)num;
-            fieldStrength2.Value = (decimal)num;
-            fieldStrength3.Value = (decimal)num;
+            fieldStrength.Value = (decimal)perAxisValue;
+            fieldStrength2.Value = (decimal)perAxisValue;
+            fieldStrength3.Value = (decimal)perAxisValue;
             // The range label is fixed text, since there is no real range switching behind it.
             return new FieldProbeOutput(fieldStrength, fieldStrength2, fieldStrength3, magnitude, "RANGE");
         }
