@@ -614,13 +614,13 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
 
             // Each point is one real and one imaginary float of 4 bytes, so a 6400-byte block
             // gives 6400 / 2 / 4 = 800 complex points.
-            int num = length / 2 / 4;
+            int pointCount = length / 2 / 4;
             data = Read(length);
 
-            SparamArray = new Complex[num];
-            float[] real = new float[num];
-            float[] img = new float[num];
-            for (int i = 0; i < num; i++)
+            SparamArray = new Complex[pointCount];
+            float[] real = new float[pointCount];
+            float[] img = new float[pointCount];
+            for (int i = 0; i < pointCount; i++)
             {
                 // The floats are decoded in host order. ":FORM:BORD SWAP" and ":FORM:DATA REAL32"
                 // are set in Init, so Init must run before this read.
