@@ -385,19 +385,16 @@ namespace Daltalix.Hardware.Drivers.Receiver.EMI_Receiver_Series_SF
                 double value = Utility.StringToDouble(inputstr);
                 value = Utility.RoundNicely(value);
 
-                // This is the same object as parameters, not a copy, so the data point added below
-                // is also added to the caller's parameters.
-                DeviceDescriptionWrapper invertedOrder = parameters;                                
                 double start = Utility.StringToDouble(Utils.ReadParameterValue(parameters,
                         "Start", 0, false));
 
                 // The point is keyed by the requested start frequency read from the parameters,
                 // not by any frequency the device reports.
-                invertedOrder.AddDataPoint(start, value);
+                parameters.AddDataPoint(start, value);
                 
                 // Only the wrapped XML element is passed on, and it now carries the newly added
                 // data point.
-                MeasurementDataSendAsync(new DriverEventArgs(invertedOrder.WrappedElement));                                
+                MeasurementDataSendAsync(new DriverEventArgs(parameters.WrappedElement));                                
             }
         }
     } //EMI_Receiver_Series_SF class
