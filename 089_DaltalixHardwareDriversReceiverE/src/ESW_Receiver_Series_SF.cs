@@ -386,13 +386,12 @@ namespace Daltalix.Hardware.Drivers.Receiver.ESW_Receiver_Series_SF
                 // value and not the raw reading.
                 nLevel = Daltalix.Measurement.Settings.Utility.RoundNicely(nLevel);
 
-                DeviceDescriptionWrapper w = parameters;
                 // The x value is the Start frequency read again as a number, the same value sent
                 // as the center frequency above. The data point is added to the caller's wrapper
                 // in place.
-                w.AddDataPoint(Measurement.Settings.Utility.StringToDouble(Utils.ReadParameterValue(parameters, "Start", 0, false)), nLevel);
+                parameters.AddDataPoint(Measurement.Settings.Utility.StringToDouble(Utils.ReadParameterValue(parameters, "Start", 0, false)), nLevel);
                 // Sending is asynchronous, so this returns before the data point is delivered.
-                MeasurementDataSendAsync(new DriverEventArgs(w.WrappedElement));
+                MeasurementDataSendAsync(new DriverEventArgs(parameters.WrappedElement));
             }
         }
     }
