@@ -353,14 +353,13 @@ namespace Daltalix.Hardware.Drivers.ESA_Series
                 // The peak reading is rounded before it is stored, so the data point holds the
                 // rounded level, not the raw reply.
                 value = Utility.RoundNicely(value);
-                DeviceDescriptionWrapper ddw = parameters;
                 // The data point's X value is the Start parameter, the same value sent as the
                 // center frequency, so each point is keyed by the measured frequency.
                 double start = Utility.StringToDouble(Utils.ReadParameterValue(parameters, "Start", 0, false));
-                ddw.AddDataPoint(start, value);
+                parameters.AddDataPoint(start, value);
                 // The event carries the wrapped description element, which now includes the new
                 // data point.
-                base.MeasurementDataSendAsync(new DriverEventArgs(ddw.WrappedElement));
+                base.MeasurementDataSendAsync(new DriverEventArgs(parameters.WrappedElement));
 
             }
 
