@@ -39,13 +39,11 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             DeviceParameters.Add(FrequencyRange);// into generic IDeviceParameter
             DeviceParameters.Add(FieldStrengthRange);// into generic IDeviceParameter
 
-            DeviceParameters dps = DeviceParameters;
-
             // Single axis is recorded only as this string parameter built from the enum name.
             StringParameter dp = new StringParameter("Axis", AXISTYPE.SingleAxis.ToString());
             dp.IsReadonly = true;
             dp.IsVisible = true;
-            dps.Add(dp);
+            DeviceParameters.Add(dp);
         }
 
               
