@@ -41,14 +41,12 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.SRM
             DeviceParameters.Add(FrequencyRange);// into generic IDeviceParameter
             DeviceParameters.Add(FieldStrengthRange);// into generic IDeviceParameter
 
-            DeviceParameters dps = DeviceParameters;
-
             // Axis layout is stored as the enum name string, so it must stay in step with
             // SenzorType set above.
             StringParameter dp = new StringParameter("Axis", AXISTYPE.ThreeAxis.ToString());
             dp.IsReadonly = true;
             dp.IsVisible = true;
-            dps.Add(dp);
+            DeviceParameters.Add(dp);
         }
 
               
