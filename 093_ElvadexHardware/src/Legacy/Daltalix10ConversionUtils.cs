@@ -144,9 +144,9 @@ namespace Elvadex.Hardware.Legacy
             string min = null;
             string max = null;
 
-            unit = (string) param.Unit;
+            unit = param.Unit;
 
-            string valueType = (string) param.ValueType;
+            string valueType = param.ValueType;
 
             // Any parameter with a unit is treated as a magnitude. A unit outside the known groups
             // leaves dest null, and the code below throws.
@@ -190,25 +190,25 @@ namespace Elvadex.Hardware.Legacy
 
                 if (unit == Daltalix.Common.UnitConversion.DBM_UNIT || unit == Daltalix.Common.UnitConversion.DB_UNIT)
                 {
-                    dest = new LogMagnitudeParameter((string) param.Name, valueAsString, min, max, enumValues);
+                    dest = new LogMagnitudeParameter(param.Name, valueAsString, min, max, enumValues);
                 }
                 else if (unit == Daltalix.Common.UnitConversion.FREQUENCY_UNIT)
                 {
-                    dest = new FrequencyParameter((string) param.Name, valueAsString, min, max, enumValues);
+                    dest = new FrequencyParameter(param.Name, valueAsString, min, max, enumValues);
                 }
                 else if ("m" == unit || "cm" == unit || "mm" == unit)
                 {
-                    dest = new DistanceParameter((string) param.Name, valueAsString, min, max, enumValues);
+                    dest = new DistanceParameter(param.Name, valueAsString, min, max, enumValues);
                 }
                 else if ("s" == unit || "ms" == unit)
                 {
-                    dest = new TimeParameter((string) param.Name, valueAsString, min, max, enumValues);
+                    dest = new TimeParameter(param.Name, valueAsString, min, max, enumValues);
                 }
                 else if (unit == Daltalix.Common.UnitConversion.PERCENT_UNIT)
                 {
                     // Percent parameters take no min or max, so the bounds worked out above are
                     // not used here.
-                    dest = new PercentParameter((string) param.Name, valueAsString, enumValues);
+                    dest = new PercentParameter(param.Name, valueAsString, enumValues);
                 }
             }
             else
@@ -217,7 +217,7 @@ namespace Elvadex.Hardware.Legacy
                 // is treated as a string.
                 if (valueType == null || "System.String" == valueType)
                 {
-                    dest = new StringParameter((string)param.Name, (string)param.Value, param.Values == null ? null : (string[]) param.Values.ToArray());
+                    dest = new StringParameter(param.Name, (string)param.Value, param.Values == null ? null : param.Values.ToArray());
                 }
                 else if ("System.Boolean" == valueType)
                 {
@@ -225,24 +225,24 @@ namespace Elvadex.Hardware.Legacy
                     // already be a bool, or the cast throws.
                     if ("On" == param.Value.ToString())
                     {
-                        dest = new BooleanParameter((string)param.Name, true);
+                        dest = new BooleanParameter(param.Name, true);
                     }
                     else if ("Off" == param.Value.ToString())
                     {
-                        dest = new BooleanParameter((string)param.Name, false);
+                        dest = new BooleanParameter(param.Name, false);
                     }
                     else
                     {
-                        dest = new BooleanParameter((string)param.Name, (bool)param.Value);
+                        dest = new BooleanParameter(param.Name, (bool)param.Value);
                     }
                 }
                 else if ("System.Double" == valueType)
                 {
-                    dest = new DoubleParameter((string) param.Name, (double) param.ConvertedValue, ToDoubleArray(param.Values));
+                    dest = new DoubleParameter(param.Name, (double) param.ConvertedValue, ToDoubleArray(param.Values));
                 }
                 else if ("System.Integer" == valueType || "System.Int32" == valueType)
                 {
-                    dest = new IntegerParameter((string) param.Name, (int) param.ConvertedValue, ToStringArray(param.Values));
+                    dest = new IntegerParameter(param.Name, (int) param.ConvertedValue, ToStringArray(param.Values));
                 }
             }
 
