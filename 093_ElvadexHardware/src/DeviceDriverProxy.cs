@@ -54,7 +54,7 @@ namespace Elvadex.Hardware
                 // be skipped as unchanged.
                 SetInitialized(driver, false);
                 driver.Connect();
-                var result = InvokeTarget(info, driver, (object[])info.Arguments);
+                var result = InvokeTarget(info, driver, info.Arguments);
                 // PreInit runs on its own short connection; the flag is set only if the invocation
                 // did not throw, and then Disconnect follows.
                 preInitializedDrivers[driver.InstanceId] = true;
@@ -82,15 +82,15 @@ namespace Elvadex.Hardware
             // retry, so repeated calls always reach the driver.
             if (methodName.StartsWith("SetParameterValues"))
             {
-                return info.TargetMethod.Invoke(driver, (object[])info.Arguments);
+                return info.TargetMethod.Invoke(driver, info.Arguments);
             }
 
             if (methodName.StartsWith("SetParameters"))
             {
-                return info.TargetMethod.Invoke(driver, (object[])info.Arguments);
+                return info.TargetMethod.Invoke(driver, info.Arguments);
             }
 
-            var arguments = (object[])info.Arguments;
+            var arguments = info.Arguments;
 
             if (methodName.StartsWith("Set") && arguments != null && arguments.Length > 0)
             {
@@ -238,7 +238,7 @@ namespace Elvadex.Hardware
             // Init threw, is always initialized again.
             var unchanged = IsInitialized(driver);
             var deviceId = driver.DeviceId;
-            var arguments = (object[])info.Arguments;
+            var arguments = info.Arguments;
 
             if (arguments != null && arguments.Length > 0)
             {
