@@ -20,7 +20,7 @@ namespace Elvadex.Hardware.Drivers.Powermeter.AgilentN19xx
             version = 1.0f;
             _deviceParameters = new DeviceParameters(typeof(PowerMeterDriver));
             _deviceParameters.Add(new FrequencyRange(min: "10MHz", max: "18GHz") { IsReadonly = true});
-            _deviceParameters.Add(new IntegerParameter("PowermeterAverage", (int)10, 1, 1024, new[] { 1, 1024 }));
+            _deviceParameters.Add(new IntegerParameter("PowermeterAverage", 10, 1, 1024, new[] { 1, 1024 }));
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor1", "PowerLevel1", senzorNames));
             _deviceParameters.Add(CreateSensorAndPowerlevelParameters("Sensor2", "PowerLevel2", senzorNames));
             _deviceParameters.Get<StringParameter>("Sensor1").ValueAsString = "8481A";
