@@ -46,7 +46,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_OR03
 
             _address = new StringParameter("8", new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9" });
 
-            version = (float)1.4;
+            version = 1.4f;
 
             // These are read-only for the user but are overwritten in PreInit1 once the sensor is
             // known.
