@@ -272,7 +272,7 @@ namespace Elvadex.Hardware
 
                     // A driver is listed when its version is above 0.7 and it is not
                     // internal-only. Development mode or an internal computer lists every driver.
-                    if ((d.Version > 0.7f && !d.DriverForInternalUse) || Globals.ApplicationDevelopmentMode || internalComputer)
+                    if ((d.Version > DeviceDriver.NOT_TESTED_VERSION1 && !d.DriverForInternalUse) || Globals.ApplicationDevelopmentMode || internalComputer)
                     {
                         FieldProbeDriver fieldProbe = d as FieldProbeDriver;
 
@@ -524,7 +524,7 @@ namespace Elvadex.Hardware
 
                 // Same visibility rule as during loading. Legacy drivers below are added without
                 // this check.
-                if ((driver.Version > 0.7f && !driver.DriverForInternalUse) || Globals.ApplicationDevelopmentMode || internalComputer)
+                if ((driver.Version > DeviceDriver.NOT_TESTED_VERSION1 && !driver.DriverForInternalUse) || Globals.ApplicationDevelopmentMode || internalComputer)
                     ds.Add(driver);
             }
 
@@ -914,7 +914,7 @@ namespace Elvadex.Hardware
 
                     // Returns on the first usable type, so further drivers in the same dll are not
                     // listed by the parallel path.
-                    if ((driver.Version > 0.7f && !driver.DriverForInternalUse) || Globals.ApplicationDevelopmentMode || internalComputer)
+                    if ((driver.Version > DeviceDriver.NOT_TESTED_VERSION1 && !driver.DriverForInternalUse) || Globals.ApplicationDevelopmentMode || internalComputer)
                         return new DriverFileOutput(driver, file);
                 }
 
