@@ -29,7 +29,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.EMControl
 			models = new StringParameter(new[] { "EMCONTROL 7006-001" });
 			_interface = CreateInterfaceParameter(true, false, false);
 			_address = new StringParameter("7", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "192.168.0.1" });
-			version = 0.7f;
+			version = NOT_TESTED_VERSION1;
 			//
 			// Device-Parameter
 			//

@@ -34,7 +34,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
             _address = new StringParameter("7", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
             
             
-            version = 0.7f;
+            version = NOT_TESTED_VERSION1;
 
             _deviceParameters = new DeviceParameters(typeof(AntennaMastDriver));
             _deviceParameters.Add(new DistanceRange("DistanceRange", null,

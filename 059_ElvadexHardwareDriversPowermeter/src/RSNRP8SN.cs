@@ -22,7 +22,7 @@ namespace Elvadex.Hardware.Drivers.Powermeter.RSNRPxxS
             models = new StringParameter(new string[] {"NRP8S", "NRP8SN", "NRP18S", "NRP18SN", "NRP33S", "NRP33SN", "NRP33SN-V", "NRP40S", "NRP40SN", "NRP50S", "NRP50SN" });
             _interface = new EnumParameter<Interfaces>(Interfaces.USB, Interfaces.USB.ToString());
             _address = new StringParameter("0x0AAD::0x0137::101479");			
-			version = 0.7f;
+			version = NOT_TESTED_VERSION1;
 
             //Create the parameters in addition to the default.
             _deviceParameters.Add(new FrequencyRange(min : "10MHz", max : "50GHz"){ IsReadonly = true});

@@ -20,7 +20,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HP8341B
             _address = new StringParameter("28", new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
 
             //Parameters
-            version = 0.5f;
+            version = NOT_TESTED_VERSION;
             // Read-only: the 10 MHz to 20 GHz range is fixed for these models.
             _deviceParameters.Add(new FrequencyRange(null, null, "10MHZ", "20GHz") {IsReadonly=true});
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-75dBm", "20dBm", new string[] { "10dBm", "0dBm", "-10dBm", SpecialValuesEnum.Param.ToString() }));

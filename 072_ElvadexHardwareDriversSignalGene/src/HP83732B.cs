@@ -16,7 +16,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.HP83732B
             models = new StringParameter(new[] { "83732B" });
             _interface = DeviceDriver.CreateInterfaceParameter(true, true, false);
             _address = new StringParameter("28", new[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
-            version = 0.7f;
+            version = NOT_TESTED_VERSION1;
             // Read-only range of 10MHz to 20GHz.
             _deviceParameters.Add(new FrequencyRange(null, null, "10MHz", "20GHz") { IsReadonly = true });
             _deviceParameters.Add(new LogMagnitudeParameter("PowerLevel", "0dBm", "-20dBm", "10dBm", "10dBm", "0dBm", "-10dBm",

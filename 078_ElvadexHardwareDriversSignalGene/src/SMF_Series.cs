@@ -17,7 +17,7 @@ namespace Elvadex.Hardware.Drivers.SignalGenerator.SMF
             _interface = CreateInterfaceParameter(true, true, false);
             _address = new StringParameter("28", new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10" });
 
-            base.version = 0.7f;
+            base.version = NOT_TESTED_VERSION1;
 
             //FrequencyRange
             _deviceParameters.Add(new FrequencyRange(min: "1GHz", max: "22GHz") { IsReadonly = true });

@@ -21,7 +21,7 @@ public class EPOS : TunerDriver
         Demo = true;
         manufacturer = DeviceDriverPool.DemoDevicesManufacturer;
         models = new StringParameter(new[] { "EPOS", "Demo Tuner" });
-        version = 0.5f;
+        version = NOT_TESTED_VERSION;
 
         _deviceParameters = new DeviceParameters(typeof(TunerDriver));
         // The range is read-only and spans -360 to 720 degrees.
