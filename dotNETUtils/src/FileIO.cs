@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using vbAccelerator.Components.Shell;
 
@@ -85,15 +86,37 @@ namespace dotNETUtils
             stream.Close();
         }
 
-        public static object readObjectFromFile(string file)
+        /// <summary>
+        /// Only the types the caller names, e.g. typeof(List&lt;int&gt;), are read; any other type
+        /// in the file stops the read with a SerializationException.
+        /// </summary>
+        public static object readObjectFromFile(string file, params Type[] allowedTypes)
         {
             Stream stream = File.Open(file, FileMode.Open);
-            var bf = new BinaryFormatter();
+            var bf = new BinaryFormatter { Binder = new AllowedTypesBinder(allowedTypes) };
 
             var o = bf.Deserialize(stream);
             stream.Close();
 
             return o;
+        }
+
+        private sealed class AllowedTypesBinder : SerializationBinder
+        {
+            private readonly Type[] allowedTypes;
+
+            public AllowedTypesBinder(Type[] allowedTypes)
+            {
+                this.allowedTypes = allowedTypes;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || Array.IndexOf(allowedTypes, type) < 0)
+                    throw new SerializationException("Type not allowed: " + typeName);
+                return type;
+            }
         }
 
         public static void transferFile(string fi, string fo, TaskMonitor pd)

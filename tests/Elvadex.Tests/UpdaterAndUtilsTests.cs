@@ -58,6 +58,16 @@ namespace Elvadex.Tests
             Assert.Equal("<x/>", File.ReadAllText(Path.Combine(dir, "out", "updater", "update-config.xml")));
         }
 
+        [Fact]
+        public void ObjectFileReadsOnlyNamedTypes()
+        {
+            string file = Path.Combine(NewDir(), "values.bin");
+            FileIO.writeObjectToFile(new System.Collections.Generic.List<int> { 1, 2 }, file);
+
+            Assert.Equal(new[] { 1, 2 }, (System.Collections.Generic.List<int>)FileIO.readObjectFromFile(file, typeof(System.Collections.Generic.List<int>)));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => FileIO.readObjectFromFile(file));
+        }
+
         static int RunEmailCommand(string programDir, string args, out string output)
         {
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(programDir, "dotNETUtils.exe") + "\" " + args)
