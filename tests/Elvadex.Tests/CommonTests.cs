@@ -48,6 +48,7 @@ namespace Elvadex.Tests
         {
             FrequencyLogMagnitudeSeries first = Series("a", 100, 10, 200, 20), second = Series("b", 200, 30, 300, 40);
             Assert.Equal(15m, first.GetYInterpolated(150));
+            Assert.Equal(50m, first.GetIntersectionProduct(second).GetY(0));
 
             XYDataSeries merged = DataUtils.Merge(new List<XYDataSeries> { first, second });
             Assert.Equal(new[] { 10m, 25m, 40m }, new[] { merged.GetY(0), merged.GetY(1), merged.GetY(2) });

@@ -288,8 +288,8 @@ namespace Elvadex.Common.Data
         /// </summary>
         public FrequencyLogMagnitudeSeries GetIntersectionProduct(FrequencyLogMagnitudeSeries otherSeries)
         {
-            // Same frequency handling as GetIntersectionDifference. The interpolated log values
-            // are multiplied directly, without converting them to linear first.
+            // Same frequency handling as GetIntersectionDifference. In dB a product of magnitudes
+            // is the sum of their log values, so 10 dB and 3 dB give 13 dB.
             FrequencyLogMagnitudeSeries productSeries = this;
             FrequencyLogMagnitudeSeries intersectionProductSeries = new FrequencyLogMagnitudeSeries(productSeries.FrequencyUnit, productSeries.AmplitudeUnit);
 
@@ -338,7 +338,7 @@ namespace Elvadex.Common.Data
                     }
 
                     decimal product = productSeriesInterpolation.GetValueForFrequency(new FrequencyMagnitude(freq, productSeries.FrequencyUnit)).Value.Value
-                        * otherSeriesInterpolation.GetValueForFrequency(new FrequencyMagnitude(freq, productSeries.FrequencyUnit)).Value.Value;
+                        + otherSeriesInterpolation.GetValueForFrequency(new FrequencyMagnitude(freq, productSeries.FrequencyUnit)).Value.Value;
                     intersectionProductSeries.Add(freq, product);
                 }
             }
