@@ -187,6 +187,7 @@ namespace Elvadex.Gui.Charting
                         if (series.DrawPointLines && previousPoint != null)
                         {
                             LineSegment segment = new LineSegment(previousPoint.XValue, previousPoint.YValue, point.XValue, point.YValue);
+                            int firstCrossing = zoomedSeries.Count;
 
                             double crossX = xMin;
                             double crossY = segment.CalcY(xMin);
@@ -220,6 +221,9 @@ namespace Elvadex.Gui.Charting
                             {
                                 zoomedSeries.Add(new ChartPoint(crossX, crossY, true));
                             }
+
+                            // The crossings are found edge by edge, so they are put in x order.
+                            zoomedSeries.Sort(firstCrossing, zoomedSeries.Count - firstCrossing, new ChartSeriesItemXComparer());
                         }
 
                         if (insideRange)

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
+using System.Windows.Forms;
 using Elvadex.Common;
 using Elvadex.Common.Data;
 using Elvadex.Common.IO;
@@ -105,6 +107,22 @@ namespace Elvadex.Tests
 
             Assert.True(new FileInfo(lineFile).Length > 0);
             Assert.True(new FileInfo(polarFile).Length > 0);
+        }
+
+        [Fact]
+        public void ZoomedLineCrossesTheEdgesInXOrder()
+        {
+            var zoom = ZoomController.AddTo(new LineChart());
+            var range = new AxisRangeInfo(0, 10, 1, 1, new List<decimal>(), 0, 0);
+            zoom.OnMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+            zoom.OnMouseMove(null, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+            zoom.ProcessChartData(Point.Empty, new Size(100, 100), range, range, new List<ChartSeries>());
+            zoom.OnMouseUp(null, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+
+            // Rises from below the range to above it: in at the bottom edge, out at the top.
+            var line = new ChartSeries("a") { new ChartPoint(5, -5), new ChartPoint(7, 15) };
+            ChartSeries zoomed = zoom.ProcessChartData(Point.Empty, new Size(100, 100), range, range, new List<ChartSeries> { line })[0];
+            Assert.Equal(new[] { 5.5, 6.5 }, new[] { zoomed[0].XValue, zoomed[1].XValue });
         }
     }
 }
