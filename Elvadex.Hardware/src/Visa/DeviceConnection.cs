@@ -143,15 +143,15 @@ namespace Elvadex.Hardware.Visa
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                // Only a direct switch between Event and Polling toggles the VISA event queue.
-                // Switching to or from Auto leaves the queue as it is.
-                if (_srqMode == SRQMode.Event && value == SRQMode.Polling)
+                // The VISA event queue is toggled when the switch changes whether safe writes wait
+                // on the event; Auto waits on it everywhere but on TCPIP.
+                if (UsesSRQEvent(_srqMode) && !UsesSRQEvent(value))
                 {
                     HandleStatus(Visa32.viDisableEvent(_connectionId, (uint) ReturnEventType.viAllEnabledEvents,
                         (uint) EventHandlingMechanism.ViQueue));
                 }
 
-                if (_srqMode == SRQMode.Polling && value == SRQMode.Event)
+                if (!UsesSRQEvent(_srqMode) && UsesSRQEvent(value))
                 {
                     HandleStatus(Visa32.viEnableEvent(_connectionId, (uint) ReturnEventType.viEventServcReq,
                         (uint) EventHandlingMechanism.ViQueue, 0));
@@ -481,7 +481,7 @@ namespace Elvadex.Hardware.Visa
                 // viDisableEvent would run on a stale handle.
                 if (IsSRQEnabled && IsConnected)
                 {
-                    if (SrqMode == SRQMode.Event)
+                    if (UsesSRQEvent(SrqMode))
                     {
                         HandleStatus(Visa32.viDisableEvent(_connectionId, (uint) ReturnEventType.viAllEnabledEvents,
                             (uint) EventHandlingMechanism.ViQueue));
@@ -645,6 +645,16 @@ namespace Elvadex.Hardware.Visa
 
         #endregion
         #region Internal methods
+
+        /// <summary>
+        /// Whether safe writes in this mode wait on the service-request event, as
+        /// ProcessWriteCommand chooses: Auto polls on TCPIP and waits on the event elsewhere.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool UsesSRQEvent(SRQMode mode)
+        {
+            return mode == SRQMode.Event || (mode == SRQMode.Auto && Iface != Comunication.Interfaces.TCPIP);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessWriteCommand(string message)
@@ -1111,9 +1121,9 @@ namespace Elvadex.Hardware.Visa
 
                 IsSRQEnabled = true;
 
-                // The service-request event is enabled only in Event mode. Polling and Auto read
-                // the status byte instead.
-                if (SrqMode == SRQMode.Event)
+                // The service-request event is enabled only where safe writes wait on it: in Event
+                // mode, and in Auto off TCPIP. Otherwise the status byte is polled.
+                if (UsesSRQEvent(SrqMode))
                 {
                     HandleStatus(Visa32.viEnableEvent(_connectionId, (uint) ReturnEventType.viEventServcReq,
                         (uint) EventHandlingMechanism.ViQueue, 0));
