@@ -23,6 +23,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
             // The E field type makes readings come back in V/m.
             SenzorType = SENZORTYPE.External;
             FieldType = FieldStrengthMagnitude.FType.Electric;
+            FieldProbeType = FIELDPROBETYPE.E;
             FrequencyRange = new FrequencyRange(null, null, "80MHz", "40GHz") { IsVisible = true, IsReadonly = true };
             FieldStrengthRange = new FieldStrengthRange(null, null, "1 V/m", "300 V/m") { IsVisible = true, IsReadonly = true };
 
