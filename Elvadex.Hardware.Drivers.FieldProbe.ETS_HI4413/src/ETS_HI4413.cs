@@ -178,7 +178,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.ETS_HI4413
 
         public override void SetNrReads(IDeviceParameter NrReads)
         {
-            ReadoutCount = Convert.ToUInt16(NrReads.ValueAsString);
+            ushort count;
+            if (ushort.TryParse(NrReads.ValueAsString, out count))
+                ReadoutCount = count;
         }
 
         /// <summary>

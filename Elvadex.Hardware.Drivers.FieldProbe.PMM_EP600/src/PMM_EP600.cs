@@ -334,7 +334,9 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.PMM_EP600
 
         public override void SetNrReads(IDeviceParameter NrReads)
         {
-            ReadoutCount = Convert.ToUInt16(NrReads.ValueAsString);
+            ushort count;
+            if (ushort.TryParse(NrReads.ValueAsString, out count))
+                ReadoutCount = count;
         }
 
         /// <summary>
