@@ -1,4 +1,5 @@
 using System;
+using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using System.Runtime.Serialization;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -20,6 +21,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Model = "HF0191";
             Version = "1.0";
             FieldProbeType = FIELDPROBETYPE.H;
+            FieldType = FieldStrengthMagnitude.FType.Magnetic;
             SenzorType = SENZORTYPE.External;
             FrequencyRange = new FrequencyRange(null, null, "27MHz", "1GHz") { IsReadonly = true, IsVisible = true };
             // The limits are given in A/m, from "0.018 A/m" to "16 A/m", unlike the V/m limits of

@@ -1,4 +1,5 @@
 using System;
+using Elvadex.Common.Data;
 using Elvadex.Hardware.Drivers.Parameter;
 using System.Runtime.Serialization;
 using Elvadex.Hardware.Drivers.Parameter.Base;
@@ -20,6 +21,7 @@ namespace Elvadex.Hardware.Drivers.FieldProbe.vendor_narda_NBM5xx
             Model = "HF3061";
             Version = "1.0";
             FieldProbeType = FIELDPROBETYPE.H;
+            FieldType = FieldStrengthMagnitude.FType.Magnetic;
             SenzorType = SENZORTYPE.External;
             // A narrow band from "300kHz" to "30MHz". The limits stay strings with units attached.
             FrequencyRange = new FrequencyRange(null, null, "300kHz", "30MHz") { IsReadonly = true, IsVisible = true };
