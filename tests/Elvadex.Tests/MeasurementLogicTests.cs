@@ -94,6 +94,12 @@ namespace Elvadex.Tests
             Assert.Equal(300, (double)icnirp.Selected.GetYInterpolated(1000000, true, true), 0);
             icnirp.ValueAsString = "E ICNIRP 2020 Occ.";
             Assert.Equal(660, (double)icnirp.Selected.GetYInterpolated(1000000, true, true), 0);
+
+            // A 50 % target of a 20 V/m curve is 10 V/m, inside a 1-100 V/m probe range.
+            var curve = new FrequencyFieldStrengthDataSeries("c", FrequencyUnit.MHz, FieldStrengthUnit.Vperm);
+            curve.Add(100, 20);
+            Elvadex.MeasurementLogic.Settings.SettingsCheck.CheckRange(new FieldStrengthMagnitude(50, FieldStrengthUnit.perc), curve, new Elvadex.Hardware.Drivers.Parameter.FieldStrengthRange("R",
+                new FieldStrengthMagnitude(10, FieldStrengthUnit.Vperm), new FieldStrengthMagnitude(1, FieldStrengthUnit.Vperm), new FieldStrengthMagnitude(100, FieldStrengthUnit.Vperm)));
         }
 
         [Fact]

@@ -73,8 +73,8 @@ namespace Elvadex.MeasurementLogic.Settings
         {
             FieldStrengthMagnitude min = fieldStrengthRange.Min;
             FieldStrengthMagnitude max = fieldStrengthRange.Max;
-            // target is read in the limit unit. It is used directly only for the absolute case below.
-            decimal? target = fieldStrength.GetValue(min.Unit);
+            // target is the percentage for a percent target, otherwise the value read in the limit unit.
+            decimal? target = fieldStrength.Unit == FieldStrengthUnit.perc ? fieldStrength.Value : fieldStrength.GetValue(min.Unit);
 
             // A percent target is taken relative to each series amplitude. Every point must stay
             // within the limits, or the first failing point throws.
