@@ -108,6 +108,10 @@ namespace Elvadex.Tests
             var settings = new Elvadex.MeasurementLogic.Settings.FrequencyScanMeasurementSettings();
             Assert.Empty(settings.DeviceParameters);
             Assert.Null(settings.GetDeviceParameter("Signal Generator", "Power"));
+
+            var fieldStrength = Elvadex.MeasurementLogic.Settings.FieldStrengthScanMeasurementSettings.CreateDefault();
+            fieldStrength.SetLock(true, false);
+            Assert.Equal(3, fieldStrength.GetFieldStrengthTable(null).Count);
         }
 
         [Fact]

@@ -215,6 +215,7 @@ namespace Elvadex.MeasurementLogic.Settings
         {
             return new FieldStrengthScanMeasurementSettings
             {
+                FieldStrengthRange = new FieldStrengthRange(new FieldStrengthMagnitude(0.1m, FieldStrengthUnit.uT), new FieldStrengthMagnitude(100, FieldStrengthUnit.uT)),
                 FieldStrengthSegments = FieldStrengthSegments.CreateDefault()
             };
         }
