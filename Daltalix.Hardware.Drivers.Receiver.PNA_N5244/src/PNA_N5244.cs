@@ -262,14 +262,15 @@ namespace Daltalix.Hardware.Drivers.Receiver.PNA_N5244
                 {
                     startFreqMHz += stepFreqMHz;
                 }
-                // Adds 1 because both ends are measured, and 0.5 so the truncating cast rounds to
-                // nearest. For example, (200-100)/10 + 1.5 = 11.5, which gives 11 points.
-                int nPoints = (int)((stopFreqMHz - startFreqMHz) / stepFreqMHz + 1.5);
+                // Counts the whole steps up to the stop, plus 1 because both ends are measured; the
+                // small margin absorbs float error. For example, 100-200 and 100-205 at step 10 both
+                // give 11 points, the same count the readback loop in StartMeasurement consumes.
+                int nPoints = (int)((stopFreqMHz - startFreqMHz) / stepFreqMHz + 1e-6) + 1;
 
 
                 this.Write("SENS:SEGM" + i + ":ADD");
                 this.Write("SENS:SEGM" + i + ":FREQ:START " + DeviceDriver.DoubleToString(startFreqMHz) + "MHZ");
-                this.Write("SENS:SEGM" + i + ":FREQ:STOP " + DeviceDriver.DoubleToString(stopFreqMHz) + "MHZ");
+                this.Write("SENS:SEGM" + i + ":FREQ:STOP " + DeviceDriver.DoubleToString(startFreqMHz + (nPoints - 1) * stepFreqMHz) + "MHZ");
                 this.Write("SENS:SEGM" + i + ":SWE:POIN " + nPoints);
                 this.Write("SENS:SEGM" + i + ":BWID " + DeviceDriver.DoubleToString(ifbwHz));
                 this.Write("SENS:SEGM" + i + ":POW " + DeviceDriver.DoubleToString(powerLevelDBm));
