@@ -122,8 +122,8 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
 
         /// <summary>
         /// Moves the mast to the target, polling height every 1.5 s and firing HeightChanged on
-        /// each read. The loop ends when the last read equals the target in centimetres, or after
-        /// one resend when three reads in a row match.
+        /// each read. The loop ends when the last read equals the target in centimetres, or when
+        /// three reads in a row match again after the one resend.
         /// </summary>
         protected override void MoveToHeight0(DistanceMagnitude targetHeight)
         {
@@ -136,6 +136,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
             // real reads exist.
             decimal? lastLastPos = invalidHeight;
             decimal? lastPos = invalidHeight;
+            bool resent = false;
 
             do
             {
@@ -148,12 +149,15 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco
                 {
                     if (lastLastPos == currPosDecimal)
                     {
+                        // A second stall, after the resend, ends the move.
+                        if (resent)
+                            break;
                         // The position has not changed for three reads, send the move command again
                         WriteSafe("LD " + targetHeightDecimal.ToDotValueString() + " CM NP BU GO");
                         Thread.Sleep(1500);
-                        // After the single resend the method returns without polling again, so the
-                        // mast may still be moving when _isMoving is cleared.
-                        break;
+                        // Polling goes on, and three fresh reads are needed before the next stall.
+                        resent = true;
+                        currPosDecimal = invalidHeight;
                     }
                 }
                 lastLastPos = lastPos;
