@@ -182,6 +182,7 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 			// three real readings exist.
 			decimal? oldVal = unsetValue;
 			decimal? veryOldVal = unsetValue;
+			bool resent = false;
 			decimal? newVal;
 			DistanceMagnitude curHeight;
 		
@@ -194,13 +195,15 @@ namespace Elvadex.Hardware.Drivers.AntennaMast.Innco3000
 				newVal = curHeight.GetValue(DistanceUnit.cm);
 
 				// Three equal readings 300 ms apart mean the mast has stopped short of the target.
-				// The target is sent once more, and the loop then ends without checking the final
-				// height.
+				// The target is sent once more and polling goes on; a second stall ends the loop.
 				if (veryOldVal == oldVal && oldVal == newVal)			// value did not change over 600ms, so the device reached a position that is not the target position. (Pre- or reference position to defeat gear clearance).
 				{
+					if (resent)
+						break;																// stopped again after the resend: stop waiting.
 					this.QueryCommand("LD " + desiredCm.ToDotValueString() + " CM NP GO");		// tell the device again to move to the target position.
 					Thread.Sleep(300);														// sleep 300ms to give it a chance to move.
-					break;																	// stop waiting.
+					resent = true;
+					veryOldVal = unsetValue;												// the next stall needs two more readings.
 				}
 				else
 				{
