@@ -58,7 +58,7 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
             // The entry for "Auto" comes from SpecialValuesEnum, so its text matches what the
             // parameter parser expects.
             _deviceParameters.Add(new FrequencyParameter("IFBW", "100Hz", null, null,
-                new[] { "3Hz", "10Hz", "30Hz", "100Hz", "300Hz", "1Hz", "3kHz", "10kHz", "30kHz","100kHz", SpecialValuesEnum.Auto.ToString() }));
+                new[] { "3Hz", "10Hz", "30Hz", "100Hz", "300Hz", "1kHz", "3kHz", "10kHz", "30kHz","100kHz", SpecialValuesEnum.Auto.ToString() }));
 
             _deviceParameters.Add(new TimeParameter("SweepTime", "Auto", "0.001s", "100s",
                 new[] { "Auto", "0.1s", "0.05s", "0.001s" }));
@@ -124,8 +124,8 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
             }
             else
             {
-                // When both 210 and 211/DST are present, the NA4 branch is taken first.
-                if (NA4)
+                // When both 210 and 211/DST are present, the full two-port NA2 list is offered.
+                if (NA4 && !NA2)
                 {
                     _deviceParameters.Remove("S-Parameter");
                     _deviceParameters.Add(new SParameter(SparamType.S21, new[] { SparamType.S11, SparamType.S21 }));
@@ -318,6 +318,8 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
 
             // 32-bit binary floats are required by Start, which decodes 4 bytes per point.
             WriteSafe(":FORM:DATA REAL,32");
+            // Swapped byte order sends the floats little-endian, the order Start decodes.
+            WriteSafe(":FORM:BORD SWAP");
 
             // ----> Set number of points
 
@@ -410,8 +412,8 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Fieldfox
             
             for (int i = 0; i < len; i++)
             {
-                // BitConverter uses the host byte order. This decode is only correct when the
-                // instrument's byte order matches it.
+                // BitConverter uses the host byte order, little-endian, which FORM:BORD SWAP
+                // selects in Init.
                 var val = Convert.ToDecimal(BitConverter.ToSingle(bytes, i * 4));
                 var xx = Convert.ToDecimal(dStartI);
                 series.Add(xx, val);
