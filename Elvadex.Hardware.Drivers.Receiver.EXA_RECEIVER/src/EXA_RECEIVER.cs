@@ -195,6 +195,8 @@ namespace Elvadex.Hardware.Drivers.Receiver.EXA_RECEIVER
                         }
                         else
                         WriteSafe("SENSE:FSC:SCAN" + n + ":TIME " + val);
+                // The dwell time is per point, so the scan takes it once for each frequency.
+                totalsweeptime += StringToDouble(val) * freq.Count;
 
                 val = GetParameterValue(segment, "InputAttenuator");
                     WriteSafe("SENSE:FSC:SCAN" + n + ":INPUT:ATTENUATION " + val + ";");
@@ -215,8 +217,8 @@ namespace Elvadex.Hardware.Drivers.Receiver.EXA_RECEIVER
 
         public override FrequencyLogMagnitudeItem[] Start(List<FrequencySegment> segments)
         {
-            // The sweep waits up to 60 s plus totalsweeptime. Init resets totalsweeptime to zero
-            // and nothing in the shown code adds to it, so in practice the limit is 60 s.
+            // The sweep waits up to 60 s plus totalsweeptime, the sum of all scans' dwell times
+            // that Init adds up.
             SetSRQTimeout((int)(60+totalsweeptime));
             WriteSafe("*CLS");
             WriteSafe("INIT2:IMM");
