@@ -902,6 +902,7 @@ namespace Elvadex.MeasurementLogic.Procedures
             }
 
             var maxPowerResult = this.GetMaxPowerLimit();
+            var maxPowerInterpolation = new FrequencyAmplitudeInterpolation(maxPowerResult);
             var p1Pre = new Elvadex.Common.Data.FrequencyLogMagnitudeSeries("P1pre", FrequencyUnit.MHz, LogUnit.dBm);
             var p6Pre = new Elvadex.Common.Data.FrequencyLogMagnitudeSeries("P6pre", FrequencyUnit.MHz, LogUnit.dBm);
 
@@ -986,6 +987,12 @@ namespace Elvadex.MeasurementLogic.Procedures
                         // step: 4 dB short of target moves the generator up by 2 dB.
                         double correction = (powerLevel + (targetLevel - measuredLevel) - powerLevel) * multiplier;
                         double newLevel = powerLevel + correction;
+
+                        // The level never exceeds the system limit at this frequency, so a target
+                        // field that cannot be reached fails the check instead of raising the level
+                        // without end.
+                        if (newLevel > (double)maxPowerInterpolation.GetValueForFrequency(frequency).GetValue(LogUnit.dBm).Value)
+                            throw new Exception("Safety check failed.");
 
                         // The P1 warning appears at most once per run, not once per frequency.
                         // After the user confirms it, later points above −20 dBm are set without
