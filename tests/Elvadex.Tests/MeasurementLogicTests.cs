@@ -98,8 +98,19 @@ namespace Elvadex.Tests
             // A 50 % target of a 20 V/m curve is 10 V/m, inside a 1-100 V/m probe range.
             var curve = new FrequencyFieldStrengthDataSeries("c", FrequencyUnit.MHz, FieldStrengthUnit.Vperm);
             curve.Add(100, 20);
+            curve.Add(200, 20);
             Elvadex.MeasurementLogic.Settings.SettingsCheck.CheckRange(new FieldStrengthMagnitude(50, FieldStrengthUnit.perc), curve, new Elvadex.Hardware.Drivers.Parameter.FieldStrengthRange("R",
                 new FieldStrengthMagnitude(10, FieldStrengthUnit.Vperm), new FieldStrengthMagnitude(1, FieldStrengthUnit.Vperm), new FieldStrengthMagnitude(100, FieldStrengthUnit.Vperm)));
+
+            // The same 10 V/m, plain and as an ICNIRP segment's percent, lies inside 1000-100000 mV/m
+            // limits, so neither check warns.
+            var segments = FrequencySegments.Parse("Start\tStop\tStep\r\n100 MHz\t200 MHz\t100 MHz");
+            var target = new FieldStrengthParameter("Target", "50 %");
+            FieldStrengthMagnitude min = new FieldStrengthMagnitude(1000, FieldStrengthUnit.mVperm), max = new FieldStrengthMagnitude(100000, FieldStrengthUnit.mVperm);
+            Elvadex.MeasurementLogic.Settings.SettingsCheck.CheckTargetFieldstrengthRanges(min, max, target, curve, segments);
+            segments[0].Parameters = new List<IDeviceParameter> { new FieldStrengthParameter("Target", "50 %") };
+            target.SpecialValue = "ICNIRP";
+            Elvadex.MeasurementLogic.Settings.SettingsCheck.CheckTargetFieldstrengthRanges(min, max, target, curve, segments);
         }
 
         [Fact]

@@ -239,10 +239,10 @@ namespace Elvadex.MeasurementLogic.Settings
             {
                 string parameterId = targetFieldStrength.Id;
                 List<FrequencySegment> segments = frequencySegments.GetNotOverlappingSegments();
-                // In ICNIRP mode the curve is converted to percent, so a segment's percent target
-                // scales percent values. For example, a curve value of 80 at a frequency and a
-                // segment target of 50 gives 80 * 50 / 100 = 40.
-                iCNIRPseries = iCNIRPseries.GetConverted(frequencyUnit, FieldStrengthUnit.perc);
+                // In ICNIRP mode the curve is converted to the limits' unit, so a segment's percent
+                // target scales field strengths. For example, a curve value of 80 at a frequency and
+                // a segment target of 50 gives 80 * 50 / 100 = 40.
+                iCNIRPseries = iCNIRPseries.GetConverted(frequencyUnit, unit);
                 foreach (FrequencySegment segment in segments)
                 {
                     Dictionary<string, IDeviceParameter> parameters = segment.GetParameterIdsDictionary();
@@ -289,10 +289,10 @@ namespace Elvadex.MeasurementLogic.Settings
                 return;
             }
 
-            // For a plain percent target the curve stays in its own amplitude unit, and each point
+            // For a plain percent target the curve is converted to the limits' unit, and each point
             // becomes curve * percent / 100. For example, 61 with a target of 50 % gives 30.5,
             // which is then compared with Emin and Emax.
-            iCNIRPseries = iCNIRPseries.GetConverted(frequencyUnit);
+            iCNIRPseries = iCNIRPseries.GetConverted(frequencyUnit, unit);
             foreach (FrequencySegment segment in frequencySegments.GetNotOverlappingSegments())
             {
                 foreach (decimal frequency in segment.GetFrequencies(frequencyUnit))
