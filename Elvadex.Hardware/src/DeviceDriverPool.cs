@@ -104,7 +104,6 @@ namespace Elvadex.Hardware
         /// Device with highest rank should be ranked to the top.</returns>
         public static int GetDeviceUsageRank(String manufacturer, String model, Single version)
         {
-            // A null model throws in the key builder before the null ranking check.
             String deviceKey = CreateDeviceUsageDictionaryKey(manufacturer, model, version);
 
             // Until the ranking is set, every device ranks 0.
@@ -129,7 +128,7 @@ namespace Elvadex.Hardware
             StringBuilder buff = new StringBuilder(manufacturer);
             // Only the model is upper-cased, so the manufacturer must match in case. Version uses
             // culture formatting, so for example "ACME_X1_1.5".
-            buff.Append("_").Append(model.ToUpper()).Append("_").Append(version);
+            buff.Append("_").Append(model == null ? "" : model.ToUpper()).Append("_").Append(version);
             return buff.ToString();
         }
         #endregion
@@ -420,8 +419,6 @@ namespace Elvadex.Hardware
             dataRow[DevicesTableColumns.CLASSTYPE.ToString()] = driver.GetType();
             dataRow[DevicesTableColumns.DRIVERDLL.ToString()] = null;
             dataRow[DevicesTableColumns.DRIVERINSTANCE.ToString()] = null;
-            // A null current model makes CreateDeviceUsageDictionaryKey throw when ToUpper is
-            // called.
             dataRow[DevicesTableColumns.USAGERANK.ToString()] = GetDeviceUsageRank(driver.Manufacturer,driver.Models.ValueAsString, driver.Version);
         }
 
