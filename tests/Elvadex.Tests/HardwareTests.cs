@@ -36,6 +36,15 @@ namespace Elvadex.Tests
             var connection = new EnumParameter<Interfaces>(Interfaces.GPIB) { SpecialValue = "Param" };
             connection.ValueAsString = "TCPIP";
             Assert.Equal("TCPIP", connection.ValueAsString);
+
+            // A new value reaches the parameter's listeners.
+            int heard = 0;
+            var flag = new BooleanParameter("Preamplifier", true);
+            flag.AddValueChangedListener(parameter => heard++);
+            flag.ValueAsString = "False";
+            mean.AddValueChangedListener(parameter => heard++);
+            mean.ValueAsString = "3";
+            Assert.Equal(2, heard);
         }
 
         [Fact]
@@ -67,6 +76,8 @@ namespace Elvadex.Tests
             Assert.Equal("101234", info.SerialNo);
             Assert.Equal("1.20", info.Version);
             Assert.Equal(new[] { "B10", "K53", "B22" }, DeviceDetector.ParseOPTString("B10, K53,B22"));
+            // A driver whose model is not chosen yet ranks as unused.
+            Assert.Equal(0, DeviceDriverPool.GetDeviceUsageRank("Rohde&Schwarz", null, 1.1f));
         }
 
         [Fact]

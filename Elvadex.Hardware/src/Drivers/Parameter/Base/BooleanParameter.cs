@@ -47,9 +47,10 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
             }
             set
             {
-                // FromString throws on text that is not a boolean; SpecialValue is then cleared, so
+                // bool.Parse throws on text that is not a boolean. The new value goes through the
+                // Magnitude setter, which notifies the listeners; SpecialValue is then cleared, so
                 // the getter shows the new value.
-                Magnitude.FromString(value);
+                Magnitude = new BooleanValue(bool.Parse(value));
                 SpecialValue = null;
             }
         }

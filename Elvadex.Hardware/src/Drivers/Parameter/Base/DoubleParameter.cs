@@ -92,8 +92,11 @@ namespace Elvadex.Hardware.Drivers.Parameter.Base
 
       set
       {
-        // Writes into the existing Magnitude and clears SpecialValue, so the getters report the new number.
-        Magnitude.FromString(value);
+        // Parses into a new value that goes through the Magnitude setter, which notifies the listeners,
+        // and clears SpecialValue, so the getters report the new number.
+        DoubleValue magnitude = new DoubleValue();
+        magnitude.FromString(value);
+        Magnitude = magnitude;
         SpecialValue = null;
       }
     }
