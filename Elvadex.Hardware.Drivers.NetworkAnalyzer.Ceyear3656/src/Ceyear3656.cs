@@ -531,9 +531,9 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                     }
                     if (format == FormType.Cs)
                     {
-                        // Series capacitance is C = 1/(2πf·X), with f in Hz. A reactance of zero
-                        // divides by zero.
-                        readings[i] = 1 / (2 * pi * Frequency * Za.Imaginary);
+                        // Series capacitance is C = -1/(2πf·X), with f in Hz, as a capacitor's
+                        // reactance is negative. A reactance of zero divides by zero.
+                        readings[i] = -1 / (2 * pi * Frequency * Za.Imaginary);
                     }
                     if (format == FormType.Cp)
                     {
@@ -543,7 +543,9 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                     }
                     if (format == FormType.Lp)
                     {
-                        readings[i] = 1 / (2 * pi * Frequency * Ya.Imaginary);
+                        // Parallel inductance is L = -1/(2πf·B), as an inductor's susceptance is
+                        // negative.
+                        readings[i] = -1 / (2 * pi * Frequency * Ya.Imaginary);
                     }
                     if (format == FormType.Ls)
                     {

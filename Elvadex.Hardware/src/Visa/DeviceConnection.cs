@@ -1202,8 +1202,9 @@ namespace Elvadex.Hardware.Visa
             Write("*ESR?", storeLastCommand: false);
             ecode = ReadInt();
 
-            // Bit 0 returns at once, so error bits reported together with it are not examined.
-            if ((ecode & 1) > 0)
+            // Bit 0 alone, operation complete, returns at once. Error bits reported together with
+            // it are examined below.
+            if (ecode == 1)
             {
                 return;
             }
