@@ -647,8 +647,8 @@ namespace Elvadex.Hardware.Visa
         #region Internal methods
 
         /// <summary>
-        /// Whether safe writes in this mode wait on the service-request event, as
-        /// ProcessWriteCommand chooses: Auto polls on TCPIP and waits on the event elsewhere.
+        /// Whether safe writes in this mode wait on the service-request event, which is the choice
+        /// ProcessWriteCommand makes: Auto polls on TCPIP and waits on the event elsewhere.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool UsesSRQEvent(SRQMode mode)
@@ -660,22 +660,13 @@ namespace Elvadex.Hardware.Visa
         private void ProcessWriteCommand(string message)
         {
             DateTime start = DateTime.UtcNow;
-            SRQMode srqM = SrqMode;
-            if (srqM == SRQMode.Polling)
-            {
-                PollingOperation(message);
-            }
-            else if (srqM == SRQMode.Event)
+            if (UsesSRQEvent(SrqMode))
             {
                 EventDrivenOperation(message);
-            }
-            else if (Iface == Comunication.Interfaces.TCPIP)
-            {
-                PollingOperation(message);
             }
             else
             {
-                EventDrivenOperation(message);
+                PollingOperation(message);
             }
 
             if (ProfileWriteSafeCommands)
