@@ -266,11 +266,14 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
 
         public override void Init(List<FrequencySegment> segments)
         {
+            _segments = segments;
+            if (segments.Count == 0)
+            {
+                return;
+            }
             string s_param = GetParameterValue(segments[0], "S-Parameter");
             string format = Format.ValueAsString;
             string transform = Transform.ValueAsString;
-            // These checks run before the empty-segment return. segments[0] is read first, so an
-            // empty list throws before reaching that return.
             if (transform == TransformType.NONE && format == FormType.VSWR)
             {
                 if (s_param == SparamType.S12 || s_param == SparamType.S21)
@@ -297,11 +300,6 @@ namespace Elvadex.Hardware.Drivers.NetworkAnalyzer.Ceyear3656
                 }
             }
 
-            _segments = segments;
-            if (segments.Count == 0)
-            {
-                return;
-            }
             EnableSRQ();
             WriteSafe("*CLS");
             WriteSafe(":DISP:SPL D1");

@@ -439,9 +439,18 @@ namespace Elvadex.Hardware.Visa
                     Console.WriteLine("Connection opened: " + _connectionId);
 
                 // The shared lock is taken before the exclusive one. ReleaseLocks releases them in
-                // the reverse order.
-                SetSharedLock();
-                SetExclusiveLock();
+                // the reverse order. A session that cannot take them is closed again, so the next
+                // Open starts afresh.
+                try
+                {
+                    SetSharedLock();
+                    SetExclusiveLock();
+                }
+                catch (Exception)
+                {
+                    Close();
+                    throw;
+                }
 
                 // Every open resets the termination character to 13 and turns off appending it,
                 // whatever was set before.
@@ -930,9 +939,8 @@ namespace Elvadex.Hardware.Visa
                 var buffer = new byte[length];
                 lock (DeviceConnection.LockObject)
                 {
-                    // The viRead status is not checked here. The whole buffer of the requested
-                    // length is returned.
-                    Visa32.viRead(_connectionId, buffer, (uint) length, out bytesRead);
+                    // A timeout or device error throws instead of returning the unfilled buffer.
+                    HandleStatus(Visa32.viRead(_connectionId, buffer, (uint) length, out bytesRead));
                 }
                 retVal = buffer;
             }

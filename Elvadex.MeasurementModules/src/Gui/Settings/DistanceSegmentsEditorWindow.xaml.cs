@@ -348,6 +348,13 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         {
             if (e.Action != ValidationErrorEventAction.Added)
             {
+                // A corrected value loses its red mark once no error is left on the TextBlock.
+                if (e.OriginalSource is TextBlock && !Validation.GetHasError((TextBlock) e.OriginalSource))
+                {
+                    ((TextBlock) e.OriginalSource).ClearValue(TextBlock.ForegroundProperty);
+                    ((TextBlock) e.OriginalSource).ClearValue(FrameworkElement.ToolTipProperty);
+                }
+
                 return;
             }
 

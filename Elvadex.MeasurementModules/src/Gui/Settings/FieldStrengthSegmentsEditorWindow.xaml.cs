@@ -366,8 +366,6 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                     {
                         if (cell.Content is TextBlock)
                         {
-                            // The foreground is never reset when an error is removed, so a cell
-                            // stays marked as an error until it is rebuilt.
                             if (((TextBlock)cell.Content).Foreground.Equals(ErrorBrush))
                             {
                                 return true;
@@ -387,7 +385,6 @@ namespace Elvadex.MeasurementModules.Gui.Settings
         /// <param name="e">The <see cref="System.Windows.Controls.ValidationErrorEventArgs"/> instance containing the event data.</param>
         private void ValidationOnValidationError(object sender, ValidationErrorEventArgs e)
         {
-            // Only Added is handled; removed errors leave the TextBlock red.
             if (e.Action == ValidationErrorEventAction.Added)
             {
                 if (e.OriginalSource is TextBlock)
@@ -397,6 +394,12 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                     t.Foreground = ErrorBrush;
                     t.ToolTip = e.Error.ErrorContent.ToString();
                 }
+            }
+            // A corrected value loses its red mark once no error is left on the TextBlock.
+            else if (e.OriginalSource is TextBlock && !Validation.GetHasError((TextBlock)e.OriginalSource))
+            {
+                ((TextBlock)e.OriginalSource).ClearValue(TextBlock.ForegroundProperty);
+                ((TextBlock)e.OriginalSource).ClearValue(FrameworkElement.ToolTipProperty);
             }
         }
 

@@ -388,6 +388,12 @@ namespace Elvadex.MeasurementModules.Gui.Settings
                 textBlock.Foreground = FORECOLOR_INVALIDINPUT;
                 textBlock.ToolTip = e.Error.ErrorContent.ToString();
             }
+            // A corrected value loses its red mark once no error is left on the TextBlock.
+            else if (e.OriginalSource is TextBlock corrected && !Validation.GetHasError(corrected))
+            {
+                corrected.ClearValue(TextBlock.ForegroundProperty);
+                corrected.ClearValue(FrameworkElement.ToolTipProperty);
+            }
         }
 
         private void NewRowMenuItem_Click(object sender, RoutedEventArgs e)
